@@ -44,6 +44,19 @@ namespace TALDERIX.TALDERIXApp.TALDERIXAppAPI
 	}
 
 	/// <summary>
+	/// Flags of an object in the store, with the cluster's bits: the console reads oaBlock (0x01)
+	/// as an extent and oaFile (0x08) as an envelope.
+	/// </summary>
+	[Flags]
+	public enum ObjectAttributes
+	{
+		oaInitialled = 0x40,
+		oaForward = 0x80,
+		oaFile = 0x08,
+		oaBlock = 0x01,
+	}
+
+	/// <summary>
 	/// Values are distinct single bits, so states can be combined with bitwise OR and tested with
 	/// AND.
 	/// </summary>
