@@ -21,7 +21,6 @@ namespace MeltaNex
 
     public FileInfo(uint theMulticastAddress, Guid theFileID)
     {
-      this = default(FileInfo);
       myMulticastAddress = theMulticastAddress;
       myFileID = theFileID;
     }
