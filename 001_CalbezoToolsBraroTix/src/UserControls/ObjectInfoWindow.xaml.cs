@@ -202,6 +202,90 @@ namespace Calbezo.Tools.BraroTix.UserControls
             return theEnvelopeData;
         }
 
+        /// <summary>
+        /// Shows whether the typed object exists, its attributes and parent, the entries of an
+        /// envelope, and with Resolve path set the path from the outermost envelope. Exceptions are
+        /// only traced.
+        /// </summary>
+        private void OnInfo(object theSender, RoutedEventArgs theE)
+        {
+            Guid theObjectId;
+            if (!Guid.TryParse(this.myObjectIDTextBox.Text, out theObjectId))
+            {
+                new WarningWindow(this.myClusterNode.Name, "Object info", "Invalid format") { Owner = this }.ShowDialog();
+                return;
+            }
+
+            this.myIsCanceling = false;
+            this.myFileInfoButton.IsEnabled = false;
+            CalbezoStorageCluster theCalbezoStorageCluster = null;
+            try
+            {
+                this.myObjectInfoText.Text = "Connecting...";
+                System.Net.IPAddress theLocalAddress;
+                if (Calbezo.Tools.BraroTix.Classes.StatusMonitor.BootstrapManagement.GetLocalIPAddress(out theLocalAddress) != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
+                {
+                    this.myObjectInfoText.Text = "Failed to get local IP-address";
+                    return;
+                }
+                theCalbezoStorageCluster = new CalbezoStorageCluster(theLocalAddress, new System.Net.IPAddress(this.myClusterNode.License.ClusterIP));
+
+                FileInfo theFileInfo = theCalbezoStorageCluster.GetFileInfo(theObjectId);
+                if (!theFileInfo.Exists)
+                {
+                    theFileInfo.Dispose();
+                    this.myObjectInfoText.Text = "Object not found";
+                    return;
+                }
+                ObjectAttributes theAttributes = (ObjectAttributes)(int)theFileInfo.Attributes;
+                string theInfo = "Object: " + theObjectId + "\r\nAttributes: " + theAttributes + "\r\nParent: " + theFileInfo.ParentID;
+                theFileInfo.Dispose();
+
+                if (this.myResolvePath.IsChecked == true)
+                {
+                    // Enumerating the stack gives the outermost name first, so c, b, a pushed
+                    // give "/a/b/c".
+                    Stack<string> theSubPaths = new Stack<string>();
+                    this.GetObjectPath(this.myClusterNode, theCalbezoStorageCluster, theObjectId, theSubPaths);
+                    string thePath = string.Empty;
+                    foreach (string theSubPath in theSubPaths)
+                    {
+                        thePath = thePath + "/" + theSubPath;
+                    }
+                    theInfo += "\r\nPath: " + thePath;
+                }
+
+                if ((theAttributes & ObjectAttributes.Envelope) == ObjectAttributes.Envelope)
+                {
+                    byte[] theEnvelopeData = this.DownloadEnvelope(this.myClusterNode, theCalbezoStorageCluster, theObjectId);
+                    if (theEnvelopeData != null)
+                    {
+                        // The list holds what was parsed, also from a broken envelope.
+                        List<EnvelopeParser.EnvelopeContentSimple> theEnvelopeContent = new List<EnvelopeParser.EnvelopeContentSimple>();
+                        EnvelopeParser.EnvelopeParser.GetEnvelopeContent(theEnvelopeData, theEnvelopeContent);
+                        theInfo += "\r\nEntries: " + theEnvelopeContent.Count;
+                        foreach (EnvelopeParser.EnvelopeContentSimple theEnvelope in theEnvelopeContent)
+                        {
+                            theInfo += "\r\n  " + theEnvelope.Name + "  " + theEnvelope.Id + "  " + theEnvelope.Size;
+                        }
+                    }
+                }
+                this.myObjectInfoText.Text = theInfo;
+            }
+            catch (System.Exception exc)
+            {
+                Trace.WriteLine("[ObjectInfoWindow::OnInfo] " + exc);
+            }
+            finally
+            {
+                if (theCalbezoStorageCluster != null && !theCalbezoStorageCluster.IsDisposed)
+                {
+                    theCalbezoStorageCluster.Dispose();
+                }
+                this.myFileInfoButton.IsEnabled = true;
+            }
+        }
+
         private void OnClose(object theSender, RoutedEventArgs theE)
         {
             this.Close();
