@@ -59,7 +59,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         #region Methods
 
         internal BootLogItem(DateTime theDate, IPAddress theIPAddress, string theLogRow)
-            : base(LogTarget.Os, LogType.Boot, theDate, theIPAddress, theLogRow)
+            : base(LogTarget.Bootstrap, LogType.System, theDate, theIPAddress, theLogRow)
         {
         }
 

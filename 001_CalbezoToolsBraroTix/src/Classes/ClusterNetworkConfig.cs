@@ -38,7 +38,7 @@ namespace Calbezo.Tools.BraroTix.Classes {
             myNoClusterNetwork.NetworkId = -1;
             myNoClusterNetwork.VlanId = -1;
             myNoClusterNetwork.Name = "";
-            myNoClusterNetwork.Type = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Unassigned;
+            myNoClusterNetwork.Type = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.None;
         }
 
         /// <summary>
@@ -69,12 +69,12 @@ namespace Calbezo.Tools.BraroTix.Classes {
             for (int i = 0; i < theGatewayCluster.Networks.Count; ++i)
             {
                 GatewayClusterNetwork network = theGatewayCluster.Networks[i];
-                if (theGatewayCluster.Networks[i].Type == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Unassigned)
+                if (theGatewayCluster.Networks[i].Type == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.None)
                 {
                     changed = true;
                     if (network.NetworkId == 0)
                     {
-                        network.Type = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.ClusterManagement;
+                        network.Type = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Private;
                     }
                     else if (network.NetworkId >= 1 && network.NetworkId <= 64)
                     {
@@ -92,7 +92,7 @@ namespace Calbezo.Tools.BraroTix.Classes {
                     theGatewayCluster.Networks[i] = network;
                 }
 
-                if (network.Type == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.ClusterManagement)
+                if (network.Type == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Private)
                 {
                     if (existsPrivateNetwork)
                     {
@@ -175,7 +175,7 @@ namespace Calbezo.Tools.BraroTix.Classes {
             if (!existsPrivateNetwork)
             {
                 var privateNetwork = new GatewayClusterNetwork();
-                privateNetwork.Type = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.ClusterManagement;
+                privateNetwork.Type = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Private;
                 privateNetwork.Name = "Private";
                 privateNetwork.NetworkId = 0;
                 privateNetwork.VlanId = -1;
@@ -633,7 +633,7 @@ namespace Calbezo.Tools.BraroTix.Classes {
             IPAddress ipAddress = null;
             GatewayNode gatewayNode = theServerNode.GatewayNode;
 
-            if (theType == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.ClusterManagement)
+            if (theType == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Private)
             {
                 ipAddress = new IPAddress(theServerNode.PrivateIPAddress);
             }
@@ -648,7 +648,7 @@ namespace Calbezo.Tools.BraroTix.Classes {
                     ipAddress = new IPAddress(theServerNode.IPAddress);
                 }
             }
-            else if (theType == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.AntiVirus)
+            else if (theType == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Antivirus)
             {
                 if (gatewayNode != null && gatewayNode.AntivirusIP != 0)
                 {
@@ -696,11 +696,11 @@ namespace Calbezo.Tools.BraroTix.Classes {
             String rc = "";
 
             List<string> list = new List<string>();
-            if ((theInterface.Flags & TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayNetworkInterfaceFlags.InternalNetwork) == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayNetworkInterfaceFlags.InternalNetwork)
+            if ((theInterface.Flags & TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Private) == TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Private)
             {
                 list.Add("priv");
             }
-            if ((theInterface.Flags & TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayNetworkInterfaceFlags.ClusterManagementNetwork) == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayNetworkInterfaceFlags.ClusterManagementNetwork)
+            if ((theInterface.Flags & TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Management) == TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Management)
             {
                 list.Add("mgmt");
             }

@@ -565,14 +565,14 @@ namespace Calbezo.Tools.BraroTix.Classes
                 Array.Copy(salt, 0, administratorPassword, 0, 8);
                 Array.Copy(hash, 0, administratorPassword, 8, 8);
 
-                ObjectStoreClusterConfig objectStoreConfig = null;
+                TALDERIX.TALDERIXApp.ManagementAPI.ObjectStoreClusterConfig objectStoreConfig = null;
                 if (License.ContainsStorage)
                 {
                     // The same salted value goes to both views.
                     ObjectStoreClusterNode.CurrentConfig.AdministratorPassword = administratorPassword;
                     objectStoreConfig = ObjectStoreClusterNode.CreateClusterConfig();
                 }
-                GatewayClusterConfig gatewayConfig = null;
+                TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig gatewayConfig = null;
                 if  (License.ContainsGateway)
                 {
                     GatewayClusterNode.CurrentConfig.AdministratorPassword = administratorPassword;
@@ -589,7 +589,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                     if (License.ContainsStorage)
                     {
                         managementErrorCode = ObjectStoreClusterNode.Cluster.SetClusterConfig(serverNode.ServerName, objectStoreConfig);
-                        if (managementErrorCode != ManagementErrorCode.kNone)
+                        if (managementErrorCode != ManagementErrorCode.None)
                         {
                             Trace.WriteLine("Error setting objectstore cluster config: " + serverNode.Name + ". Error: " + managementErrorCode);
                             exceptions.Add("Error setting objectstore cluster config: " + serverNode.Name + ". Error: " + managementErrorCode);
@@ -598,7 +598,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                     if (License.ContainsGateway)
                     {
                         managementErrorCode = GatewayClusterNode.Cluster.SetClusterConfig(serverNode.ServerName, gatewayConfig);
-                        if (managementErrorCode != ManagementErrorCode.kNone)
+                        if (managementErrorCode != ManagementErrorCode.None)
                         {
                             Trace.WriteLine("Error setting gateway cluster config: " + serverNode.Name + ". Error: " + managementErrorCode);
                             exceptions.Add("Error setting gateway cluster config: " + serverNode.Name + ". Error: " + managementErrorCode);
@@ -678,8 +678,8 @@ namespace Calbezo.Tools.BraroTix.Classes
                 return false;
 
             string sha = SSHCrypt.CreateSha512(thePassword, SSHCrypt.GetSalt());
-            ObjectStoreClusterConfig objectStoreConfig = null;
-            GatewayClusterConfig gatewayConfig = null;
+            TALDERIX.TALDERIXApp.ManagementAPI.ObjectStoreClusterConfig objectStoreConfig = null;
+            TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig gatewayConfig = null;
             if (License.ContainsStorage)
             {
                 objectStoreConfig = ObjectStoreClusterNode.CreateClusterConfig();
@@ -701,7 +701,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                     if(License.ContainsStorage)
                     {
                         managementErrorCode = ObjectStoreClusterNode.Cluster.SetClusterConfig(serverNode.ServerName, objectStoreConfig);
-                        if(managementErrorCode != ManagementErrorCode.kNone)
+                        if(managementErrorCode != ManagementErrorCode.None)
                         {
                             exceptions.Add("Error setting objectstore cluster config: " + serverNode.Name + ". Error: " + managementErrorCode);
                         }
@@ -709,7 +709,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                     if(License.ContainsGateway)
                     {
                         managementErrorCode = GatewayClusterNode.Cluster.SetClusterConfig(serverNode.ServerName, gatewayConfig);
-                        if (managementErrorCode != ManagementErrorCode.kNone)
+                        if (managementErrorCode != ManagementErrorCode.None)
                         {
                             exceptions.Add("Error setting gateway cluster config: " + serverNode.Name + ". Error: " + managementErrorCode);
                         }

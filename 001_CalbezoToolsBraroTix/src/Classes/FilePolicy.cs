@@ -117,12 +117,12 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return (myFlags & FileLayoutPolicyMetadataItemFlag.AGE) == FileLayoutPolicyMetadataItemFlag.AGE;
+                return (myFlags & FileLayoutPolicyMetadataItemFlag.Age) == FileLayoutPolicyMetadataItemFlag.Age;
             }
             set
             {
                 // Sets or clears only the AGE bit and leaves the other bits intact.
-                myFlags = value ? myFlags | FileLayoutPolicyMetadataItemFlag.AGE : myFlags & (~FileLayoutPolicyMetadataItemFlag.AGE);
+                myFlags = value ? myFlags | FileLayoutPolicyMetadataItemFlag.Age : myFlags & (~FileLayoutPolicyMetadataItemFlag.Age);
             }
         }
 
@@ -130,7 +130,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return myObjectEncoding != ObjectEncoding.NOCODING;
+                return myObjectEncoding != ObjectEncoding.Default;
             }
         }
 
@@ -138,7 +138,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return myObjectTier != ObjectTier.NOTIER;
+                return myObjectTier != ObjectTier.Any;
             }
         }
 
@@ -146,11 +146,11 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return (myFlags & FileLayoutPolicyMetadataItemFlag.RETENTION) == FileLayoutPolicyMetadataItemFlag.RETENTION;
+                return (myFlags & FileLayoutPolicyMetadataItemFlag.Retention) == FileLayoutPolicyMetadataItemFlag.Retention;
             }
             set
             {
-                myFlags = value ? myFlags | FileLayoutPolicyMetadataItemFlag.RETENTION : myFlags & (~FileLayoutPolicyMetadataItemFlag.RETENTION);
+                myFlags = value ? myFlags | FileLayoutPolicyMetadataItemFlag.Retention : myFlags & (~FileLayoutPolicyMetadataItemFlag.Retention);
             }
         }
         
@@ -158,14 +158,14 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return (myFlags & FileLayoutPolicyMetadataItemFlag.WORM ) == FileLayoutPolicyMetadataItemFlag.WORM;
+                return (myFlags & FileLayoutPolicyMetadataItemFlag.Worm ) == FileLayoutPolicyMetadataItemFlag.Worm;
             }
             // Also updates Worm so the bool and the WORM bit agree. Setting Worm alone leaves the
             // bit unchanged.
             set
             {
                 myWorm = value;
-                myFlags = value ? myFlags | FileLayoutPolicyMetadataItemFlag.WORM : myFlags & (~FileLayoutPolicyMetadataItemFlag.WORM);
+                myFlags = value ? myFlags | FileLayoutPolicyMetadataItemFlag.Worm : myFlags & (~FileLayoutPolicyMetadataItemFlag.Worm);
                 
             }
         }
@@ -174,14 +174,14 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return (myFlags & FileLayoutPolicyMetadataItemFlag.ENCRYPTION) == FileLayoutPolicyMetadataItemFlag.ENCRYPTION;
+                return (myFlags & FileLayoutPolicyMetadataItemFlag.Encryption) == FileLayoutPolicyMetadataItemFlag.Encryption;
             }
             // Also updates Encryption so the bool and the ENCRYPTION bit agree. Setting Encryption
             // alone leaves the bit unchanged.
             set
             {
                 myEncryption = value;
-                myFlags = value ? myFlags | FileLayoutPolicyMetadataItemFlag.ENCRYPTION : myFlags & (~FileLayoutPolicyMetadataItemFlag.ENCRYPTION);
+                myFlags = value ? myFlags | FileLayoutPolicyMetadataItemFlag.Encryption : myFlags & (~FileLayoutPolicyMetadataItemFlag.Encryption);
             }
         }
 
@@ -200,10 +200,10 @@ namespace Calbezo.Tools.BraroTix.Classes
         /// </summary>
         public FilePolicy()
         {
-            myObjectTier = ObjectTier.TIER01;
+            myObjectTier = ObjectTier.Tier0;
             myPattern = string.Empty;
             myAge = TimeSpan.Zero;
-            myObjectEncoding = ObjectEncoding.NOCODING;
+            myObjectEncoding = ObjectEncoding.Default;
             myRetentionModify = TimeSpan.Zero;
             myRetentionAccess = TimeSpan.Zero;
             myWormAutoCommit = TimeSpan.Zero;

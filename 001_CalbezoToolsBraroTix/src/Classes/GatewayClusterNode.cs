@@ -5,12 +5,10 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Windows;
-using Calbezo.Tools.BraroTix.Controls;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using Microsoft.Win32;
 using System.Windows.Threading;
-using TALDERIX.TALDERIXApp.ManagementAPI.Cluster;
 
 namespace Calbezo.Tools.BraroTix.Classes
 {
@@ -145,7 +143,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         /// other version, older or newer, is applied. Exceptions are traced and swallowed, so
         /// fields already assigned stay changed.
         /// </summary>
-        internal void ParseConfigMessage(GatewayClusterConfig theClusterConfig)
+        internal void ParseConfigMessage(TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig theClusterConfig)
         {
             try
             {  // should not be able to crash this parser
@@ -179,8 +177,8 @@ namespace Calbezo.Tools.BraroTix.Classes
                 PublishedConfig.SyslogPort = theClusterConfig.SyslogPort == 0 ? (ushort)514 : theClusterConfig.SyslogPort;
                 // An empty facility becomes "*.*".
                 PublishedConfig.SyslogFacility = String.IsNullOrEmpty(theClusterConfig.SyslogFacility) ? "*.*" : theClusterConfig.SyslogFacility;
-                PublishedConfig.FilterIgmpAlerts = (theClusterConfig.ClusterFlag & ClusterFlags.FilterIGMPAlerts) == ClusterFlags.FilterIGMPAlerts;
-                PublishedConfig.FilterSshAlerts = (theClusterConfig.ClusterFlag & ClusterFlags.FilterSSHAlerts) == ClusterFlags.FilterSSHAlerts;
+                PublishedConfig.FilterIgmpAlerts = (theClusterConfig.ClusterFlag & ClusterFlags.IgnoreIGMPQuerierAlerts) == ClusterFlags.IgnoreIGMPQuerierAlerts;
+                PublishedConfig.FilterSshAlerts = (theClusterConfig.ClusterFlag & ClusterFlags.IgnoreSSHAlerts) == ClusterFlags.IgnoreSSHAlerts;
                 PublishedConfig.NumCacheReplicas = theClusterConfig.CacheReplicaCount;
                 PublishedConfig.CacheWriteLimit = theClusterConfig.CacheWriteLimit;
                 PublishedConfig.CacheAgeLimit = theClusterConfig.CacheBacklogLimit;
@@ -427,13 +425,13 @@ namespace Calbezo.Tools.BraroTix.Classes
         /// Builds the configuration to push from CurrentConfig and the live node, storage and
         /// network lists. Returns null when ParentNode is not a ClusterNode.
         /// </summary>
-        internal GatewayClusterConfig CreateClusterConfig()
+        internal TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig CreateClusterConfig()
         {            
             ClusterNode parentCluster = ParentNode as ClusterNode;
             if (parentCluster == null)
                 return null;
 
-            GatewayClusterConfig clusterConfig = new GatewayClusterConfig();
+            TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig clusterConfig = new TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig();
             // The version goes one above the current one, so a node that never received a
             // configuration pushes version 0. In an unchecked context, 32767 wraps to -32768.
             clusterConfig.ConfigVersion = (short)(CurrentConfig.ConfigVersion + 1);
@@ -454,8 +452,8 @@ namespace Calbezo.Tools.BraroTix.Classes
             clusterConfig.SyslogServer = CurrentConfig.SyslogServer;
             clusterConfig.SyslogPort = CurrentConfig.SyslogPort;
             clusterConfig.SyslogFacility = CurrentConfig.SyslogFacility;
-            clusterConfig.ClusterFlag = (CurrentConfig.FilterIgmpAlerts ? ClusterFlags.FilterIGMPAlerts : ClusterFlags.NotSet) |
-                                        (CurrentConfig.FilterSshAlerts ? ClusterFlags.FilterSSHAlerts : ClusterFlags.NotSet);
+            clusterConfig.ClusterFlag = (CurrentConfig.FilterIgmpAlerts ? ClusterFlags.IgnoreIGMPQuerierAlerts : ClusterFlags.None) |
+                                        (CurrentConfig.FilterSshAlerts ? ClusterFlags.IgnoreSSHAlerts : ClusterFlags.None);
             clusterConfig.CacheReplicaCount = CurrentConfig.NumCacheReplicas;            
             clusterConfig.EnableVirtualIP = CurrentConfig.VirtualIpEnable;
             clusterConfig.EnableGratuitousArp = CurrentConfig.GarpEnable;
@@ -722,13 +720,13 @@ namespace Calbezo.Tools.BraroTix.Classes
         /// </summary>
         internal ManagementErrorCode BringNodeOnlineBegin(UInt32 theServerName, out UInt64 theCookie)
         {
-            ManagementErrorCode error = ManagementErrorCode.OK;
+            ManagementErrorCode error = ManagementErrorCode.None;
             theCookie = 0;
 
             for (int n = 0; n < 5; n++)
             {
                 error = Cluster.TakeNodeOnlineBegin(theServerName, out theCookie);
-                if (error == ManagementErrorCode.OK || error == ManagementErrorCode.ClusterIsReceivingVolumeDataCannotMakeConfigurationChanges)
+                if (error == ManagementErrorCode.None || error == ManagementErrorCode.ReadOnly)
                     return error;
 
                 Trace.WriteLine("[BringNodeOnlineBegin] - Gateway " + Name + " | Failed: " + error + " (retry " + n + ")");
@@ -749,14 +747,14 @@ namespace Calbezo.Tools.BraroTix.Classes
         /// </summary>
         internal ManagementErrorCode BringNodeOnlineEnd(UInt32 theServerName, UInt64 theCookie, UInt32 theTimeoutMilliseconds)
         {
-            ManagementErrorCode error = ManagementErrorCode.OK;
+            ManagementErrorCode error = ManagementErrorCode.None;
 
             for (int n = 0; n < 10; n++)
             {
                 error = Cluster.TakeNodeOnlineEnd(theCookie, theTimeoutMilliseconds);
                 // ClusterIsReceivingVolumeDataCannotMakeConfigurationChanges is final, like OK. It
                 // goes back to the caller and is not retried.
-                if (error == ManagementErrorCode.OK || error == ManagementErrorCode.ClusterIsReceivingVolumeDataCannotMakeConfigurationChanges)
+                if (error == ManagementErrorCode.None || error == ManagementErrorCode.ReadOnly)
                 {
                     Trace.WriteLine("[BringNodeOnlineEnd] - Gateway " + Name + " | OK: " + error + " (retry " + n + ")");
                     return error;

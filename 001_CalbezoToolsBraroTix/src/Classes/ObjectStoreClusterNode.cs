@@ -120,18 +120,18 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return ((PublishedConfig.Flags & ClusterConfigFlags.UseRackLabelAlpha) ==
-                    ClusterConfigFlags.UseRackLabelAlpha);
+                return ((PublishedConfig.Flags & ClusterConfigFlags.LatitudeAlphanumeric) ==
+                    ClusterConfigFlags.LatitudeAlphanumeric);
             }
             set
             {
                 if (value)
                 {
-                    CurrentConfig.Flags |= ClusterConfigFlags.UseRackLabelAlpha;
+                    CurrentConfig.Flags |= ClusterConfigFlags.LatitudeAlphanumeric;
                 }
                 else
                 {
-                    CurrentConfig.Flags &= ~ClusterConfigFlags.UseRackLabelAlpha;
+                    CurrentConfig.Flags &= ~ClusterConfigFlags.LatitudeAlphanumeric;
                 }
             }
         }
@@ -140,18 +140,18 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return ((PublishedConfig.Flags & ClusterConfigFlags.UseRowLabelAlpha) ==
-                    ClusterConfigFlags.UseRowLabelAlpha);
+                return ((PublishedConfig.Flags & ClusterConfigFlags.LongitudeAlphanumeric) ==
+                    ClusterConfigFlags.LongitudeAlphanumeric);
             }
             set
             {
                 if (value)
                 {
-                    CurrentConfig.Flags |= ClusterConfigFlags.UseRowLabelAlpha;
+                    CurrentConfig.Flags |= ClusterConfigFlags.LongitudeAlphanumeric;
                 }
                 else
                 {
-                    CurrentConfig.Flags &= ~ClusterConfigFlags.UseRowLabelAlpha;
+                    CurrentConfig.Flags &= ~ClusterConfigFlags.LongitudeAlphanumeric;
                 }
             }
         }
@@ -267,8 +267,8 @@ namespace Calbezo.Tools.BraroTix.Classes
                 PublishedConfig.SyslogServer = (theClusterConfig.SyslogServer == null || theClusterConfig.SyslogServer.Equals(IPAddress.Any)) ? "" : theClusterConfig.SyslogServer;
                 PublishedConfig.SyslogPort = (theClusterConfig.SyslogPort == 0) ? (ushort)514 : theClusterConfig.SyslogPort;
                 PublishedConfig.SyslogFacility = string.IsNullOrEmpty(theClusterConfig.SyslogFacility) ? "*.*" : theClusterConfig.SyslogFacility;
-                PublishedConfig.FilterIgmpAlerts = ((theClusterConfig.ClusterFlag & ClusterFlags.FilterIgmpProtocol) == ClusterFlags.FilterIgmpProtocol);
-                PublishedConfig.FilterSshAlerts = ((theClusterConfig.ClusterFlag & ClusterFlags.FilterSshProtocol) == ClusterFlags.FilterSshProtocol);
+                PublishedConfig.FilterIgmpAlerts = ((theClusterConfig.ClusterFlag & ClusterFlags.IgnoreIGMPQuerierAlerts) == ClusterFlags.IgnoreIGMPQuerierAlerts);
+                PublishedConfig.FilterSshAlerts = ((theClusterConfig.ClusterFlag & ClusterFlags.IgnoreSSHAlerts) == ClusterFlags.IgnoreSSHAlerts);
                 PublishedConfig.Name = string.IsNullOrEmpty(theClusterConfig.Name) ? (ParentNode as ClusterNode).License.Name : theClusterConfig.Name;
                 PublishedConfig.AdministratorPassword = theClusterConfig.AdministratorPassword;
                 PublishedConfig.ConsolePassword = theClusterConfig.ConsolePassword;
@@ -519,7 +519,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                 theClusterConfig.SyslogFacility = CurrentConfig.SyslogFacility;
                 // Only the two filter bits are rebuilt; other ClusterFlag bits from the received
                 // message are not carried over.
-                theClusterConfig.ClusterFlag = (CurrentConfig.FilterIgmpAlerts ? ClusterFlags.FilterIgmpProtocol : 0) | (CurrentConfig.FilterSshAlerts ? ClusterFlags.FilterSshProtocol : 0);
+                theClusterConfig.ClusterFlag = (CurrentConfig.FilterIgmpAlerts ? ClusterFlags.IgnoreIGMPQuerierAlerts : 0) | (CurrentConfig.FilterSshAlerts ? ClusterFlags.IgnoreSSHAlerts : 0);
                 theClusterConfig.AdministratorPassword = CurrentConfig.AdministratorPassword;
                 theClusterConfig.ConsolePassword = CurrentConfig.ConsolePassword;
 
@@ -778,7 +778,7 @@ namespace Calbezo.Tools.BraroTix.Classes
             for (int retryCount = 0; retryCount < theRetryCount; ++retryCount)
             {
                 theErrorCode = Cluster.TakeNodeOnlineBegin(theServerName, out theCookie);
-                if ((theErrorCode == 0) || (theErrorCode == ManagementErrorCode.NODE_IN_CLUSTER))
+                if ((theErrorCode == 0) || (theErrorCode == ManagementErrorCode.AlreadyJoined))
                 {
                     return theErrorCode;
                 }
@@ -806,13 +806,13 @@ namespace Calbezo.Tools.BraroTix.Classes
             for (int retryCount = 0; retryCount < theRetryCount; ++retryCount)
             {
                 theErrorCode = Cluster.TakeNodeOnlineEnd(theCookie, theTimeoutMilliseconds);
-                if ((theErrorCode == 0) || (theErrorCode == ManagementErrorCode.NODE_IN_CLUSTER))
+                if ((theErrorCode == 0) || (theErrorCode == ManagementErrorCode.AlreadyJoined))
                 {
                     Trace.WriteLine("[BringNodeOnlineEnd] - ObjectStore " + this.Name + " | OK: " + theErrorCode + " (retry " + retryCount + ")");
                     return theErrorCode;
                 }
 
-                if (theErrorCode == ManagementErrorCode.NODE_TIMEOUT)
+                if (theErrorCode == ManagementErrorCode.Timeout)
                 {
                     Common.Sleep(2000); // Wait and retry. The OSA isn't listening yet on port 9006.
                     // The new cookie replaces only the local copy; the caller's value is

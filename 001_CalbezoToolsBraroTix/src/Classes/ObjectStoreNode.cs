@@ -1,6 +1,4 @@
-using Calbezo.Tools.BraroTix.Common;
 using TALDERIX.TALDERIXApp.ManagementAPI;
-using TALDERIX.TALDERIXApp.Storage;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -611,18 +609,18 @@ namespace Calbezo.Tools.BraroTix.Classes
         Status.CopyToPrevious();
 
         // Messages
-        Status.myMsgGetFileInfo = theStatus.StorageOperations[(int)StorageCommand.Storage_getFileInfo];
-        Status.myMsgOpen = theStatus.StorageOperations[(int)StorageCommand.Storage_open];
-        Status.myMsgClose = theStatus.StorageOperations[(int)StorageCommand.Storage_close];
-        Status.myMsgCreate = theStatus.StorageOperations[(int)StorageCommand.Storage_create];
-        Status.myMsgSync = theStatus.StorageOperations[(int)StorageCommand.Storage_sync];
-        Status.myMsgDelete = theStatus.StorageOperations[(int)StorageCommand.Storage_delete];
-        Status.myMsgReadInfo = theStatus.StorageOperations[(int)StorageCommand.Storage_readInfo];
-        Status.myMsgWrite = theStatus.StorageOperations[(int)StorageCommand.Storage_write];
-        Status.myMsgSetLength = theStatus.StorageOperations[(int)StorageCommand.Storage_setLength];
-        Status.myMsgReplication = theStatus.StorageOperations[(int)StorageCommand.Storage_replicate];
-        Status.myMsgReadBlock = theStatus.StorageOperations[(int)StorageCommand.Storage_readBlock];
-        Status.myMsgOpenReadClose = theStatus.StorageOperations[(int)StorageCommand.Storage_openReadClose];
+        Status.myMsgGetFileInfo = theStatus.StorageOperations[(int)StorageOperationTypes.GetFileInfo];
+        Status.myMsgOpen = theStatus.StorageOperations[(int)StorageOperationTypes.Open];
+        Status.myMsgClose = theStatus.StorageOperations[(int)StorageOperationTypes.Close];
+        Status.myMsgCreate = theStatus.StorageOperations[(int)StorageOperationTypes.Create];
+        Status.myMsgSync = theStatus.StorageOperations[(int)StorageOperationTypes.Sync];
+        Status.myMsgDelete = theStatus.StorageOperations[(int)StorageOperationTypes.Delete];
+        Status.myMsgReadInfo = theStatus.StorageOperations[(int)StorageOperationTypes.ReadInfo];
+        Status.myMsgWrite = theStatus.StorageOperations[(int)StorageOperationTypes.Write];
+        Status.myMsgSetLength = theStatus.StorageOperations[(int)StorageOperationTypes.SetLength];
+        Status.myMsgReplication = theStatus.StorageOperations[(int)StorageOperationTypes.Replication];
+        Status.myMsgReadBlock = theStatus.StorageOperations[(int)StorageOperationTypes.ReadBlock];
+        Status.myMsgOpenReadClose = theStatus.StorageOperations[(int)StorageOperationTypes.OpenReadClose];
 
         // Filesystem
         Status.myFsOpen =   theStatus.OSopen;

@@ -368,10 +368,10 @@ namespace Calbezo.Tools.BraroTix.Classes
                 // True if either role is ONLINE. IsOffline uses the same rule, so one role online
                 // and the other offline makes both true.
                 bool result = false;
-                if (ObjectStoreNode != null && ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.ONLINE)
+                if (ObjectStoreNode != null && ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Online)
                     result = true;
 
-                if (GatewayNode != null && GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.ONLINE)
+                if (GatewayNode != null && GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Online)
                     result = true;
 
                 return result;
@@ -383,10 +383,10 @@ namespace Calbezo.Tools.BraroTix.Classes
             get
             {
                 bool result = false;
-                if (ObjectStoreNode != null && ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.OFFLINE)
+                if (ObjectStoreNode != null && ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline)
                     result = true;
 
-                if (GatewayNode != null && GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.OFFLINE)
+                if (GatewayNode != null && GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline)
                     result = true;
 
                 return result;
@@ -419,7 +419,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                     {
                         foreach (DiskNode diskNode in ObjectStoreNode.DiskNodeList)
                         {
-                            if (diskNode.SlotState == DiskSlotState.INITIALIZING)
+                            if (diskNode.SlotState == DiskSlotState.Initializing)
                             {
                                 return true;
                             }
@@ -433,7 +433,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                     {
                         foreach (DiskNode diskNode in GatewayNode.CacheNodeList)
                         {
-                            if (diskNode.SlotState == DiskSlotState.INITIALIZING)
+                            if (diskNode.SlotState == DiskSlotState.Initializing)
                             {
                                 return true;
                             }
@@ -449,7 +449,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return (myServiceIssues & ServiceIssues.TIME_SERVICE_ERROR) != ServiceIssues.TIME_SERVICE_ERROR;
+                return (myServiceIssues & ServiceIssues.NTP) != ServiceIssues.NTP;
             }
         }
 
@@ -469,7 +469,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return (myServiceIssues & ServiceIssues.IGMP_SERVICE_ERROR) == ServiceIssues.IGMP_SERVICE_ERROR;
+                return (myServiceIssues & ServiceIssues.QuerierMaster) == ServiceIssues.QuerierMaster;
             }
         }
 
@@ -485,7 +485,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return (myServiceIssues & ServiceIssues.SSH_ENABLED) == ServiceIssues.SSH_ENABLED;
+                return (myServiceIssues & ServiceIssues.Ssh) == ServiceIssues.Ssh;
             }
         }
 
@@ -546,7 +546,7 @@ namespace Calbezo.Tools.BraroTix.Classes
 
                 // Reached when no role applies: a cluster parent licensing neither role, or no
                 // parent and no roles.
-                return TALDERIX.TALDERIXApp.ManagementAPI.NodeState.OFFLINE;
+                return TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline;
             }
         }
 
@@ -767,14 +767,14 @@ namespace Calbezo.Tools.BraroTix.Classes
         internal ManagementErrorCode UploadFirmwareFile(string theFirmwareUpdatePath)
         {
             // Bootstrap
-            ManagementErrorCode result = ManagementErrorCode.OK;
+            ManagementErrorCode result = ManagementErrorCode.None;
             // Makes at most 5 attempts with a 50 ms pause between failures. The last failing code
             // is returned, so the caller sees only the final error.
             for (int i = 0; i < 5; i++)
             {
                 // Targets the server by ServerName, the host-order form of the management address.
                 result = StatusMonitor.BootstrapManagement.UploadFirmwareFile(ServerName, theFirmwareUpdatePath);
-                if (result == ManagementErrorCode.OK)
+                if (result == ManagementErrorCode.None)
                 {
                     return result;
                 }

@@ -236,7 +236,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                             ++numObjectStoreNodes;
 
                                             // Check Objectstore up and missing multicast
-                                            if (serverNode.ObjectStoreNode.Management.NodeState == NodeState.Up)
+                                            if (serverNode.ObjectStoreNode.Management.NodeState == NodeState.Online)
                                             {
                                                 // Checked only in clusters with more than one node.
                                                 // There, a storage part that sees at most one
@@ -354,7 +354,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                             ++numGatewayNodes;
 
                                             // Check Gateway up and missing multicast
-                                            if (serverNode.GatewayNode.Management.NodeState == NodeState.Up)
+                                            if (serverNode.GatewayNode.Management.NodeState == NodeState.Online)
                                             {
                                                 // Same one-node exemption. The storage-server check
                                                 // below also needs the gateway cluster to have
@@ -562,7 +562,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                         // Child parts are created only for the components the report lists as
                         // installed. The status callbacks drop a server whose matching part is
                         // null.
-                        if ((theInstalledComponents & SoftwareComponent.Storage) == SoftwareComponent.Storage)
+                        if ((theInstalledComponents & SoftwareComponent.ObjectStore) == SoftwareComponent.ObjectStore)
                         {
                             fullServerNode.ObjectStoreNode = new ObjectStoreNode();
                         }
@@ -575,7 +575,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                         ManagementError ret = BootstrapManagement.GetNetworkInterfaces(new IPAddress(theManagementIPAddress), fullServerNode.NetworkInfos);
                         // Network interfaces are fetched only for a newly created node. A failure
                         // is logged, and the node is still added.
-                        if (ManagementErrorCode.NoError != ret.Code)
+                        if (ManagementErrorCode.None != ret.Code)
                         {
                             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} BootstrapManagement.GetNetworkInterfaces returned error: {1}", fullServerNode.Name, ret.Message));
                         }
@@ -743,9 +743,9 @@ namespace Calbezo.Tools.BraroTix.Classes
                 {
                     // A failed fetch parses nothing, so the newer version is still ahead on the
                     // next status and the fetch is retried.
-                    var clusterConfig = new GatewayClusterConfig();
+                    var clusterConfig = new TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig();
                     ManagementErrorCode ret = clusterNode.GatewayClusterNode.Cluster.GetClusterConfig(theServerName, clusterConfig);
-                    if (ManagementErrorCode.NoError == ret)
+                    if (ManagementErrorCode.None == ret)
                     {
                         clusterNode.GatewayClusterNode.ParseConfigMessage(clusterConfig);
                     }
@@ -784,7 +784,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                     {
                         var diskSlotInfos = new List<DiskInfo>();
                         ManagementErrorCode ret = clusterNode.GatewayClusterNode.Cluster.GetDiskSlots(serverNode.ServerName, DiskSlotType.Cache, diskSlotInfos);
-                        if (ManagementErrorCode.NoError == ret)
+                        if (ManagementErrorCode.None == ret)
                         {
                             // Get the used disks
                             lock (node.CacheNodeList)
@@ -798,7 +798,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                 {
                                     DiskInfo diskInfo = diskSlotInfos[offset];
 
-                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Used) || diskInfo.State != DiskState.Used)
+                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Online) || diskInfo.State != DiskState.Online)
                                     {
                                         // Locate enclosure information
                                         EnclosureInfo enclosureInfo = serverNode.GetEnclosureInfo(diskInfo.EnclosureHost, diskInfo.EnclosureBus, diskInfo.EnclosureTarget, diskInfo.EnclosureLun);
@@ -877,7 +877,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                     {
                         var diskInfos = new List<DiskInfo>();
                         ManagementErrorCode ret = clusterNode.GatewayClusterNode.Cluster.GetUnusedDisks(serverNode.ServerName, diskInfos);
-                        if (ManagementErrorCode.NoError == ret)
+                        if (ManagementErrorCode.None == ret)
                         {
                             // Get the total disks
                             lock (node.TotalDiskNodeList)
@@ -893,7 +893,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                     // Locate enclosure information
                                     var enclosureInfo = serverNode.GetEnclosureInfo(diskInfo.EnclosureHost, diskInfo.EnclosureBus, diskInfo.EnclosureTarget, diskInfo.EnclosureLun);
 
-                                    var totalEntry = new DiskNode(DiskSlotType.Unknown);
+                                    var totalEntry = new DiskNode(DiskSlotType.None);
                                     totalEntry.ParentNode = node;
                                     totalEntry.Model = diskInfo.Model;
                                     totalEntry.Host = diskInfo.DiskHost;
@@ -939,7 +939,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                 if (!node.PublishedConfig.IsConfigSet || node.PublishedConfig.GatewayConfigVersion < theStatus.ServerConfigVersion)
                 {
                     var serverConfig = new GatewayServerConfig();
-                    if (ManagementErrorCode.NoError == clusterNode.GatewayClusterNode.Cluster.GetServerConfig(serverNode.ServerName, serverConfig))
+                    if (ManagementErrorCode.None == clusterNode.GatewayClusterNode.Cluster.GetServerConfig(serverNode.ServerName, serverConfig))
                     {
                         node.ParseServerConfig(serverConfig);
                     }
@@ -1056,9 +1056,9 @@ namespace Calbezo.Tools.BraroTix.Classes
                 // Update configuration
                 if (clusterNode.ObjectStoreClusterNode.PublishedConfig.ConfigVersion < theStatus.ClusterConfigVersion)
                 {
-                    var clusterConfig = new ObjectStoreClusterConfig();
+                    var clusterConfig = new TALDERIX.TALDERIXApp.ManagementAPI.ObjectStoreClusterConfig();
                     ManagementErrorCode ret = clusterNode.ObjectStoreClusterNode.Cluster.GetClusterConfig(theServerName, clusterConfig);
-                    if (ManagementErrorCode.NoError == ret)
+                    if (ManagementErrorCode.None == ret)
                     {
                         clusterNode.ObjectStoreClusterNode.ParseConfigMessage(clusterConfig);
                     }
@@ -1102,7 +1102,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                     {
                         var diskSlotInfos = new List<DiskInfo>();
                         ManagementErrorCode ret = clusterNode.ObjectStoreClusterNode.Cluster.GetDiskSlots(theServerName, DiskSlotType.Storage, diskSlotInfos);
-                        if (ManagementErrorCode.NoError == ret)
+                        if (ManagementErrorCode.None == ret)
                         {
                             // Get the used disks
                             lock (node.DiskNodeList)
@@ -1123,7 +1123,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                 {
                                     DiskInfo diskInfo = diskSlotInfos[offset];
 
-                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Used) || diskInfo.State != DiskState.Used)
+                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Online) || diskInfo.State != DiskState.Online)
                                     {
                                         // Locate enclosure information
                                         EnclosureInfo enclosureInfo = serverNode.GetEnclosureInfo(diskInfo.EnclosureHost, diskInfo.EnclosureBus, diskInfo.EnclosureTarget, diskInfo.EnclosureLun);
@@ -1210,7 +1210,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                         {
                             var enclosureInfos = new List<EnclosureInfo>();
                             ManagementErrorCode ret = clusterNode.ObjectStoreClusterNode.Cluster.GetDiskEnclosures(theServerName, enclosureInfos);
-                            if (ret == ManagementErrorCode.NoError)
+                            if (ret == ManagementErrorCode.None)
                             {
                                 serverNode.EnclosureInfos = enclosureInfos;
                             }
@@ -1224,7 +1224,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                         var diskInfos = new List<DiskInfo>();
                         {
                             ManagementErrorCode ret = clusterNode.ObjectStoreClusterNode.Cluster.GetUnusedDisks(theServerName, diskInfos);
-                            if (ManagementErrorCode.NoError == ret)
+                            if (ManagementErrorCode.None == ret)
                             {
                                 // Get the total disks
                                 lock (node.TotalDiskNodeList)
@@ -1240,7 +1240,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                         // Locate enclosure information
                                         EnclosureInfo enclosureInfo = serverNode.GetEnclosureInfo(diskInfo.EnclosureHost, diskInfo.EnclosureBus, diskInfo.EnclosureTarget, diskInfo.EnclosureLun);
 
-                                        var totalEntry = new DiskNode(DiskSlotType.Unknown);
+                                        var totalEntry = new DiskNode(DiskSlotType.None);
                                         totalEntry.ParentNode = node;
                                         totalEntry.Model = diskInfo.Model;
                                         totalEntry.Host = diskInfo.DiskHost;
@@ -1288,7 +1288,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                 if (!node.PublishedConfig.IsConfigSet || node.PublishedConfig.ServerConfigVersion < theStatus.ServerConfigVersion)
                 {
                     var serverConfig = new ObjectStoreServerConfig();
-                    if (ManagementErrorCode.NoError == clusterNode.ObjectStoreClusterNode.Cluster.GetServerConfig(theServerName, serverConfig))
+                    if (ManagementErrorCode.None == clusterNode.ObjectStoreClusterNode.Cluster.GetServerConfig(theServerName, serverConfig))
                     {
                         node.ParseServerConfig(serverConfig);
                     }

@@ -136,10 +136,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 var isValid = false;
                 foreach (var diskNode in myDiskList)
                 {
-                    if (diskNode.DiskType != DiskSlotType.CACHE
-                        || (diskNode.SlotState == DiskSlotState.CACHE_DISK && diskNode.DiskState != DiskState.DATABAZ)
-                        || (diskNode.SlotState == DiskSlotState.DATABAZ && diskNode.DiskState != DiskState.DATABAZ)
-                        || (diskNode.SlotState == DiskSlotState.FREE_SLOT && diskNode.DiskState != DiskState.FREE)
+                    if (diskNode.DiskType != DiskSlotType.Cache
+                        || (diskNode.SlotState == DiskSlotState.Online && diskNode.DiskState != DiskState.Online)
+                        || (diskNode.SlotState == DiskSlotState.Online && diskNode.DiskState != DiskState.Online)
+                        || (diskNode.SlotState == DiskSlotState.New && diskNode.DiskState != DiskState.None)
                         || (diskNode.DiskPrefixStart == 0 && diskNode.DiskPrefixEnd == 0))
                     {
                         isValid = true;
@@ -204,11 +204,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         var serverNode = myGatewayNode.ParentNode as ServerNode;
                         var clusterNode = (serverNode.ParentNode as ClusterNode);
-                        var errorCode = clusterNode.GatewayClusterNode.Cluster.InitializeDisk(serverNode.ServerName, DiskSlotType.CACHE, (ushort) diskNode.Slot,
+                        var errorCode = clusterNode.GatewayClusterNode.Cluster.InitializeDisk(serverNode.ServerName, DiskSlotType.Cache, (ushort) diskNode.Slot,
                             (ushort) diskNode.Host, (ushort) diskNode.Bus, (ushort) diskNode.Target, (ushort) diskNode.Lun,
                             diskNode.DiskPrefixStart, diskNode.DiskPrefixEnd);
                         
-                        if (errorCode != ManagementErrorCode.OK)
+                        if (errorCode != ManagementErrorCode.None)
                         {
                             Trace.WriteLine(
                                 $"[AutoConfigCacheWindow::OnInitialize] - Failed INIT_DISK_REQ({diskNode.DiskPrefixStart}->{diskNode.DiskPrefixEnd}, Slot {diskNode.Slot}) to {myGatewayNode.IPAddress} with {errorCode}");
@@ -242,7 +242,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         {
                             foreach (var diskNode in initList)
                             {
-                                if (diskNode.SlotState == DiskSlotState.CONNECTING_DISK)
+                                if (diskNode.SlotState == DiskSlotState.Pending)
                                 { 
                                     success = false;
                                     break;

@@ -193,11 +193,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     Trace.WriteLine(string.Format(
                                         "Disk {0} is in state {1}/{2}", diskNode, diskNode.SlotState, diskNode.DiskState));
 
-                    if ((diskNode.DiskType != TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.SSD) ||
+                    if ((diskNode.DiskType != TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Storage) ||
 
-                        (diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.NEW   && diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.INITIALIZED) ||
-                        (diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.USED  && diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.INITIALIZED) ||
-                        (diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.EMPTY && diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.INITIALIZING) ||
+                        (diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.New   && diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online) ||
+                        (diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Online  && diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online) ||
+                        (diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Empty && diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.None) ||
                         ((diskNode.DiskPrefixStart == 0) && (diskNode.DiskPrefixEnd == 0)))
                     {
                         result = true;
@@ -327,12 +327,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                         TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode errorCode = 
                     myClusterNode.ObjectStoreClusterNode.Cluster.InitializeDisk(theServerNode.ServerName, 
-                                                                TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.SSD, (ushort) diskNode.Slot, 
+                                                                TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Storage, (ushort) diskNode.Slot, 
                                                                 (ushort)diskNode.Host, (ushort)diskNode.Bus, (ushort)diskNode.Target, (ushort)diskNode.Lun, 
                                                                 diskNode.DiskPrefixStart, diskNode.DiskPrefixEnd);
                         // The first failure stops the loop. Disks already requested are not
                         // undone, and the remaining disks are not requested.
-                        if (errorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.SUCCESS)
+                        if (errorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                         {
                             Trace.WriteLine(
                                 string.Format("[AutoConfigDiskWindow::OnInitialize] - Failed INIT_DISK_REQ({0}->{1}, Slot {2}) to {3} with {4}",
@@ -366,7 +366,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         {
                             foreach (DiskNode aDisk in initializingDisks)
                             {
-                                if (aDisk.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.INITIALIZING)
+                                if (aDisk.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Initializing)
                                 {
                                     isInit = false;
                                     break;

@@ -2,17 +2,13 @@ using Calbezo.Tools.BraroTix.Classes;
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using Calbezo.Tools.BraroTix.Enums;
 using Calbezo.Tools.BraroTix.Properties;
 using TALDERIX.TALDERIXApp.ManagementAPI;
-using TALDERIX.TALDERIXApp.StorageAPI;
 using System.Windows.Controls;
 using System.Threading;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Telerik.Windows.Controls;
-using Calbezo.Tools.BraroTix.Helpers;
-using Calbezo.Tools.BraroTix.Views;
 
 namespace Calbezo.Tools.BraroTix.UserControls
 {
@@ -333,7 +329,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 // PENDING is the expected reply from Begin. Any other code means the request was
                 // not accepted.
-                if (result != ManagementErrorCode.PENDING)
+                if (result != ManagementErrorCode.Pending)
                 {
                     Trace.WriteLine("[TakeOffline] - Failed to take node " + aGatewayNode.Name + " offline... error: " + result);
 
@@ -373,12 +369,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                     // Still pending: the node stays in the list and is polled again on the next
                     // pass.
-                    if (aResult == ManagementErrorCode.PENDING)
+                    if (aResult == ManagementErrorCode.Pending)
                     {
                         continue;
                     }
 
-                    if (aResult == ManagementErrorCode.SUCCESS)
+                    if (aResult == ManagementErrorCode.None)
                     {
                         aWaitList.Remove(aGwNode);
                         continue;
@@ -508,12 +504,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 // Only gateways not already Active get a Begin call. An Active one is marked OK
                 // later by WaitForGatewayOnline.
-                if (aGatewayNode != null && aGatewayNode.Management.NodeState != NodeState.Active)
+                if (aGatewayNode != null && aGatewayNode.Management.NodeState != NodeState.Online)
                 {
                     ulong aRequiredSeqNumber;
                     ServerNode aServerNode = aGatewayNode.ParentNode as ServerNode;
                     ManagementErrorCode result = ((ClusterNode)aServerNode.ParentNode).GatewayClusterNode.Cluster.TakeNodeOnlineBegin(aServerNode.ServerName, out aRequiredSeqNumber);
-                    if (result == ManagementErrorCode.PENDING)
+                    if (result == ManagementErrorCode.Pending)
                     {
                         aWaitList.Add(aGatewayNode, new Tuple<NetworkTaskViewModel, ulong>(aTuple.Item1, aRequiredSeqNumber));
                     }
@@ -532,16 +528,16 @@ namespace Calbezo.Tools.BraroTix.UserControls
             {
                 GatewayNode aGatewayNodeParam = aDictItem.Key;
 
-                ManagementErrorCode myResult = ManagementErrorCode.PENDING;
+                ManagementErrorCode myResult = ManagementErrorCode.Pending;
 
                 do
                 {
                     Common.DoEvents();
                     myResult = ((ClusterNode)((ServerNode)aGatewayNodeParam.ParentNode).ParentNode).GatewayClusterNode.Cluster.TakeNodeOnlineEnd(aDictItem.Value.Item2, Settings.Default.DiskTimeoutTime);
                 }
-                while (myResult == ManagementErrorCode.PENDING);
+                while (myResult == ManagementErrorCode.Pending);
 
-                if (myResult != ManagementErrorCode.SUCCESS)
+                if (myResult != ManagementErrorCode.None)
                 {
                     Trace.WriteLine("Error while bringing node online: " + aGatewayNodeParam.Name + " error: " + myResult);
                     aDictItem.Value.Item1.SetErrorStatus("Failed to bring online");
@@ -572,7 +568,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         continue;
 
                     // A gateway counts as back only when it is both responding and Active.
-                    if (aGatewayNode.Management.IsResponding && aGatewayNode.Management.NodeState == NodeState.Active)
+                    if (aGatewayNode.Management.IsResponding && aGatewayNode.Management.NodeState == NodeState.Online)
                     {
                         aServerTuple.Item1.SetStatus(NetworkTaskStatus.OK);
                     }

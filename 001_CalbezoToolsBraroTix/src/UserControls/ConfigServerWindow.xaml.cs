@@ -15,6 +15,8 @@ using System.Windows.Media;
 using Telerik.Windows.Controls;
 using Telerik.Windows.DragDrop;
 using Calbezo.Tools.BraroTix.Classes;
+using TALDERIX.TALDERIXApp.ManagementAPI;
+using GatewayClusterConfig = Calbezo.Tools.BraroTix.Classes.GatewayClusterConfig;
 using Telerik.Windows;
 using System.Windows.Input;
 
@@ -141,7 +143,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 var mer = UpdateNetworkInterfaces();
                 // A failed interface query returns here, before the suggestion lists, the disk
                 // lists, the drag-drop handlers and the single-cluster preselection are set up.
-                if (mer.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                if (mer.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                 {
                     new WarningWindow("Config Server", "Get network interfaces failed", mer.Message.ToString()) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this }.ShowDialog();
                     return;
@@ -251,7 +253,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
             // myNetworkInfos is refilled in place; the list object stays the same.
             TALDERIX.TALDERIXApp.ManagementAPI.ManagementError mer = StatusMonitor.BootstrapManagement.GetNetworkInterfaces(new IPAddress(myServerNode.IPAddress), myNetworkInfos);
-            if (mer.Code == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+            if (mer.Code == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
             {
                 // Combos are only cleared on success, so a failed query leaves the previous
                 // entries in place.
@@ -261,7 +263,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 foreach (var network in myNetworkInfos)
                 {
                     // Hide disconnected interfaces (interfaces that is not virtual or physical)
-                    if (network.Flags != 0 && (network.Flags & (NetworkInfoFlag.Physical | NetworkInfoFlag.Virtual)) == 0)
+                    if (network.Flags != 0 && (network.Flags & (NetworkInfoFlag.Physical | NetworkInfoFlag.VLAN)) == 0)
                         continue;
 
                     string pi = "";
@@ -809,7 +811,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 myServerNode = naw.Server;
 
                 var mer = UpdateNetworkInterfaces();
-                if (mer.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                if (mer.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                 {
                     new WarningWindow("Advanced", "Get network interfaces failed", mer.Message) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this }.ShowDialog();
                 }
@@ -954,7 +956,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // HERE WE DO OUR WORK:
                     var res = StatusMonitor.BootstrapManagement.SetManagementIP(new IPAddress(myServerNode.IPAddress), managementConfig, myNTP.SearchText);
 
-                    if (res.Code == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                    if (res.Code == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         // Waits until the node shows up at the new address with a new bootstrap
                         // start date. There is no timeout. Only closing the window, which sets
@@ -983,7 +985,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         return;
                     }
 
-                    if (res.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                    if (res.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         Trace.WriteLine(String.Format("[ConfigServerWindow::OnSetManagementIP] failed: {0} node: {1} ", res.Message, myServerNode.Address));
                         mySetManagementIPProgressText.Text = "Configure network error: " + res.Message;
@@ -993,7 +995,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // Reloaded so the private tab sees the interfaces as now configured.
                     // OnConfigureNode reads the management mask from this list.
                     res = UpdateNetworkInterfaces();
-                    if (res.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                    if (res.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         mySetManagementIPProgressText.Text = "Retrieve network interfaces error: " + res.Message;
                         return;
@@ -1006,7 +1008,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         // fails, the wizard stays on this tab even though the network is already
                         // set.
                         res = StatusMonitor.BootstrapManagement.SetConsoleStatus(myServerNode.ServerName, false);
-                        if (res.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                        if (res.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                         {
                             Trace.WriteLine(String.Format("[ConfigServerWindow::SetConsoleStatus] failed: {0} node: {1} ", res.Message, myServerNode.Address));
                             mySetManagementIPProgressText.Text = "Disabling SSH access failed: " + res.Message;
@@ -1176,7 +1178,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 naw.ShowDialog();
 
                 var mer = UpdateNetworkInterfaces();
-                if (mer.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                if (mer.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                 {
                     new WarningWindow("Advanced", "Get network interfaces failed", mer.Message.ToString()) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this }.ShowDialog();
                 }
@@ -1225,20 +1227,20 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // runs both. Licence modes are OR-ed in as extra bits.
                     if (cn.License.IsGateway)
                     {
-                        serviceFlags = TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.GatewayService;
+                        serviceFlags = TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.Gateway;
                     }
                     else if (cn.License.IsStorage)
                     {
-                        serviceFlags = TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.ObjectStoreService;
+                        serviceFlags = TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.ObjectStore;
                     }
                     else
                     {
-                        serviceFlags = TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.ObjectStoreService | TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.GatewayService;
+                        serviceFlags = TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.ObjectStore | TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.Gateway;
                     }
                     // add license flags
-                    if (cn.License.IsMetro) serviceFlags |= TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.MetroNodeModeBit;
-                    if (cn.License.IsAllFlash) serviceFlags |= TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.AllFlashModeBit;
-                    if (cn.License.IsSingleNode) serviceFlags |= TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.ComuverdeSingleNodeModeBit;
+                    if (cn.License.IsMetro) serviceFlags |= TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.Metro;
+                    if (cn.License.IsAllFlash) serviceFlags |= TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.AllFlash;
+                    if (cn.License.IsSingleNode) serviceFlags |= TALDERIX.TALDERIXApp.ManagementAPI.SoftwareComponent.SingleNode;
 
                     TALDERIX.TALDERIXApp.ManagementAPI.NetworkConfiguration privateConfig = new TALDERIX.TALDERIXApp.ManagementAPI.NetworkConfiguration();
 
@@ -1383,7 +1385,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         catch(Exception e)
                         {
                             Trace.WriteLine("[ConfigServerWindow::OnConfigureNode] ConfigureNode exception: " + e);
-                            result = new TALDERIX.TALDERIXApp.ManagementAPI.ManagementError(TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Failure, e.ToString());
+                            result = new TALDERIX.TALDERIXApp.ManagementAPI.ManagementError(TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.OperationFailed, e.ToString());
                         }
                         return result;
                     });
@@ -1406,9 +1408,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     var res = t.Result;
                     // A null result counts as a failure.
                     if (res == null)
-                        res = new TALDERIX.TALDERIXApp.ManagementAPI.ManagementError(TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Failure, "Operation failed");
+                        res = new TALDERIX.TALDERIXApp.ManagementAPI.ManagementError(TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.OperationFailed, "Operation failed");
 
-                    if (res.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                    if (res.Code != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         Trace.WriteLine(String.Format("[ConfigServerWindow::OnConfigureNode] failed: {0} node: {1} ", res.Message, myServerNode.Address));
                         myConfigureNodeProgressText.Text = "Configure network error: " + res.Message;
@@ -1663,7 +1665,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         {
                             Trace.WriteLine("SetStorageClusterConfig -> " + new IPAddress(ssn.IPAddress));
                             var mer = cn.ObjectStoreClusterNode.Cluster.SetClusterConfig(ssn.ServerName, sc);
-                            if (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                            if (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                                 storageNodeResCode++;
                             else
                                 Trace.WriteLine("SetObjectStoreClusterConfig " + new IPAddress(ssn.IPAddress) + " " + mer);
@@ -1704,7 +1706,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         {
                             Trace.WriteLine("SetGatewayClusterConfig -> " + new IPAddress(ssn.IPAddress));
                             var mer = cn.GatewayClusterNode.Cluster.SetClusterConfig(ssn.ServerName, sc);
-                            if (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                            if (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                                 gatewayNodeResCode++;
                             else
                                 Trace.WriteLine("SetGatewayClusterConfig " + new IPAddress(ssn.IPAddress) + " " + mer);
@@ -1879,7 +1881,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // If the task faulted, Result throws an AggregateException, and the outer
                     // catch reports it as "Applying software failed".
                     var res = t.Result;
-                    if (res != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                    if (res != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         Trace.WriteLine(String.Format("[ConfigServerWindow::OnUpdateFirmware] - Upload software node: {0} error: {1}",myServerNode.ServerName, res));
                         myUpdateFirmwareProgressText.Text = "Upload of new software failed: " + res;
@@ -1907,7 +1909,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     }
 
                     res = t.Result;
-                    if (res != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                    if (res != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         Trace.WriteLine(String.Format("[ConfigServerWindow::OnUpdateFirmware] - Update software node: {0} error: {1}", myServerNode.ServerName,res));
                         myUpdateFirmwareProgressText.Text = "Applying software failed: " + res;
@@ -2061,7 +2063,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 var gatewayClusterConfig = gcn.CreateClusterConfig();
 
                 var res = cn.GatewayClusterNode.Cluster.SetClusterConfig(myServerNode.ServerName, gatewayClusterConfig);
-                if (res != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                if (res != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                 {
                 	Trace.WriteLine("[ConfigServerWindow::OnChooseMetroRole] " + res);
                     myMetroProgressText.Text = "Metro configuration failed.";
@@ -2081,7 +2083,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 var objectStoreClusterConfig = ocn.CreateClusterConfig();
 
                 var res = cn.ObjectStoreClusterNode.Cluster.SetClusterConfig(myServerNode.ServerName, objectStoreClusterConfig);
-                if (res != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                if (res != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                 {
                 	Trace.WriteLine("[ConfigServerWindow::OnChooseMetroRole] " + res);
                     myMetroProgressText.Text = "Metro configuration failed.";
@@ -2140,7 +2142,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             var cn = targetSn.ParentNode as ClusterNode;
                             res = cn.GatewayClusterNode.Cluster.GetUnusedDisks(targetSn.ServerName, foundDisks);
 
-                            if (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                            if (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                                 break;
 
                             var now = DateTime.Now;
@@ -2156,18 +2158,18 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 Common.DoEvents();
                             }
 
-                        } while (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Again);
+                        } while (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending);
 
                         Trace.WriteLine(String.Format("GetUnusedDisk from {0} -> {1} {2} disks", theGatewayNode.Address, res, foundDisks.Count));
 
-                        if (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                        if (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                         {
                             for (int i = 0; i < foundDisks.Count; i++)
                             {
                                 TALDERIX.TALDERIXApp.ManagementAPI.DiskInfo di = foundDisks[i];
                                 // Each found disk becomes a NotUsed DiskNode. Its
                                 // Host:Bus:Target:Lun is later sent back to InitializeDisk.
-                                DiskNode dn = new DiskNode(TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.NotUsed);
+                                DiskNode dn = new DiskNode(TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.None);
                                 dn.ParentNode = theGatewayNode;
                                 dn.Model = di.Model;
                                 dn.Host = di.DiskHost;
@@ -2236,7 +2238,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             var cn = targetSn.ParentNode as ClusterNode;
                             res = cn.ObjectStoreClusterNode.Cluster.GetUnusedDisks(targetSn.ServerName, foundDisks);
 
-                            if (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                            if (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                                 break;
 
                             var now = DateTime.Now;
@@ -2252,16 +2254,16 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 Common.DoEvents();
                             }
 
-                        } while (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Again);
+                        } while (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending);
 
                         Trace.WriteLine(String.Format("GetUnusedDisk from {0} -> {1} {2} disks", theStorageNode.IPAddress, res, foundDisks.Count));
 
-                        if (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                        if (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                         {
                             for (int i = 0; i < foundDisks.Count; i++)
                             {
                                 TALDERIX.TALDERIXApp.ManagementAPI.DiskInfo di = foundDisks[i];
-                                DiskNode dn = new DiskNode(TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.NotUsed);
+                                DiskNode dn = new DiskNode(TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.None);
                                 dn.ParentNode = theStorageNode;
                                 dn.Model = di.Model;
                                 dn.Host = di.DiskHost;
@@ -2382,7 +2384,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     var sc = myServerNode.ObjectStoreNode.CreateServerConfig();
 
                     TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode mer = mySelectedClusterNode.ObjectStoreClusterNode.Cluster.SetServerConfig(myServerNode.ServerName, sc);
-                    if (mer != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                    if (mer != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         Trace.WriteLine(String.Format("[ConfigServerWindow::OnInitDisks] - Failed Storage SetServerConfig: {0}", mer));
                     }
@@ -2451,13 +2453,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 Common.DoEvents();
                             }
 
-                            mer = mySelectedClusterNode.ObjectStoreClusterNode.Cluster.InitializeDisk(myServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.ObjectStore, (ushort)record.Slot, (ushort)record.Host, (ushort)record.Bus, (ushort)record.Target, (ushort)record.Lun, record.DiskPrefixStart, record.DiskPrefixEnd);
+                            mer = mySelectedClusterNode.ObjectStoreClusterNode.Cluster.InitializeDisk(myServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Storage, (ushort)record.Slot, (ushort)record.Host, (ushort)record.Bus, (ushort)record.Target, (ushort)record.Lun, record.DiskPrefixStart, record.DiskPrefixEnd);
                         }
-                        while (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Again);
+                        while (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending);
 
                         // A failed disk is only traced; the remaining disks are still initialised
                         // with their prefix ranges.
-                        if (mer != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                        if (mer != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                         {
                             Trace.WriteLine(String.Format("[ConfigServerWindow::OnInitDisks] - Failed INIT_DISK_REQ({0}->{1}, Slot {2}) to {3} with {4}", record.DiskPrefixStart, record.DiskPrefixEnd, record.Slot, myServerNode.ObjectStoreNode.IPAddress, mer));
                         }
@@ -2530,11 +2532,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 Common.DoEvents();
                             }
 
-                            mer = mySelectedClusterNode.GatewayClusterNode.Cluster.InitializeDisk(myServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.GatewayCache, (ushort)record.Slot, (ushort)record.Host, (ushort)record.Bus, (ushort)record.Target, (ushort)record.Lun, record.DiskPrefixStart, record.DiskPrefixEnd);
+                            mer = mySelectedClusterNode.GatewayClusterNode.Cluster.InitializeDisk(myServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Cache, (ushort)record.Slot, (ushort)record.Host, (ushort)record.Bus, (ushort)record.Target, (ushort)record.Lun, record.DiskPrefixStart, record.DiskPrefixEnd);
                         }
-                        while (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Again);
+                        while (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending);
 
-                        if (mer != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                        if (mer != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                         {
                             Trace.WriteLine(String.Format("[ConfigServerWindow::OnInitDisks] - Failed INIT_DISK_REQ({0}->{1}, Slot {2}) to {3} with {4}", record.DiskPrefixStart, record.DiskPrefixEnd, record.Slot, myServerNode.ObjectStoreNode.IPAddress, mer));
                         }
@@ -2570,14 +2572,14 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // Bring online
                     UInt64 onlineHandle = 0;
                     TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode res = mySelectedClusterNode.ObjectStoreClusterNode.Cluster.TakeNodeOnlineBegin(myServerNode.ServerName, out onlineHandle);
-                    while (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Progress)
+                    while (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
                     {
                         Common.DoEvents();
                         res = mySelectedClusterNode.ObjectStoreClusterNode.Cluster.TakeNodeOnlineEnd(onlineHandle, Calbezo.Tools.BraroTix.Properties.Settings.Default.DiskTimeoutTime);
                         System.Threading.Thread.Sleep(50);
                     }
 
-                    if (res != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                    if (res != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         Trace.WriteLine(String.Format("Error bringing node online {0} error: {1}", myServerNode.Name, res));
                     }
@@ -2604,14 +2606,14 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // returns, so the wizard stays on the disk tab.
                     TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode mer = mySelectedClusterNode.GatewayClusterNode.Cluster.SetServerConfigBegin(myServerNode.ServerName, lsc, out inoutHandle);
 
-                    while (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Progress)
+                    while (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
                     {
                         Common.DoEvents();
                         mer = mySelectedClusterNode.GatewayClusterNode.Cluster.SetServerConfigEnd(inoutHandle, Calbezo.Tools.BraroTix.Properties.Settings.Default.DiskTimeoutTime);
                         System.Threading.Thread.Sleep(50);
                     }
 
-                    if (mer != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                    if (mer != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         new WarningWindow(myServerNode.Name, "Publish configuration", String.Format("Error setting configuration for node {0} error: {1}", myServerNode.Name, mer)) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this }.ShowDialog();
                         return;
@@ -2624,7 +2626,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                     // Bring online
                     mer = mySelectedClusterNode.GatewayClusterNode.Cluster.TakeNodeOnlineBegin(myServerNode.ServerName, out inoutHandle);
-                    while (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Progress)
+                    while (mer == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
                     {
                         Common.DoEvents();
                         mer = mySelectedClusterNode.GatewayClusterNode.Cluster.TakeNodeOnlineEnd(inoutHandle, Calbezo.Tools.BraroTix.Properties.Settings.Default.DiskTimeoutTime);
@@ -2632,7 +2634,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     }
 
                     // error:
-                    if (mer != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                    if (mer != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         new WarningWindow(myServerNode.Name, "Publish configuration", String.Format("Error bringing node online {0} error: {1}", myServerNode.Name, mer)) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this }.ShowDialog();
                         return;
@@ -2901,7 +2903,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 var clusterConfig = mySelectedClusterNode.GatewayClusterNode.CreateClusterConfig();
 
-                if (mySelectedClusterNode.GatewayClusterNode.Cluster.SetClusterConfig(myServerNode.ServerName, clusterConfig) != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+                if (mySelectedClusterNode.GatewayClusterNode.Cluster.SetClusterConfig(myServerNode.ServerName, clusterConfig) != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                 {
                     new WarningWindow(mySelectedClusterNode.Name, "Set COS configuration", "Operation failed") { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this }.ShowDialog();
                 }

@@ -74,7 +74,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     GatewayNode lGatewayNode = lServerNode.GatewayNode;
                     if (lGatewayNode != null)
                     {
-                        if (lGatewayNode.Management.NodeState == NodeState.NodeStateOffline)
+                        if (lGatewayNode.Management.NodeState == NodeState.Offline)
                         {
                             mySelectedGatewayNodes.Add(lGatewayNode);
                         }
@@ -83,7 +83,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     ObjectStoreNode lObjectStoreNode = lServerNode.ObjectStoreNode;
                     if (lObjectStoreNode != null)
                     {
-                        if (lObjectStoreNode.Management.NodeState == NodeState.NodeStateOffline)
+                        if (lObjectStoreNode.Management.NodeState == NodeState.Offline)
                         {
                             mySelectedObjectStoreNodes.Add(lObjectStoreNode);
                         }
@@ -152,7 +152,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // The state is read again because it may have changed since the selection was
                 // made.
                 var nodeState = objectStoreNode.Management.NodeState;
-                if (nodeState == NodeState.NodeStateOnline)
+                if (nodeState == NodeState.Online)
                 {
                     continue;
                 }
@@ -163,7 +163,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode lErrorCode = lClusterNode.ObjectStoreClusterNode.Cluster.TakeNodeOnlineBegin(lServerNode.ServerName, out lJobID);
                 // ResultPending from Begin means the job was started. Any other code is logged,
                 // and that node is not waited on or counted.
-                if (lErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.ManagementErrorResultPending)
+                if (lErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
                 {
                     lJobIDs.Add(objectStoreNode, lJobID);
                 }
@@ -193,9 +193,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // myObjectStoreClusterNode.
                     lErrorCode = lClusterNode.ObjectStoreClusterNode.Cluster.TakeNodeOnlineEnd(lStorageNode.Value, Settings.Default.DiskTimeoutTime);
                 }
-                while (lErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.ManagementErrorResultPending);
+                while (lErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending);
 
-                if (lErrorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.ManagementErrorOK)
+                if (lErrorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                 {
                     Trace.WriteLine(
                         string.Format("Error while bringing node online: {0} error: {1}", lObjectStoreNode.Name, lErrorCode));
@@ -223,7 +223,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 }
 
                 TALDERIX.TALDERIXApp.ManagementAPI.NodeState nodeState = gatewayNode.Management.NodeState;
-                if (nodeState == NodeState.NodeStateOnline)
+                if (nodeState == NodeState.Online)
                 {
                     continue;
                 }
@@ -234,7 +234,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // The call goes to the gateway cluster of the node's own cluster, so a gateway job
                 // is separate from any storage job on the same server.
                 TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode lErrorCode = lClusterNode.GatewayClusterNode.Cluster.TakeNodeOnlineBegin(lServerNode.ServerName, out lJobID);
-                if (lErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.ManagementErrorResultPending)
+                if (lErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
                 {
                     lGatewayJobIDs.Add(gatewayNode, lJobID);
                 }
@@ -262,9 +262,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     ClusterNode lClusterNode = lServerNode.ParentNode as ClusterNode;
                     lErrorCode = lClusterNode.GatewayClusterNode.Cluster.TakeNodeOnlineEnd(lJobID, Settings.Default.DiskTimeoutTime);
                 }
-                while (lErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.ManagementErrorResultPending);
+                while (lErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending);
 
-                if (lErrorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.ManagementErrorOK)
+                if (lErrorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                 {
                     Trace.WriteLine(
                         string.Format("Error while bringing node online: {0} error: {1}", lGateway.Name, lErrorCode));
@@ -305,7 +305,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 else
                                 {
                                     var nodeState = objectStoreNode.Management.NodeState;
-                                    if (nodeState != NodeState.NodeStateOnline)
+                                    if (nodeState != NodeState.Online)
                                     {
                                         lNodesAreOnline = false;
                                     }
@@ -330,7 +330,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 else
                                 {
                                     var nodeState = gatewayNode.Management.NodeState;
-                                    if (nodeState != NodeState.NodeStateOnline)
+                                    if (nodeState != NodeState.Online)
                                     {
                                         lNodesAreOnline = false;
                                     }

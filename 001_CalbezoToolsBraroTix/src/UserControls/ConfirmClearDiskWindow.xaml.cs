@@ -7,8 +7,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 
 using TALDERIX.TALDERIXApp.ManagementAPI;
-using TALDERIX.TALDERIXApp.ManagementAPI.Management;
-using TALDERIX.TALDERIXApp.ManagementAPI.Utilities;
+using static TALDERIX.TALDERIXApp.ManagementAPI.Management;
 using Calbezo.Tools.BraroTix.Classes;
 using Calbezo.Tools.BraroTix.Properties;
 
@@ -140,7 +139,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 foreach (DiskNode lDiskNode in lServerNode.GatewayNode.CacheNodeList)
                                 {
                                     // Skip if the Disk is already initialized
-                                    if (lDiskNode.SlotState == DiskSlotState.Uninitialized)
+                                    if (lDiskNode.SlotState == DiskSlotState.New)
                                     {
                                         lInitializedDisksCount += 1;
                                     }
@@ -153,7 +152,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                         ManagementErrorCode lErrorCode = ((ClusterNode)lServerNode.ParentNode).
                                             GatewayClusterNode.Cluster.InitializeDiskBegin(
                                             lServerNode.ServerName,
-                                            DiskSlotType.SSD,
+                                            DiskSlotType.Cache,
                                             (UInt16)lDiskNode.Slot,
                                             (UInt16)lDiskNode.Host,
                                             (UInt16)lDiskNode.Bus,
@@ -165,7 +164,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                                         // Any other result leaves no request id to poll, so the
                                         // disk is only reported in lErrorMessages.
-                                        if (lErrorCode == ManagementErrorCode.RequestPending)
+                                        if (lErrorCode == ManagementErrorCode.Pending)
                                         {
                                             lStartedDiskInitializing.Add(lRequestId, 
                                                 new Tuple<BaseNode, DiskNode>(lServerNode.GatewayNode, lDiskNode));
@@ -190,7 +189,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 foreach (DiskNode lDiskNode in lServerNode.ObjectStoreNode.DiskNodeList)
                                 {
                                     // Skip if the Disk is already initialized
-                                    if (lDiskNode.SlotState == DiskSlotState.Uninitialized)
+                                    if (lDiskNode.SlotState == DiskSlotState.New)
                                     {
                                         lInitializedDisksCount += 1;
                                     }
@@ -200,7 +199,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                         ManagementErrorCode lErrorCode = ((ClusterNode)lServerNode.ParentNode).
                                             ObjectStoreClusterNode.Cluster.InitializeDiskBegin(
                                             lServerNode.ServerName,
-                                            DiskSlotType.HDD,
+                                            DiskSlotType.Storage,
                                             (UInt16)lDiskNode.Slot,
                                             (UInt16)lDiskNode.Host,
                                             (UInt16)lDiskNode.Bus,
@@ -210,7 +209,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                             lDiskNode.DiskPrefixEnd,
                                             out lRequestId);
 
-                                        if (lErrorCode == ManagementErrorCode.RequestPending)
+                                        if (lErrorCode == ManagementErrorCode.Pending)
                                         {
                                             lStartedDiskInitializing.Add(lRequestId, 
                                                 new Tuple<BaseNode, DiskNode>(lServerNode.ObjectStoreNode, lDiskNode));
@@ -305,7 +304,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             }
 
                             // Disk initializing completed
-                            if (lErrorCode == ManagementErrorCode.Success)
+                            if (lErrorCode == ManagementErrorCode.None)
                             {
                                 // Only Success entries are collected. They are removed after the
                                 // foreach because a Dictionary cannot change while it is being
@@ -314,7 +313,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 lDisksBeingInitialized.Add(lDiskNode);
                             }
                             else 
-                            if (lErrorCode != ManagementErrorCode.RequestPending)
+                            if (lErrorCode != ManagementErrorCode.Pending)
                             {
                                 // Handle errors
 
@@ -422,7 +421,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     out lRequestId);
                                 // Any other result gives no request id, so that disk is not
                                 // polled.
-                                if (lErrorCode == ManagementErrorCode.RequestPending)
+                                if (lErrorCode == ManagementErrorCode.Pending)
                                 {
                                     lGatewayRequestIdList.Add(lRequestId);
                                 }
@@ -451,7 +450,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     lDiskNode.DiskType,
                                     (UInt16)lDiskNode.Slot,
                                     out lRequestId);
-                                if (lErrorCode == ManagementErrorCode.RequestPending)
+                                if (lErrorCode == ManagementErrorCode.Pending)
                                 {
                                     lObjectStoreRequestIdList.Add(lRequestId);
                                 }
@@ -475,7 +474,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         if (((ClusterNode)((ServerNode)lGatewayNode.ParentNode).ParentNode).GatewayClusterNode.Cluster.TakeDiskOfflineEnd(
                             lRequestId,
-                            Settings.Default.DiskTimeoutTime) != ManagementErrorCode.RequestPending)
+                            Settings.Default.DiskTimeoutTime) != ManagementErrorCode.Pending)
                         {
                             kvpDiskNode.Value.Remove(lRequestId);
                         }
@@ -500,7 +499,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         if (((ClusterNode)((ServerNode)lObjectStoreNode.ParentNode).ParentNode).ObjectStoreClusterNode.Cluster.TakeDiskOfflineEnd(
                             lRequestId,
-                            Settings.Default.DiskTimeoutTime) != ManagementErrorCode.RequestPending)
+                            Settings.Default.DiskTimeoutTime) != ManagementErrorCode.Pending)
                         {
                             kvpDiskNode.Value.Remove(lRequestId);
                         }

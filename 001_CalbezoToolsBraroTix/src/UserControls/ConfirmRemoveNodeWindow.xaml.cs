@@ -8,12 +8,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Calbezo.Tools.BraroTix.Classes;
-using TALDERIX.TALDERIXApp.RestServiceProxy.Gateway;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
-using TALDERIX.TALDERIXApp.ManagementAPI.StateCounters;
-using TALDERIX.TALDERIXApp.ManagementAPI.Statistics;
 using TALDERIX.TALDERIXApp.ManagementAPI.Storage;
+using ObjectStoreClusterConfig = TALDERIX.TALDERIXApp.ManagementAPI.ObjectStoreClusterConfig;
+using GatewayClusterConfig = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig;
 using System.Windows.Markup;
 using Telerik.Windows.Controls;
 
@@ -122,7 +121,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
               {
                 Trace.WriteLine( "Writing config to storage node: " + aServerNode.Name + " NumServers=" + aClusterConfig.PrimaryServerNames.Length );
                 ManagementErrorCode aError = aObjectStoreClusterNode.Cluster.SetClusterConfig( aServerNode.ServerName, aClusterConfig );
-                if( aError != ManagementErrorCode.OK )
+                if( aError != ManagementErrorCode.None )
                 {
                   // The first failed write aborts all remaining writes and all unconfiguration.
                   // The catch below shows the message.
@@ -142,7 +141,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
               {
               Trace.WriteLine( "Writing config to gateway node: " +aServerNode.Name + " NumServers=" + aClusterConfig.PrimaryGatewayNames.Length );
               ManagementErrorCode aError = aGatewayClusterNode.Cluster.SetClusterConfig( aServerNode.ServerName, aClusterConfig );
-              if( aError != ManagementErrorCode.OK )
+              if( aError != ManagementErrorCode.None )
               {
                 throw new Exception( "Error setting gateway cluster config: " + aServerNode.Name + "error: " + aError );
               }
@@ -165,7 +164,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             Common.DoEvents();
 
             ManagementError mrszError = StatusMonitor.BootstrapManagement.UnconfigureNode( aServerNode.ServerName );
-            if( mrszError.Code != ManagementErrorCode.OK )
+            if( mrszError.Code != ManagementErrorCode.None )
             {
               aFailedServerNodeNameList.Add( aServerNode );
               Trace.WriteLine( "Error removing node: " + aServerNode.Name + " error: " + mrszError.Message );

@@ -323,8 +323,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						{
 							foreach (DiskNode diskNode in serverNode.ObjectStoreNode.DiskNodeList)
 							{
-								if (diskNode.SlotState == DiskSlotState.DiskSlotStateNormal
-									&& diskNode.DiskState == DiskState.DiskStateOnline)
+								if (diskNode.SlotState == DiskSlotState.Online
+									&& diskNode.DiskState == DiskState.Online)
 								{
 									// Free space per disk in MB. Total is divided by 1,000,000
 									// with integer division to match UsedMB. Example: Total
@@ -364,7 +364,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 							// Used space counts every disk in a normal slot, whatever its disk
 							// state and whether or not the server is online. The total is then
 							// raised by 10%: 1,000,000 MB used becomes 1,100,000 MB needed.
-							if (diskNode.SlotState == DiskSlotState.DiskSlotStateNormal)
+							if (diskNode.SlotState == DiskSlotState.Online)
 							{
 								sourceCapacityMB += diskNode.UsedMB;
 							}
@@ -602,7 +602,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				ManagementErrorCode error = clusterNode.GatewayClusterNode.Cluster.TakeNodeOfflineBegin(
 					serverNode.ServerName, true, true, out operationId);
 
-				if (error != ManagementErrorCode.ManagementBusy)
+				if (error != ManagementErrorCode.Pending)
 				{
 					Trace.WriteLine("[TakeGatewayOffline] Error TakeNodeOfflineBegin: " + serverNode.Name
 						+ "; error: " + error);
@@ -630,12 +630,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					var clusterNode = serverNode.ParentNode as ClusterNode;
 
 					ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.TakeNodeOfflineEnd(item.Key, Settings.Default.DiskTimeoutTime);
-					if (error == ManagementErrorCode.ManagementOk)
+					if (error == ManagementErrorCode.None)
 					{
 						offlineGatewaysToWaitFor.Add(serverNode.GatewayNode);
 						takeOfflineDictionary.Remove(item.Key);
 					}
-					else if (error != ManagementErrorCode.ManagementBusy)
+					else if (error != ManagementErrorCode.Pending)
 					{
 						takeOfflineDictionary.Remove(item.Key);
 
@@ -695,7 +695,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						continue;	
 					}
 
-					if (gatewayNode.Management.NodeState == NodeState.NodeStateOffline)
+					if (gatewayNode.Management.NodeState == NodeState.Offline)
 					{
 						offlineGateways.Add(gatewayNode);
 					}
@@ -722,7 +722,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			Dictionary<GatewayNode, ulong> takeOnlineDictionary = new Dictionary<GatewayNode, ulong>();
 			foreach (GatewayNode gatewayNode in offlineGateways)
 			{
-				if (gatewayNode != null && gatewayNode.Management.NodeState != NodeState.NodeStateRunning)
+				if (gatewayNode != null && gatewayNode.Management.NodeState != NodeState.Online)
 				{
 					ulong operationId;
 					var serverNode = gatewayNode.ParentNode as ServerNode;
@@ -730,7 +730,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					ManagementErrorCode error = clusterNode.GatewayClusterNode.Cluster.TakeNodeOnlineBegin(serverNode.ServerName, out operationId);
 
 					// As with the offline calls, Busy here means the operation started.
-					if (error == ManagementErrorCode.ManagementBusy)
+					if (error == ManagementErrorCode.Pending)
 					{
 						takeOnlineDictionary.Add(gatewayNode, operationId);
 					}
@@ -756,9 +756,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 					error = clusterNode.GatewayClusterNode.Cluster.TakeNodeOnlineEnd(item.Value, Settings.Default.DiskTimeoutTime);
 
-				} while (error == ManagementErrorCode.ManagementBusy);
+				} while (error == ManagementErrorCode.Pending);
 
-				if (error != ManagementErrorCode.ManagementOk)
+				if (error != ManagementErrorCode.None)
 				{
 					Trace.WriteLine("[RevertTakeGatewayOffline] Error TakeNodeOnlineBegin: " + item.Key.Name
 					+ "; error: " + error);
@@ -799,7 +799,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						continue;
 					}
 
-					if (gatewayNode.Management.NodeState == NodeState.NodeStateRunning)
+					if (gatewayNode.Management.NodeState == NodeState.Online)
 					{
 						offlineGatewaysReverted.Add(gatewayNode);
 					}
@@ -836,16 +836,16 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				{
 					foreach (DiskNode diskNode in serverNode.ObjectStoreNode.DiskNodeList)
 					{
-						if (diskNode.DiskType != DiskSlotType.DiskSlotTypeStore)
+						if (diskNode.DiskType != DiskSlotType.Storage)
 						{
 							continue;
 						}
 
 						ulong operationId;
 						ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.RetireDiskBegin(
-										serverNode.ServerName, DiskSlotType.DiskSlotTypeStore, (ushort)diskNode.Slot, out operationId);
+										serverNode.ServerName, DiskSlotType.Storage, (ushort)diskNode.Slot, out operationId);
 
-						if (error != ManagementErrorCode.ManagementBusy)
+						if (error != ManagementErrorCode.Pending)
 						{
 							Trace.WriteLine("[RevertTakeGatewayOffline] Error RetireDiskBegin: "
 											+ "Server(" + serverNode.Name + ") disk(" + diskNode.Name + "); error(" + error + ")");
@@ -871,7 +871,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.
 						RetireDiskEnd(item.Key, Settings.Default.DiskTimeoutTime);					
 
-					if (error == ManagementErrorCode.ManagementOk)
+					if (error == ManagementErrorCode.None)
 					{
 						if (retiredStorageDisksToWaitFor.ContainsKey(serverNode))
 						{
@@ -884,7 +884,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 						takeOfflineDictionary.Remove(item.Key);
 					}
-					else if (error != ManagementErrorCode.ManagementBusy)
+					else if (error != ManagementErrorCode.Pending)
 					{
 						takeOfflineDictionary.Remove(item.Key);
 
@@ -935,7 +935,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 					foreach (DiskNode diskNode in item.Value)
 					{
-						if (diskNode.DiskState == DiskState.DiskStateRetired && diskNode.SlotState == DiskSlotState.DiskSlotStateNormal)
+						if (diskNode.DiskState == DiskState.Retired && diskNode.SlotState == DiskSlotState.Online)
 						{
 							if (retiredStorageDisks.ContainsKey(serverNode))
 							{
@@ -980,16 +980,16 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				{
 					foreach (DiskNode diskNode in diskKeyValue.Key.ObjectStoreNode.DiskNodeList)
 					{
-						if (diskNode.DiskType != DiskSlotType.DiskSlotTypeStore)
+						if (diskNode.DiskType != DiskSlotType.Storage)
 						{
 							continue;
 						}
 
 						ulong operationId;
 						ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOfflineBegin(
-										diskKeyValue.Key.ServerName, DiskSlotType.DiskSlotTypeStore, (ushort)diskNode.Slot, out operationId);
+										diskKeyValue.Key.ServerName, DiskSlotType.Storage, (ushort)diskNode.Slot, out operationId);
 
-						if (error != ManagementErrorCode.ManagementBusy)
+						if (error != ManagementErrorCode.Pending)
 						{
 							Trace.WriteLine("[WaitForRetireStorageDisks] Error TakeDiskOfflineBegin: "
 											+ "Server(" + diskKeyValue.Key.Name + ") disk(" + diskNode.Name + "); error(" + error + ")");
@@ -1015,7 +1015,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.
 						TakeDiskOfflineEnd(item.Key, Settings.Default.DiskTimeoutTime);
 
-					if (error == ManagementErrorCode.ManagementOk)
+					if (error == ManagementErrorCode.None)
 					{
 						if (retiredStorageDisksRevertedToWaitFor.ContainsKey(serverNode))
 						{
@@ -1028,7 +1028,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 						takeOfflineDictionary.Remove(item.Key);
 					}
-					else if (error != ManagementErrorCode.ManagementBusy)
+					else if (error != ManagementErrorCode.Pending)
 					{
 						takeOfflineDictionary.Remove(item.Key);
 
@@ -1080,7 +1080,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					{
 						// Broken in a Fresh slot is the state this wait treats as the end of the
 						// offline phase.
-						if (diskNode.DiskState == DiskState.DiskStateBroken && diskNode.SlotState == DiskSlotState.DiskSlotStateFresh)
+						if (diskNode.DiskState == DiskState.Missing && diskNode.SlotState == DiskSlotState.New)
 						{
 							if (retiredStorageDisksReverted.ContainsKey(serverNode))
 							{
@@ -1121,16 +1121,16 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				{
 					foreach (DiskNode diskNode in diskKeyValue.Key.ObjectStoreNode.DiskNodeList)
 					{
-						if (diskNode.DiskType != DiskSlotType.DiskSlotTypeStore)
+						if (diskNode.DiskType != DiskSlotType.Storage)
 						{
 							continue;
 						}
 
 						ulong operationId;
 						ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOnlineBegin(
-										diskKeyValue.Key.ServerName, DiskSlotType.DiskSlotTypeStore, (ushort)diskNode.Slot, out operationId);
+										diskKeyValue.Key.ServerName, DiskSlotType.Storage, (ushort)diskNode.Slot, out operationId);
 
-						if (error != ManagementErrorCode.ManagementBusy)
+						if (error != ManagementErrorCode.Pending)
 						{
 							Trace.WriteLine("[RevertRetireStorageDisksBringOnline] Error TakeDiskOnlineBegin: "
 											+ "Server(" + diskKeyValue.Key.Name + ") disk(" + diskNode.Name + "); error(" + error + ")");
@@ -1160,7 +1160,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.
 						TakeDiskOnlineEnd(item.Key, Settings.Default.DiskTimeoutTime);
 
-					if (error == ManagementErrorCode.ManagementOk)
+					if (error == ManagementErrorCode.None)
 					{
 						if (retiredStorageDisksRevertedToWaitFor.ContainsKey(serverNode))
 						{
@@ -1173,7 +1173,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 						takeOnlineDictionary.Remove(item.Key);
 					}
-					else if (error != ManagementErrorCode.ManagementBusy)
+					else if (error != ManagementErrorCode.Pending)
 					{
 						takeOnlineDictionary.Remove(item.Key);
 
@@ -1228,7 +1228,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						{
 							// This scans the server's whole current disk list, not the recorded
 							// disks. A disk counts once it is online in a normal slot.
-							if (diskNode.DiskState == DiskState.DiskStateOnline && diskNode.SlotState == DiskSlotState.DiskSlotStateNormal)
+							if (diskNode.DiskState == DiskState.Online && diskNode.SlotState == DiskSlotState.Online)
 							{
 								if (retiredStorageDisksReverted.ContainsKey(serverNode))
 								{
@@ -1275,7 +1275,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				}
 
 				// Nodes already offline are skipped and never waited for.
-				if (storageNode.Management.NodeState == NodeState.NodeStateOffline)
+				if (storageNode.Management.NodeState == NodeState.Offline)
 				{
 					continue;
 				}
@@ -1287,7 +1287,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.TakeNodeOfflineBegin(
 					serverNode.ServerName, new TimeSpan(0, 30, 0), true, true, out operationId);
 
-				if (error != ManagementErrorCode.ManagementBusy)
+				if (error != ManagementErrorCode.Pending)
 				{
 					Trace.WriteLine("[TakeObjectStoreOffline] Error TakeNodeOfflineBegin: Server(" + serverNode.Name
 						+ "); error(" + error + ")");
@@ -1318,12 +1318,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					var clusterNode = serverNode.ParentNode as ClusterNode;
 
 					ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.TakeNodeOfflineEnd(item.Value, Settings.Default.DiskTimeoutTime);
-					if (error == ManagementErrorCode.ManagementBusy)
+					if (error == ManagementErrorCode.Pending)
 					{
 						continue;
 					}
 
-					if (error != ManagementErrorCode.ManagementOk)
+					if (error != ManagementErrorCode.None)
 					{
 						Trace.WriteLine("[TakeObjectStoreOffline] Error TakeNodeOfflineEnd: Server(" + serverNode.Name
 							+ "); error(" + error + ")");
@@ -1365,7 +1365,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						continue;
 					}
 
-					if (storageNode.Management.NodeState == NodeState.NodeStateOffline)
+					if (storageNode.Management.NodeState == NodeState.Offline)
 					{
 						offlineStorages.Add(storageNode);
 					}
@@ -1403,7 +1403,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				var clusterNode = serverNode.ParentNode as ClusterNode;
 				ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.TakeNodeOnlineBegin(serverNode.ServerName, out operationId);
 
-				if (error != ManagementErrorCode.ManagementBusy)
+				if (error != ManagementErrorCode.Pending)
 				{
 					Trace.WriteLine("[RevertTakeStorageOffline] Error TakeNodeOnlineBegin: Server(" + serverNode.Name
 									+ "); error(" + error + ")");
@@ -1438,12 +1438,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.TakeNodeOnlineEnd(item.Value, Settings.Default.DiskTimeoutTime);
 					Common.DoEvents();
 
-					if (error == ManagementErrorCode.ManagementBusy)
+					if (error == ManagementErrorCode.Pending)
 					{
 						continue;
 					}
 
-					if (error != ManagementErrorCode.ManagementOk)
+					if (error != ManagementErrorCode.None)
 					{
 						Trace.WriteLine("[RevertTakeStorageOffline] Error TakeNodeOnlineEnd: Server(" + serverNode.Name
 											+ "); error(" + error + ")");
@@ -1478,7 +1478,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						continue;
 					}
 
-					if (storageNode.Management.NodeState == NodeState.NodeStateRunning)
+					if (storageNode.Management.NodeState == NodeState.Online)
 					{
 						offlineStoragesReverted.Add(storageNode);
 					}
@@ -1513,13 +1513,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				{
 					GatewayNode gatewayNode = serverNode.GatewayNode;
 					if (gatewayNode != null
-						&& gatewayNode.Management.NodeState == NodeState.NodeStateRunning)
+						&& gatewayNode.Management.NodeState == NodeState.Online)
 					{
 						mySelectedGatewayNodes.Add(gatewayNode);
 					}
 
 					ObjectStoreNode osn = serverNode.ObjectStoreNode;
-					if (osn != null && osn.Management.NodeState == NodeState.NodeStateRunning)
+					if (osn != null && osn.Management.NodeState == NodeState.Online)
 					{
 						mySelectedStorageNodes.Add(osn);
 					}

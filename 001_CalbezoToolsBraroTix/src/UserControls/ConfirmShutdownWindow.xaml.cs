@@ -66,7 +66,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             {
                 ulong   key;
                 TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode theErrorCode = StatusMonitor.BootstrapManagement.ShutdownNodeBegin((uint)aServerNode.ServerName, out key);
-                if (theErrorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.INITIALIZED)
+                if (theErrorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
                 {
                     Trace.WriteLine(string.Format("Error shuting down node: {0} error: {1}", aServerNode.NodeName, theErrorCode));
                 }
@@ -88,12 +88,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     Common.DoEvents();
                     theErrorCode = StatusMonitor.BootstrapManagement.ShutdownNodeEnd(operation.Key, (int)Properties.Settings.Default.DiskTimeoutTime);
                 }
-                while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.INITIALIZED
+                while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending
                     && !myIsCancling && index < 100);
 
                 // Failures are only traced. The dialog still goes on to wait for every selected
                 // node, including ones whose shutdown never started.
-                if (theErrorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.SUCCESS || index >= 20)
+                if (theErrorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None || index >= 20)
                 {
                     Trace.WriteLine(string.Format("Error shuting down node: {0} error: {1}", operation.Value, theErrorCode));
                 }

@@ -226,7 +226,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					{
 						// Only nodes that are Online or Disk are queued; nodes in any other state
 						// are left alone.
-						if (gatewayNode.Management.NodeState == NodeState.Online || gatewayNode.Management.NodeState == NodeState.Disk)
+						if (gatewayNode.Management.NodeState == NodeState.Online || gatewayNode.Management.NodeState == NodeState.Paused)
 						{
 							mySelectedGatewayNodes.Add(gatewayNode);
 						}
@@ -236,7 +236,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 					if (objectStoreNode != null)
 					{
-						if (objectStoreNode.Management.NodeState == NodeState.Online || objectStoreNode.Management.NodeState == NodeState.Disk)
+						if (objectStoreNode.Management.NodeState == NodeState.Online || objectStoreNode.Management.NodeState == NodeState.Paused)
 						{
 							mySelectedStorageNodes.Add(objectStoreNode);
 						}
@@ -436,7 +436,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 				foreach (GatewayNode gatewayNode in mySelectedGatewayNodes)
 				{
-					if (gatewayNode != null && gatewayNode.Management.NodeState != NodeState.Deleted)
+					if (gatewayNode != null && gatewayNode.Management.NodeState != NodeState.Offline)
 					{
 						ulong uniqueId;
 						var serverNode = gatewayNode.ParentNode as ServerNode;
@@ -480,7 +480,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						ManagementErrorCode errorCode = (((gatewayNode.ParentNode as ServerNode).ParentNode as ClusterNode).GatewayClusterNode.Cluster).TakeNodeOfflineEnd(mto.Value, Settings.Default.DiskTimeoutTime);
 						if (errorCode != ManagementErrorCode.Pending)
 						{
-							if (errorCode != ManagementErrorCode.Success)
+							if (errorCode != ManagementErrorCode.None)
 							{
 								Trace.WriteLine("[TakeOffline] - Failed to take gateway node " + mto.Key.Name + " offline... error: " + errorCode);
 								myFailedNodeList.Add(gatewayNode);
@@ -517,7 +517,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					{
 						// A node counts as offline once it reaches Deleted. Failed nodes are left
 						// out so they cannot hold up the wait.
-						if (!myFailedNodeList.Contains(node) && node != null && node.Management.NodeState != NodeState.Deleted)
+						if (!myFailedNodeList.Contains(node) && node != null && node.Management.NodeState != NodeState.Offline)
 						{
 							allNodesOffline = false;
 						}
@@ -541,7 +541,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 				foreach (ObjectStoreNode node in mySelectedStorageNodes)
 				{
-					if (node != null && node.Management.NodeState != NodeState.Deleted)
+					if (node != null && node.Management.NodeState != NodeState.Offline)
 					{
 						ulong uniqueId;
 						var serverNode = node.ParentNode as ServerNode;
@@ -581,7 +581,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						ManagementErrorCode errorCode = (((node.ParentNode as ServerNode).ParentNode as ClusterNode).ObjectStoreClusterNode.Cluster).TakeNodeOfflineEnd(mto.Value, Settings.Default.DiskTimeoutTime);
 						if (errorCode != ManagementErrorCode.Pending)
 						{
-							if (errorCode != ManagementErrorCode.Success)
+							if (errorCode != ManagementErrorCode.None)
 							{
 								Trace.WriteLine("[TakeOffline] - Failed to take storage node " + mto.Key.Name + " offline... error: " + errorCode);
 								myFailedNodeList.Add(node);
@@ -605,7 +605,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					allNodesOffline = true;
 					foreach (ObjectStoreNode node in mySelectedStorageNodes)
 					{
-						if (!myFailedNodeList.Contains(node) && node != null && node.Management.NodeState != NodeState.Deleted)
+						if (!myFailedNodeList.Contains(node) && node != null && node.Management.NodeState != NodeState.Offline)
 						{
 							allNodesOffline = false;
 						}

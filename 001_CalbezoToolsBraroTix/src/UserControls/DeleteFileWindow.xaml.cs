@@ -66,7 +66,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 this.myFileDeleteProgressText.Text = "Connecting...";
 
                 IPAddress theLocalBootstrapIPAddress;
-                if (StatusMonitor.BootstrapManagement.GetLocalIPAddress(out theLocalBootstrapIPAddress) != ManagementErrorCode.Success)
+                if (StatusMonitor.BootstrapManagement.GetLocalIPAddress(out theLocalBootstrapIPAddress) != ManagementErrorCode.None)
                 {
                     return;
                 }
@@ -77,18 +77,18 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 FileInfo theFileInfo = theStorageCluster.GetFileInfo(theFileId);
 
-                CalbezoError theError = CalbezoError.Success;
+                CalbezoError theError = CalbezoError.None;
                 // A missing file is reported as Not_Found without calling Delete.
                 if (!theFileInfo.Exists)
                 {
-                    theError = CalbezoError.Not_Found;
+                    theError = CalbezoError.FileNotFound;
                 }
                 else
                 {
                     theError = theFileInfo.Delete();
                 }
 
-                if (theError != CalbezoError.Success)
+                if (theError != CalbezoError.None)
                 {
                     new WarningWindow(theClusterNode.Name, "Delete", theError.ToString()) { Owner = this }.ShowDialog();
                     this.myFileDeleteProgressText.Text = "Failed";

@@ -80,13 +80,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						{
 							ulong theRequestId = 0;
 							theErrorCode = theObjectStoreClusterNode.Cluster.DeleteLogBegin(
-								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Storage, 
-								TALDERIX.TALDERIXApp.ManagementAPI.LogType.Bootstrap, myCalendar.SelectedDate.Value, out theRequestId);
+								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Bootstrap, 
+								TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, myCalendar.SelectedDate.Value, out theRequestId);
 
 							// Poll every 50 ms until the request leaves StillWorking. Any other
 							// code ends the wait; anything but None is shown, and the loop goes on
 							// to the next log type.
-							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.StillWorking)
+							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
 							{
 								Common.DoEvents();
 								System.Threading.Thread.Sleep(50);
@@ -103,10 +103,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
 							// The storage log box maps to Traffic target and Traffic type on
 							// object store nodes.
 							theErrorCode = theObjectStoreClusterNode.Cluster.DeleteLogBegin(
-								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Traffic, 
+								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.ObjectStore, 
 								TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, myCalendar.SelectedDate.Value, out theRequestId);
 
-							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.StillWorking)
+							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
 							{
 								Common.DoEvents();
 								System.Threading.Thread.Sleep(50);
@@ -121,10 +121,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						{
 							ulong theRequestId = 0;
 							theErrorCode = theObjectStoreClusterNode.Cluster.DeleteLogBegin(
-								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Traffic, 
+								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.ObjectStore, 
 								TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics, myCalendar.SelectedDate.Value, out theRequestId);
 
-							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.StillWorking)
+							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
 							{
 								Common.DoEvents();
 								System.Threading.Thread.Sleep(50);
@@ -156,10 +156,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						{
 							ulong theRequestId = 0;
 							theErrorCode = theGatewayClusterNode.Cluster.DeleteLogBegin(
-								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Storage, 
-								TALDERIX.TALDERIXApp.ManagementAPI.LogType.Bootstrap, myCalendar.SelectedDate.Value, out theRequestId);
+								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Bootstrap, 
+								TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, myCalendar.SelectedDate.Value, out theRequestId);
 
-							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.StillWorking)
+							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
 							{
 								Common.DoEvents();
 								System.Threading.Thread.Sleep(50);
@@ -177,10 +177,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
 							ulong theRequestId = 0;
 							// The gateway log box maps to System target with Traffic type.
 							theErrorCode = theGatewayClusterNode.Cluster.DeleteLogBegin(
-								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.System, 
+								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Gateway, 
 								TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, myCalendar.SelectedDate.Value, out theRequestId);
 
-							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.StillWorking)
+							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
 							{
 								Common.DoEvents();
 								System.Threading.Thread.Sleep(50);
@@ -196,10 +196,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						{
 							ulong theRequestId = 0;
 							theErrorCode = theGatewayClusterNode.Cluster.DeleteLogBegin(
-								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.System, 
+								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Gateway, 
 								TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics, myCalendar.SelectedDate.Value, out theRequestId);
 
-							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.StillWorking)
+							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
 							{
 								Common.DoEvents();
 								System.Threading.Thread.Sleep(50);

@@ -80,7 +80,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     string aServerName = parentNode.Name;
 
                     this.myStatusHeader.Text = aServerName + " - " + diskNode.Name;
-                    this.myStatusImage.Source = diskNode.DiskType == DiskSlotType.Harddisk
+                    this.myStatusImage.Source = diskNode.DiskType == DiskSlotType.Storage
                                                 ? Classes.Resources.GetImage20x20("black/Harddisk.png").Source
                                                 : Classes.Resources.GetImage20x20("black/Cache.png").Source;
 
@@ -133,7 +133,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         this.myControlButton.Content = diskNode.DiskState == DiskState.Online ? " Take Offline" : "Bring Online";
                         // Only an online, healthy hard disk can be retired.
-                        if (diskNode.DiskType == DiskSlotType.Harddisk && diskNode.DiskState == DiskState.Online)
+                        if (diskNode.DiskType == DiskSlotType.Storage && diskNode.DiskState == DiskState.Online)
                         {
                             this.myRetireButton.IsEnabled = diskNode.Health == DiskHealth.Healthy;
                         }
@@ -160,13 +160,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             this.myBusyIndicator.IsBusy = true;
                             this.myBusyIndicator.BusyContent = "Initializing disk...";
                         }
-                        else if (diskNode.SlotState == DiskSlotState.Uninitialized || (diskNode.SlotState == DiskSlotState.Occupied && diskNode.DiskState == DiskState.Active))
+                        else if (diskNode.SlotState == DiskSlotState.New || (diskNode.SlotState == DiskSlotState.Online && diskNode.DiskState == DiskState.Online))
                         {
                             // Init is offered for an uninitialized slot, or for an occupied slot
                             // whose disk is active.
                             this.myInitButton.IsEnabled = true;
                         }
-                        else if (diskNode.SlotState == DiskSlotState.Recovering)
+                        else if (diskNode.SlotState == DiskSlotState.Checking)
                         {
                             this.myBusyIndicator.IsBusy = true;
                             this.myBusyIndicator.BusyContent = "Checking disk...";
@@ -239,13 +239,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             // result other than CommandInProgress comes back. DoEvents keeps the
                             // UI pumping meanwhile, so other handlers, including further clicks,
                             // can run inside this loop.
-                            while (result == ManagementErrorCode.CommandInProgress)
+                            while (result == ManagementErrorCode.Pending)
                             {
                                 Common.DoEvents();
                                 result = clusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOfflineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
                             }
 
-                            if (result != ManagementErrorCode.NoError)
+                            if (result != ManagementErrorCode.None)
                             {
                                 // The message format is node name, ":Disk", slot, ":" and the
                                 // error code.
@@ -258,13 +258,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             var clusterNode = serverNode.ParentNode as ClusterNode;
     
                             result = clusterNode.GatewayClusterNode.Cluster.TakeDiskOfflineBegin(serverNode.ServerName, diskNode.DiskType, (ushort)diskNode.Slot, out aCommandId);
-                            while (result == ManagementErrorCode.CommandInProgress)
+                            while (result == ManagementErrorCode.Pending)
                             {
                                 Common.DoEvents();
                                 result = clusterNode.GatewayClusterNode.Cluster.TakeDiskOfflineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
                             }
 
-                            if (result != ManagementErrorCode.NoError)
+                            if (result != ManagementErrorCode.None)
                             {
                                 throw new Exception(gatewayNode.NodeName + ":Disk" + diskNode.Slot + ":" + result);
                             }
@@ -284,13 +284,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             var clusterNode = serverNode.ParentNode as ClusterNode;
 
                             var result = clusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOnlineBegin(serverNode.ServerName, diskNode.DiskType, (ushort)diskNode.Slot, out aCommandId);
-                            while (result == ManagementErrorCode.CommandInProgress)
+                            while (result == ManagementErrorCode.Pending)
                             {
                                 Common.DoEvents();
                                 result = clusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOfflineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
                             }
 
-                            if (result != ManagementErrorCode.NoError)
+                            if (result != ManagementErrorCode.None)
                             {
                                 throw new Exception(objectstoreNode.NodeName + ":Disk" + diskNode.Slot + ":" + result);
                             }
@@ -301,13 +301,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             var clusterNode = serverNode.ParentNode as ClusterNode;
 
                             var result = clusterNode.GatewayClusterNode.Cluster.TakeDiskOnlineBegin(serverNode.ServerName, diskNode.DiskType, (ushort)diskNode.Slot, out aCommandId);
-                            while (result == ManagementErrorCode.CommandInProgress)
+                            while (result == ManagementErrorCode.Pending)
                             {
                                 Common.DoEvents();
                                 result = clusterNode.GatewayClusterNode.Cluster.TakeDiskOfflineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
                             }
 
-                            if (result != ManagementErrorCode.NoError)
+                            if (result != ManagementErrorCode.None)
                             {
                                 throw new Exception(gatewayNode.NodeName + ":Disk" + diskNode.Slot + ":" + result);
                             }
@@ -361,13 +361,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                                                                                     diskNode.DiskPrefixStart, 
                                                                                                     diskNode.DiskPrefixEnd, 
                                                                                                     out aCommandId);
-                        while (result == ManagementErrorCode.CommandInProgress)
+                        while (result == ManagementErrorCode.Pending)
                         {
                             Common.DoEvents();
                             result = clusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOfflineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
                         }
 
-                        if (result != ManagementErrorCode.NoError) {
+                        if (result != ManagementErrorCode.None) {
                             var w = new WarningWindow("Initialize disks", "Failed to initialize disks", objectstoreNode.NodeName + ":Disk" + diskNode.Slot + ":" + result) { Owner = this };
                             w.ShowDialog();
                         }
@@ -387,13 +387,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                                                                                 diskNode.DiskPrefixStart,
                                                                                                 diskNode.DiskPrefixEnd,
                                                                                                 out aCommandId);
-                        while (result == ManagementErrorCode.CommandInProgress)
+                        while (result == ManagementErrorCode.Pending)
                         {
                             Common.DoEvents();
                             result = clusterNode.GatewayClusterNode.Cluster.TakeDiskOfflineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
                         }
 
-                        if (result != ManagementErrorCode.NoError)
+                        if (result != ManagementErrorCode.None)
                         {
                             var w = new WarningWindow("Initialize disks", "Failed to initialize disks", gatewayNode.NodeName + ":Disk" + diskNode.Slot + ":" + result) { Owner = this };
                             w.ShowDialog();

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using Telerik.Windows.Controls;
 
 using Calbezo.Tools.BraroTix.Classes;
-using Calbezo.Tools.BraroTix.Classes.StatusMonitor;
+using static Calbezo.Tools.BraroTix.Classes.StatusMonitor;
 
 namespace Calbezo.Tools.BraroTix.UserControls
 {
@@ -49,7 +49,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 myFileDownloadProgressText.Text = "Connecting...";
 
                 IPAddress localIPAddress;
-                if (BootstrapManagement.GetLocalIPAddress(out localIPAddress) != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Ok)
+                if (BootstrapManagement.GetLocalIPAddress(out localIPAddress) != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                 {
                     myFileDownloadProgressText.Text = "Failed to get local IP address";
                     return;
@@ -65,7 +65,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode result =
                     domainManagement.ReadObjectData(new Guid(mySourceFileID.Text), 0, buffer, out bytesRead, out bytesRemaining);
-                if (result == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Ok)
+                if (result == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         Microsoft.Win32.SaveFileDialog theDestinationFileDialog = new Microsoft.Win32.SaveFileDialog();
 
@@ -99,7 +99,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 // kept.
                                 while (myBytesRemaining > 0 && !myIsCancling)
                                 {
-                                    if (domainManagement.ReadObjectData(new Guid(mySourceFileID.Text), offset, buffer, out bytesRead, out bytesRemaining) != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Ok)
+                                    if (domainManagement.ReadObjectData(new Guid(mySourceFileID.Text), offset, buffer, out bytesRead, out bytesRemaining) != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                                     {
                                         myIsCancling = true;
                                         break;

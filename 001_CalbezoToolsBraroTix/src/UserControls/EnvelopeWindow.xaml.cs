@@ -371,7 +371,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         myStatusText.Text = "Connecting...";
         Common.DoEvents(0);
         IPAddress myIPAddress;
-        if (StatusMonitor.BootstrapManagement.GetLocalIPAddress(out myIPAddress) != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Success)
+        if (StatusMonitor.BootstrapManagement.GetLocalIPAddress(out myIPAddress) != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
         {
           WarningWindow myWindow = new WarningWindow(theClusterNode.Name, "Failed to get local IP-address", theEnvelopeId.ToString());
           {
@@ -395,7 +395,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
           using (MemoryStream myMemoryStream = new MemoryStream())
           {
             TALDERIX.TALDERIXApp.TALDERIXAppAPI.FileStream myFileStream;
-            if (myFileInfo.OpenRead(out myFileStream) != TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoError.Success)
+            if (myFileInfo.OpenRead(out myFileStream) != TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoError.None)
             {
               WarningWindow myWindow = new WarningWindow(theClusterNode.Name, "Failed to open object", theEnvelopeId.ToString());
               {

@@ -82,7 +82,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     }
 
                     ManagementErrorCode theError = clusterNode.ObjectStoreClusterNode.Cluster.SetDiskIdentifyStatus(this.myServerNode.ServerName, theDiskList, theBitmask);
-                    if (theError != ManagementErrorCode.NoError)
+                    if (theError != ManagementErrorCode.None)
                     {
                         WarningWindow theWarningWindow = new WarningWindow("Identify Disk", "Error sending identify disk", theError.ToString());
                         theWarningWindow.Owner = Application.Current.MainWindow;
@@ -94,14 +94,14 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     foreach (DiskNode d in myDiskNodes)
                     {
-                        ManagementErrorCode theError = ManagementErrorCode.NoError;
+                        ManagementErrorCode theError = ManagementErrorCode.None;
                         // Internal disks are addressed through the object store cluster and
                         // external disks through the gateway cluster.
-                        if (d.DiskType == DiskSlotType.Internal)
+                        if (d.DiskType == DiskSlotType.Storage)
                         {
                             theError = clusterNode.ObjectStoreClusterNode.Cluster.IdentifyDisk(this.myServerNode.ServerName, d.DiskType, (ushort)d.Slot, theOnOff);
                         }
-                        else if (d.DiskType == DiskSlotType.External)
+                        else if (d.DiskType == DiskSlotType.Cache)
                         {
                             theError = clusterNode.GatewayClusterNode.Cluster.IdentifyDisk(this.myServerNode.ServerName, d.DiskType, (ushort)d.Slot, theOnOff);
                         }
@@ -117,7 +117,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                         // Each failing disk opens its own modal warning before the next disk is
                         // sent.
-                        if (theError != ManagementErrorCode.NoError)
+                        if (theError != ManagementErrorCode.None)
                         {
                             WarningWindow theWarningWindow = new WarningWindow("Identify Disk", "Error sending identify disk", theError.ToString());
                             theWarningWindow.Owner = Application.Current.MainWindow;

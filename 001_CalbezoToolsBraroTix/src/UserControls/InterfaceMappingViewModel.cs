@@ -5,7 +5,6 @@ using System.Net;
 using System.ComponentModel;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using Calbezo.Tools.BraroTix.Classes;
-using Calbezo.Tools.BraroTix.Gateway;
 using System.Media;
 
 namespace Calbezo.Tools.BraroTix.UserControls
@@ -268,7 +267,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
             // Only roles other than Management and Storage may be left unmapped, so only they get
             // a "None" entry with index -1.
-            if (this.Type != GatewayClusterNetworkType.Management && this.Type != GatewayClusterNetworkType.Storage)
+            if (this.Type != GatewayClusterNetworkType.Management && this.Type != GatewayClusterNetworkType.Private)
             {
                 myInterface.Description = "None";
                 this.AvailableInterfaces.Add(new InterfaceModel(myInterface.Description, myInterface.Index));
@@ -290,7 +289,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // && binds tighter than ||, so VLAN interfaces are hidden only when they are not
                 // the configured one. Example: [lo, eth0, eth0.10 with parent 1] with configured
                 // index 2 lists only eth0.10, with index 2, under the name "eth0".
-                if ((theInterface.Flags & GatewayNetworkInterfaceFlags.Loopback) == GatewayNetworkInterfaceFlags.Loopback || counter == selectedInterfaceParentIndex || (theInterface.Flags & GatewayNetworkInterfaceFlags.VLan) == GatewayNetworkInterfaceFlags.VLan && this.ConfiguredInterfaceIndex != counter)
+                if ((theInterface.Flags & GatewayNetworkInterfaceFlags.Loopback) == GatewayNetworkInterfaceFlags.Loopback || counter == selectedInterfaceParentIndex || (theInterface.Flags & TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.VLAN) == TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.VLAN && this.ConfiguredInterfaceIndex != counter)
                 {
                     counter++;
                     continue;

@@ -10,7 +10,6 @@ using TALDERIX.TALDERIXApp.ManagementAPI;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
-using TALDERIX.TALDERIXApp.StorageAPI;
 
 namespace Calbezo.Tools.BraroTix.UserControls
 {
@@ -98,7 +97,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			// Likewise resets the VLAN buttons and the "VLANs" caption.
 			OnVlanParentSelectionChanged( null, null );
 
-			if( result != ManagementErrorCode.Ok )
+			if( result != ManagementErrorCode.None )
 			{
 				WarningWindow warningWindow = new WarningWindow( "Advanced network management", "Get network interfaces failed", result.ToString() );
 				warningWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -113,7 +112,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			// Cleared before each fetch. The list boxes are rebuilt only when the call returns Ok.
 			myNetworkInfos.Clear();
 			ManagementError managementError = StatusMonitor.BootstrapManagement.GetNetworkInterfaces( new IPAddress(myServerNode.IPAddress), myNetworkInfos );
-			if( managementError.Code == ManagementErrorCode.Ok )
+			if( managementError.Code == ManagementErrorCode.None )
 			{
 				if( theUpdateBondInterfaces ) { UpdateBondInterfaces(); }
 				if( theUpdateVlanInterfaces ) { UpdateVlanInterfaces(); }
@@ -151,7 +150,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				string bondMode = "";
 				// An exact match, so an interface with BondMaster and another flag gets no mode
 				// suffix and is not listed as a bond.
-				if( networkInfo.Flags == NetworkInfoFlag.BondMaster )
+				if( networkInfo.Flags == NetworkInfoFlag.Master )
 				{
 					foreach( RadComboBoxItem item in myBondModeComboBox.Items )
 					{
@@ -178,7 +177,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					item.IsEnabled			= networks.IndexOf( networkInfo.Name ) == -1;
 					myUnbondedNicListBox.Items.Add( item );
 				}
-				else if( networkInfo.Flags == NetworkInfoFlag.BondMaster )
+				else if( networkInfo.Flags == NetworkInfoFlag.Master )
 				{
 					RadListBoxItem item	= new RadListBoxItem();
 					item.Tag			= networkInfo;
@@ -205,7 +204,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			{
 				// VLAN parents are any interfaces that are neither bond slaves nor virtual, bonds
 				// included.
-				if( (networkInfo.Flags & (NetworkInfoFlag.BondSlave | NetworkInfoFlag.Virtual)) == NetworkInfoFlag.None )
+				if( (networkInfo.Flags & (NetworkInfoFlag.Slave | NetworkInfoFlag.VLAN)) == NetworkInfoFlag.None )
 				{
 					int parentIndex = -1;
 					// After a rebuild, the parent selected before is reselected by name, first
@@ -255,7 +254,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 		{
 			Trace.WriteLine( "[NetworkAdvancedWindow::OnRefresh]" );
 
-			ManagementErrorCode result	= ManagementErrorCode.Ok;
+			ManagementErrorCode result	= ManagementErrorCode.None;
 			try
 			{
 				// Forgets the chosen VLAN parent, so the refreshed list starts with nothing
@@ -266,11 +265,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			catch( Exception e )
 			{
 				Trace.WriteLine( "[NetworkAdvancedWindow::OnRefresh] " + e );
-				result					= ManagementErrorCode.InternalError;
+				result					= ManagementErrorCode.UnknownError;
 			}
 			finally
 			{
-				if( result == ManagementErrorCode.Ok )
+				if( result == ManagementErrorCode.None )
 				{
 					InfoWindow infoWindow = new InfoWindow( "Advanced network management", "Refresh", "Network interfaces successfully updated." );
 					infoWindow.WindowStartupLocation	= WindowStartupLocation.CenterOwner;
@@ -421,11 +420,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					int linkedNicCount	= 0;
 					foreach( NetworkInfo networkInfo in myNetworkInfos )
 					{
-						if( useGateway && networkInfo.LinkSpeed != 0 && networkInfo.Flags == NetworkInfoFlag.BondMaster )
+						if( useGateway && networkInfo.LinkSpeed != 0 && networkInfo.Flags == NetworkInfoFlag.Master )
 						{
 							++linkedNicCount;
 						}
-						else if( !useGateway && networkInfo.LinkSpeed != 0 && networkInfo.Flags == NetworkInfoFlag.BondMaster ) 
+						else if( !useGateway && networkInfo.LinkSpeed != 0 && networkInfo.Flags == NetworkInfoFlag.Master ) 
 						{
 							++linkedNicCount;
 						}
@@ -451,7 +450,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 	
 					BondConfiguration config	= GetBondConfiguration( false );
 					ManagementError managementError	= StatusMonitor.BootstrapManagement.CreateBondInterface( new IPAddress(myServerNode.IPAddress), config, interfaces );
-					if( managementError.Code == ManagementErrorCode.Ok )
+					if( managementError.Code == ManagementErrorCode.None )
 					{
 						if( waitForNewNode )
 						{
@@ -465,16 +464,16 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						{
 							// Rebuilds only the bond lists while waiting. The VLAN lists are
 							// rebuilt once in the finally block.
-							if( myCancel || UpdateNetworkInterfaces(true, false) != ManagementErrorCode.Ok ) { break; }
+							if( myCancel || UpdateNetworkInterfaces(true, false) != ManagementErrorCode.None ) { break; }
 
 							int linkedNicCountNow	= 0;
 							foreach( NetworkInfo networkInfo in myNetworkInfos )
 							{
-								if( useGateway && networkInfo.LinkSpeed != 0 && networkInfo.Flags == NetworkInfoFlag.BondMaster )
+								if( useGateway && networkInfo.LinkSpeed != 0 && networkInfo.Flags == NetworkInfoFlag.Master )
 								{
 									++linkedNicCountNow;
 								}
-								else if( !useGateway && networkInfo.LinkSpeed != 0 && networkInfo.Flags == NetworkInfoFlag.BondMaster ) 
+								else if( !useGateway && networkInfo.LinkSpeed != 0 && networkInfo.Flags == NetworkInfoFlag.Master ) 
 								{
 									++linkedNicCountNow;
 								}
@@ -574,7 +573,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				int bondedInterfaceCount	= 0;
 				foreach( NetworkInfo interfaceInfo in myNetworkInfos )
 				{
-					if( interfaceInfo.Flags == NetworkInfoFlag.BondMaster ) { bondedInterfaceCount++; }
+					if( interfaceInfo.Flags == NetworkInfoFlag.Master ) { bondedInterfaceCount++; }
 
 					// Collects every interface whose ParentIndex is this bond, taken before the
 					// delete so the wait below can check that each one comes back.
@@ -585,7 +584,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				}
 
 				ManagementError managementError	= StatusMonitor.BootstrapManagement.DeleteBondInterface( new IPAddress(myServerNode.IPAddress), networkInfo.MacAddress );
-				if( managementError.Code == ManagementErrorCode.Ok )
+				if( managementError.Code == ManagementErrorCode.None )
 				{
 					// The bond is gone, so its unbond and modify actions are disabled before the
 					// wait.
@@ -599,19 +598,19 @@ namespace Calbezo.Tools.BraroTix.UserControls
 	
 					for( int t=0; t<60; ++t )
 					{
-						if( myCancel || UpdateNetworkInterfaces(true, false) != ManagementErrorCode.Ok ) { break; }
+						if( myCancel || UpdateNetworkInterfaces(true, false) != ManagementErrorCode.None ) { break; }
 
 						int bondedInterfaceCountNow	= 0;
 						int interfaceCount		= 0;
 						foreach( NetworkInfo interfaceInfo in myNetworkInfos )
 						{
-							if( interfaceInfo.Flags == NetworkInfoFlag.BondMaster ) { bondedInterfaceCountNow++; }
+							if( interfaceInfo.Flags == NetworkInfoFlag.Master ) { bondedInterfaceCountNow++; }
 
-							if( useGateway && interfaceNames.Contains(interfaceInfo.Name) && interfaceInfo.LinkSpeed != 0 && (interfaceInfo.Flags & NetworkInfoFlag.BondSlave) != NetworkInfoFlag.BondSlave )
+							if( useGateway && interfaceNames.Contains(interfaceInfo.Name) && interfaceInfo.LinkSpeed != 0 && (interfaceInfo.Flags & NetworkInfoFlag.Slave) != NetworkInfoFlag.Slave )
 							{
 								++interfaceCount;
 							}
-							else if( !useGateway && interfaceNames.Contains(interfaceInfo.Name) && interfaceInfo.LinkSpeed != 0 && (interfaceInfo.Flags & NetworkInfoFlag.BondSlave) != NetworkInfoFlag.BondSlave )
+							else if( !useGateway && interfaceNames.Contains(interfaceInfo.Name) && interfaceInfo.LinkSpeed != 0 && (interfaceInfo.Flags & NetworkInfoFlag.Slave) != NetworkInfoFlag.Slave )
 							{
 								++interfaceCount;
 							}
@@ -689,14 +688,14 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 				BondConfiguration config	= GetBondConfiguration( true );
 				ManagementError managementError	= StatusMonitor.BootstrapManagement.ModifyBondInterface( new IPAddress(myServerNode.IPAddress), networkInfo.Name, config );
-				if( managementError.Code == ManagementErrorCode.Ok )
+				if( managementError.Code == ManagementErrorCode.None )
 				{
 					if( waitForNewNode ) { WaitForNewServerNode( computerName, myServerNode.Name, bootstrapDate ); }
 
 					int changeCount		= 0;
 					for( int i=0; i<60; ++i )
 					{
-						if( myCancel || UpdateNetworkInterfaces(true, false) != ManagementErrorCode.Ok ) { break; }
+						if( myCancel || UpdateNetworkInterfaces(true, false) != ManagementErrorCode.None ) { break; }
 
 						int hash		= GetNicListHash( myNetworkInfos );
 						if( hash != oldHash )
@@ -710,7 +709,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 							{
 								for( int k=0; k<10; ++k )
 								{
-									if( myCancel || UpdateNetworkInterfaces(true, false) != ManagementErrorCode.Ok ) { break; }
+									if( myCancel || UpdateNetworkInterfaces(true, false) != ManagementErrorCode.None ) { break; }
 
 									DateTime settleTimeout	= DateTime.Now.AddMilliseconds( 1000 );
 									for( int j=0; j<20 && settleTimeout>DateTime.Now; ++j ) 
@@ -964,7 +963,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				// short.
 				short vlanId				= (short) myVlanIdUpDown.Value.Value;
 				ManagementError managementError	= StatusMonitor.BootstrapManagement.CreateVLANInterface( new IPAddress(myServerNode.IPAddress), networkInfo.Name, vlanId );
-				if( managementError.Code == ManagementErrorCode.Ok )
+				if( managementError.Code == ManagementErrorCode.None )
 				{
 					WaitForVlanOperation( oldHash );
 				}
@@ -1024,7 +1023,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 	
 				int oldHash					= GetNicListHash( myNetworkInfos );
 				ManagementError managementError	= StatusMonitor.BootstrapManagement.DeleteVLANInterface( new IPAddress(myServerNode.IPAddress), networkInfo.Name );
-				if( managementError.Code == ManagementErrorCode.Ok )
+				if( managementError.Code == ManagementErrorCode.None )
 				{
 					// As with bonds, wait for the returned node before polling, since polls use
 					// its address.
@@ -1194,7 +1193,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			{
 				// Rebuilds only the VLAN lists while waiting. The bond lists are rebuilt by the
 				// caller.
-				if( myCancel || UpdateNetworkInterfaces(false, true) != ManagementErrorCode.Ok ) { break; }
+				if( myCancel || UpdateNetworkInterfaces(false, true) != ManagementErrorCode.None ) { break; }
 
 				int hash		= GetNicListHash( myNetworkInfos );
 				if( hash != oldHash )

@@ -149,7 +149,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             // A VLAN reports its parent's physical name, so it and its parent count as one
             // interface in CheckNetworkNetmaskConflict and differ only by VlanId. An out-of-range
             // ParentIndex keeps the VLAN's own name.
-            if ((theInterface.Flags & GatewayNetworkInfoFlags.Vlan) == GatewayNetworkInfoFlags.Vlan)
+            if ((theInterface.Flags & TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.VLAN) == TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.VLAN)
             {
                 if (theInterface.ParentIndex >= 0 && theInterface.ParentIndex < theConfig.Interfaces.Count)
                 {
@@ -179,7 +179,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             {
                 if (theNewIP.IpAddress.Equals(vOldIP.IpAddress))
                 {
-                    if (vOldIP.Type == GatewayClusterNetworkType.FileSystem)
+                    if (vOldIP.Type == GatewayClusterNetworkType.Public)
                     {
                         theErrorMsg = "IP " + vOldIP.IpAddress.ToString() + " is already used by a file system.";
                     }
@@ -205,7 +205,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 int vOldNetmaskLength = ClusterNetworkConfig.GetNetmaskLength(vOldIP.FilesystemNetmask);
 
                 // Ignore checks for networks that don't even come close to a file system ip range.
-                if (theNewIP.Type == GatewayClusterNetworkType.FileSystem || vOldIP.Type == GatewayClusterNetworkType.FileSystem)
+                if (theNewIP.Type == GatewayClusterNetworkType.Public || vOldIP.Type == GatewayClusterNetworkType.Public)
                 {
                     if (vOldNetmaskLength < vNewNetmaskLength)
                     {
@@ -222,7 +222,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 if (vConflictFound)
                 {
-                    if (vOldIP.Type == GatewayClusterNetworkType.FileSystem)
+                    if (vOldIP.Type == GatewayClusterNetworkType.Public)
                     {
                         // The message shows the whole file-system range, computed with the old
                         // entry's mask length.
@@ -236,7 +236,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                     // The hint names the mask the user is editing: the file system mask for
                     // file-system entries, the netmask otherwise.
-                    if (theNewIP.Type == GatewayClusterNetworkType.FileSystem)
+                    if (theNewIP.Type == GatewayClusterNetworkType.Public)
                     {
                         theErrorMsg += " You need to use a different file system mask and/or IP range.";
                     }
@@ -260,7 +260,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             foreach (var vOldIP in theOldIPs)
             {
                 // A pair of file-system entries is left to the range check.
-                if (theNewIP.Type == GatewayClusterNetworkType.FileSystem && vOldIP.Type == GatewayClusterNetworkType.FileSystem)
+                if (theNewIP.Type == GatewayClusterNetworkType.Public && vOldIP.Type == GatewayClusterNetworkType.Public)
                 {
                     continue;
                 }
@@ -292,13 +292,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     string vNetwork = ClusterNetworkConfig.GetNetworkAddress(theNewIP.IpAddress, theNewIP.Netmask).ToString() + "/" + vNewNetmaskLength;
                     string vNetworkConflict = ClusterNetworkConfig.GetNetworkAddress(vOldIP.IpAddress, vOldIP.Netmask).ToString() + "/" + vOldNetmaskLength;
                     string vConflictName = Common.GetDescriptionFromEnumName(typeof(GatewayClusterNetworkType), vOldIP.Type.ToString());
-                    if (vOldIP.Type == GatewayClusterNetworkType.FileSystem)
+                    if (vOldIP.Type == GatewayClusterNetworkType.Public)
                     {
                         vConflictName = "file system";
                     }
                     // Overlap between two non-file-system subnets is a hard error, and theConfirm
                     // stays false.
-                    if (theNewIP.Type != GatewayClusterNetworkType.FileSystem && vOldIP.Type != GatewayClusterNetworkType.FileSystem)
+                    if (theNewIP.Type != GatewayClusterNetworkType.Public && vOldIP.Type != GatewayClusterNetworkType.Public)
                     {
                         theErrorMsg = "Subnet " + vNetwork + " overlaps with " + vConflictName + " subnet " + vNetworkConflict + ".";
                         return false;
@@ -416,7 +416,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             // configured, the new IP is compared with the other one instead, so reusing that
             // address is not reported as a conflict.
             bool vEqual = Object.Equals(vManagement, vStorage);
-            if (theNetworkToConfigure == GatewayClusterNetworkType.Storage)
+            if (theNetworkToConfigure == GatewayClusterNetworkType.Private)
             {
                 vEqual = Object.Equals(theNewIPAddress, vManagement);
             }
@@ -432,9 +432,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
             // Storage is added unless it is being configured or shares its address. When it equals
             // management in other cases, only the management entry is added, which avoids a
             // duplicate.
-            if (theNetworkToConfigure != GatewayClusterNetworkType.Storage && !vEqual)
+            if (theNetworkToConfigure != GatewayClusterNetworkType.Private && !vEqual)
             {
-                vStorageNetworkIP.Type = GatewayClusterNetworkType.Storage;
+                vStorageNetworkIP.Type = GatewayClusterNetworkType.Private;
                 vStorageNetworkIP.NodeName = theNodeName;
                 vStorageNetworkIP.InterfaceName = "";
                 vStorageNetworkIP.VlanId = -1;
@@ -451,7 +451,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             // with the management address, the management entry is also left out.
             if (theNetworkToConfigure != GatewayClusterNetworkType.Management)
             {
-                if (!vEqual || theNetworkToConfigure != GatewayClusterNetworkType.Storage)
+                if (!vEqual || theNetworkToConfigure != GatewayClusterNetworkType.Private)
                 {
                     vManagementNetworkIP.Type = GatewayClusterNetworkType.Management;
                     vManagementNetworkIP.NodeName = theNodeName;
@@ -467,12 +467,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
 
             NetworkIP vAntiVirusNetworkIP = new NetworkIP();
-            if (theNetworkToConfigure != GatewayClusterNetworkType.AntiVirus)
+            if (theNetworkToConfigure != GatewayClusterNetworkType.Antivirus)
             {
                 // An AntivirusIP of 0 adds no antivirus entry.
                 if (vGatewayNode.AntivirusIP != 0)
                 {
-                    vAntiVirusNetworkIP.Type = GatewayClusterNetworkType.AntiVirus;
+                    vAntiVirusNetworkIP.Type = GatewayClusterNetworkType.Antivirus;
                     vAntiVirusNetworkIP.NodeName = theNodeName;
                     vAntiVirusNetworkIP.InterfaceName = "";
                     vAntiVirusNetworkIP.VlanId = -1;
@@ -508,7 +508,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         continue;
                     }
                     NetworkIP vNetworkIP = new NetworkIP();
-                    vNetworkIP.Type = GatewayClusterNetworkType.FileSystem;
+                    vNetworkIP.Type = GatewayClusterNetworkType.Public;
                     vNetworkIP.NodeName = theNodeName;
                     vNetworkIP.InterfaceName = "";
                     vNetworkIP.VlanId = -1;
@@ -691,7 +691,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     continue;
                 }
 
-                vIPConfig.NewIP.Type = GatewayClusterNetworkType.FileSystem;
+                vIPConfig.NewIP.Type = GatewayClusterNetworkType.Public;
                 // The node name stays "" when the gateway node's parent is not a ServerNode.
                 // GetStaticNetworkIPs then adds nothing.
                 vIPConfig.NewIP.NodeName = "";
@@ -722,7 +722,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 var vNode = vPublicIP.GatewayNode.ParentNode as ServerNode;
                 // Disabled with no new IP collects all of the node's static IPs. Storage and
                 // management are merged into one entry when they share an address.
-                GetStaticNetworkIPs(GatewayClusterNetworkType.Disabled, null, vIPConfig.NewIP.NodeName, vNode, vPublicIP.Config, vIPConfig.OldIPs);
+                GetStaticNetworkIPs(GatewayClusterNetworkType.None, null, vIPConfig.NewIP.NodeName, vNode, vPublicIP.Config, vIPConfig.OldIPs);
                 // Excluding this entry's own slot keeps it from matching its stored value.
                 GetPublicNetworkIPs(theDomainId, vPublicIP.FsIPIndex, vIPConfig.NewIP.NodeName, vPublicIP.Config, vIPConfig.OldIPs);
                 vIPConfigs.Add(vIPConfig);

@@ -5,9 +5,10 @@ using System.Diagnostics;
 using System.Collections.Generic;
 
 using Calbezo.Tools.BraroTix.Classes;
-using Calbezo.Tools.BraroTix.Classes.StatusMonitor;
+using static Calbezo.Tools.BraroTix.Classes.StatusMonitor;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
+using GatewayClusterConfig = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig;
 
 namespace Calbezo.Tools.BraroTix.UserControls
 {
@@ -50,7 +51,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
             // A delete of any network type other than NetworkAny goes ahead only if every earlier
             // task result is OK. An empty result list passes this check.
-            if (data.DeleteNetwork && data.Network.Type != GatewayClusterNetworkType.NetworkAny)
+            if (data.DeleteNetwork && data.Network.Type != GatewayClusterNetworkType.None)
             {
                 foreach (NetworkTaskResult previousResult in thePreviousResults)
                 {
@@ -73,7 +74,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             backupNetwork.NetworkId = -1;
             backupNetwork.VlanId = -1;
             backupNetwork.Name = "";
-            backupNetwork.Type = GatewayClusterNetworkType.NetworkAny;
+            backupNetwork.Type = GatewayClusterNetworkType.None;
 
             lock (gatewayClusterNode.Networks)
             {
@@ -119,7 +120,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 if (serverNode.GatewayNode.Management.IsResponding)
                 {
                     ManagementErrorCode setClusterConfig = gatewayClusterNode.Cluster.SetClusterConfig(serverNode.ServerName, clusterConfig);
-                    if (setClusterConfig != ManagementErrorCode.OK)
+                    if (setClusterConfig != ManagementErrorCode.None)
                     {
                         Trace.WriteLine("ConfigureClusterNetwork: SetClusterConfig on node " + serverNode.Name + " failed with error " + setClusterConfig.ToString());
                         configurationFailures++;
@@ -283,7 +284,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
 
             /* This node must be completely up if a cluster network is affected */
-            if (data.Network.Type == GatewayClusterNetworkType.NetworkCluster)
+            if (data.Network.Type == GatewayClusterNetworkType.Private)
             {
                 // Moving or deleting the interface of a cluster network on a busy node returns
                 // SKIPPED so it can be retried once the node is Idle.
@@ -291,7 +292,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                    (networkVlanChanged || data.DeleteNetwork))
                 {
                     // The node is not completely idle, so we need to skip this node and try again when is idle
-                    if (theServerNode.GatewayNode.Management.NodeState != NodeState.Idle)
+                    if (theServerNode.GatewayNode.Management.NodeState != NodeState.Online)
                     {
                         result.Status = NetworkTaskStatus.SKIPPED;
                         return result;
@@ -311,7 +312,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // Create the new vlan
                 vlanCreated = true;
                 ManagementError createVlanResult = gatewayClusterNode.Cluster.CreateVlan(theServerNode.ServerName, newInterfaceName, data.VlanId);
-                if (createVlanResult.Code != ManagementErrorCode.OK)
+                if (createVlanResult.Code != ManagementErrorCode.None)
                 {
                     Trace.WriteLine(String.Format("Failed to create vlan {0}@{1} on node: {2}: {3} ", newInterfaceName, data.VlanId, theServerNode.Name, createVlanResult.Code, createVlanResult.Message));
                     result.ErrorMsg = "Failed to create VLAN: " + createVlanResult.Message.ToString();
@@ -333,8 +334,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 GatewayServerConfig gatewayServerConfig = null;
                 ObjectStoreServerConfig objectStoreServerConfig = null;
 
-                if (data.Network.Type == GatewayClusterNetworkType.NetworkGatewayManagement ||
-                    data.Network.Type == GatewayClusterNetworkType.NetworkGatewayAntivirus)
+                if (data.Network.Type == GatewayClusterNetworkType.Management ||
+                    data.Network.Type == GatewayClusterNetworkType.Antivirus)
                 {
                     if (data.DeleteNetwork)
                     {
@@ -363,7 +364,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         gatewayServerConfig = gatewayNode.CreateServerConfig();
                         gatewayServerConfig.ConfigVersion++;
 
-                        if (data.Network.Type == GatewayClusterNetworkType.NetworkGatewayManagement)
+                        if (data.Network.Type == GatewayClusterNetworkType.Management)
                         {
                             // A management address also lives in the objectstore config, so both
                             // objectstore node and cluster must exist before anything is sent.
@@ -417,7 +418,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     sendVlanId,
                     ipAddress,
                     netmask);
-                if (assignNetworkResult.Code != ManagementErrorCode.OK)
+                if (assignNetworkResult.Code != ManagementErrorCode.None)
                 {
                     Trace.WriteLine(String.Format("Failed to assign interface {0} on node {1} with network id {2}: {3}: {4}",
                             sendInterfaceName, theServerNode.Name, data.Network.NetworkId, assignNetworkResult.Code, assignNetworkResult.Message));
@@ -437,12 +438,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 /* Updat the server configuration on gateway and objectstore */
                 if (!IPAddress.Any.Equals(ip))
                 {
-                    ManagementErrorCode serverConfigResult = ManagementErrorCode.OK;
+                    ManagementErrorCode serverConfigResult = ManagementErrorCode.None;
 
-                    if (data.Network.Type == GatewayClusterNetworkType.NetworkGatewayManagement)
+                    if (data.Network.Type == GatewayClusterNetworkType.Management)
                     {
                         serverConfigResult = gatewayClusterNode.Cluster.SetServerConfig(theServerNode.ServerName, gatewayServerConfig);
-                        if (serverConfigResult != ManagementErrorCode.OK)
+                        if (serverConfigResult != ManagementErrorCode.None)
                         {
                             result.ErrorMsg = "Failed to update gateway server config: " + serverConfigResult;
                             result.Status = NetworkTaskStatus.ERROR;
@@ -450,7 +451,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         }
 
                         serverConfigResult = objectStoreClusterNode.Cluster.SetServerConfig(theServerNode.ServerName, objectStoreServerConfig);
-                        if (serverConfigResult != ManagementErrorCode.OK)
+                        if (serverConfigResult != ManagementErrorCode.None)
                         {
                              result.ErrorMsg = "Failed to update objectstore server config: " + serverConfigResult;
                             result.Status = NetworkTaskStatus.ERROR;
@@ -470,10 +471,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             Interlocked.Exchange(ref objectStoreNode.ManagementIP, ip.Address);
                         }
                     }
-                    else if (data.Network.Type == GatewayClusterNetworkType.NetworkGatewayAntivirus)
+                    else if (data.Network.Type == GatewayClusterNetworkType.Antivirus)
                     {
                         serverConfigResult = gatewayClusterNode.Cluster.SetServerConfig(theServerNode.ServerName, gatewayServerConfig);
-                        if (serverConfigResult != ManagementErrorCode.OK)
+                        if (serverConfigResult != ManagementErrorCode.None)
                         {
                             result.ErrorMsg = "Failed to update gateway server config: " + serverConfigResult;
                             result.Status = NetworkTaskStatus.ERROR;
@@ -504,9 +505,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                     ManagementError modifyInterfaceResult = BootstrapManagement.ModifyNetworkInterface(
                         theServerNode.ServerName,
-                        NetworkInterfaceIPFlags.UpdateMTU,
+                        NetworkInterfaceIPFlags.MTU,
                         config);
-                    if (modifyInterfaceResult.Code != ManagementErrorCode.OK)
+                    if (modifyInterfaceResult.Code != ManagementErrorCode.None)
                     {
                         Trace.WriteLine(String.Format("Failed to modify MTU on interface {0} node {1}. Old MTU {2}; New MTU {3}",
                                 config.TargetName, theServerNode.Name, currentMtu, config.MTU));
@@ -548,7 +549,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     if (delete)
                     {
                         ManagementError createVlanResult = gatewayClusterNode.Cluster.DeleteVlan(theServerNode.ServerName, currentInterfaceName, currentVlanId);
-                        if (createVlanResult.Code != ManagementErrorCode.OK)
+                        if (createVlanResult.Code != ManagementErrorCode.None)
                         {
                             Trace.WriteLine(String.Format("Failed to delete vlan(2) {0}@{1} on node {2}: {3}: {4}",
                                 currentInterfaceName, currentVlanId, theServerNode.Name, createVlanResult.Code, createVlanResult.Message));
@@ -586,7 +587,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             // for a later retry.
             if (data.ChangeNetwork)
             {
-                if (theServerNode.GatewayNode.Management.NodeState != NodeState.Idle)
+                if (theServerNode.GatewayNode.Management.NodeState != NodeState.Online)
                 {
                     result.Status = NetworkTaskStatus.SKIPPED;
                     return result;
@@ -596,7 +597,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             // The settings go to data.Gateway, while theServerNode is only used for the responding
             // and idle checks above.
             ManagementErrorCode setDomainInformation = theClusterNode.GatewayClusterNode.Cluster.GetDomainManagement().SetDomainInformation(data.Gateway.ServerName, data.DomainId, data.Metadata);
-            if (setDomainInformation != ManagementErrorCode.OK)
+            if (setDomainInformation != ManagementErrorCode.None)
             {
                 Trace.WriteLine(String.Format("Failed to set domain information on gateway {0}", data.Gateway.Name));
                 result.Status = NetworkTaskStatus.ERROR;

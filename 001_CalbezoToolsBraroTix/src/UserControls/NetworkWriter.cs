@@ -694,14 +694,14 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                     // Only the seven flags named below are listed. If only other bits are set, the
                     // "Flags" heading appears with no entries under it.
-                    if (aInfo.Flags != NetworkInfoFlag.NETWORK_INFO_FLAG_NONE)
+                    if (aInfo.Flags != NetworkInfoFlag.None)
                     {
                         theWriter.WriteListItem(aIndentOuter, "Flags");
                         aIndentOuter++;
 
                         WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_PRIMARY);
-                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_BOND_INTERNAL);
-                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_BOND);
+                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.Slave);
+                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.Master);
                         WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_ISCSI);
                         WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_IP_DELETED);
                         WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_IP_OPEN);
@@ -717,7 +717,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                     // The bond settings appear only when the BOND bit is set, whatever the other
                     // flags are.
-                    if ((aInfo.Flags & NetworkInfoFlag.NETWORK_INFO_FLAG_BOND) == NetworkInfoFlag.NETWORK_INFO_FLAG_BOND)
+                    if ((aInfo.Flags & NetworkInfoFlag.Master) == NetworkInfoFlag.Master)
                     {
                         theWriter.WriteListItem(aIndentOuter, "Bond");
                         aIndentOuter++;

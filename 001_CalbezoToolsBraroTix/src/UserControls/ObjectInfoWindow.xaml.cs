@@ -108,7 +108,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             if (theEnvelopeData != null)
                             {
                                 List<EnvelopeParser.EnvelopeContentSimple> theEnvelopeContent = new List<EnvelopeParser.EnvelopeContentSimple>();
-                                if (EnvelopeParser.EnvelopeParser.GetEnvelopeContent(theEnvelopeData, theEnvelopeContent) == EnvelopeParser.EnvelopeContent.EnvelopeContentResult.Success)
+                                if (EnvelopeParser.EnvelopeParser.GetEnvelopeContent(theEnvelopeData, theEnvelopeContent) == EnvelopeParser.EnvelopeParser.Result.Success)
                                 {
                                     foreach (EnvelopeParser.EnvelopeContentSimple theEnvelope in theEnvelopeContent)
                                     {
@@ -154,7 +154,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             {
                                 FileStream theFileStream;
                                 CalbezoError theCalbezoError = theFileInfo.OpenRead(out theFileStream);
-                                if (theCalbezoError != CalbezoError.Success)
+                                if (theCalbezoError != CalbezoError.None)
                                 {
                                     new WarningWindow(theClusterNode.Name, "Failed to open object", theEnvelopeId.ToString()) { Owner = this }.ShowDialog();
                                     return theEnvelopeData;

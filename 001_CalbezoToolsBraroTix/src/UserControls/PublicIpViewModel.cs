@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Net;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using Calbezo.Tools.BraroTix.Classes;
-using Calbezo.Tools.BraroTix.Gateway;
 
 namespace Calbezo.Tools.BraroTix.UserControls
 {

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Calbezo.Tools.BraroTix.Classes;
 using TALDERIX.TALDERIXApp.ManagementAPI;
+using GatewayLogLevel = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayLogLevel;
 using System.Diagnostics;
 
 
@@ -49,11 +50,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				mySnmpCommunity.Background = theStorage.CurrentConfig.SnmpCommunity == theStorage.PublishedConfig.SnmpCommunity ? Brushes.White : Brushes.LightYellow;
 				// Only one of these three tests can hold. If the mode is none of them, the earlier
 				// selection stays as it was.
-				if (theStorage.PublishedConfig.SyslogMode == SyslogType.SYSLOG_NONE)
+				if (theStorage.PublishedConfig.SyslogMode == SyslogType.None)
 					mySyslogModeNone.IsSelected = true;
-				if (theStorage.PublishedConfig.SyslogMode == SyslogType.SYSLOG_TCP)
+				if (theStorage.PublishedConfig.SyslogMode == SyslogType.TCP)
 					mySyslogModeTcp.IsSelected = true;
-				if (theStorage.PublishedConfig.SyslogMode == SyslogType.SYSLOG_UDP)
+				if (theStorage.PublishedConfig.SyslogMode == SyslogType.UDP)
 					mySyslogModeUdp.IsSelected = true;
 				// The colour compares current with published, whatever the text above was filled
 				// from.
@@ -92,11 +93,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				mySnmpPort.Background = theGateway.CurrentConfig.SnmpPort == theGateway.PublishedConfig.SnmpPort ? Brushes.White : Brushes.LightYellow;
 				mySnmpCommunity.Text = theGateway.PublishedConfig.SnmpCommunity;
 				mySnmpCommunity.Background = theGateway.CurrentConfig.SnmpCommunity == theGateway.PublishedConfig.SnmpCommunity ? Brushes.White : Brushes.LightYellow;
-				if (theGateway.PublishedConfig.SyslogMode == SyslogType.SYSLOG_NONE)
+				if (theGateway.PublishedConfig.SyslogMode == SyslogType.None)
 					mySyslogModeNone.IsSelected = true;
-				if (theGateway.PublishedConfig.SyslogMode == SyslogType.SYSLOG_TCP)
+				if (theGateway.PublishedConfig.SyslogMode == SyslogType.TCP)
 					mySyslogModeTcp.IsSelected = true;
-				if (theGateway.PublishedConfig.SyslogMode == SyslogType.SYSLOG_UDP)
+				if (theGateway.PublishedConfig.SyslogMode == SyslogType.UDP)
 					mySyslogModeUdp.IsSelected = true;
 
 				mySyslogMode.Background = theGateway.CurrentConfig.SyslogMode == theGateway.PublishedConfig.SyslogMode ? Brushes.White : Brushes.LightYellow;
@@ -115,13 +116,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				// Each log level is a bit in the LogLevel mask. Comparing the masked value with
 				// the flag itself means a flag made of several bits counts only when all of them
 				// are set. Only the gateway carries these levels.
-				myLogSmbCmd.IsChecked = (theGateway.PublishedConfig.LogLevel & LogLevel.LEVEL_SMB_CMD) == LogLevel.LEVEL_SMB_CMD;
-				myLogSmbStorage.IsChecked = (theGateway.PublishedConfig.LogLevel & LogLevel.LEVEL_SMB_STORAGE) == LogLevel.LEVEL_SMB_STORAGE;
-				myLogSmbOthers.IsChecked = (theGateway.PublishedConfig.LogLevel & LogLevel.LEVEL_SMB_OTHERS) == LogLevel.LEVEL_SMB_OTHERS;
-				myLogCacheOperation.IsChecked = (theGateway.PublishedConfig.LogLevel & LogLevel.LEVEL_CACHE_OPERATION) == LogLevel.LEVEL_CACHE_OPERATION;
-				myLogCacheRedirect.IsChecked = (theGateway.PublishedConfig.LogLevel & LogLevel.LEVEL_CACHE_REDIRECT) == LogLevel.LEVEL_CACHE_REDIRECT;
-				myLogCacheBlock.IsChecked = (theGateway.PublishedConfig.LogLevel & LogLevel.LEVEL_CACHE_BLOCK) == LogLevel.LEVEL_CACHE_BLOCK;
-				myLogCacheDisk.IsChecked = (theGateway.PublishedConfig.LogLevel & LogLevel.LEVEL_CACHE_DISK) == LogLevel.LEVEL_CACHE_DISK;
+				myLogSmbCmd.IsChecked = (theGateway.PublishedConfig.LogLevel & GatewayLogLevel.CIFS_Command) == GatewayLogLevel.CIFS_Command;
+				myLogSmbStorage.IsChecked = (theGateway.PublishedConfig.LogLevel & GatewayLogLevel.CIFS_Storage) == GatewayLogLevel.CIFS_Storage;
+				myLogSmbOthers.IsChecked = (theGateway.PublishedConfig.LogLevel & GatewayLogLevel.CIFS_Others) == GatewayLogLevel.CIFS_Others;
+				myLogCacheOperation.IsChecked = (theGateway.PublishedConfig.LogLevel & GatewayLogLevel.Cache_Operation) == GatewayLogLevel.Cache_Operation;
+				myLogCacheRedirect.IsChecked = (theGateway.PublishedConfig.LogLevel & GatewayLogLevel.Cache_Redirect) == GatewayLogLevel.Cache_Redirect;
+				myLogCacheBlock.IsChecked = (theGateway.PublishedConfig.LogLevel & GatewayLogLevel.Cache_Block) == GatewayLogLevel.Cache_Block;
+				myLogCacheDisk.IsChecked = (theGateway.PublishedConfig.LogLevel & GatewayLogLevel.Cache_Disk) == GatewayLogLevel.Cache_Disk;
 			}
 		}
 

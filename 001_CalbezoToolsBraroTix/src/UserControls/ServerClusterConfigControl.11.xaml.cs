@@ -91,10 +91,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // The licence flags guard the node parts here, not null checks, so a part must
                 // exist whenever its licence flag is set.
                 if(myClusterNode.License.ContainsStorage)
-                    aObjNode.CurrentConfig.SyslogMode = SyslogType.Disable;
+                    aObjNode.CurrentConfig.SyslogMode = SyslogType.None;
 
                 if (myClusterNode.License.ContainsGateway)
-                    aGateway.CurrentConfig.SyslogMode = SyslogType.Disable;
+                    aGateway.CurrentConfig.SyslogMode = SyslogType.None;
 
 				// With syslog off, the server, port and facility boxes are disabled. Their stored
 				// values are left as they are.
@@ -105,10 +105,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			else if(aSelektedItem == "tcp")
 			{
                 if (myClusterNode.License.ContainsStorage)
-                    aObjNode.CurrentConfig.SyslogMode = SyslogType.Tcp;
+                    aObjNode.CurrentConfig.SyslogMode = SyslogType.TCP;
 
                 if (myClusterNode.License.ContainsGateway)
-                    aGateway.CurrentConfig.SyslogMode = SyslogType.Tcp;
+                    aGateway.CurrentConfig.SyslogMode = SyslogType.TCP;
                 
 				mySyslogServer.IsEnabled = true;
 				mySyslogPort.IsEnabled = true;
@@ -117,10 +117,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			else if(aSelektedItem == "udp")
 			{
                 if (myClusterNode.License.ContainsStorage)
-                    aObjNode.CurrentConfig.SyslogMode = SyslogType.Udp;
+                    aObjNode.CurrentConfig.SyslogMode = SyslogType.UDP;
 
                 if (myClusterNode.License.ContainsGateway)
-                    aGateway.CurrentConfig.SyslogMode = SyslogType.Udp;
+                    aGateway.CurrentConfig.SyslogMode = SyslogType.UDP;
                 
 				mySyslogServer.IsEnabled = true;
 				mySyslogPort.IsEnabled = true;
@@ -290,20 +290,20 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			// IsChecked.Value throws when a box is null, so these boxes must not be left in the
 			// indeterminate state.
 			if(myLogSmbCmd.IsChecked.Value)
-				aLogLevel |= GatewayLogLevel.SmbCommand;
+				aLogLevel |= GatewayLogLevel.CIFS_Command;
 			if(myLogSmbStorage.IsChecked.Value)
-				aLogLevel |= GatewayLogLevel.SmbStorage;
+				aLogLevel |= GatewayLogLevel.CIFS_Storage;
 			if(myLogSmbOthers.IsChecked.Value)
-				aLogLevel |= GatewayLogLevel.SmbOthers;
+				aLogLevel |= GatewayLogLevel.CIFS_Others;
 
 			if(myLogCacheOperation.IsChecked.Value)
-				aLogLevel |= GatewayLogLevel.CacheOperation;
+				aLogLevel |= GatewayLogLevel.Cache_Operation;
 			if(myLogCacheRedirect.IsChecked.Value)
-				aLogLevel |= GatewayLogLevel.CacheRedirect;
+				aLogLevel |= GatewayLogLevel.Cache_Redirect;
 			if(myLogCacheBlock.IsChecked.Value)
-				aLogLevel |= GatewayLogLevel.CacheBlock;
+				aLogLevel |= GatewayLogLevel.Cache_Block;
 			if(myLogCacheDisk.IsChecked.Value)
-				aLogLevel |= GatewayLogLevel.CacheDisk;
+				aLogLevel |= GatewayLogLevel.Cache_Disk;
 
 			// Only the gateway part receives the log level, and no colour is set. This needs
 			// myClusterNode and its gateway part to be present.

@@ -5,7 +5,6 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Themes;
 
-using Calbezo.Tools.SpectrumNASManagementApi;
 
 namespace Calbezo.Tools.BraroTix.UserControls
 {

@@ -4,7 +4,6 @@ namespace Calbezo.Tools.BraroTix.UserControls
     using System.Windows.Controls;
 
 
-    using TALDERIX.TALDERIXApp.ManagementFCLI;
     using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 
     using Telerik.Windows.Controls.TreeView;

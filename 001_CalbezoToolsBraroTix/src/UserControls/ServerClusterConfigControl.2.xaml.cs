@@ -5,14 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Timers;
 using System.Xml.Serialization;
-using Calbezo.Manifest.StorageNode.Utility;
 using Calbezo.Tools.BraroTix.Classes;
-using Calbezo.Tools.BraroTix.Windows;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
-using TALDERIX.TALDERIXApp.ManagementAPI.Manifest;
 using TALDERIX.TALDERIXApp.ManagementAPI.Storage;
-using TALDERIX.TALDERIXApp.ManagementAPI.System;
-using TALDERIX.TALDERIXApp.ManagementAPI.WindowsUpdate;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 
@@ -284,7 +279,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         }
 
                         // The name length check is skipped when the parent carries the Slave flag.
-                        if (((NetworkInterfaceFlags)parentIface.Flags & NetworkInterfaceFlags.Slave) == 0) {
+                        if (((TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag)parentIface.Flags & TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Slave) == 0) {
                             var name2 = ClusterNetworkConfig.GetVlanInterfaceName(parentIface.Name, vlanId);
                             // Interface names longer than 15 characters are rejected before
                             // anything is queued.
@@ -379,7 +374,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // Private, custom and management changes need a manual reboot, confirmed here.
                 // Public restarts are tracked per server in restartServers instead.
                 if (network.Type == GatewayClusterNetworkType.Private
-                    || network.Type == GatewayClusterNetworkType.Custom
+                    || network.Type == GatewayClusterNetworkType.Antivirus
                     || network.Type == GatewayClusterNetworkType.Management)
                 {
                     if (add) {

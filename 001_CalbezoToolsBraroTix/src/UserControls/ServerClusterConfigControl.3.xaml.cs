@@ -14,16 +14,12 @@ using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 
 using Calbezo.Tools.BraroTix.Classes;
-using Calbezo.Tools.BraroTix.Json;
-using Calbezo.Tools.BraroTix.Json.Authentication;
 
 using TALDERIX.TALDERIXApp.ManagementAPI;
-using TALDERIX.TALDERIXApp.ManagementAPI.Common;
-using TALDERIX.TALDERIXApp.ManagementAPI.CosAccesser;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using TALDERIX.TALDERIXApp.ManagementAPI.Storage;
+using GatewayClusterConfig = Calbezo.Tools.BraroTix.Classes.GatewayClusterConfig;
 using System.Windows.Media.Effects;
-using TALDERIX.TALDERIXApp.ManagementAPI.Authentication;
 using Telerik.Windows.Controls.TimeBar;
 
 namespace Calbezo.Tools.BraroTix.UserControls

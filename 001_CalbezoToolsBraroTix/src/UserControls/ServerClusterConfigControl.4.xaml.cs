@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Calbezo.Tools.BraroTix.Classes;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
-using Microsoft.Experimental.Collections;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.FixedDocumentViewers.PrintUI;
 
@@ -79,8 +78,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 foreach (var aGatewayNode in aGatewayConfig.Interfaces)
                 {
                     // Hide unwanted interfaces.
-                    if (((aGatewayNode.Flags & (int)GatewayNetworkFlags.Vlan) != 0) ||
-                        ((aGatewayNode.Flags & (int)GatewayNetworkFlags.Slave) != 0))
+                    if (((aGatewayNode.Flags & TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.VLAN) != 0) ||
+                        ((aGatewayNode.Flags & TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Slave) != 0))
                     {
                         continue;
                     }
@@ -106,7 +105,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     var aGatewayVlanNodes = this.GetVlans(aGatewayNode, aGatewayConfig);
                     List<GatewayNetworkInfo> aBondSlaveNodes = null;
                     // The Bond bit must be set, so non-bond interfaces never get a "Slaves" group.
-                    if ((aGatewayNode.Flags & ((int) GatewayNetworkFlags.Bond)) == ((int)GatewayNetworkFlags.Bond))
+                    if ((aGatewayNode.Flags & (TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Master)) == (TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Master))
                     {
                         aBondSlaveNodes = this.GetBondSlaves(aGatewayNode, aGatewayConfig);
                     }
@@ -572,8 +571,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
             List<GatewayNetworkInfo> aGatewayVlanNodes = new List<GatewayNetworkInfo>();
             foreach (GatewayNetworkInfo aGatewayNetworkInfo in theGatewayNetworkConfig.Interfaces)
             {
-                if (((aGatewayNetworkInfo.Flags & ((int)GatewayNetworkFlags.Slave)) ==
-                     (int)GatewayNetworkFlags.Slave) &&
+                if (((aGatewayNetworkInfo.Flags & (TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Slave)) ==
+                     TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Slave) &&
                     aGatewayNetworkInfo.ParentIndex == theGatewayNetworkInfo.Index)
                 {
                     aGatewayVlanNodes.Add(aGatewayNetworkInfo);
@@ -593,8 +592,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
             List<GatewayNetworkInfo> aGatewayVlanNodes = new List<GatewayNetworkInfo>();
             foreach (GatewayNetworkInfo aGatewayNetworkInfo in theGatewayNetworkConfig.Interfaces)
             {
-                if (((aGatewayNetworkInfo.Flags & ((int)GatewayNetworkFlags.Vlan)) ==
-                     (int)GatewayNetworkFlags.Vlan) &&
+                if (((aGatewayNetworkInfo.Flags & (TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.VLAN)) ==
+                     TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.VLAN) &&
                     aGatewayNetworkInfo.ParentIndex == theGatewayNetworkInfo.Index)
                 {
                     aGatewayVlanNodes.Add(aGatewayNetworkInfo);
@@ -686,8 +685,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     // Storage and service networks share one pass, so they keep their relative
                     // order from Networks.
-                    if (aGatewayClusterNetwork.Type == GatewayClusterNetworkType.Storage ||
-                        aGatewayClusterNetwork.Type == GatewayClusterNetworkType.Service)
+                    if (aGatewayClusterNetwork.Type == GatewayClusterNetworkType.Private ||
+                        aGatewayClusterNetwork.Type == GatewayClusterNetworkType.Antivirus)
                     {
                         RadTreeViewItem aClusterNetworkNodeItem =
                             aCreateTreeViewItem(aGatewayClusterNetwork.Name, "black/Config.png",

@@ -271,12 +271,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         netmaskLength = 24;
                     }
 
-                    ShowNetworkIPConfig((clusterNetwork.Type != GatewayClusterNetworkType.External),
+                    ShowNetworkIPConfig((clusterNetwork.Type != GatewayClusterNetworkType.Public),
                         netmaskLength);
 
                     myNetworkNameTextBox.Text = clusterNetwork.Name;
                     // Only External network names can be edited.
-                    if (clusterNetwork.Type == GatewayClusterNetworkType.External)
+                    if (clusterNetwork.Type == GatewayClusterNetworkType.Public)
                     {
                         myNetworkNameTextBox.IsEnabled = true;
                     }
@@ -288,7 +288,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // VLAN settings are shown only for a network with a VLAN id (>= 0) that is not
                     // Internal. The MTU box is filled only in this case and is left empty
                     // otherwise.
-                    if (clusterNetwork.VlanId > -1 && clusterNetwork.Type != GatewayClusterNetworkType.Internal)
+                    if (clusterNetwork.VlanId > -1 && clusterNetwork.Type != GatewayClusterNetworkType.Private)
                     {
                         myNetworkVlanEnable.IsChecked = true;
 
@@ -307,7 +307,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                     // Internal networks never offer VLAN and are the only ones offering autofill
                     // from the private network.
-                    if (clusterNetwork.Type == GatewayClusterNetworkType.Internal)
+                    if (clusterNetwork.Type == GatewayClusterNetworkType.Private)
                     {
                         myNetworkVlanEnable.Visibility = Visibility.Collapsed;
                         myNetworkAutofillPrivateButton.Visibility = Visibility.Visible;                        
@@ -429,7 +429,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 // Autofill applies only to Internal networks with an id, the same networks for
                 // which the autofill button is shown.
-                if (clusterNetwork.Type != GatewayClusterNetworkType.Internal)
+                if (clusterNetwork.Type != GatewayClusterNetworkType.Private)
                 {
                     return;
                 }
@@ -570,7 +570,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // A PublicIP of 0 marks an unused slot and gets no tree item.
                     if (publicIps.IPs[i].PublicIP != 0)
                     {
-                        String itemName = GetFilesystemIPItemName(ClusterNetworkConfig.FindClusterNetwork(myClusterNode.GatewayClusterNode, publicIps.IPs[i].NetworkId, GatewayClusterNetworkType.External).Name,
+                        String itemName = GetFilesystemIPItemName(ClusterNetworkConfig.FindClusterNetwork(myClusterNode.GatewayClusterNode, publicIps.IPs[i].NetworkId, GatewayClusterNetworkType.Public).Name,
                             publicIps.IPs[i].PublicIP, publicIps.IPs[i].FilesystemNetmask);
 
                         // The tag is the slot index i, not the position among the visible
@@ -709,7 +709,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {                        
                         // Only External networks can carry public IPs. Each item's tag holds the
                         // NetworkId.
-                        if (network.Type == GatewayClusterNetworkType.External)
+                        if (network.Type == GatewayClusterNetworkType.Public)
                         {
                             RadComboBoxItem comboBoxItem = new RadComboBoxItem();
                             comboBoxItem.Content = network.Name;

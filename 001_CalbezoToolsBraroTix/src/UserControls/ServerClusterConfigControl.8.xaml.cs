@@ -13,7 +13,6 @@ using Calbezo.Tools.BraroTix.Classes;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using Telerik.Windows.Controls;
 using MessageBox = System.Windows.MessageBox;
-using Calbezo.Tools.BraroTix.Enum;
 using System.Net.NetworkInformation;
 
 namespace Calbezo.Tools.BraroTix.UserControls

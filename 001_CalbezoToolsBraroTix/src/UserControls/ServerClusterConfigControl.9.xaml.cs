@@ -383,7 +383,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 myGatewayAntivirusServersAdd.IsEnabled = true;
                 myGatewayAntivirusVerifyConfigurationButton.IsEnabled = true;
 
-                if (result.Result.Code == ManagementErrorCode.Success)
+                if (result.Result.Code == ManagementErrorCode.None)
                 {
                     InfoWindow infoWindow = new InfoWindow(myClusterNode.Name, "Success", "The antivirus configuration is valid! Publish the configuration to apply it.");
                     infoWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;

@@ -142,8 +142,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                     // Only the gateway and DNS flags are set, so each ModifyNetworkInterface call
                     // below changes just those two fields on the named interface.
-                    uint interfaceFlags = (uint)(NetworkInterfaceIPFlags.NetworkInterfaceGateway |
-                                                    NetworkInterfaceIPFlags.NetworkInterfaceDNS);
+                    uint interfaceFlags = (uint)(NetworkInterfaceIPFlags.Gateway |
+                                                    NetworkInterfaceIPFlags.DNS);
 
                     // The clears must come before the new values are set on the management
                     // interface. Otherwise another interface could still hold an old gateway or
@@ -174,7 +174,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             // A failed clear stops the update before the management interface is
                             // changed. Interfaces already cleared in this loop stay cleared, and
                             // the NTP change is not attempted.
-                            if (error.Code != ManagementErrorCode.Success)
+                            if (error.Code != ManagementErrorCode.None)
                             {
                                 Trace.WriteLine("OnApplyServer: Failed to clear config on interface " + @interface.Name + ": " + error.Message);
 
@@ -194,7 +194,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     error = gatewayClusterNode.Cluster.ModifyNetworkInterface(serverNode.GatewayNode.ServerName,
                                                                             (NetworkInterfaceIPFlags)interfaceFlags,
                                                                             newConfig);
-                    if (error.Code != ManagementErrorCode.Success)
+                    if (error.Code != ManagementErrorCode.None)
                     {
                         WarningWindow errorWindow = new WarningWindow(myClusterNode.Name, "Error", "Failed to update interface config: " + error.Message);
                         errorWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -210,7 +210,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     Trace.WriteLine("OnApplyServer: NTP: " + this.myServerNTP.Text);
                     error = gatewayClusterNode.Cluster.ModifyNtpServer(serverNode.GatewayNode.ServerName, this.myServerNTP.Text);
-                    if (error.Code != ManagementErrorCode.Success)
+                    if (error.Code != ManagementErrorCode.None)
                     {
                         WarningWindow errorWindow = new WarningWindow(myClusterNode.Name, "Error", "Failed to update NTP server: " + error.Message);
                         errorWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -257,7 +257,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 int interfaceFlags = (int)interfaceInfo.Flags;
                 // Private interfaces are refused before anything is sent to the node.
-                if ((interfaceFlags & (int)GatewayNetworkInfoFlags.Private) == (int)GatewayNetworkInfoFlags.Private)
+                if ((interfaceFlags & (int)TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Private) == (int)TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Private)
                 {
                     WarningWindow windowM = new WarningWindow(myClusterNode.Name, "Error", "Private interface cannot be activated.");
                     windowM.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -280,11 +280,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 ManagementError error = myClusterNode.GatewayClusterNode.Cluster.ModifyNetworkInterface(
                                                         serverNode.GatewayNode.ServerName,
-                                                        NetworkInterfaceIPFlags.NetworkInterfaceUp,
+                                                        NetworkInterfaceIPFlags.TakeOnline,
                                                         config);
                 // A failed call does not prove the interface stayed down, so the message asks the
                 // operator to refresh rather than claiming failure.
-                if (error.Code != ManagementErrorCode.Success)
+                if (error.Code != ManagementErrorCode.None)
                 {
                     WarningWindow windowM = new WarningWindow(myClusterNode.Name, "Error", "Unable to verify if interface " + interfaceInfo.Name + " was activated. Please refresh the tool.");
                     windowM.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -326,7 +326,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 }
 
                 int interfaceFlags = (int)interfaceInfo.Flags;
-                if ((interfaceFlags & (int)GatewayNetworkInfoFlags.Management) == (int)GatewayNetworkInfoFlags.Management)
+                if ((interfaceFlags & (int)TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Management) == (int)TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Management)
                 {
                     WarningWindow windowM = new WarningWindow(myClusterNode.Name, "Error", "Management interface cannot be modified.");
                     windowM.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -378,7 +378,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         }
                     }
                     else if (
-                        ((interfaceFlags & (int)GatewayNetworkInfoFlags.Vlan) == (int)GatewayNetworkInfoFlags.Vlan) &&
+                        ((interfaceFlags & (int)TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.VLAN) == (int)TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.VLAN) &&
                         (interfaceInfo.ParentIndex > -1)
                         )
                     {
@@ -399,8 +399,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     config.TargetName = interfaceInfo.Name;
                     config.MTU = newMTU;
 
-                    ManagementError error = StatusMonitor.BootstrapManagement.ModifyNetworkInterface(serverNode.ServerName, NetworkInterfaceIPFlags.NetworkInterfaceMTU, config);
-                    if (error.Code != ManagementErrorCode.Success)
+                    ManagementError error = StatusMonitor.BootstrapManagement.ModifyNetworkInterface(serverNode.ServerName, NetworkInterfaceIPFlags.MTU, config);
+                    if (error.Code != ManagementErrorCode.None)
                     {
                         WarningWindow errorWindow = new WarningWindow(myClusterNode.Name, "Error", "Failed to change MTU: " + error.Message);
                         errorWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
@@ -425,12 +425,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
         private void OnAddPublicNetwork(object theSender, RoutedEventArgs theE)
         {
-            ShowAddNetwork(GatewayClusterNetworkType.NetworkPublic);
+            ShowAddNetwork(GatewayClusterNetworkType.Public);
         }
 
         private void OnAddAntivirusNetwork(object theSender, RoutedEventArgs theE)
         {
-            ShowAddNetwork(GatewayClusterNetworkType.NetworkAntivirus);
+            ShowAddNetwork(GatewayClusterNetworkType.Antivirus);
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 Common.DoEvents();
                 Thread.Sleep(25);
             }
-            ShowAddNetwork(GatewayClusterNetworkType.NetworkPublic);
+            ShowAddNetwork(GatewayClusterNetworkType.Public);
         }
 
         /// <summary>
@@ -478,7 +478,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
 
             // Set stuff up
-            if (theType == GatewayClusterNetworkType.NetworkPublic)
+            if (theType == GatewayClusterNetworkType.Public)
             {
                 myNetworkGroupBox.Header = "Add Public Network";
                 myNetworkNameTextBox.Text = "";
@@ -490,7 +490,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             {
                 // Types other than public and antivirus keep whatever header and name text were
                 // already there.
-                if (theType == GatewayClusterNetworkType.NetworkAntivirus)
+                if (theType == GatewayClusterNetworkType.Antivirus)
                 {
                     myNetworkGroupBox.Header = "Add Antivirus Network";
                     myNetworkNameTextBox.Text = "Antivirus";
@@ -552,11 +552,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 GatewayClusterNetwork clusterNetwork = (GatewayClusterNetwork)selectedItem.Tag;
 
                 string cannotRemoveNetworkMessage = null;
-                if (clusterNetwork.Type == GatewayClusterNetworkType.NetworkPrivate)
+                if (clusterNetwork.Type == GatewayClusterNetworkType.Private)
                 {
                     cannotRemoveNetworkMessage = "Private network cannot be removed.";
                 }
-                else if (clusterNetwork.Type == GatewayClusterNetworkType.NetworkManagement)
+                else if (clusterNetwork.Type == GatewayClusterNetworkType.Management)
                 {
                     cannotRemoveNetworkMessage = "Management network cannot be removed.";
                 }
@@ -610,7 +610,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         networkTask.ViewModel.SetDescription("Remove network on node " + serverNode.NodeName);
                         // Only public networks put nodes in networkList. For other types the list
                         // stays empty when handed to the dialog.
-                        if (clusterNetwork.Type == GatewayClusterNetworkType.NetworkPublic)
+                        if (clusterNetwork.Type == GatewayClusterNetworkType.Public)
                         {
                             networkList.Add(serverNode);
                         }
@@ -622,8 +622,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     // Removal from antivirus networks needs a reboot of the affected servers
                     // before it takes effect, so the operator confirms first.
-                    if ((clusterNetwork.Type == GatewayClusterNetworkType.NetworkAntivirus) ||
-                        (clusterNetwork.Type == GatewayClusterNetworkType.NetworkManagement))
+                    if ((clusterNetwork.Type == GatewayClusterNetworkType.Antivirus) ||
+                        (clusterNetwork.Type == GatewayClusterNetworkType.Management))
                     {
                         string confirmMessage = "After the network has been removed you need to reboot the affected servers for the changes to take effect. Do you want to continue?";
                         ConfirmWindow confirmWindow = new ConfirmWindow(myClusterNode.Name, "Remove network", confirmMessage);

@@ -11,9 +11,7 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
 using Calbezo.Tools.BraroTix.Classes;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
-using TALDERIX.TALDERIXApp.Common.Networking;
 using System.Windows.Media.Effects;
-using TALDERIX.TALDERIXApp.ManagementAPI.Dto;
 using System.Threading.Tasks;
 
 namespace Calbezo.Tools.BraroTix.UserControls

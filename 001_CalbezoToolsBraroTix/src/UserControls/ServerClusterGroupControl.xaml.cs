@@ -352,10 +352,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                }
 
                UInt64 cookie = 0;
-               ManagementErrorCode errorCode = Classes.StatusMonitor.BootstrapManagement.ResetNodeBegin(node.ServerName, BootstrapResetType.Reboot, out cookie);
+               ManagementErrorCode errorCode = Classes.StatusMonitor.BootstrapManagement.ResetNodeBegin(node.ServerName, BootstrapResetType.Reset, out cookie);
                // Only InProgress counts as started. Any other code, including Success, is reported
                // as a failure.
-               if (errorCode == ManagementErrorCode.InProgress)
+               if (errorCode == ManagementErrorCode.Pending)
                   cookieToNode.Add(cookie, tmpNode);
                else
                   failedNodes.Add(tmpNode.NodeName);
@@ -380,13 +380,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         break;
                      ++timeoutTime;
                   }
-                  while (errorCode == ManagementErrorCode.InProgress);
+                  while (errorCode == ManagementErrorCode.Pending);
 
                   switch (errorCode)
                   {
-                     case ManagementErrorCode.Success:
+                     case ManagementErrorCode.None:
                      // A node still in progress after the cap is not reported as failed.
-                     case ManagementErrorCode.InProgress:
+                     case ManagementErrorCode.Pending:
                         break;
                      default:
                         failedNodes.Add(node.NodeName);

@@ -265,7 +265,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 // Only disks that are Online and Ok count toward the totals, the
                                 // checksum and the per-server bars.
                                 if (diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Online
-                                    && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Ok)
+                                    && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online)
                                 {
                                     sumHash += diskNode.Total / 1000000;
                                     sumHash += diskNode.UsedMB;
@@ -300,7 +300,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 foreach (DiskNode diskNode in aServerNode.ObjectStoreNode.DiskNodeList)
                                 {
                                     if (diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Online
-                                        && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Ok)
+                                        && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online)
                                     {
                                         nodeDiskSize += diskNode.Total / 1000000; // Bytes to MB
                                         nodeDiskUsed += diskNode.UsedMB;
@@ -316,13 +316,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             // used, but still keeps its category on the axis.
                             myDiskSizeSeries.DataPoints.Add(new Telerik.Charting.CategoricalDataPoint()
                             {
-                                Value = aServerNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.NodeOk ? nodeDiskSize / 1000 : 0,
+                                Value = aServerNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Online ? nodeDiskSize / 1000 : 0,
                                 Category = aServerNode.Name
                             });
                             myUsedDiskSeries.DataPoints.Add(new Telerik.Charting.CategoricalDataPoint()
                             {
                                 Category = aServerNode.Name,
-                                Value = aServerNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.NodeOk ? nodeDiskUsedScaledDown : 0
+                                Value = aServerNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Online ? nodeDiskUsedScaledDown : 0
                             });
                         }
 
@@ -368,13 +368,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         List<TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayDomain> domains = new List<TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayDomain>();
                         // Only domains from id 1 onward returned by this one call are summed. The
                         // matching count is not used.
-                        if (domainManagement.GetDomains(startDomainId, domains, out totalMatching) == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Ok)
+                        if (domainManagement.GetDomains(startDomainId, domains, out totalMatching) == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                         {
                             foreach (TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayDomain aDomain in domains)
                             {
                                 List<TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayFilesystemNode> filesystems = new List<TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayFilesystemNode>();
 
-                                if (domainManagement.ListDomainFilesystem(aDomain.DomainId, Guid.Empty, 1, filesystems, out totalMatching) == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Ok)
+                                if (domainManagement.ListDomainFilesystem(aDomain.DomainId, Guid.Empty, 1, filesystems, out totalMatching) == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                                 {
                                     // Expects at least one entry whenever the call returns Ok. An
                                     // empty list throws here and the catch ends this update. Only
@@ -384,7 +384,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     ServerNode aNode = theClusterNode.GetFirstServerNode();
                                     // Properties are fetched through the first server node.
                                     // Without one, that domain adds nothing.
-                                    if (aNode != null && domainManagement.GetFileProperties(fileObjId, aNode.PrivateServerName, out fileProperties) == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Ok)
+                                    if (aNode != null && domainManagement.GetFileProperties(fileObjId, aNode.PrivateServerName, out fileProperties) == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                                     {
                                         totalUsedBytes += (long)fileProperties.UsedSize;
                                     }
@@ -476,7 +476,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     myDiskTotalText.Text = Common.GetCapacityString(usedDisk, Common.CapacityUnit.MB) + " of " + Common.GetCapacityString(totalDisk, Common.CapacityUnit.MB);
 
                     // Counters.
-                    TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity replicationActivityState = TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Idle;
+                    TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity replicationActivityState = TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.None;
                     ulong numStorageSessions = 0;
                     ulong totalSOPS = 0;
                     ulong numReplSessions = 0;
@@ -507,17 +507,17 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     myFileMetadataCached.Text = fileMetadataCached.ToString("N0");
                     myFileMetadataPurged.Text = fileMetadataPurged.ToString("N0");
 
-                    myReplLedHigh.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.HighPriority) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.HighPriority
+                    myReplLedHigh.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.HighPrioDir) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.HighPrioDir
                         ? myLedOnImg.Source : myLedOffImg.Source;
-                    myReplLedMid.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.NormalPriority) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.NormalPriority
+                    myReplLedMid.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.MidPrioDir) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.MidPrioDir
                         ? myLedOnImg.Source : myLedOffImg.Source;
-                    myReplLedLow.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.LowPriority) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.LowPriority
+                    myReplLedLow.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.LowPrioDir) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.LowPrioDir
                         ? myLedOnImg.Source : myLedOffImg.Source;
-                    myReplLedSync.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Sync) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Sync
+                    myReplLedSync.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Syncronize) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Syncronize
                         ? myLedOnImg.Source : myLedOffImg.Source;
                     myReplLedDel.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Delete) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Delete
                         ? myLedOnImg.Source : myLedOffImg.Source;
-                    myReplLedScan.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Scan) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Scan
+                    myReplLedScan.Source = (replicationActivityState & TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Scanning) == TALDERIX.TALDERIXApp.ManagementAPI.ReplicationActivity.Scanning
                         ? myLedOnImg.Source : myLedOffImg.Source;
                 }
             }

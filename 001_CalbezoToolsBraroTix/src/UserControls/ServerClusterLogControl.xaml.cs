@@ -101,7 +101,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             try
             {
                 // Check log target
-                if (LogTarget == LogTarget.NONE)
+                if (LogTarget == LogTarget.None)
                 { throw new Exception("Please select a log target."); }
 
                 // Check date
@@ -223,15 +223,15 @@ namespace Calbezo.Tools.BraroTix.UserControls
         {
 
             List<SupportLogInfo> SupportLogFiles = null;
-            if (theLogTarget == LogTarget.BOOTSTRAP)
+            if (theLogTarget == LogTarget.Bootstrap)
             {
                 SupportLogFiles = mySupportFile.BootstrapLogFiles;
             }
-            else if (theLogTarget == LogTarget.STORAGE && theLogTypeToGet == LogType.TRAFFIC)
+            else if (theLogTarget == LogTarget.ObjectStore && theLogTypeToGet == LogType.Traffic)
             {
                 SupportLogFiles = mySupportFile.StorageTrafficLogFiles;
             }
-            else if (theLogTarget == LogTarget.GATEWAY && theLogTypeToGet == LogType.TRAFFIC)
+            else if (theLogTarget == LogTarget.Gateway && theLogTypeToGet == LogType.Traffic)
             {
                 SupportLogFiles = mySupportFile.GatewayTrafficLogFiles;
             }
@@ -338,7 +338,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     if (myCancel) { return; }
 
-                    if(Calbezo.Tools.BraroTix.Classes.StatusMonitor.BootstrapManagement.GetLogInfo(SN.ServerName, theLogTarget, theLogTypeToGet, LogFileList) == ManagementErrorCode.OK)
+                    if(Calbezo.Tools.BraroTix.Classes.StatusMonitor.BootstrapManagement.GetLogInfo(SN.ServerName, theLogTarget, theLogTypeToGet, LogFileList) == ManagementErrorCode.None)
                     {
                         NumberOfLogs += LogFileList.Count;
                     }
@@ -377,7 +377,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // A failed node is already in PopupList, so continue moves on to the next node
                     // rather than retrying. ErrorCount spans all nodes. The fifth failure cancels
                     // and throws to OnFind, which shows the message.
-                    if (MEC != ManagementErrorCode.OK)
+                    if (MEC != ManagementErrorCode.None)
                     {
                         ErrorCount++;
                         if (ErrorCount < 5)
@@ -418,14 +418,14 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             // each round until LogTimeout. For example, a LogTimeout of 30000 with
                             // a step of 500 allows 60 polls. DiskTimeoutTime must be above zero,
                             // or only an end of pending or a cancel stops the loop.
-                            for (UInt32 TimeoutCounter = 0; MEC == ManagementErrorCode.PENDING && TimeoutCounter < Settings.Default.LogTimeout; TimeoutCounter += Settings.Default.DiskTimeoutTime)
+                            for (UInt32 TimeoutCounter = 0; MEC == ManagementErrorCode.Pending && TimeoutCounter < Settings.Default.LogTimeout; TimeoutCounter += Settings.Default.DiskTimeoutTime)
                             {
                                 Common.DoEvents();
                                 MEC = Calbezo.Tools.BraroTix.Classes.StatusMonitor.BootstrapManagement.ReadLogEnd(FutureHandle, Settings.Default.LogTimeout, LogData, MaxLogPacketSize, out BytesRead, out NextFileOffset);
                                 if (myCancel) { return; }
                             }
 
-                            if (MEC != ManagementErrorCode.OK)
+                            if (MEC != ManagementErrorCode.None)
                             {
                                 new WarningWindow(CurrentServer.Name, "Get logs", String.Format("Error getting logs for node {0} error: {1}", CurrentServer.Name, MEC))
                                 {
@@ -512,7 +512,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
             // Both branches set the same text. Nodes that are not responding are never attempted
             // and count as skipped: 5 nodes with 3 responding give "Logs from 2 nodes skipped".
-            if (theLogTarget == LogTarget.STORAGE)
+            if (theLogTarget == LogTarget.ObjectStore)
             {
                 if (myClusterNode.ServerNodeList.Count > PopupList.Count)
                 {
@@ -606,17 +606,17 @@ namespace Calbezo.Tools.BraroTix.UserControls
         {
             // Mapping
             if (myStorageItem.IsSelected)
-            { return new Tuple<LogType, LogTarget>(LogType.TRAFFIC, LogTarget.STORAGE); }
+            { return new Tuple<LogType, LogTarget>(LogType.Traffic, LogTarget.ObjectStore); }
             else if (myGatewayItem.IsSelected)
-            { return new Tuple<LogType, LogTarget>(LogType.TRAFFIC, LogTarget.GATEWAY); }
+            { return new Tuple<LogType, LogTarget>(LogType.Traffic, LogTarget.Gateway); }
             else if (myBootItem.IsSelected)
-            { return new Tuple<LogType, LogTarget>(LogType.SYSTEM, LogTarget.BOOTSTRAP); }
+            { return new Tuple<LogType, LogTarget>(LogType.System, LogTarget.Bootstrap); }
             else if (myGatewayStatItem.IsSelected)
-            { return new Tuple<LogType, LogTarget>(LogType.STATISTICS, LogTarget.GATEWAY); }
+            { return new Tuple<LogType, LogTarget>(LogType.Statistics, LogTarget.Gateway); }
             else if (myStorageStatItem.IsSelected)
-            { return new Tuple<LogType, LogTarget>(LogType.STATISTICS, LogTarget.STORAGE); }
+            { return new Tuple<LogType, LogTarget>(LogType.Statistics, LogTarget.ObjectStore); }
 
-            return new Tuple<LogType, LogTarget>(LogType.UNKNOWN, LogTarget.NONE);
+            return new Tuple<LogType, LogTarget>(LogType.None, LogTarget.None);
         }
 
         /// <summary>

@@ -450,9 +450,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             if (myClusterNode.License.ContainsStorage)
                             {
                                 // Check Storage disks
-                                if(serverNode.ObjectStoreNode.DiskNodeList.FindAll(diskNode => (diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.ONLINE && 
-                                    diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.OFFLINE && 
-                                    diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.RETIRED)).Count > 0)
+                                if(serverNode.ObjectStoreNode.DiskNodeList.FindAll(diskNode => (diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online && 
+                                    diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Offline && 
+                                    diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Retired)).Count > 0)
                                 {
                                     isDiskOperationActive = true;
                                     // This break leaves the whole foreach, not just the lock, so
@@ -469,8 +469,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             if (myClusterNode.License.ContainsGateway)
                             {
                                 // Check Cache disks
-                                if(serverNode.GatewayNode.CacheNodeList.FindAll(diskNode => (diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.ONLINE && 
-                                    diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.OFFLINE)).Count > 0)
+                                if(serverNode.GatewayNode.CacheNodeList.FindAll(diskNode => (diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online && 
+                                    diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Offline)).Count > 0)
                                 {
                                     // A busy cache disk is one in any state other than ONLINE or
                                     // OFFLINE.
@@ -537,7 +537,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 // Domains are checked only if the list query succeeds. A failed query reports the
                 // cluster as not in Active Directory.
-                if (domainManagement.GetDomains(1, gatewayDomains, out totalCount) == ManagementErrorCode.Success)
+                if (domainManagement.GetDomains(1, gatewayDomains, out totalCount) == ManagementErrorCode.None)
                 {
                     foreach (var gatewayDomain in gatewayDomains)
                     {
@@ -547,7 +547,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                         // The first domain carrying the Active Directory metadata flag is enough
                         // to answer true.
-                        if ((m.Flags & GatewayDomainStatusFlags.MetaDataActiveDirectory) == GatewayDomainStatusFlags.MetaDataActiveDirectory)
+                        if ((m.Flags & GatewayDomainFlags.JoinedActiveDirectory) == GatewayDomainFlags.JoinedActiveDirectory)
                             return true;
                     }
                 }   
@@ -599,7 +599,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // Only a TryAgain reply from ResetNodeBegin means the reset started and its
                     // handle must be polled. Any other reply counts the node as failed without
                     // polling.
-                    if (StatusMonitor.BootstrapManagement.ResetNodeBegin(serverNode.ServerName, BootstrapResetType.Force, out resetHandle) == ManagementErrorCode.ResetNodeEndTryAgain)
+                    if (StatusMonitor.BootstrapManagement.ResetNodeBegin(serverNode.ServerName, BootstrapResetType.HardReset, out resetHandle) == ManagementErrorCode.Pending)
                         resetList.Add(resetHandle, bootstrapServerNode);
                     else
                         errorList.Add(bootstrapServerNode.NodeName);
@@ -633,14 +633,14 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                             retries++;
                         }
-                        while (managementErrorCode == ManagementErrorCode.ResetNodeEndTryAgain && myCancel == false);
+                        while (managementErrorCode == ManagementErrorCode.Pending && myCancel == false);
 
                         switch (managementErrorCode)
                         {
                             // A node still answering TryAgain when the cap or cancel stops the
                             // poll is treated as OK and is not reported.
-                            case ManagementErrorCode.Success:
-                            case ManagementErrorCode.ResetNodeEndTryAgain:
+                            case ManagementErrorCode.None:
+                            case ManagementErrorCode.Pending:
                                 // OK
                                 break;
 
@@ -864,7 +864,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         if (!serverNode.IsPowerOff)
                         {
                             var lError = StatusMonitor.BootstrapManagement.SetConsoleStatus(serverNode.ServerName, confirm.IsYes);
-                            if (lError.Code != ManagementErrorCode.Success)
+                            if (lError.Code != ManagementErrorCode.None)
                             {
                                 WarningWindow warningWindow = new WarningWindow(myClusterNode.Name, "SSH access", string.Format("Set SSH access failed: {0} on node: {1} ", lError.Message, serverNode.Address));
                                 warningWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -1095,7 +1095,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     // TrueForAll returns true for an empty list, so a node with no entries in
                     // DiskNodeList passes this test and the two tests below.
-                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.RETIRED && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Empty)))
+                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Retired && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Empty)))
                     {
                         isAllStorageDisksRetired = true;
                     }
@@ -1103,7 +1103,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 if (lParentNode.License.ContainsStorage)
                 {
-                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskType == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Storage && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.ONLINE && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Empty)))
+                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskType == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Storage && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Empty)))
                     {
                         isAllStorageDisksOnline = true;
                     }
@@ -1111,7 +1111,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 if (lParentNode.License.ContainsStorage)
                 {
-                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskType == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Cache && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.ONLINE && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Empty)))
+                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskType == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Cache && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Empty)))
                     {
                         isAllCacheDisksOnline = true;
                     }
@@ -1138,11 +1138,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         isAllOffline = false;
                     if (lGatewayNodeState != TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Paused)
                         isAllPaused = false;
-                    if (lObjectStoreNodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Startup ||
-                        lObjectStoreNodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Shutdown ||
+                    if (lObjectStoreNodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Starting ||
+                        lObjectStoreNodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Stopping ||
                         lObjectStoreNodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Error ||
-                        lGatewayNodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Startup ||
-                        lGatewayNodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Shutdown ||
+                        lGatewayNodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Starting ||
+                        lGatewayNodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Stopping ||
                         lGatewayNodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Error)
                         isNodeOperationActive = true;
                     
@@ -1156,8 +1156,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     if (serverNode.ObjectStoreNode.Management.NodeState != TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline)
                         isAllOffline = false;
 
-                    if (serverNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Startup ||
-                        serverNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Shutdown)
+                    if (serverNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Starting ||
+                        serverNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Stopping)
                         isNodeOperationActive = true;
 
 
@@ -1173,8 +1173,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     if (serverNode.GatewayNode.Management.NodeState != TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Paused)
                         isAllPaused = false;
 
-                    if (serverNode.GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Startup ||
-                        serverNode.GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Shutdown)
+                    if (serverNode.GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Starting ||
+                        serverNode.GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Stopping)
                         isNodeOperationActive = true;
 
                 }

@@ -14,6 +14,8 @@ using Telerik.Windows.Controls;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using Calbezo.Tools.BraroTix.Classes;
 using TALDERIX.TALDERIXApp.ManagementAPI;
+using ObjectStoreClusterConfig = TALDERIX.TALDERIXApp.ManagementAPI.ObjectStoreClusterConfig;
+using GatewayClusterConfig = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig;
 
 namespace Calbezo.Tools.BraroTix.UserControls
 {
@@ -202,8 +204,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // A node counts as online only when every licensed component is online. A
                 // component the license does not include, gateway or storage, is ignored.
                 bool isNodeOnline =
-                    ((serverNode.GatewayNode != null && serverNode.GatewayNode.Management.NodeState == NodeState.online) || !theClusterNode.License.ContainsGateway) &&
-                    ((serverNode.ObjectStoreNode != null && serverNode.ObjectStoreNode.Management.NodeState == NodeState.online) || !theClusterNode.License.ContainsStorage);
+                    ((serverNode.GatewayNode != null && serverNode.GatewayNode.Management.NodeState == NodeState.Online) || !theClusterNode.License.ContainsGateway) &&
+                    ((serverNode.ObjectStoreNode != null && serverNode.ObjectStoreNode.Management.NodeState == NodeState.Online) || !theClusterNode.License.ContainsStorage);
 
                 if (isNodeOnline)
                 {
@@ -223,10 +225,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         foreach (DiskNode diskNode in serverNode.ObjectStoreNode.DiskNodeList)
                         {
-                            if (diskNode.DiskState != DiskState.up)
+                            if (diskNode.DiskState != DiskState.Online)
                             {
                                 theIsAllDisksOnline = false;
-                                if (diskNode.SlotState == DiskSlotState.initializing_slot || diskNode.SlotState == DiskSlotState.resilvering)
+                                if (diskNode.SlotState == DiskSlotState.Initializing || diskNode.SlotState == DiskSlotState.Checking)
                                 {
                                     theIsInitializing = true;
                                 }
@@ -247,10 +249,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         foreach (DiskNode diskNode in serverNode.GatewayNode.CacheNodeList)
                         {
-                            if (diskNode.DiskState != DiskState.up)
+                            if (diskNode.DiskState != DiskState.Online)
                             {
                                 theIsAllDisksOnline = false;
-                                if (diskNode.SlotState == DiskSlotState.initializing_slot || diskNode.SlotState == DiskSlotState.resilvering)
+                                if (diskNode.SlotState == DiskSlotState.Initializing || diskNode.SlotState == DiskSlotState.Checking)
                                 {
                                     theIsInitializing = true;
                                 }
@@ -267,7 +269,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     for (int i = 0; i < theClusterNode.GatewayClusterNode.Networks.Count; ++i)
                     {
-                        if (theClusterNode.GatewayClusterNode.Networks[i].Type == GatewayClusterNetworkType.client)
+                        if (theClusterNode.GatewayClusterNode.Networks[i].Type == GatewayClusterNetworkType.Public)
                         {
                             theIsAtleastOneNetwork = true;
                             break;
@@ -364,7 +366,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 foreach(GatewayClusterNetwork gatewayClusterNetwork in gatewayClusterNode.Networks)
                 {
                     // only client networks can be selected, the private networks are left out
-                    if(gatewayClusterNetwork.Type == GatewayClusterNetworkType.client)
+                    if(gatewayClusterNetwork.Type == GatewayClusterNetworkType.Public)
                     {
                         RadComboBoxItem item = new RadComboBoxItem();
                         item.Content = gatewayClusterNetwork.Name;
@@ -478,7 +480,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             // primary node count and its resilience is at least the limit. With a
                             // limit of 2, for example, every resilience-1 entry is greyed out.
                             tmp.IsEnabled = (vals[i] <= myNumPrimaryNodes) && (resilience[i] >= theResilianceLimit);
-                            tmp.IsSelected = (ObjectEncoding)values.GetValue(i) == ObjectEncoding.SINGLE_METRO_NO_RESILIENCE;
+                            tmp.IsSelected = (ObjectEncoding)values.GetValue(i) == ObjectEncoding.Metro_1;
                             myObjectCoding.Items.Add(tmp);
                         }
                     }
@@ -491,7 +493,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             tmp.IsEnabled = (vals[i] <= myNumPrimaryNodes) && (resilience[i] >= theResilianceLimit);
                             // The default pick follows the limit: METRO_DUAL_REPLICATION at 1,
                             // METRO_SINGLE_REPLICATION otherwise.
-                            tmp.IsSelected = (ObjectEncoding)values.GetValue(i) == (theResilianceLimit == 1 ? ObjectEncoding.METRO_DUAL_REPLICATION : ObjectEncoding.METRO_SINGLE_REPLICATION);
+                            tmp.IsSelected = (ObjectEncoding)values.GetValue(i) == (theResilianceLimit == 1 ? ObjectEncoding.Metro_3 : ObjectEncoding.Metro_2_4);
                             myObjectCoding.Items.Add(tmp);
                         }
                     }
@@ -505,7 +507,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             RadComboBoxItem tmp = new RadComboBoxItem();
                             tmp.Content = description[i];
                             tmp.IsEnabled = (vals[i] <= myNumPrimaryNodes) && (resilience[i] >= theResilianceLimit);
-                            tmp.IsSelected = (ObjectEncoding)values.GetValue(i) == ObjectEncoding.SINGLE_SINGLE_NO_RESILIENCE;
+                            tmp.IsSelected = (ObjectEncoding)values.GetValue(i) == ObjectEncoding.Copies_1;
                             myObjectCoding.Items.Add(tmp);
                         }
                     }
@@ -518,7 +520,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             tmp.IsEnabled = (vals[i] <= myNumPrimaryNodes) && (resilience[i] >= theResilianceLimit);
                             // The default pick follows the limit: TRIPLE_SINGLE_REPLICATION at 1,
                             // DUAL_TRIPLE_REPLICATION otherwise.
-                            tmp.IsSelected = (ObjectEncoding)values.GetValue(i) == (theResilianceLimit == 1 ? ObjectEncoding.TRIPLE_SINGLE_REPLICATION : ObjectEncoding.DUAL_TRIPLE_REPLICATION);
+                            tmp.IsSelected = (ObjectEncoding)values.GetValue(i) == (theResilianceLimit == 1 ? ObjectEncoding.Copies_3 : ObjectEncoding.Copies_5);
                             myObjectCoding.Items.Add(tmp);
                         }
                     }
@@ -675,7 +677,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             {
                 GatewayNetworkConfig config = new GatewayNetworkConfig();
                 ManagementError err = myClusterNode.GatewayClusterNode.Cluster.GetServerNetworkConfig(sn.ServerName, config);
-                if(err.Code != ManagementErrorCode.success)
+                if(err.Code != ManagementErrorCode.None)
                 {
                     System.Diagnostics.Trace.WriteLine(string.Format(
                         "Error getting gateway network server config for node: {0} error: {1}",
@@ -1608,7 +1610,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // Only slot 0 is written, giving each node a single public address.
                 config.IPs[0] = item;
                 ManagementErrorCode err = dm.SetDomainInformation(ip.GatewayNode.ServerName, theDomainId, config);
-                if(err != ManagementErrorCode.success)
+                if(err != ManagementErrorCode.None)
                 {
                     System.Diagnostics.Trace.WriteLine(string.Format(
                         "Error setting domain information: {0} error: {1}",
@@ -1643,19 +1645,19 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 foreach (ServerNode serverNode in theClusterNode.ServerNodeList.Values)
                 {
                     // Only nodes whose gateway is not already online are started.
-                    if (serverNode != null && serverNode.GatewayNode.Management.NodeState != NodeState.online)
+                    if (serverNode != null && serverNode.GatewayNode.Management.NodeState != NodeState.Online)
                     {
                         ulong jobId = 0;
                         ManagementErrorCode status = theClusterNode.GatewayClusterNode.Cluster.TakeNodeOnlineBegin(serverNode.ServerName, out jobId);
                         // TakeNodeOnlineEnd is polled with the configured timeout until it stops
                         // reporting operation_inprogress. Any final status other than success is
                         // traced and the next node is tried.
-                        while (status == ManagementErrorCode.operation_inprogress)
+                        while (status == ManagementErrorCode.Pending)
                         {
                             Common.DoEvents();
                             status = theClusterNode.GatewayClusterNode.Cluster.TakeNodeOnlineEnd(jobId, Properties.Settings.Default.DiskTimeoutTime);
                         }
-                        if (status != ManagementErrorCode.success)
+                        if (status != ManagementErrorCode.None)
                         {
                             System.Diagnostics.Trace.WriteLine(string.Format(
                                 "[ServerClusterControl::OnBringOnline] failed sending to {0} with error {1}",
@@ -1708,34 +1710,34 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 Guid uid;
                 GatewayDomainMetadata filemetadata = new GatewayDomainMetadata();
                 filemetadata.DefaultFileCoding = theObjectEncoding;
-                filemetadata.DefaultTier = ObjectTier.Primary;
+                filemetadata.DefaultTier = ObjectTier.Tier0;
                 filemetadata.Enabled = true;
                 filemetadata.Flags = 0;
                 
                 // NFS enables v3, v4.0 and v4.1, and SMB enables SMB1 through 3.1. The other
                 // protocols are set only on the export in CreateFileShare.
-                filemetadata.AllowedDialects |= myNFSisSelected ? GatewayProtocolDialectFlags.NFSv3 : 0;
-                filemetadata.AllowedDialects |= myNFSisSelected ? GatewayProtocolDialectFlags.NFSv4_0 : 0;
-                filemetadata.AllowedDialects |= myNFSisSelected ? GatewayProtocolDialectFlags.NFSv4_1 : 0;
+                filemetadata.AllowedDialects |= myNFSisSelected ? GatewayProtocolDialectFlags.NFS3 : 0;
+                filemetadata.AllowedDialects |= myNFSisSelected ? GatewayProtocolDialectFlags.NFS4 : 0;
+                filemetadata.AllowedDialects |= myNFSisSelected ? GatewayProtocolDialectFlags.NFS41 : 0;
                 filemetadata.AllowedDialects |= mySMBisSelected ? GatewayProtocolDialectFlags.SMB1 : 0;
-                filemetadata.AllowedDialects |= mySMBisSelected ? GatewayProtocolDialectFlags.SMB2_0 : 0;
-                filemetadata.AllowedDialects |= mySMBisSelected ? GatewayProtocolDialectFlags.SMB2_1 : 0;
-                filemetadata.AllowedDialects |= mySMBisSelected ? GatewayProtocolDialectFlags.SMB3_0 : 0;
-                filemetadata.AllowedDialects |= mySMBisSelected ? GatewayProtocolDialectFlags.SMB3_1 : 0;
+                filemetadata.AllowedDialects |= mySMBisSelected ? GatewayProtocolDialectFlags.SMB20 : 0;
+                filemetadata.AllowedDialects |= mySMBisSelected ? GatewayProtocolDialectFlags.SMB21 : 0;
+                filemetadata.AllowedDialects |= mySMBisSelected ? GatewayProtocolDialectFlags.SMB30 : 0;
+                filemetadata.AllowedDialects |= mySMBisSelected ? GatewayProtocolDialectFlags.SMB302 : 0;
 
                 filemetadata.ClientPreferredGateway = new GatewayPreferredGateway[0];    
 
                 GatewayPrincipalDirectory _principal = 0;
                 // Only the local principal directory is enabled, which is where CreateUser adds
                 // the first user.
-                _principal |= GatewayPrincipalDirectory.local;
+                _principal |= GatewayPrincipalDirectory.Local;
                 filemetadata.PrincipalDirectories = _principal;
                 ManagementErrorCode error = theDomainManagement.CreateDomain(
                     rootUid, 
                     myDomainName.Text, 
                     filemetadata, 
                     out uid);
-                if (error == ManagementErrorCode.success)
+                if (error == ManagementErrorCode.None)
                 {
                     return uid;
                 }
@@ -1763,27 +1765,27 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 GatewayExportType type = 0;
                 // Each selected protocol adds its export type bit. With none selected the type
                 // stays 0.
-                type |= myNFSisSelected ? GatewayExportType.nfs : 0;
-                type |= mySMBisSelected ? GatewayExportType.smb : 0;
-                type |= myOpenStackIsSelected ? GatewayExportType.open_stack : 0;
-                type |= myAmazonIsSelected ? GatewayExportType.amazon_s3 : 0;
-                type |= myNNTPIsSelected ? GatewayExportType.nntp : 0;
-                type |= myNDMPIsSelected ? GatewayExportType.ndmp : 0;
+                type |= myNFSisSelected ? GatewayExportType.NFS3 | GatewayExportType.NFS4 : 0;
+                type |= mySMBisSelected ? GatewayExportType.SMB : 0;
+                type |= myOpenStackIsSelected ? GatewayExportType.OpenStack : 0;
+                type |= myAmazonIsSelected ? GatewayExportType.AmazonS3 : 0;
+                type |= myNNTPIsSelected ? GatewayExportType.NNTP : 0;
+                type |= myNDMPIsSelected ? GatewayExportType.NDMP : 0;
                 GatewayExportFlags flags = 0;
                 flags |= GatewayExportFlags.EnableCaching;
                 flags |= GatewayExportFlags.EnableWriteThrough;
-                flags |= GatewayExportFlags.AllowRootAccess;
+                flags |= GatewayExportFlags.NFSAllowRootAccess;
                 flags |= GatewayExportFlags.PrimaryExport;
                 GatewayDomain domain = new GatewayDomain();
                 GatewayDomainMetadata metadata = new GatewayDomainMetadata();
                 // The domain is read back to get the DomainId used by the export call.
                 ManagementErrorCode status = dm.GetDomain(theDomainId, out domain, out metadata);
-                if (status != ManagementErrorCode.success)
+                if (status != ManagementErrorCode.None)
                 {
                     return false;
                 }
                 ManagementErrorCode error = dm.CreateDomainExport(domain.DomainId, Guid.Empty, theShareName, type, null, "", "", "", null, "", null, "", flags, true);
-                if (error != ManagementErrorCode.success)
+                if (error != ManagementErrorCode.None)
                 {
                     return false;
                 }
@@ -1811,12 +1813,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 GatewayDomain domain = new GatewayDomain();
                 GatewayDomainMetadata dmmetadata = new GatewayDomainMetadata();
                 ManagementErrorCode status = dm.GetDomain(theDomainId, out domain, out dmmetadata);
-                if (status != ManagementErrorCode.success)
+                if (status != ManagementErrorCode.None)
                 {
                     return Guid.Empty;
                 }
                 status = dm.CreateDomainGroup(domain.DomainId, theGroupname, metadata, out groupId);
-                if (status != ManagementErrorCode.success)
+                if (status != ManagementErrorCode.None)
                 {
                     return Guid.Empty;
                 }
@@ -1841,7 +1843,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 GatewayDomain domain = new GatewayDomain();
                 GatewayDomainMetadata metadata = new GatewayDomainMetadata();
                 ManagementErrorCode status = dm.GetDomain(theDomainId, out domain, out metadata);
-                if (status != ManagementErrorCode.success)
+                if (status != ManagementErrorCode.None)
                 {
                     return Guid.Empty;
                 }
@@ -1854,7 +1856,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 memMetadata.Groups = array;
                 memMetadata.Enabled = true;
                 status = dm.CreateDomainMember(domain.DomainId, theUsername, thePassword, memMetadata, out userId);
-                if (status != ManagementErrorCode.success)
+                if (status != ManagementErrorCode.None)
                 {
                     return Guid.Empty;
                 }
@@ -1879,7 +1881,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             {
                 totalCount = count;
                 List<GatewayDomain> list = new List<GatewayDomain>();
-                if (dm.GetDomains(totalCount, list, out count) == ManagementErrorCode.success)
+                if (dm.GetDomains(totalCount, list, out count) == ManagementErrorCode.None)
                 {
                     allDomains.AddRange(list);
                 }

@@ -12,8 +12,6 @@ using System.Windows.Media;
 
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
-using TALDERIX.TALDERIXApp.ManagementAPI.ObjectStore;
-using TALDERIX.TALDERIXApp.ManagementAPI.ObjectStore.Log;
 
 using Telerik.Charting;
 using Telerik.Windows.Data;
@@ -23,7 +21,6 @@ using Telerik.Windows.Zip;
 
 using Microsoft.Win32;
 using Calbezo.Tools.BraroTix.Classes;
-using Calbezo.Tools.BraroTix.Tools;
 
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Primitives;
@@ -314,8 +311,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 // giving decimal GB. Example: 4,000,787,030,016 bytes gives 4000.
                                 // Slots not in the Used state plot 0 but keep their category, so
                                 // the numbering follows slot order starting at 1.
-                                int size = (diskNode.SlotState == DiskSlotState.Used) ? (int)(diskNode.Total / 0x3B9ACA00) : 0;
-                                int used = (diskNode.SlotState == DiskSlotState.Used) ? diskNode.UsedMB / 1000 : 0;
+                                int size = (diskNode.SlotState == DiskSlotState.Online) ? (int)(diskNode.Total / 0x3B9ACA00) : 0;
+                                int used = (diskNode.SlotState == DiskSlotState.Online) ? diskNode.UsedMB / 1000 : 0;
 
                                 CategoricalDataPoint point1 = new CategoricalDataPoint();
                                 point1.Category = i;
@@ -363,19 +360,19 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             List<GatewayDomain> domainList = new List<GatewayDomain>();
                             // Only the domains returned by this single GetDomains call, starting
                             // at index 1, are counted.
-                            if ((rv = domainManagement.GetDomains(indexStart, domainList, out count)) == ManagementErrorCode.Success)
+                            if ((rv = domainManagement.GetDomains(indexStart, domainList, out count)) == ManagementErrorCode.None)
                             {
                                 foreach (GatewayDomain domain in domainList)
                                 {
                                     List<GatewayFilesystemNode> fileSystemList = new List<GatewayFilesystemNode>();
                                     // Each domain's listing is asked for one entry, and only that
                                     // first filesystem's UsedSize is added to the total.
-                                    if ((rv = domainManagement.ListDomainFilesystem(domain.DomainId, Guid.Empty, 1, fileSystemList, out count)) == ManagementErrorCode.Success)
+                                    if ((rv = domainManagement.ListDomainFilesystem(domain.DomainId, Guid.Empty, 1, fileSystemList, out count)) == ManagementErrorCode.None)
                                     {
                                         Guid superblockId = fileSystemList[0].Id;
 
                                         GatewayFilesystemNodeDetailed node2 = new GatewayFilesystemNodeDetailed();
-                                        if ((rv = domainManagement.GetFileProperties(superblockId, node.PrivateServerName, out node2)) == ManagementErrorCode.Success)
+                                        if ((rv = domainManagement.GetFileProperties(superblockId, node.PrivateServerName, out node2)) == ManagementErrorCode.None)
                                         {
                                             superblockSize += (long)node2.UsedSize;
                                         }
@@ -957,7 +954,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 // Unspecified maps to the first combo item. Any other tier is
                                 // matched by the enum's description text, and when nothing
                                 // matches, the current selection is left unchanged.
-                                if (objectStoreNode.CurrentConfig.Tier == ObjectTier.Unspecified)
+                                if (objectStoreNode.CurrentConfig.Tier == ObjectTier.Any)
                                 {
                                     (myTierLabelComboBox.Items[0] as RadComboBoxItem).IsSelected = true;
                                 }
@@ -1079,7 +1076,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 // selects AllFlash and locks the combo. A mode that matches none
                                 // of the known values clears the selection and leaves the combo
                                 // editable.
-                                if (clusterNode.License.IsAllFlash == true || gatewayNode.CurrentConfig.CacheMode == CacheMode.AllFlash)
+                                if (clusterNode.License.IsAllFlash == true || gatewayNode.CurrentConfig.CacheMode == CacheMode.Disabled)
                                 {
                                     myCacheModeAllFlash.IsSelected = true;
                                     myCacheMode.IsEnabled = false;
@@ -1089,7 +1086,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     myCacheModeReadWrite.IsSelected = true;
                                     myCacheMode.IsEnabled = true;
                                 }
-                                else if (gatewayNode.CurrentConfig.CacheMode == CacheMode.WriteOnly)
+                                else if (gatewayNode.CurrentConfig.CacheMode == CacheMode.Write)
                                 {
                                     myCacheModeWrite.IsSelected = true;
                                     myCacheMode.IsEnabled = true;

@@ -1,5 +1,4 @@
 using Calbezo.Tools.BraroTix.Classes;
-using Microsoft.Experimental.Collections;
 using System.Windows.Controls;
 
 namespace Calbezo.Tools.BraroTix.UserControls

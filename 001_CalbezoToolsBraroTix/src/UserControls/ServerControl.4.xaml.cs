@@ -12,7 +12,6 @@ using Telerik.Windows.Controls;
 using Calbezo.Tools.BraroTix.Classes;
 
 using TALDERIX.TALDERIXApp.ManagementAPI;
-using TALDERIX.TALDERIXApp.StorageAPI;
 
 namespace Calbezo.Tools.BraroTix.UserControls
 {
@@ -57,7 +56,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             // read back in. A failure is only traced, and the Identify flags keep their earlier
             // values.
             var managementErrorCode = clusterNode.ObjectStoreClusterNode.Cluster.GetDiskIdentifyStatus(theServerNode.ServerName, diskHbtls, identifyStatus);
-            if (managementErrorCode == ManagementErrorCode.OK)
+            if (managementErrorCode == ManagementErrorCode.None)
             {
                 int n = 0;
                 foreach (var diskHbtl in diskHbtls)

@@ -283,7 +283,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     managementError = StatusMonitor.BootstrapManagement.SetHostname(
                         Classes.Common.GetIPAddressFromServerName(origServerNode.ServerName),
                         objectStoreNode.CurrentConfig.ServerLabel);
-                    if (managementError.Code == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.OK)
+                    if (managementError.Code == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         Trace.WriteLine("[ServerControl::OnStoragePublish] set hostname " + objectStoreNode.CurrentConfig.ServerLabel);
                     }
@@ -325,7 +325,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         objectStoreNode.CurrentConfig.Location = "";
                     }
 					errorCode = objectStoreClusterNode.Cluster.SetServerConfig(origServerNode.ServerName, objectStoreNode.CreateServerConfig());
-                    if (errorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.OK)
+                    if (errorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                     {
                         new WarningWindow(origServerNode.Name, "Publish configuration", string.Format("Failed to publish storage config: {0}", errorCode))
                         { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = MainWindow }.ShowDialog();
@@ -338,7 +338,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				if (gatewayClusterNode != null && gatewayNode != null)
 				{
 					errorCode = gatewayClusterNode.Cluster.SetServerConfig(origServerNode.ServerName, gatewayNode.CreateServerConfig());
-					if (errorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.OK)
+					if (errorCode != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
 					{
 						new WarningWindow(origServerNode.Name, "Publish configuration", string.Format("Failed to publish gateway config: {0}", errorCode))
 						{ WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = MainWindow }.ShowDialog();
@@ -596,11 +596,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
             else if (myCacheModeWrite.IsSelected)
             {
-                theGatewayNode.CurrentConfig.CacheMode = TALDERIX.TALDERIXApp.ManagementAPI.CacheMode.WriteOnly;
+                theGatewayNode.CurrentConfig.CacheMode = TALDERIX.TALDERIXApp.ManagementAPI.CacheMode.Write;
             }
             else if (myCacheModeAllFlash.IsSelected)
             {
-                theGatewayNode.CurrentConfig.CacheMode = TALDERIX.TALDERIXApp.ManagementAPI.CacheMode.AllFlash;
+                theGatewayNode.CurrentConfig.CacheMode = TALDERIX.TALDERIXApp.ManagementAPI.CacheMode.Disabled;
             }
         }
 
@@ -646,7 +646,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     return;
                 }
 
-                TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode managementError = TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.OK;
+                TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode managementError = TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None;
                 // -- Begin publish gateway confiuration --
                 int debugMode = myDebugReadError.IsChecked.Value ? 1 : 0;
                 debugMode |= myDebugWriteError.IsChecked.Value ? 2 : 0;
@@ -657,14 +657,14 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // Begin may finish at once or report StillInProgress. While it does, End is polled
                 // with Properties.Settings.Default.DiskTimeoutTime on each call, and the loop ends
                 // only when End returns something other than StillInProgress.
-                while (managementError == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.StillInProgress)
+                while (managementError == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
                 {
                     Common.DoEvents();
                     managementError =
                         clusterNode.GatewayClusterNode.Cluster.SetServerConfigEnd(configOperationId,
                             Properties.Settings.Default.DiskTimeoutTime);
                 }
-                if (managementError != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.OK)
+                if (managementError != TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                 {
                     new WarningWindow(gatewayNode.Name, "Publish configuration", string.Format("Error setting configuration for node {0} error: {1}", origServerNode.Name, managementError))
                     { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = MainWindow }.ShowDialog();
@@ -712,7 +712,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     if (mySelectedBootLog.IsSelected)
                     {
                         logTarget = TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Bootstrap;
-                        logType = TALDERIX.TALDERIXApp.ManagementAPI.LogType.Bootstrap;
+                        logType = TALDERIX.TALDERIXApp.ManagementAPI.LogType.System;
                     }
                     else if (mySelectedStorageLog.IsSelected)
                     {
@@ -722,12 +722,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     else if (mySelectedStorageStatsLog.IsSelected)
                     {
                         logTarget =  TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.ObjectStore;
-                        logType = TALDERIX.TALDERIXApp.ManagementAPI.LogType.Stats;
+                        logType = TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics;
                     }
                     else if (mySelectedGatewayStatsLog.IsSelected)
                     {
                         logTarget = TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Gateway;
-                        logType = TALDERIX.TALDERIXApp.ManagementAPI.LogType.Stats;
+                        logType = TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics;
                     }
                     else if (mySelectedGatewayLog.IsSelected)
                     {
@@ -752,7 +752,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     if (serverNode.IsResponding)
                     {
                             var res = StatusMonitor.BootstrapManagement.GetLogInfo(serverNode.ServerName, logTarget, logType, logFileResult);
-                        if (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.OK)
+                        if (res == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.None)
                         {
                                 myLogInfoGridView.UnselectAll();
                             for (int i = 0; i < logFileResult.Count; i++)

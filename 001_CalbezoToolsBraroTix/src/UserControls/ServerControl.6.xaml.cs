@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Calbezo.Tools.BraroTix.Classes;
-using Calbezo.Tools.BraroTix.Client;
 using Calbezo.Tools.BraroTix.Properties;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using Microsoft.Win32;
@@ -67,28 +66,28 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         // nothing is deleted.
                         if (mySelectedBootLog.IsSelected)
                         {
-                            cLogTarget = LogTarget.LogTargetServer;
-                            cLogType = LogType.LogTypeDriveState;
+                            cLogTarget = LogTarget.Bootstrap;
+                            cLogType = LogType.System;
                         }
                         else if (mySelectedStorageLog.IsSelected)
                         {
-                            cLogTarget = LogTarget.LogTargetStorageNode;
-                            cLogType = LogType.LogTypeTraffic;
+                            cLogTarget = LogTarget.ObjectStore;
+                            cLogType = LogType.Traffic;
                         }
                         else if (mySelectedStorageStatsLog.IsSelected)
                         {
-                            cLogTarget = LogTarget.LogTargetStorageNode;
-                            cLogType = LogType.LogTypeStatistics;
+                            cLogTarget = LogTarget.ObjectStore;
+                            cLogType = LogType.Statistics;
                         }
                         else if (mySelectedGatewayStatsLog.IsSelected)
                         {
-                            cLogTarget = LogTarget.LogTargetGateway;
-                            cLogType = LogType.LogTypeStatistics;
+                            cLogTarget = LogTarget.Gateway;
+                            cLogType = LogType.Statistics;
                         }
                         else if (mySelectedGatewayLog.IsSelected)
                         {
-                            cLogTarget = LogTarget.LogTargetGateway;
-                            cLogType = LogType.LogTypeTraffic;
+                            cLogTarget = LogTarget.Gateway;
+                            cLogType = LogType.Traffic;
                         }
                         else
                         {
@@ -199,8 +198,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     }
 
                     UInt64 nLogIndex = 0;
-                    if (cLogInfo.LogTarget == LogTarget.LogTargetStorageNode ||
-                        cLogInfo.LogTarget == LogTarget.LogTargetServer)
+                    if (cLogInfo.LogTarget == LogTarget.ObjectStore ||
+                        cLogInfo.LogTarget == LogTarget.Bootstrap)
                     {
                         cErrorCode = StatusMonitor.BootstrapManagement.ReadLogBegin(cServerNode.ServerName,
                                                                                     cLogInfo.LogTarget,
@@ -214,7 +213,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         // configured timeout until it stops reporting pending. DoEvents keeps the
                         // window responsive and lets handlers such as OnDelete run and set the
                         // cancel flag meanwhile.
-                        while (cErrorCode == ManagementErrorCode.ManagementErrorPending)
+                        while (cErrorCode == ManagementErrorCode.Pending)
                         {
                             Common.DoEvents();
                             cErrorCode = StatusMonitor.BootstrapManagement.ReadLogEnd(nLogIndex,
@@ -235,7 +234,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                                                                     (uint)cLogArray.Length,
                                                                                     out nLogIndex);
 
-                        while (cErrorCode == ManagementErrorCode.ManagementErrorPending)
+                        while (cErrorCode == ManagementErrorCode.Pending)
                         {
                             Common.DoEvents();
                             cErrorCode = StatusMonitor.BootstrapManagement.ReadLogEnd(nLogIndex,
@@ -250,7 +249,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                     // Any failure shows a warning and ends the whole read. The finally block still
                     // hides the progress bar and updates the row count.
-                    if (cErrorCode != ManagementErrorCode.ManagementErrorSuccess)
+                    if (cErrorCode != ManagementErrorCode.None)
                     {
                         new WarningWindow(cServerNode.Name, "Get log info",
                                           string.Format("Error getting logs for node {0} " +
@@ -299,7 +298,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         cData = cLines[nIndex];
                         try
                         {
-                            if (cLogInfo.LogTarget == LogTarget.LogTargetServer)
+                            if (cLogInfo.LogTarget == LogTarget.Bootstrap)
                             {
                                 var cBootLogItem = new BootLogItem(cLogInfo.DateTime,
                                                                    new IPAddress(cServerNode.IPAddress), cData);
@@ -319,7 +318,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     }
                                 }
                             }
-                            else if (cLogInfo.LogType == LogType.LogTypeTraffic)
+                            else if (cLogInfo.LogType == LogType.Traffic)
                             {
                                 var cTrafficLogItem = new TrafficLogItem(cLogInfo.LogTarget,
                                                                          cLogInfo.DateTime,
@@ -338,7 +337,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     }
                                 }
                             }
-                            else if (cLogInfo.LogType == LogType.LogTypeStatistics)
+                            else if (cLogInfo.LogType == LogType.Statistics)
                             {
                                 // Statistics lines are parsed with the traffic item type too, but
                                 // they go into their own list.
@@ -595,14 +594,14 @@ namespace Calbezo.Tools.BraroTix.UserControls
             // together. Cache-disk removals finish one at a time, with a short pause after each.
             foreach (DiskNode cDiskNode in theDiskList)
             {
-                if (cDiskNode.DiskType == DiskSlotType.DiskSlotTypeData)
+                if (cDiskNode.DiskType == DiskSlotType.Storage)
                 {
                     UInt64 nIndex;
                     cErrorCode = cClusterNode.ObjectStoreClusterNode.Cluster.
-                        RemoveDiskBegin(theServerNode.ServerName, DiskSlotType.DiskSlotTypeData, (ushort)cDiskNode.Slot, out nIndex);
+                        RemoveDiskBegin(theServerNode.ServerName, DiskSlotType.Storage, (ushort)cDiskNode.Slot, out nIndex);
                     // Only a pending result gives a handle to wait on. Any other result is traced,
                     // and that disk is not awaited.
-                    if (cErrorCode == ManagementErrorCode.ManagementErrorPending)
+                    if (cErrorCode == ManagementErrorCode.Pending)
                     {
                         cDiskToTimeOut.Add(cDiskNode, nIndex);
                     }
@@ -613,12 +612,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     }
                     Common.DoEvents();
                 }
-                else if (cDiskNode.DiskType == DiskSlotType.DiskSlotTypeCache)
+                else if (cDiskNode.DiskType == DiskSlotType.Cache)
                 {
 
                     cErrorCode = cClusterNode.GatewayClusterNode.Cluster.
-                        RemoveDisk(theServerNode.ServerName, DiskSlotType.DiskSlotTypeCache, (ushort)cDiskNode.Slot);
-                    if (cErrorCode != ManagementErrorCode.ManagementErrorSuccess)
+                        RemoveDisk(theServerNode.ServerName, DiskSlotType.Cache, (ushort)cDiskNode.Slot);
+                    if (cErrorCode != ManagementErrorCode.None)
                     {
                         // A failed cache disk ends the method. The remaining disks are not
                         // removed, and data-disk removals already started are not awaited.
@@ -641,8 +640,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     Common.DoEvents();
                     cErrorCode = cClusterNode.ObjectStoreClusterNode.Cluster.
                         RemoveDiskEnd(nIndex, Settings.Default.DiskTimeoutTime);
-                } while (cErrorCode == ManagementErrorCode.ManagementErrorPending);
-                if (cErrorCode != ManagementErrorCode.ManagementErrorSuccess)
+                } while (cErrorCode == ManagementErrorCode.Pending);
+                if (cErrorCode != ManagementErrorCode.None)
                 {
                     new WarningWindow("Remove disk", "Failed to remove disk.",
                                       cObjectStoreNode.NodeName + " : " + cDiskNode.Name + " " + cErrorCode)
@@ -660,7 +659,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             var bHaveOnlineDisk = false;
             foreach (DiskNode cDiskNode in theDiskList)
             {
-                if (cDiskNode.DiskState == DiskState.DiskStateOnline)
+                if (cDiskNode.DiskState == DiskState.Online)
                 {
                     bHaveOnlineDisk = true;
                     break;
@@ -795,7 +794,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 if (cGatewayNode.CacheNodeList.Contains(cDiskNode))
                                 {
                                     cClusterNode.GatewayClusterNode.Cluster.
-                                        TakeDiskOnline(cServerNode.ServerName, DiskSlotType.DiskSlotTypeCache, (ushort)cDiskNode.
+                                        TakeDiskOnline(cServerNode.ServerName, DiskSlotType.Cache, (ushort)cDiskNode.
                                                                                                                    Slot);
                                     continue;
                                 }
@@ -810,7 +809,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 TakeDiskOnlineBegin(cServerNode.ServerName, cDiskNode.DiskType, (ushort)cDiskNode.Slot, out nIndex);
                             // Only a pending result gives a handle to await. Any other result is
                             // traced.
-                            if (cErrorCode == ManagementErrorCode.ManagementErrorPending)
+                            if (cErrorCode == ManagementErrorCode.Pending)
                             {
                                 cDiskToTimeOut.Add(cDiskNode, nIndex);
                             }
@@ -833,8 +832,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         {
                             Common.DoEvents();
                             cErrorCode = cClusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOnlineEnd(nIndex, Settings.Default.DiskTimeoutTime);
-                        } while (cErrorCode == ManagementErrorCode.ManagementErrorPending);
-                        if (cErrorCode != ManagementErrorCode.ManagementErrorSuccess)
+                        } while (cErrorCode == ManagementErrorCode.Pending);
+                        if (cErrorCode != ManagementErrorCode.None)
                         {
                             new WarningWindow("Bring disk online", "Failed to bring disk online.",
                                               cObjectStoreNode.NodeName + " : " + cDiskNode.Name + " " + cErrorCode)

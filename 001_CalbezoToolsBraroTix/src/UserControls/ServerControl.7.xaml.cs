@@ -61,12 +61,12 @@ namespace Calbezo.Tools.BraroTix.UserControls {
                 string confirmMsg = "";
 
                 // A selection with both disk types gets both warnings in one message.
-                if (disks.Any(disk => disk.DiskType == ManagementAPI.DiskSlotType.DiskSlotTypeCache))
+                if (disks.Any(disk => disk.DiskType == ManagementAPI.DiskSlotType.Cache))
                 {
                     confirmMsg += "If you take a cache disk offline you will not be able to bring it back online, without having to reinitialize it first!\n\r";
                 }
 
-                if (disks.Any(disk => disk.DiskType == ManagementAPI.DiskSlotType.DiskSlotTypeStorage))
+                if (disks.Any(disk => disk.DiskType == ManagementAPI.DiskSlotType.Storage))
                 {
                     confirmMsg += "Taking a storage disk offline may result in outage of the storage service.\n\r";
                 }
@@ -92,7 +92,7 @@ namespace Calbezo.Tools.BraroTix.UserControls {
                         // as a cache disk and never reaches the storage branch.
                         lock( theGatewayNode.CacheNodeList ) {
                             if( theGatewayNode.CacheNodeList.Contains( diskNode ) == true ) {
-                                theClusterNode.GatewayClusterNode.Cluster.TakeDiskOffline( theServerNode.ServerName, ManagementAPI.DiskSlotType.DiskSlotTypeCache, ( ushort )diskNode.Slot );
+                                theClusterNode.GatewayClusterNode.Cluster.TakeDiskOffline( theServerNode.ServerName, ManagementAPI.DiskSlotType.Cache, ( ushort )diskNode.Slot );
 
                                 // Cache done do next disk....
                                 continue;
@@ -108,7 +108,7 @@ namespace Calbezo.Tools.BraroTix.UserControls {
                       
                         // Only a TimeOut result puts the disk on the list that is polled below;
                         // any other result is only written to the trace.
-                        if (ec == ManagementAPI.ManagementErrorCode.TimeOut)
+                        if (ec == ManagementAPI.ManagementErrorCode.Timeout)
                         {
                             // Let's keep track of the task...
                             diskTakeOfflineStatusMessages.Add(diskNode, diskTakeOfflineStatusMessage);
@@ -129,17 +129,17 @@ namespace Calbezo.Tools.BraroTix.UserControls {
                     // Check status on the started tasks until they are done...
                     DiskNode diskNode = pair.Key;
                     ulong diskTakeOfflineStatusMessage = pair.Value;
-                    ManagementAPI.ManagementErrorCode ec = ManagementAPI.ManagementErrorCode.Successful;
+                    ManagementAPI.ManagementErrorCode ec = ManagementAPI.ManagementErrorCode.None;
                     // TakeDiskOfflineEnd runs at least once and repeats while each wait of
                     // DiskTimeoutTime times out. There is no overall limit.
                     do
                     {
                         Common.DoEvents();
                         ec = theClusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOfflineEnd(diskTakeOfflineStatusMessage, Settings.Default.DiskTimeoutTime);
-                    } while (ec == ManagementAPI.ManagementErrorCode.TimeOut);
+                    } while (ec == ManagementAPI.ManagementErrorCode.Timeout);
 
                     // Each failed disk shows its own modal warning before the next disk is polled.
-                    if (ec != ManagementAPI.ManagementErrorCode.Successful)
+                    if (ec != ManagementAPI.ManagementErrorCode.None)
                     {
                         WarningWindow warningWindow = new WarningWindow(
                             "Bring disk offline", 
@@ -189,10 +189,10 @@ namespace Calbezo.Tools.BraroTix.UserControls {
             ClusterNode theClusterNode = theServerNode.ParentNode as ClusterNode;
 
             foreach( DiskNode diskNode in theDiskList ) {
-                if( diskNode.DiskType == ManagementAPI.DiskSlotType.DiskSlotTypeStorage ) {
-                    ManagementAPI.ManagementErrorCode ec = theClusterNode.ObjectStoreClusterNode.Cluster.RetireDisk( theServerNode.ServerName, ManagementAPI.DiskSlotType.DiskSlotTypeStorage, ( ushort )diskNode.Slot );
+                if( diskNode.DiskType == ManagementAPI.DiskSlotType.Storage ) {
+                    ManagementAPI.ManagementErrorCode ec = theClusterNode.ObjectStoreClusterNode.Cluster.RetireDisk( theServerNode.ServerName, ManagementAPI.DiskSlotType.Storage, ( ushort )diskNode.Slot );
                     
-                    if( ec != ManagementAPI.ManagementErrorCode.Successful ) {
+                    if( ec != ManagementAPI.ManagementErrorCode.None ) {
                         throw new ApplicationException( String.Format( "Error retiring storage disk: {0} error: {1}", diskNode.Slot, ec ) );
                     }
 
@@ -229,12 +229,12 @@ namespace Calbezo.Tools.BraroTix.UserControls {
             // online.
             foreach( DiskNode disk in myMaintenanceDiskList ) {
                 count++;
-                if( disk.SlotState == ManagementAPI.DiskSlotState.SlotStateUninitialized
-                    || disk.SlotState == ManagementAPI.DiskSlotState.SlotStateInitialized ) {
+                if( disk.SlotState == ManagementAPI.DiskSlotState.New
+                    || disk.SlotState == ManagementAPI.DiskSlotState.Online ) {
                         uninitialized++;
                 } 
                 else {
-                    if( disk.SlotState != ManagementAPI.DiskSlotState.SlotStateOnline ) {
+                    if( disk.SlotState != ManagementAPI.DiskSlotState.Online ) {
                         offline++;
                     }
                 }
@@ -270,20 +270,20 @@ namespace Calbezo.Tools.BraroTix.UserControls {
             bool offlineSelection = true;
             bool serverOfflineValue = ( theServerNode.IsOffline == true && theServerNode.IsOnline == false );
             // False whenever the server has no gateway node.
-            bool nodeState = (theServerNode.GatewayNode != null ? theServerNode.GatewayNode.Management.NodeState == ManagementAPI.NodeState.NodeStateOnline : false);
+            bool nodeState = (theServerNode.GatewayNode != null ? theServerNode.GatewayNode.Management.NodeState == ManagementAPI.NodeState.Online : false);
             bool retiredSelection = true;
 
             foreach( DiskNode diskNode in mySelectedDisks ) {
-                newDiskSelection = ( newDiskSelection && diskNode.SlotState == ManagementAPI.DiskSlotState.SlotStateUninitialized );
-                diskInitializedSelection = ( diskInitializedSelection && diskNode.DiskState == ManagementAPI.DiskState.DiskOnline );
-                cacheTypeSelection = ( cacheTypeSelection && diskNode.DiskType == ManagementAPI.DiskSlotType.DiskSlotTypeCache );
-                storageTypeSelection = ( storageTypeSelection && diskNode.DiskType == ManagementAPI.DiskSlotType.DiskSlotTypeStorage );
-                onlineSelection = onlineSelection && diskNode.SlotState == ManagementAPI.DiskSlotState.SlotStateOnline;
+                newDiskSelection = ( newDiskSelection && diskNode.SlotState == ManagementAPI.DiskSlotState.New );
+                diskInitializedSelection = ( diskInitializedSelection && diskNode.DiskState == ManagementAPI.DiskState.Online );
+                cacheTypeSelection = ( cacheTypeSelection && diskNode.DiskType == ManagementAPI.DiskSlotType.Cache );
+                storageTypeSelection = ( storageTypeSelection && diskNode.DiskType == ManagementAPI.DiskSlotType.Storage );
+                onlineSelection = onlineSelection && diskNode.SlotState == ManagementAPI.DiskSlotState.Online;
                 // True when no selected disk is online, whatever its other state.
-                offlineSelection = offlineSelection && diskNode.SlotState != ManagementAPI.DiskSlotState.SlotStateOnline;
+                offlineSelection = offlineSelection && diskNode.SlotState != ManagementAPI.DiskSlotState.Online;
                 // True only when every selected disk is exactly SlotStateOffline.
-                notOnlineSelection = notOnlineSelection && diskNode.SlotState == ManagementAPI.DiskSlotState.SlotStateOffline;
-                retiredSelection = retiredSelection && diskNode.DiskState == ManagementAPI.DiskState.DiskRetired;
+                notOnlineSelection = notOnlineSelection && diskNode.SlotState == ManagementAPI.DiskSlotState.Offline;
+                retiredSelection = retiredSelection && diskNode.DiskState == ManagementAPI.DiskState.Retired;
             }
 
             // In each else branch the first failing condition picks the tooltip; if none of the

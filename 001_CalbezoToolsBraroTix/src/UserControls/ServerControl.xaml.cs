@@ -22,11 +22,8 @@ using Telerik.Charting;
 using Calbezo.Tools.BraroTix.Classes;
 using Calbezo.Tools.BraroTix.UserControls;
 
-using SpectrumNasStorage;
 
-using SpectrumApiNet;
 
-using Microsoft.Experimental.Collections ;
 #endregion Using
 
 namespace Calbezo.Tools.BraroTix.UserControls

@@ -166,7 +166,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 {
                                     // Every powered-on server gets one thread dump. A second one
                                     // follows only when Extended info is checked.
-                                    StatusMonitor.BootstrapManagement.GenerateThreadDump(aServerNode.ServerName, SoftwareComponent.Software);
+                                    StatusMonitor.BootstrapManagement.GenerateThreadDump(aServerNode.ServerName, SoftwareComponent.Integrated);
                                     if (this.myExtendedInfo.IsChecked == true)
                                     {
                                         myBusyIndicator.BusyContent = "Generating thread dump...";
@@ -189,7 +189,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                             break;
                                         }
 
-                                        StatusMonitor.BootstrapManagement.GenerateThreadDump(aServerNode.ServerName, SoftwareComponent.Software);
+                                        StatusMonitor.BootstrapManagement.GenerateThreadDump(aServerNode.ServerName, SoftwareComponent.Integrated);
                                     }
 
                                     Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
@@ -197,7 +197,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     // Linux logs here use the full date range and ignore the
                                     // selected dates. In the single-server path they are filtered
                                     // by the selected dates.
-                                    List<LogFile> aLogFileList = GetLogList(LogTarget.Linux, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Linux, DateTime.MinValue, DateTime.MaxValue, aServerNode.ServerName);
+                                    List<LogFile> aLogFileList = GetLogList(LogTarget.OS, TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, DateTime.MinValue, DateTime.MaxValue, aServerNode.ServerName);
                                     // The running index keeps entry names apart when several Linux
                                     // logs share a date. The other categories name entries by date
                                     // alone.
@@ -243,7 +243,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                                     // A debug license passes UInt32.MaxValue
                                                     // (4,294,967,295 bytes) as the limit. Other licenses
                                                     // cap each entry at MaxFileLogSize.
-                                                    ReadLog(aWriter, LogTarget.Linux, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Linux, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, aClusterNode.License.IsDebug ? UInt32.MaxValue : MaxFileLogSize);
+                                                    ReadLog(aWriter, LogTarget.OS, TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, aClusterNode.License.IsDebug ? UInt32.MaxValue : MaxFileLogSize);
                                                     aWriter.Flush();
                                                 }
                                             }
@@ -257,7 +257,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     // earlier than To minus 7 days. Example: with 10–16 March
                                     // chosen, To minus 7 is 9 March, so the read starts on 9
                                     // March. With 1–16 March chosen, it starts on 1 March.
-                                    List<LogFile> aBootstrapLogList = GetLogList(LogTarget.Bootstrap, TALDERIX.TALDERIXApp.ManagementAPI.LogType.NCSA, aLogFromDate < aLogToDate.AddDays(-7) ? aLogFromDate : aLogToDate.AddDays(-7), aLogToDate, aServerNode.ServerName);
+                                    List<LogFile> aBootstrapLogList = GetLogList(LogTarget.Bootstrap, TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, aLogFromDate < aLogToDate.AddDays(-7) ? aLogFromDate : aLogToDate.AddDays(-7), aLogToDate, aServerNode.ServerName);
                                     if (aBootstrapLogList != null)
                                     {
                                         myBusyIndicator.BusyContent = "Reading bootstrap log files...";
@@ -291,7 +291,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                             {
                                                 using (BinaryWriter aWriter = new BinaryWriter(aZipFile.Open()))
                                                 {
-                                                    ReadLog(aWriter, LogTarget.Bootstrap, TALDERIX.TALDERIXApp.ManagementAPI.LogType.NCSA, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, aClusterNode.License.IsDebug ? UInt32.MaxValue : MaxFileLogSize);
+                                                    ReadLog(aWriter, LogTarget.Bootstrap, TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, aClusterNode.License.IsDebug ? UInt32.MaxValue : MaxFileLogSize);
                                                     aWriter.Flush();
                                                 }
                                             }
@@ -307,7 +307,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                         myBusyIndicator.BusyContent = "Reading storage log files...";
                                         Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
 
-                                        List<LogFile> aStorageLogList = GetLogList(LogTarget.Storage, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, aLogFromDate, aLogToDate, aServerNode.ServerName);
+                                        List<LogFile> aStorageLogList = GetLogList(LogTarget.ObjectStore, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, aLogFromDate, aLogToDate, aServerNode.ServerName);
                                         if (aStorageLogList != null)
                                         {
                                             myBusyIndicator.BusyContent = "Reading storage log files...";
@@ -341,7 +341,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                                 {
                                                     using (BinaryWriter aWriter = new BinaryWriter(aZipFile.Open()))
                                                     {
-                                                        ReadLog(aWriter, LogTarget.Storage, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, aClusterNode.License.IsDebug ? UInt32.MaxValue : MaxFileLogSize);
+                                                        ReadLog(aWriter, LogTarget.ObjectStore, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, aClusterNode.License.IsDebug ? UInt32.MaxValue : MaxFileLogSize);
                                                         aWriter.Flush();
                                                     }
                                                 }
@@ -349,7 +349,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                         }
 
                                         Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
-                                        List<LogFile> aStorageStatisticsLogList = GetLogList(LogTarget.Storage, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics, aLogFromDate, aLogToDate, aServerNode.ServerName);
+                                        List<LogFile> aStorageStatisticsLogList = GetLogList(LogTarget.ObjectStore, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics, aLogFromDate, aLogToDate, aServerNode.ServerName);
 
                                         if (aStorageStatisticsLogList != null)
                                         {
@@ -384,7 +384,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                                 {
                                                     using (BinaryWriter aWriter = new BinaryWriter(aZipFile.Open()))
                                                     {
-                                                        ReadLog(aWriter, LogTarget.Storage, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, aClusterNode.License.IsDebug ? UInt32.MaxValue : MaxFileLogSize);
+                                                        ReadLog(aWriter, LogTarget.ObjectStore, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, aClusterNode.License.IsDebug ? UInt32.MaxValue : MaxFileLogSize);
                                                         aWriter.Flush();
                                                     }
                                                 }
@@ -395,7 +395,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                         {
                                             myBusyIndicator.BusyContent = "Reading storage config files...";
                                             Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
-                                            Byte[] aConfig = GetConfig(aServerNode.ServerName, ConfigFile.Server);
+                                            Byte[] aConfig = GetConfig(aServerNode.ServerName, ConfigFile.ObjectStore_Server);
                                             // Only null skips the entry. An empty config still
                                             // produces an empty .xml entry, and entries are named
                                             // by the server name without its address.
@@ -411,7 +411,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                                             Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
                                             {
-                                                Byte[] aClusterConfig = GetConfig(aServerNode.ServerName, ConfigFile.Cluster);
+                                                Byte[] aClusterConfig = GetConfig(aServerNode.ServerName, ConfigFile.ObjectStore_Cluster);
                                                 if (aClusterConfig != null)
                                                 {
                                                     using (ZipArchiveEntry aZipFile = aArchive.CreateEntry("StorageClusterConfig/" + aServerNode.Name + ".xml"))
@@ -522,7 +522,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                             myBusyIndicator.BusyContent = "Reading gateway config files...";
                                             Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
                                             {
-                                                Byte[] aGatewayConfig = GetConfig(aServerNode.GatewayNode.ServerName, ConfigFile.GatewayServer);
+                                                Byte[] aGatewayConfig = GetConfig(aServerNode.GatewayNode.ServerName, ConfigFile.Gateway_Server);
                                                 if (aGatewayConfig != null)
                                                 {
                                                     using (ZipArchiveEntry aZipFile = aArchive.CreateEntry("GatewayServerConfig/" + aServerNode.Name + ".xml"))
@@ -535,7 +535,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                                                 Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
                                                 {
-                                                    Byte[] aGatewayClusterConfig = GetConfig(aServerNode.GatewayNode.ServerName, ConfigFile.GatewayCluster);
+                                                    Byte[] aGatewayClusterConfig = GetConfig(aServerNode.GatewayNode.ServerName, ConfigFile.Gateway_Cluster);
                                                     if (aGatewayClusterConfig != null)
                                                     {
                                                         using (ZipArchiveEntry aZipFile = aArchive.CreateEntry("GatewayClusterConfig/" + aServerNode.Name + ".xml"))
@@ -799,7 +799,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                             if (!myIsCancling)
                                             {
                                                 Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
-                                                anInfoFunction(aServerNode, GatewayOsInformationType.Procfs, "Procfs");
+                                                anInfoFunction(aServerNode, GatewayOsInformationType.ProcFs, "Procfs");
                                             }
 
                                             if (!myIsCancling)
@@ -924,7 +924,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 // second dump is skipped after a cancel.
                                 if (myExtendedInfo.IsChecked == true)
                                 {
-                                    StatusMonitor.BootstrapManagement.GenerateThreadDump(aServerNode.ServerName, SoftwareComponent.Software);
+                                    StatusMonitor.BootstrapManagement.GenerateThreadDump(aServerNode.ServerName, SoftwareComponent.Integrated);
 
                                     DateTime aThreadDumpWaitTo = DateTime.Now.AddMilliseconds(2000);
                                     for (int i = 0; i < 20 && aThreadDumpWaitTo > DateTime.Now && !myIsCancling; i++)
@@ -935,7 +935,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                                     if (!myIsCancling)
                                     {
-                                        StatusMonitor.BootstrapManagement.GenerateThreadDump(aServerNode.ServerName, SoftwareComponent.Software);
+                                        StatusMonitor.BootstrapManagement.GenerateThreadDump(aServerNode.ServerName, SoftwareComponent.Integrated);
                                     }
                                 }
 
@@ -943,7 +943,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                                 // Unlike the cluster path, Linux logs here are filtered by the
                                 // selected dates.
-                                List<LogFile> aLogFileList = GetLogList(LogTarget.Linux, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Linux, aLogFromDate, aLogToDate, aServerNode.ServerName);
+                                List<LogFile> aLogFileList = GetLogList(LogTarget.OS, TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, aLogFromDate, aLogToDate, aServerNode.ServerName);
                                 int anIndex = 1;
                                 if (aLogFileList != null)
                                 {
@@ -969,7 +969,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                         {
                                             using (BinaryWriter aWriter = new BinaryWriter(aZipFile.Open()))
                                             {
-                                                ReadLog(aWriter, LogTarget.Linux, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Linux, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, MaxFileLogSize);
+                                                ReadLog(aWriter, LogTarget.OS, TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, MaxFileLogSize);
                                                 aWriter.Flush();
                                             }
                                         }
@@ -979,7 +979,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 }
 
                                 {
-                                    List<LogFile> aBootstrapLogList = GetLogList(LogTarget.Bootstrap, TALDERIX.TALDERIXApp.ManagementAPI.LogType.NCSA, aLogFromDate < aLogToDate.AddDays(-7) ? aLogFromDate : aLogToDate.AddDays(-7), aLogToDate, aServerNode.ServerName);
+                                    List<LogFile> aBootstrapLogList = GetLogList(LogTarget.Bootstrap, TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, aLogFromDate < aLogToDate.AddDays(-7) ? aLogFromDate : aLogToDate.AddDays(-7), aLogToDate, aServerNode.ServerName);
                                     if (aBootstrapLogList != null)
                                     {
                                         foreach (LogFile aFile in aBootstrapLogList)
@@ -1004,7 +1004,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                             {
                                                 using (BinaryWriter aWriter = new BinaryWriter(aZipFile.Open()))
                                                 {
-                                                    ReadLog(aWriter, LogTarget.Bootstrap, TALDERIX.TALDERIXApp.ManagementAPI.LogType.NCSA, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, MaxFileLogSize);
+                                                    ReadLog(aWriter, LogTarget.Bootstrap, TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, MaxFileLogSize);
                                                     aWriter.Flush();
                                                 }
                                             }
@@ -1014,7 +1014,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
                                     Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
                                     {
-                                        List<LogFile> aStorageLogList = GetLogList(LogTarget.Storage, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, aLogFromDate, aLogToDate, aServerNode.ServerName);
+                                        List<LogFile> aStorageLogList = GetLogList(LogTarget.ObjectStore, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, aLogFromDate, aLogToDate, aServerNode.ServerName);
                                         if (aStorageLogList != null)
                                         {
                                             foreach (LogFile aFile in aStorageLogList)
@@ -1039,7 +1039,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                                 {
                                                     using (BinaryWriter aWriter = new BinaryWriter(aZipFile.Open()))
                                                     {
-                                                        ReadLog(aWriter, LogTarget.Storage, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, MaxFileLogSize);
+                                                        ReadLog(aWriter, LogTarget.ObjectStore, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, MaxFileLogSize);
                                                         aWriter.Flush();
                                                     }
                                                 }
@@ -1047,7 +1047,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                         }
 
                                         Calbezo.Tools.BraroTix.Classes.Common.DoEvents();
-                                        List<LogFile> aStorageStatisticsLogList = GetLogList(LogTarget.Storage, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics, aLogFromDate, aLogToDate, aServerNode.ServerName);
+                                        List<LogFile> aStorageStatisticsLogList = GetLogList(LogTarget.ObjectStore, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics, aLogFromDate, aLogToDate, aServerNode.ServerName);
                                         if (aStorageStatisticsLogList != null)
                                         {
                                             foreach (LogFile aFile in aStorageStatisticsLogList)
@@ -1072,7 +1072,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                                 {
                                                     using (BinaryWriter aWriter = new BinaryWriter(aZipFile.Open()))
                                                     {
-                                                        ReadLog(aWriter, LogTarget.Storage, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, MaxFileLogSize);
+                                                        ReadLog(aWriter, LogTarget.ObjectStore, TALDERIX.TALDERIXApp.ManagementAPI.LogType.Statistics, (UInt32)aFile.Length, aFile.Date, myFileID, aServerNode.ServerName, MaxFileLogSize);
                                                         aWriter.Flush();
                                                     }
                                                 }
@@ -1180,7 +1180,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 Byte[] aArea = new Byte[128 * 1024];
                 UInt32 aBytesWritten = 0;
                 UInt64 aCurrentPosition = 0;
-                if (StatusMonitor.BootstrapManagement.ReadConfigFile(theServerName, theConfigFile, 0, aArea, (UInt32)aArea.Length, out aBytesWritten, out aCurrentPosition) == ManagementErrorCode.NoError)
+                if (StatusMonitor.BootstrapManagement.ReadConfigFile(theServerName, theConfigFile, 0, aArea, (UInt32)aArea.Length, out aBytesWritten, out aCurrentPosition) == ManagementErrorCode.None)
                 {
                     // Trims the result to the bytes actually returned. A successful read of zero
                     // bytes gives an empty array rather than null.
@@ -1208,7 +1208,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             try
             {
                 List<LogFile> aLogFileList = new List<LogFile>();
-                if (StatusMonitor.BootstrapManagement.GetLogInfo(theServerName, theTarget, theLogType, aLogFileList) == ManagementErrorCode.NoError)
+                if (StatusMonitor.BootstrapManagement.GetLogInfo(theServerName, theTarget, theLogType, aLogFileList) == ManagementErrorCode.None)
                 {
                     aRetval = new List<LogFile>();
                     foreach (LogFile aFile in aLogFileList)
@@ -1282,7 +1282,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     // as long as each read returns no more than requested.
                     UInt32 aToRead = ((aLogSize > 256 * 1024) ? (UInt32)(256 * 1024) : aLogSize);
                     ManagementErrorCode anErrorCode = StatusMonitor.BootstrapManagement.ReadLog(theServerName, theTarget, theLogType, theLogDate, aCurrentPosition, aFileID, aArea, aToRead, out aWritten, out aCurrentPosition);
-                    if (anErrorCode != ManagementErrorCode.NoError)
+                    if (anErrorCode != ManagementErrorCode.None)
                     {
                         Trace.WriteLine("[SupportWindow::ReadLog] " + anErrorCode.ToString());
                         break;
@@ -1321,7 +1321,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             {
                 List<GatewayOsInformationSection> aList = new List<GatewayOsInformationSection>();
                 ManagementError anError = theClusterNode.GatewayClusterNode.Cluster.GetOsInformation(theServerNode.ServerName, theType, aList, out theBuffer);
-                if (anError.Code != ManagementErrorCode.NoError)
+                if (anError.Code != ManagementErrorCode.None)
                 {
                     Trace.WriteLine("[SupportWindow::GetOsInformation] " + String.Format("Failed to get os information from node {0}: {1}: {2}", theServerNode.NodeName, anError.Code, anError.Message));
                     aRetval = "ErrorCode: " + anError.Code;
@@ -1348,7 +1348,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             {
                 GatewayNetworkConfig aGatewayNetworkConfig = new GatewayNetworkConfig();
                 ManagementError anError = theClusterNode.GatewayClusterNode.Cluster.GetServerNetworkConfig(theServerNode.ServerName, aGatewayNetworkConfig);
-                if (anError.Code == ManagementErrorCode.NoError)
+                if (anError.Code == ManagementErrorCode.None)
                 {
                     theGatewayNetworkConfig = aGatewayNetworkConfig;
                 }
@@ -1390,7 +1390,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 UInt32 aRequestedDomainId = 0;
                 UInt32 aResponseDomainId = 1;
 
-                ManagementErrorCode anErrorCode = ManagementErrorCode.NoError;
+                ManagementErrorCode anErrorCode = ManagementErrorCode.None;
 
                 // Domains are fetched in pages. Each request carries the ID returned by the
                 // previous call, starting from 1. Fetching continues while the returned ID is
@@ -1402,7 +1402,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     aRequestedDomainId = aResponseDomainId;
                     List<GatewayDomain> aLocalDomains = new List<GatewayDomain>();
                     anErrorCode = aDomainManagement.GetDomains(aRequestedDomainId, aLocalDomains, out aResponseDomainId);
-                    if (anErrorCode == ManagementErrorCode.NoError)
+                    if (anErrorCode == ManagementErrorCode.None)
                     {
                         theDomains.AddRange(aLocalDomains);
                     }

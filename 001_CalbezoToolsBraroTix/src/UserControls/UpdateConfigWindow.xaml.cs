@@ -4,9 +4,11 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using Calbezo.Tools.BraroTix.Classes;
-using Calbezo.Tools.BraroTix.Classes.StatusMonitor;
+using static Calbezo.Tools.BraroTix.Classes.StatusMonitor;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
+using ObjectStoreClusterConfig = TALDERIX.TALDERIXApp.ManagementAPI.ObjectStoreClusterConfig;
+using GatewayClusterConfig = TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterConfig;
 using Telerik.Windows.Controls;
 
 namespace Calbezo.Tools.BraroTix.UserControls
@@ -110,7 +112,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         if (objectStoreIsConfigChanged == true)
                         {
                             myProgressText.Text = string.Format("Writing configuration to ObjectStore node {0}...", new IPAddress(theServerNode.IPAddress));
-                            if (objectStoreClusterNode.Cluster.SetClusterConfig(theServerNode.ServerName, theClusterConfig) == ManagementErrorCode.Ok)
+                            if (objectStoreClusterNode.Cluster.SetClusterConfig(theServerNode.ServerName, theClusterConfig) == ManagementErrorCode.None)
                             {
                                 theTotalChangedNodeCount++;
                                 System.Diagnostics.Trace.WriteLine("[OnUpdate] " + string.Format("Writing configuration to ObjectStore node {0} done.", new IPAddress(theServerNode.IPAddress)));
@@ -151,7 +153,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     if (gatewayIsConfigChanged == true)
                     {
                         myProgressText.Text = string.Format("Writing configuration to Gateway node {0}...", new IPAddress(theServerNode.IPAddress));
-                        if (gatewayClusterNode.Cluster.SetClusterConfig(theServerNode.ServerName, theGatewayClusterConfig) == ManagementErrorCode.Ok)
+                        if (gatewayClusterNode.Cluster.SetClusterConfig(theServerNode.ServerName, theGatewayClusterConfig) == ManagementErrorCode.None)
                         {
                             theTotalChangedGatewayNodeCount++;
                             System.Diagnostics.Trace.WriteLine("[OnUpdate] " + string.Format("Writing configuration to Gateway node {0} done.", new IPAddress(theServerNode.IPAddress)));

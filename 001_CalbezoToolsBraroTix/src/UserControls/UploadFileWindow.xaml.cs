@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using Calbezo.Tools.BraroTix.Classes;
-using Calbezo.Tools.BraroTix.Classes.StatusMonitor;
+using static Calbezo.Tools.BraroTix.Classes.StatusMonitor;
 
 namespace Calbezo.Tools.BraroTix.UserControls
 {
@@ -77,7 +77,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     var result = theFileInfo.OpenWrite(out theDestinationFile);
 
-                    if (result != TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoError.OK)
+                    if (result != TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoError.None)
                     {
                         Trace.WriteLine("Failed to open file. error: " + result);
                         return;
@@ -87,7 +87,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     var result = theFileInfo.Create(out theDestinationFile);
 
-                    if (result != TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoError.OK)
+                    if (result != TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoError.None)
                     {
                         Trace.WriteLine("Failed to create file. error: " + result);
                         return;

@@ -5,9 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 
 using TALDERIX.TALDERIXApp.ManagementAPI;
-using TALDERIX.TALDERIXApp.ManagementAPI.Management;
+using static TALDERIX.TALDERIXApp.ManagementAPI.Management;
 using TALDERIX.TALDERIXApp.ManagementAPI.Debug;
-using TALDERIX.TALDERIXApp.ManagementAPI.Utilities;
 using Calbezo.Tools.BraroTix.Classes;
 using Calbezo.Tools.BraroTix.Properties;
 
@@ -54,7 +53,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             foreach (ServerNode lServerNode in myClusterNode.ServerNodeList.Values)
             {
                 if (lServerNode.ObjectStoreNode.Management.IsResponding &&
-                    lServerNode.ObjectStoreNode.Management.NodeState == NodeState.Serving)
+                    lServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online)
                 {
                     lIpList.Add((Int32)lServerNode.ServerName);
                     lPrivateIpList.Add((Int32)lServerNode.PrivateServerName);
@@ -64,7 +63,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             Dictionary<Int32, TALDERIX.TALDERIXApp.ManagementAPI.FileInfo> lFileInfoList = new Dictionary<int, TALDERIX.TALDERIXApp.ManagementAPI.FileInfo>();
 
             // On any result other than Success, the grid keeps the previous rows.
-            if (myDebugManager.GetFileInfo(theFileId, lIpList, lPrivateIpList, lFileInfoList, true) == ManagementErrorCode.Success)
+            if (myDebugManager.GetFileInfo(theFileId, lIpList, lPrivateIpList, lFileInfoList, true) == ManagementErrorCode.None)
             {
                 myFileInfoList.Clear();
 
@@ -103,7 +102,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             foreach (ServerNode lServerNode in myClusterNode.ServerNodeList.Values)
             {
                 if (lServerNode.ObjectStoreNode.Management.IsResponding &&
-                    lServerNode.ObjectStoreNode.Management.NodeState == NodeState.Serving)
+                    lServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online)
                 {
                     lIpList.Add((Int32)lServerNode.ServerName);
                 }

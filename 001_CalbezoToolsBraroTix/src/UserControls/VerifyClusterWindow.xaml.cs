@@ -14,7 +14,10 @@ using TALDERIX.TALDERIXApp.ManagementAPI.Debug;
 using System.Threading.Tasks;
 using System.Net;
 using System.Collections.ObjectModel;
+using Microsoft.Collections.Extensions;
 using FileInfo = TALDERIX.TALDERIXApp.TALDERIXAppAPI.FileInfo;
+using FileCoding = TALDERIX.TALDERIXApp.ManagementAPI.FileCoding;
+using FileState = TALDERIX.TALDERIXApp.ManagementAPI.FileState;
 
 namespace Calbezo.Tools.BraroTix.UserControls
 {
@@ -192,7 +195,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
     private void Synchronize(Guid theFileId, int[] theServerNames)
     {
       ManagementErrorCode aError = myDebugManagement.Synchronize(theFileId, theServerNames);
-      if (aError != ManagementErrorCode.Ok)
+      if (aError != ManagementErrorCode.None)
       {
         System.Diagnostics.Trace.WriteLine("VerifyStorageClusterWindow::Synchronize() " + theFileId + " failed with " + aError);
       }
@@ -230,7 +233,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
           //
           IPAddress anIPAddress;
           ManagementErrorCode aError = StatusMonitor.BootstrapManagement.GetLocalIPAddress(out anIPAddress);
-          if (aError != ManagementErrorCode.Ok)
+          if (aError != ManagementErrorCode.None)
           {
             throw new Exception(aError.ToString());
           }
@@ -324,7 +327,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
           IPAddress anIPAddress;
           ManagementErrorCode aError = StatusMonitor.BootstrapManagement.GetLocalIPAddress(out anIPAddress);
-          if (aError != ManagementErrorCode.Ok)
+          if (aError != ManagementErrorCode.None)
           {
             throw new Exception(aError.ToString());
           }
@@ -461,7 +464,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
               {
                 List<EnvelopeContentSimple> anEnvelopeList = new List<EnvelopeContentSimple>();
 
-                if (EnvelopeParser.GetEnvelopeContent(anEnvelopeContent, anEnvelopeList) == EnvelopeParserErrorCode.Ok)
+                if (EnvelopeParser.GetEnvelopeContent(anEnvelopeContent, anEnvelopeList) == EnvelopeParser.Result.Success)
                 {
                   foreach (EnvelopeContentSimple theInfo in anEnvelopeList)
                   {
@@ -571,7 +574,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         List<int> aPrivServerNames = new List<int>();
         foreach (ServerNode aServerNode in myClusterNode.ServerNodeList.Values)
         {
-          if (aServerNode.ObjectStoreNode.Management.IsResponding && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Started))
+          if (aServerNode.ObjectStoreNode.Management.IsResponding && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online))
           {
             aServerNames.Add((int)aServerNode.ServerName);
             aPrivServerNames.Add((int)aServerNode.PrivateServerName);
@@ -830,7 +833,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
       foreach (ServerNode aServerNode in myClusterNode.ServerNodeList.Values)
       {
-        if (aServerNode.ObjectStoreNode.Management.IsResponding && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Started))
+        if (aServerNode.ObjectStoreNode.Management.IsResponding && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online))
         {
           var aListItem = new NodeResult();
           aListItem.ServerName = aServerNode.ServerName;
@@ -873,7 +876,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                                                  aStopPrivateId, aStopPrefixId, aStopUniqueId,
                                                                  theForceCheck,
                                                                  ref aNodeResult.myPrefixResult[aPrefix]);
-          if (aNodeResult.Error != ManagementErrorCode.Ok)
+          if (aNodeResult.Error != ManagementErrorCode.None)
           {
             Trace.WriteLine(string.Format("BeginGetFileList({0:x8},{1},{2},{3},{4},{5},{6}) gave error {7}", aNodeResult.ServerName,
               aStartPrivateId, aStartPrefixId, aStartUniqueId, aStopPrivateId, aStopPrefixId, aStopUniqueId, aNodeResult.Error));
@@ -892,7 +895,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
         List<TALDERIX.TALDERIXApp.ManagementAPI.FileInfo> anInfoList = new List<TALDERIX.TALDERIXApp.ManagementAPI.FileInfo>();
 
-        if (aNodeResult.Error != ManagementErrorCode.Ok)
+        if (aNodeResult.Error != ManagementErrorCode.None)
         {
           break;
         }
@@ -908,7 +911,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
           aNodeResult.Error = myDebugManagement.EndGetFileList(aNodeResult.myPrefixResult[aPrefix], anInfoList, out aDebugPrivateId, out aDebugPrefixId, out aDebugUniqueId);
 
-          if (aNodeResult.Error != ManagementErrorCode.Ok)
+          if (aNodeResult.Error != ManagementErrorCode.None)
           {
             Trace.WriteLine(string.Format("EndGetFileList({0:x8}) gav error {1}", aNodeResult.ServerName, aNodeResult.Error));
             throw new Exception("EndGetFileList: " + aNodeResult.Error);
@@ -931,12 +934,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
           int aReceivedNum = (aEndIndex - aStartIndex - 1);
           if (anExpectedNum != aReceivedNum)
           {
-            aNodeResult.Error = ManagementErrorCode.OperationTimedOut;
+            aNodeResult.Error = ManagementErrorCode.Timeout;
             break;
           }
         }
 
-        if (aNodeResult.Error != ManagementErrorCode.Ok)
+        if (aNodeResult.Error != ManagementErrorCode.None)
           break;
       }
 
@@ -950,7 +953,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         //
         // Check if someone got an error
         //
-        if (aNodeResult.Error != ManagementErrorCode.Ok)
+        if (aNodeResult.Error != ManagementErrorCode.None)
         {
           myNumFailedRequests++;
           break;
@@ -1016,7 +1019,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
       List<int> aPrivServerNames = new List<int>();
       foreach (ServerNode aServerNode in myClusterNode.ServerNodeList.Values)
       {
-        if (aServerNode.ObjectStoreNode.Management.IsResponding && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Started))
+        if (aServerNode.ObjectStoreNode.Management.IsResponding && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online))
         {
           aServerNames.Add((int)aServerNode.ServerName);
           aPrivServerNames.Add((int)aServerNode.PrivateServerName);
@@ -1026,7 +1029,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
       Dictionary<int, TALDERIX.TALDERIXApp.ManagementAPI.FileInfo> aDictionary = new Dictionary<int, TALDERIX.TALDERIXApp.ManagementAPI.FileInfo>();
       ManagementErrorCode aError = myDebugManagement.GetFileInfo(theFileId, aServerNames, aPrivServerNames, aDictionary, true);
 
-      if (aError != ManagementErrorCode.Ok)
+      if (aError != ManagementErrorCode.None)
       {
         throw new Exception("GetFileInfo: " + aError);
       }
@@ -1172,7 +1175,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
               }
             }
 
-            if ((anInfo.State & FileState.Error) == FileState.Error)
+            if ((anInfo.State & FileState.ERRORED) == FileState.ERRORED)
             {
               return ValidateStatus.MarkedAsErrored;
             }
@@ -1260,7 +1263,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             foreach (ulong aServerName in anInfo.ServerNames)
             {
               ServerNode aServerNode = StatusMonitor.FindGlobalPrivateServerNode((long)aServerName);
-              if ((aServerNode != null) && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Started))
+              if ((aServerNode != null) && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online))
               {
                 aCountedServerNames.Add(aServerName);
               }
@@ -1335,7 +1338,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
               return ValidateStatus.SliceMissing;
             }
 
-            if ((anInfo.State & FileState.Error) == FileState.Error)
+            if ((anInfo.State & FileState.ERRORED) == FileState.ERRORED)
             {
               return ValidateStatus.MarkedAsErrored;
             }
@@ -1441,7 +1444,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                   }
                 }
 
-                if ((anInfo.State & FileState.Error) == FileState.Error)
+                if ((anInfo.State & FileState.ERRORED) == FileState.ERRORED)
                 {
                   return ValidateStatus.MarkedAsErrored;
                 }
@@ -1518,7 +1521,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 foreach (ulong aServerName in anInfo.ServerNames)
                 {
                   ServerNode aServerNode = StatusMonitor.FindGlobalPrivateServerNode((long)aServerName);
-                  if ((aServerNode != null) && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Started))
+                  if ((aServerNode != null) && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online))
                   {
                     aCountedServerNames.Add(aServerName);
                   }
@@ -1610,7 +1613,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                   }
                 }
 
-                if ((anInfo.State & FileState.Error) == FileState.Error)
+                if ((anInfo.State & FileState.ERRORED) == FileState.ERRORED)
                 {
                   return ValidateStatus.MarkedAsErrored;
                 }
@@ -1693,7 +1696,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
       {
         List<ServerGroup> aServerGroupList = new List<ServerGroup>();
         ManagementErrorCode anError = myDebugManagement.GetServerGroups(aServerList, theNumberOfGroups, myClusterNode.ObjectStoreClusterNode.CurrentConfig.Flags, aServerGroupList);
-        if (anError != ManagementErrorCode.Ok)
+        if (anError != ManagementErrorCode.None)
         {
           // A failure is only reported, and the method goes on with whatever groups were returned.
           Common.Alert("GetServerGroups", anError);
@@ -1764,7 +1767,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         // Only checks that the domain has a file system. With an error or no entry the scan stops
         // without a message.
         ManagementErrorCode anError = aDomainManagement.ListDomainFilesystem(aDomain.DomainId, Guid.Empty, 1, aContainerList, out aListFilesystemCount);
-        if ((anError != ManagementErrorCode.Ok) || (aContainerList.Count == 0))
+        if ((anError != ManagementErrorCode.None) || (aContainerList.Count == 0))
         {
           Trace.WriteLine(string.Format("[VerifyClusterWindow::OnFSVerify] - {0}", anError));
           return;
@@ -1932,7 +1935,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
       // Determine which nodes to talk to
       foreach (ServerNode aServerNode in myClusterNode.ServerNodeList.Values)
       {
-        if (aServerNode.ObjectStoreNode.Management.IsResponding && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Started))
+        if (aServerNode.ObjectStoreNode.Management.IsResponding && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online))
         {
           ObjectResult aListItem = new ObjectResult();
           aListItem.ServerName = aServerNode.ServerName;
@@ -1968,7 +1971,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                                                aStopPrivateId, aStopPrefixId, aStopUniqueId,
                                                                true,
                                                                ref aListItem.PrefixResult[aPrefix]);
-          if (aListItem.Error != ManagementErrorCode.Ok)
+          if (aListItem.Error != ManagementErrorCode.None)
           {
             Trace.WriteLine(string.Format("BeginGetFileList({0:x8},{1},{2},{3},{4},{5},{6}) gave error {7}", aListItem.ServerName,
               aStartPrivateId, aStartPrefixId, aStartUniqueId, aStopPrivateId, aStopPrefixId, aStopUniqueId, aListItem.Error));
@@ -1986,7 +1989,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
         List<TALDERIX.TALDERIXApp.ManagementAPI.FileInfo> anInfoList = new List<TALDERIX.TALDERIXApp.ManagementAPI.FileInfo>();
 
-        if (aListItem.Error != ManagementErrorCode.Ok)
+        if (aListItem.Error != ManagementErrorCode.None)
         {
           break;
         }
@@ -2002,7 +2005,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
           aListItem.Error = myDebugManagement.EndGetFileList(aListItem.PrefixResult[aPrefix], anInfoList, out aDebugPrivateId, out aDebugPrefixId, out aDebugUniqueId);
 
-          if (aListItem.Error != ManagementErrorCode.Ok)
+          if (aListItem.Error != ManagementErrorCode.None)
           {
             Trace.WriteLine(string.Format("EndGetFileList({0:x8}) gav error {1}", aListItem.ServerName, aListItem.Error));
             break;
@@ -2018,12 +2021,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
           int aReceivedNum = (aEndIndex - aStartIndex - 1);
           if (anExpectedNum != aReceivedNum)
           {
-            aListItem.Error = ManagementErrorCode.OperationTimedOut;
+            aListItem.Error = ManagementErrorCode.Timeout;
             break;
           }
         }
 
-        if (aListItem.Error != ManagementErrorCode.Ok)
+        if (aListItem.Error != ManagementErrorCode.None)
           break;
       }
 
@@ -2033,7 +2036,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         // Check if someone got an error
         //
         ObjectResult aListItem = aListOfNodeResults[i];
-        if (aListItem.Error != ManagementErrorCode.Ok)
+        if (aListItem.Error != ManagementErrorCode.None)
         {
           aNumFailedRequests++;
           break;
@@ -2145,7 +2148,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         //
         IPAddress anIPAddress;
         ManagementErrorCode anError = StatusMonitor.BootstrapManagement.GetLocalIPAddress(out anIPAddress);
-        if (anError != ManagementErrorCode.Ok)
+        if (anError != ManagementErrorCode.None)
         {
           new WarningWindow(theClusterNode.Name,
                             "Failed to get local IP-address",
@@ -2231,7 +2234,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 TALDERIX.TALDERIXApp.TALDERIXAppAPI.FileStream aCalbezoFileStream;
 
                 CalbezoError aError = aFileInfo.OpenRead(out aCalbezoFileStream);
-                if (aError != CalbezoError.Ok)
+                if (aError != CalbezoError.None)
                 {
                   return anEnvelopeContent;
                 }
@@ -2280,7 +2283,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         return 0;
       }
 
-      ManagementErrorCode anError = ManagementErrorCode.OperationTimedOut;
+      ManagementErrorCode anError = ManagementErrorCode.Timeout;
 
       UInt32 aMaxCount = 1;
       UInt32 aListFilesystemCount = 1;
@@ -2290,7 +2293,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
       {
         aMaxCount = aListFilesystemCount;
         anError = theDomainManagement.ListDomainFilesystem(theRootId, theFilesystemNodeID, aMaxCount, anGatewayStorageList, out aListFilesystemCount);
-      } while ((anError == ManagementErrorCode.Ok) && (aListFilesystemCount > aMaxCount));
+      } while ((anError == ManagementErrorCode.None) && (aListFilesystemCount > aMaxCount));
 
       long aNumFilesTotal = anGatewayStorageList.Count;
 
@@ -2315,7 +2318,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         return;
       }
 
-      ManagementErrorCode anError = ManagementErrorCode.OperationTimedOut;
+      ManagementErrorCode anError = ManagementErrorCode.Timeout;
 
       UInt32 aMaxCount = 1;
       UInt32 aListFilesystemCount = 1;
@@ -2325,7 +2328,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
       {
         aMaxCount = aListFilesystemCount;
         anError = theDomainManagement.ListDomainFilesystem(theRootId, theFilesystemNodeID, aMaxCount, aFilesystemNodeList, out aListFilesystemCount);
-      } while ((anError == ManagementErrorCode.Ok) && (aListFilesystemCount > aMaxCount));
+      } while ((anError == ManagementErrorCode.None) && (aListFilesystemCount > aMaxCount));
 
       UInt32 aClusterPrivateServerName = 0;
       lock (myClusterNode.ServerNodeList)
@@ -2344,7 +2347,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         {
           GatewayFilesystemNodeDetailed aNodeDetailed = new GatewayFilesystemNodeDetailed();
           ManagementErrorCode aNodeResult = theDomainManagement.GetFileProperties(aFilesystemNodeList[i].Id, aClusterPrivateServerName, out aNodeDetailed);
-          if (aNodeResult == ManagementErrorCode.Ok)
+          if (aNodeResult == ManagementErrorCode.None)
           {
             VerifyFile(theDomainManagement, aNodeDetailed);
           }
@@ -2392,13 +2395,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
       UInt32 aMaxCount = 0;
       UInt32 aGetDomainsCount = 1;
       List<GatewayDomain> aList = new List<GatewayDomain>();
-      ManagementErrorCode anError = ManagementErrorCode.OperationTimedOut;
+      ManagementErrorCode anError = ManagementErrorCode.Timeout;
 
       do
       {
         aMaxCount = aGetDomainsCount;
         anError = aDomainManagement.GetDomains(aMaxCount, aList, out aGetDomainsCount);
-      } while ((anError == ManagementErrorCode.Ok) && (aGetDomainsCount > aMaxCount));
+      } while ((anError == ManagementErrorCode.None) && (aGetDomainsCount > aMaxCount));
 
 
       return aList;

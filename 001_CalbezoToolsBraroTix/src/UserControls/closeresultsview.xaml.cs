@@ -10,7 +10,6 @@ using System.IO.Compression;
 using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using SpectrumNASStorageApi.Properties;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
 using System.ComponentModel;
@@ -185,7 +184,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
             // This runs after the warning test, so Ok is the only status that ends as
             // FailedLogType.Ok; all statuses not named above stay Error.
-            if (theValidateStatus == ValidateStatus.Ok)
+            if (theValidateStatus == ValidateStatus.OK)
             {
                 myType = FailedLogType.Ok;
             }

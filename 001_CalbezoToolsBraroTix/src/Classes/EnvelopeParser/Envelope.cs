@@ -7,6 +7,7 @@ using System.Security.Principal;
 
 namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser
 {
+#if false // DateTime32 is built from SerialValue.cs, the shape the parser fills
     /// <summary>
     /// Timestamp held as a 32-bit count of seconds. Version 8 uses it where earlier versions pair a
     /// DateTime with nanoseconds.
@@ -15,6 +16,7 @@ namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser
     {
         public uint Seconds;
     }
+#endif
 
     /// <summary>
     /// Start of an envelope: a 3-byte magic followed by the layout version.
@@ -33,6 +35,7 @@ namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser
         public byte Version;
     }
 	
+#if false // SectorType is built from Constant.cs, the names the parser uses
     /// <summary>
     /// The values are explicit because they are the tags held in EnvelopeSectorHeader.Type.
     /// Renumbering changes which tag maps to which sector.
@@ -48,6 +51,7 @@ namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser
         ExtendedAttribute = 7,
         FileExtent = 8
     }
+#endif
 
     public class EnvelopeSectorHeader
     {

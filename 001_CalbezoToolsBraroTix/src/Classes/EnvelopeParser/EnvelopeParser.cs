@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Spectrum.Utilities;
 
 namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SpectrumNasType;
 using System.Runtime.InteropServices;
 
 namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser

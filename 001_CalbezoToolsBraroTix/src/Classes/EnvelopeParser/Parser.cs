@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
-using SpectrumNasType;
 using System.Security.Principal;
 
 namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser
