@@ -642,11 +642,22 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 case TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.InsufficientPrivileges: return ManagementErrorCode.InsufficientPrivileges;
                 case TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.JoinQuotaExceeded: return ManagementErrorCode.JoinQuotaExceeded;
                 case TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.Rebooting: return ManagementErrorCode.Rebooting;
+                case TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.Pending: return ManagementErrorCode.Pending;
                 default: break;
             }
 
             // This is reached for every internal code without a case above.
             return ManagementErrorCode.UnknownError;
+        }
+
+        internal static TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode
+        ToError(
+            int theError
+        )
+        {
+            // The native functions return their code as an int; any value outside the enum gives
+            // UnknownError, as above.
+            return ToError((TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode)theError);
         }
 
         internal static FileAttributes
@@ -772,15 +783,15 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             ushort mask = 0;
 
             mask |= (((theFlag & FileLayoutPolicyMetadataItemFlag.Age) > 0) ?
-                (ushort)TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag.Age : 0);
+                (ushort)TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag.Age : (ushort)0);
             mask |= (((theFlag & FileLayoutPolicyMetadataItemFlag.Worm) > 0) ?
-                (ushort)TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag.Worm : 0);
+                (ushort)TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag.Worm : (ushort)0);
             mask |= (((theFlag & FileLayoutPolicyMetadataItemFlag.Retention) > 0) ?
-                (ushort)TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag.Retention : 0);
+                (ushort)TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag.Retention : (ushort)0);
             mask |= (((theFlag & FileLayoutPolicyMetadataItemFlag.Compression) > 0) ?
-                (ushort)TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag.Compression : 0);
+                (ushort)TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag.Compression : (ushort)0);
             mask |= (((theFlag & FileLayoutPolicyMetadataItemFlag.Encryption) > 0) ?
-                (ushort)TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag.Encryption : 0);
+                (ushort)TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag.Encryption : (ushort)0);
 
             return (TALDERIXApp_GatewayCommon.FileLayoutPolicyMetadataItemFlag)mask;
         }
@@ -857,17 +868,17 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             // storage. An unknown target writes None, so the destination is always overwritten.
             switch (theSource)
             {
-                case LogTarget.Syslog:
-                    *theDestination = TALDERIXApp_BootstrapCommon.LogTarget.Syslog;
+                case LogTarget.Bootstrap:
+                    *theDestination = TALDERIXApp_BootstrapCommon.LogTarget.Bootstrap;
                     break;
-                case LogTarget.File:
-                    *theDestination = TALDERIXApp_BootstrapCommon.LogTarget.File;
+                case LogTarget.ObjectStore:
+                    *theDestination = TALDERIXApp_BootstrapCommon.LogTarget.ObjectStore;
                     break;
-                case LogTarget.Memory:
-                    *theDestination = TALDERIXApp_BootstrapCommon.LogTarget.Memory;
+                case LogTarget.Gateway:
+                    *theDestination = TALDERIXApp_BootstrapCommon.LogTarget.Gateway;
                     break;
-                case LogTarget.SDIS:
-                    *theDestination = TALDERIXApp_BootstrapCommon.LogTarget.SDIS;
+                case LogTarget.OS:
+                    *theDestination = TALDERIXApp_BootstrapCommon.LogTarget.OS;
                     break;
                 default:
                     *theDestination = TALDERIXApp_BootstrapCommon.LogTarget.None;
@@ -884,14 +895,14 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             // Unknown targets give None.
             switch (theTarget)
             {
-                case LogTarget.Syslog:
-                    return TALDERIXApp_Common.LogTarget.Syslog;
-                case LogTarget.File:
-                    return TALDERIXApp_Common.LogTarget.File;
-                case LogTarget.Memory:
-                    return TALDERIXApp_Common.LogTarget.Memory;
-                case LogTarget.SDIS:
-                    return TALDERIXApp_Common.LogTarget.SDIS;
+                case LogTarget.Bootstrap:
+                    return TALDERIXApp_Common.LogTarget.Bootstrap;
+                case LogTarget.ObjectStore:
+                    return TALDERIXApp_Common.LogTarget.ObjectStore;
+                case LogTarget.Gateway:
+                    return TALDERIXApp_Common.LogTarget.Gateway;
+                case LogTarget.OS:
+                    return TALDERIXApp_Common.LogTarget.OS;
                 default:
                     return TALDERIXApp_Common.LogTarget.None;
             }
@@ -1157,6 +1168,68 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             // An out-of-range state is also reported as offline, the same as Unreachable. Callers
             // cannot tell an unknown state from a real offline node.
             return NodeState.Offline;
+        }
+
+        /// <summary>
+        /// The part that object-store and gateway status share. The native status names the node;
+        /// it is read under the node's lock, so the copy shows one moment of it.
+        /// </summary>
+        private static void
+        ToNodeStatus(
+            Cluster.Simulation.SimulatedNode theNode,
+            NodeStatus theDestination
+        )
+        {
+            theDestination.State = ToNodeState(theNode.State);
+            theDestination.Uptime = DateTime.UtcNow - theNode.StartTime;
+        }
+
+        internal unsafe static void
+        ToServerStatus(
+            TALDERIXApp_Common.ServerStatus* theSource,
+            ref ServerStatus theDestination
+        )
+        {
+            Cluster.Simulation.SimulatedNode node = NativeMethods.Target<Cluster.Simulation.SimulatedNode>(theSource->myNode);
+            GCMemoryInfo memory = GC.GetGCMemoryInfo();
+            lock (node)
+            {
+                ToNodeStatus(node, theDestination.Node);
+                theDestination.ClusterConfigVersion = node.ClusterConfigVersion;
+                theDestination.ServerConfigVersion = node.ServerConfigVersion;
+                theDestination.ClusterMulticastIp = ToIPAddress(node.ClusterAddress);
+                theDestination.StartTime = node.StartTime;
+                theDestination.Version = node.ObjectStoreVersion;
+                theDestination.MemoryTotalKb = (uint)(memory.TotalAvailableMemoryBytes / 1024);
+                theDestination.MemoryFreeKb = (uint)((memory.TotalAvailableMemoryBytes - memory.MemoryLoadBytes) / 1024);
+                theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
+                theDestination.StorageDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Storage);
+                theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
+                Array.Copy(node.StorageOperations, theDestination.StorageOperations, node.StorageOperations.Length);
+            }
+        }
+
+        internal unsafe static void
+        ToServerStatus(
+            TALDERIXApp_GatewayCommon.GatewayServerStatus* theSource,
+            ref Gateway.GatewayServerStatus theDestination
+        )
+        {
+            Cluster.Simulation.SimulatedNode node = NativeMethods.Target<Cluster.Simulation.SimulatedNode>(theSource->myNode);
+            GCMemoryInfo memory = GC.GetGCMemoryInfo();
+            lock (node)
+            {
+                ToNodeStatus(node, theDestination.Node);
+                theDestination.ClusterConfigVersion = node.ClusterConfigVersion;
+                theDestination.ServerConfigVersion = node.ServerConfigVersion;
+                theDestination.ClusterMulticastIp = ToIPAddress(node.ClusterAddress);
+                theDestination.StartTime = node.StartTime;
+                theDestination.Version = node.GatewayVersion;
+                theDestination.MemoryTotalKb = (uint)(memory.TotalAvailableMemoryBytes / 1024);
+                theDestination.MemoryFreeKb = (uint)((memory.TotalAvailableMemoryBytes - memory.MemoryLoadBytes) / 1024);
+                theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
+                theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
+            }
         }
 
         internal static TALDERIXApp_Common.ServerDatacenter

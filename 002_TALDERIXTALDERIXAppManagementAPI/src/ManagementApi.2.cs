@@ -375,6 +375,10 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 		InsufficientPrivileges = 19,
 		JoinQuotaExceeded = 20,
 		Rebooting = 21,
+		/// <summary>
+		/// The request was accepted and still runs: Begin returns it, End while it runs.
+		/// </summary>
+		Pending = 22,
 		InvalidVersion = -3,
 		ServerIssue = -2,
 		UnknownError = -1

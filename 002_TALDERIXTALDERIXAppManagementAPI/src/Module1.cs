@@ -398,7 +398,7 @@ internal partial class Module1
 
 	internal static void RegisterModuleUninitializer(global::System.EventHandler handler)
 	{
-		global::b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+		global::NativeLanguage.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]

@@ -1,4 +1,4 @@
-using TALDERIXApp_ManagementAPI;
+using static TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI;
 using System;
 using System.Runtime.InteropServices;
 
@@ -196,8 +196,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
                 DateTime dateTime1 = CLRHelper.ToDateTime(theNodeTime);
                 // The server name is passed twice, once as the raw number and once converted to an
                 // IP address. The callback gets the node time before the start time, which is the
-                // reverse of this method's parameter order.
-                this.myDiscoveryCallback((uint)theServerName, CLRHelper.ToIPAddress((uint)theServerName), CLRHelper.ToIPAddress((uint)thePrivateServerName), new string(theHostName), theBootstrapFirmwareVersion, CLRHelper.ToIPAddress(theConfiguredMulticastName), CLRHelper.ToSoftwareComponent(theInstalledComponents), theISOVersion, theObjectStoreVersion, theGatewayVersion, theKernelVersion, CLRHelper.ToServiceIssues(theServiceStatus), num != 0, (byte)(theUpdateStatus & 15), dateTime1, dateTime, CLRHelper.ToOsType(theOsType));
+                // reverse of this method's parameter order, and the kernel version right after the
+                // ISO version, as the delegate declares them.
+                this.myDiscoveryCallback((uint)theServerName, CLRHelper.ToIPAddress((uint)theServerName), CLRHelper.ToIPAddress((uint)thePrivateServerName), new string(theHostName), theBootstrapFirmwareVersion, CLRHelper.ToIPAddress(theConfiguredMulticastName), CLRHelper.ToSoftwareComponent(theInstalledComponents), theISOVersion, theKernelVersion, theObjectStoreVersion, theGatewayVersion, CLRHelper.ToServiceIssues(theServiceStatus), num != 0, (byte)(theUpdateStatus & 15), dateTime1, dateTime, CLRHelper.ToOsType(theOsType));
             }
         }
 

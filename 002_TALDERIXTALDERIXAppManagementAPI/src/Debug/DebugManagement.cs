@@ -10,6 +10,23 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Debug
     {
     }
 
+    /// <summary>
+    /// Connects to the cluster of the given multicast address for debug requests.
+    /// </summary>
+    unsafe public ManagementErrorCode Start(System.Net.IPAddress theClusterAddress)
+    {
+      Common.IPAddress address = new Common.IPAddress((uint)CLRHelper.ToServerName(theClusterAddress));
+      DebugManagementInternal* debug = (DebugManagementInternal*)Module1.@new((ulong)sizeof(DebugManagementInternal));
+      TALDERIXAppManagementErrorCode error = Module1.DebugManagementInitialize(debug, &address);
+      if (error != TALDERIXAppManagementErrorCode.None)
+      {
+        Module1.delete(debug);
+        return CLRHelper.ToError(error);
+      }
+      myInternal = debug;
+      return ManagementErrorCode.None;
+    }
+
     unsafe void Destroy() // destructor
     {
       Stop();

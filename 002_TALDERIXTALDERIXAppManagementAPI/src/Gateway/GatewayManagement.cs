@@ -20,6 +20,12 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
     {
     }
 
+    unsafe internal void Start(GatewayCluster theCluster)
+    {
+      myCluster = theCluster;
+      myInternal = NativeMethods.PolicyManagementCreate((uint)CLRHelper.ToServerName(theCluster.ClusterAddress));
+    }
+
     /// <summary>
     /// The pointer is cleared after deleting, so a second Stop, as reached through Dispose, does
     /// nothing.
@@ -64,6 +70,12 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
 
     internal DomainManagement()
     {
+    }
+
+    unsafe internal void Start(GatewayCluster theCluster)
+    {
+      myCluster = theCluster;
+      myInternal = NativeMethods.DomainManagementCreate((uint)CLRHelper.ToServerName(theCluster.ClusterAddress));
     }
 
     unsafe internal void Stop()
@@ -257,6 +269,15 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
       myPolicyManagement = null;
     }
 
+    unsafe internal void Start(IPAddress theClusterAddress, GatewayStatusDelegate theStatusCallback, int theStatusIntervalInMilliseconds)
+    {
+      myClusterAddress = theClusterAddress;
+      myStatusCallback = theStatusCallback;
+      myStatusInterval = theStatusIntervalInMilliseconds;
+      // The worker calls OnStatus for every node of the cluster each interval.
+      myInternal = NativeMethods.GatewayClusterCreate((uint)CLRHelper.ToServerName(theClusterAddress), OnStatus, theStatusIntervalInMilliseconds);
+    }
+
     unsafe internal void PrepareToStop()
     {
       // Only signals the worker to stop; nothing is freed until Stop.
@@ -302,7 +323,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
       if (myStatusCallback != null)
       {
         CLRHelper.ToServerStatus(theStatus, ref myStatus);
-        IPAddress serverAddress = CLRHelper.ToIPAddress(theServerName);
+        long serverAddress = CLRHelper.ToIPAddress(theServerName);
         myStatusCallback(theServerName, serverAddress, myStatus);
       }
     }

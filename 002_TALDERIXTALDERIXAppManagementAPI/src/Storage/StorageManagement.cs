@@ -137,6 +137,17 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Storage
       return CLRHelper.ToError(error);
     }
 
+    /// <summary>
+    /// Returns Pending with the cookie once the request is accepted; TakeNodeOnlineEnd waits for it.
+    /// </summary>
+    unsafe public ManagementErrorCode TakeNodeOnlineBegin(UInt32 theServerName, out UInt64 theCookie)
+    {
+      UInt64 cookie;
+      int error = NativeMethods.StorageClusterTakeNodeOnlineBegin((StorageClusterInternal*)myInternal, theServerName, &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
     unsafe public ManagementErrorCode TakeNodeOnlineEnd(UInt64 theCookie, UInt32 theTimeoutMilliseconds)
     {
       int error = NativeMethods.StorageClusterEndRequest((StorageClusterInternal*)myInternal, theCookie, theTimeoutMilliseconds, false);
@@ -154,6 +165,15 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Storage
       myServerStatus.ReplicationDirectoryScanning = new bool[256];
       myServerStatus.DiskStatus = new byte[256];
       myServerStatus.StorageOperations = new UInt64[16];
+    }
+
+    unsafe internal void Start(IPAddress theClusterAddress, ObjectStoreNodeStatusDelegate theServerStatusCallback, int theStatusIntervalInMilliseconds)
+    {
+      myClusterAddress = theClusterAddress;
+      myServerStatusCallback = theServerStatusCallback;
+      myStatusInterval = theStatusIntervalInMilliseconds;
+      // The worker calls OnServerStatus for every node of the cluster each interval.
+      myInternal = NativeMethods.StorageClusterCreate((uint)CLRHelper.ToServerName(theClusterAddress), OnServerStatus, theStatusIntervalInMilliseconds);
     }
 
     unsafe internal void PrepareToStop()
@@ -184,7 +204,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Storage
       if (myServerStatusCallback != null)
       {
         CLRHelper.ToServerStatus(theStatus, ref myServerStatus);
-        IPAddress serverAddress = CLRHelper.ToIPAddress(theServerName);
+        long serverAddress = CLRHelper.ToIPAddress(theServerName);
         myServerStatusCallback(theServerName, serverAddress, myServerStatus);
       }
     }

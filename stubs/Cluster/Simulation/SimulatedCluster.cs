@@ -65,6 +65,7 @@ namespace Cluster.Simulation
       lock (ourLock)
       {
         ourClusters = null;
+        ourNodes = null;
       }
     }
   }

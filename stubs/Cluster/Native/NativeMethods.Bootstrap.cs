@@ -1,0 +1,186 @@
+// Stand-in for the native management client library (see README): the bootstrap service of every
+// node, which reports the node and carries out node-level commands. Not part of the product.
+using System;
+using System.Runtime.InteropServices;
+using Cluster.Simulation;
+using ErrorCode = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode;
+using ResetType = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_BootstrapCommon.BootstrapResetType;
+
+namespace TALDERIX.TALDERIXApp.ManagementAPI
+{
+  internal static unsafe partial class NativeMethods
+  {
+    /// <summary>
+    /// The discovery of one BootstrapManagement: its callback, interval and worker.
+    /// </summary>
+    sealed class Bootstrap
+    {
+      internal DiscoveryCallback myCallback;
+      internal int myInterval;
+      internal SimulatedWorker myWorker;
+    }
+
+    internal static TALDERIXApp_ManagementAPI.BootstrapManagementInternal* BootstrapCreate(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, DiscoveryCallback theCallback, int theInterval)
+    {
+      self->myTarget = GCHandle.ToIntPtr(GCHandle.Alloc(new Bootstrap { myCallback = theCallback, myInterval = theInterval }));
+      return self;
+    }
+
+    /// <summary>
+    /// From now on every node that answers is reported every interval.
+    /// </summary>
+    internal static ErrorCode BootstrapStart(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self)
+    {
+      if (self == null)
+        return ErrorCode.InitializationFailed;
+      Bootstrap bootstrap = Target<Bootstrap>(self->myTarget);
+      bootstrap.myWorker = new SimulatedWorker(() => Discover(bootstrap.myCallback), bootstrap.myInterval);
+      return ErrorCode.None;
+    }
+
+    internal static void BootstrapStop(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self)
+    {
+      Bootstrap bootstrap = Target<Bootstrap>(self->myTarget);
+      if (bootstrap.myWorker != null)
+        bootstrap.myWorker.Stop();
+      GCHandle.FromIntPtr(self->myTarget).Free();
+      self->myTarget = 0;
+    }
+
+    static void Discover(DiscoveryCallback theCallback)
+    {
+      if (theCallback == null)
+        return;
+      foreach (SimulatedNode node in SimulatedCluster.AllNodes)
+      {
+        if (!node.PoweredOn)
+          continue;
+        nint hostName = Marshal.StringToHGlobalAnsi(node.HostName);
+        try
+        {
+          theCallback((int)node.ServerName, (int)node.PrivateServerName, (sbyte*)hostName, node.FirmwareVersion, node.ClusterAddress, node.Components, node.IsoVersion, node.ObjectStoreVersion, node.GatewayVersion, node.KernelVersion, node.ServiceIssues, node.UpdateStatus, ToMilliseconds(DateTime.UtcNow), ToMilliseconds(node.StartTime), node.OsType);
+        }
+        finally
+        {
+          Marshal.FreeHGlobal(hostName);
+        }
+      }
+    }
+
+    /// <summary>
+    /// Milliseconds since midnight, 1 January 1970 UTC.
+    /// </summary>
+    internal static ulong ToMilliseconds(DateTime theTime)
+    {
+      return (ulong)(theTime - DateTime.UnixEpoch).TotalMilliseconds;
+    }
+
+    /// <summary>
+    /// The update runs for a while (bit 7 of the update status set), then ends.
+    /// </summary>
+    internal static ErrorCode BootstrapUpdateFirmware(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer)
+    {
+      if (self == null)
+        return ErrorCode.InitializationFailed;
+      return NodeCommand(0, theTargetServer, "update firmware", theNode =>
+      {
+        theNode.UpdateStatus = 0x81;
+        SimulatedRequest.Begin(theNode, () =>
+        {
+          theNode.UpdateStatus = 0;
+          theNode.Write("Firmware update finished");
+          return (int)ErrorCode.None;
+        });
+        return ErrorCode.None;
+      });
+    }
+
+    /// <summary>
+    /// The target is a cluster's multicast address: every node of that cluster updates.
+    /// </summary>
+    internal static ErrorCode BootstrapUpdateFirmwareMulticast(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer)
+    {
+      SimulatedCluster cluster = SimulatedCluster.Find(theTargetServer);
+      if (cluster == null)
+        return ErrorCode.NotFound;
+      foreach (SimulatedNode node in cluster.Nodes)
+      {
+        ErrorCode error = BootstrapUpdateFirmware(self, node.ServerName);
+        if (error != ErrorCode.None)
+          return error;
+      }
+      return ErrorCode.None;
+    }
+
+    internal static ErrorCode BootstrapEndRequest(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
+    {
+      return (ErrorCode)EndRequest(theCookie, theTimeoutMilliseconds);
+    }
+
+    internal static ErrorCode BootstrapResetNode(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer, ResetType theResetType)
+    {
+      if (self == null)
+        return ErrorCode.InitializationFailed;
+      return NodeCommand(0, theTargetServer, "reset " + theResetType, theNode =>
+      {
+        switch (theResetType)
+        {
+          case ResetType.Reset:
+          case ResetType.HardReset:
+            theNode.StartTime = DateTime.UtcNow;
+            return ErrorCode.None;
+          case ResetType.KillObjectStore:
+          case ResetType.KillGateway:
+            theNode.State = TALDERIXApp_Common.NodeState.Offline;
+            return ErrorCode.None;
+          case ResetType.KillBootstrap:
+          case ResetType.RestartObjectStore:
+          case ResetType.RestartGateway:
+            return ErrorCode.None;
+          default:
+            return ErrorCode.InvalidArgument;
+        }
+      });
+    }
+
+    /// <summary>
+    /// The node powers off: it is no longer discovered and answers nothing.
+    /// </summary>
+    internal static ErrorCode BootstrapShutdownNode(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer)
+    {
+      if (self == null)
+        return ErrorCode.InitializationFailed;
+      return NodeCommand(0, theTargetServer, "shutdown", theNode =>
+      {
+        theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        theNode.PoweredOn = false;
+        return ErrorCode.None;
+      });
+    }
+
+    internal static ErrorCode BootstrapKillNode(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer)
+    {
+      if (self == null)
+        return ErrorCode.InitializationFailed;
+      return NodeCommand(0, theTargetServer, "kill", theNode =>
+      {
+        theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        return ErrorCode.None;
+      });
+    }
+
+    /// <summary>
+    /// The dump goes to the node's log.
+    /// </summary>
+    internal static ErrorCode BootstrapGenerateThreadDump(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer, TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
+    {
+      if (self == null)
+        return ErrorCode.InitializationFailed;
+      return NodeCommand(0, theTargetServer, "thread dump " + theComponent, theNode =>
+      {
+        theNode.Write("Thread dump of {0}, node state {1}", theComponent, theNode.State);
+        return ErrorCode.None;
+      });
+    }
+  }
+}

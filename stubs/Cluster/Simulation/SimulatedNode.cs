@@ -1,0 +1,147 @@
+// Stand-in for the cluster's servers (see README): one simulated node, its disks and its log. Not
+// part of the product.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Security.Cryptography;
+using System.Xml.Linq;
+using TALDERIX.TALDERIXApp.ManagementAPI;
+
+namespace Cluster.Simulation
+{
+  /// <summary>
+  /// One node of the settings file. Its state is guarded by the node itself (lock (node)).
+  /// </summary>
+  internal sealed partial class SimulatedNode
+  {
+    internal uint ServerName;
+    internal uint PrivateServerName;
+    internal string HostName;
+    /// <summary>
+    /// The multicast address of the node's cluster as a server name; 0 while it is in none.
+    /// </summary>
+    internal uint ClusterAddress;
+    internal TALDERIXApp_BootstrapCommon.SoftwareComponent Components;
+    internal TALDERIXApp_BootstrapCommon.OsType OsType;
+    internal ulong FirmwareVersion;
+    internal ulong IsoVersion;
+    internal ulong KernelVersion;
+    internal ulong ObjectStoreVersion;
+    internal ulong GatewayVersion;
+    internal uint ServiceIssues;
+    /// <summary>
+    /// Bit 7: an update runs; bits 0-3: its step.
+    /// </summary>
+    internal byte UpdateStatus;
+    internal DateTime StartTime;
+    /// <summary>
+    /// False once the node is shut down: it answers nothing.
+    /// </summary>
+    internal bool PoweredOn = true;
+    internal TALDERIXApp_Common.NodeState State;
+    internal readonly List<SimulatedDisk> Disks = new List<SimulatedDisk>();
+    internal readonly List<string> Log = new List<string>();
+    internal short ClusterConfigVersion;
+    internal short ServerConfigVersion;
+    /// <summary>
+    /// Operations served, by kind (the 16 storage operation counters of the status).
+    /// </summary>
+    internal readonly ulong[] StorageOperations = new ulong[16];
+
+    internal SimulatedNode(XElement theElement)
+    {
+      ServerName = ClusterSettings.ToServerName(IPAddress.Parse((string)theElement.Attribute("address")));
+      PrivateServerName = ClusterSettings.ToServerName(IPAddress.Parse((string)theElement.Attribute("private")));
+      HostName = (string)theElement.Attribute("hostname");
+      string cluster = (string)theElement.Attribute("cluster");
+      ClusterAddress = (cluster == null) ? 0 : ClusterSettings.ToServerName(IPAddress.Parse(cluster));
+      Components = (TALDERIXApp_BootstrapCommon.SoftwareComponent)Enum.Parse(typeof(TALDERIXApp_BootstrapCommon.SoftwareComponent), (string)theElement.Attribute("roles") ?? "0");
+      OsType = (TALDERIXApp_BootstrapCommon.OsType)Enum.Parse(typeof(TALDERIXApp_BootstrapCommon.OsType), (string)theElement.Attribute("os") ?? "Linux");
+      FirmwareVersion = ToVersion((string)theElement.Attribute("firmware"));
+      IsoVersion = ToVersion((string)theElement.Attribute("iso"));
+      KernelVersion = ToVersion((string)theElement.Attribute("kernel"));
+      ObjectStoreVersion = ToVersion((string)theElement.Attribute("objectStore"));
+      GatewayVersion = ToVersion((string)theElement.Attribute("gateway"));
+      string state = (string)theElement.Attribute("state") ?? ((ClusterAddress == 0) ? "Offline" : "Online");
+      State = (TALDERIXApp_Common.NodeState)Enum.Parse(typeof(TALDERIXApp_Common.NodeState), state);
+      StartTime = DateTime.UtcNow;
+      ulong diskSize = (ulong)((int?)theElement.Attribute("diskSizeGB") ?? 0) * 1000000000ul;
+      for (int slot = 0; slot < ((int?)theElement.Attribute("storageDisks") ?? 0); slot++)
+        Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot, diskSize));
+      for (int slot = 0; slot < ((int?)theElement.Attribute("cacheDisks") ?? 0); slot++)
+        Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Cache, (ushort)slot, diskSize));
+      Write("Node {0} started, state {1}", HostName, State);
+    }
+
+    /// <summary>
+    /// "major.minor.day.second" as the cluster sends it: major and minor in the top two bytes,
+    /// the day in the next 16 bits and the second in the low 32 bits.
+    /// </summary>
+    static ulong ToVersion(string theVersion)
+    {
+      if (theVersion == null)
+        return 0;
+      System.Version version = System.Version.Parse(theVersion);
+      return ((ulong)version.Major << 56) | ((ulong)version.Minor << 48) | ((ulong)version.Build << 32) | (uint)version.Revision;
+    }
+
+    internal bool Has(TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
+    {
+      return (Components & theComponent) != 0;
+    }
+
+    /// <summary>
+    /// The disk in the given 0-based slot of the given type, or null.
+    /// </summary>
+    internal SimulatedDisk FindDisk(TALDERIXApp_Common.DiskSlotType theType, ushort theSlot)
+    {
+      return Disks.Find(theDisk => theDisk.Type == theType && theDisk.Slot == theSlot);
+    }
+
+    /// <summary>
+    /// Changes whenever a slot of the given type changes, so a caller knows to read the slots again.
+    /// </summary>
+    internal Guid DiskChecksum(TALDERIXApp_Common.DiskSlotType theType)
+    {
+      List<byte> bytes = new List<byte>();
+      foreach (SimulatedDisk disk in Disks)
+      {
+        if (disk.Type == theType)
+          bytes.AddRange(new byte[] { (byte)disk.Slot, (byte)disk.SlotState, (byte)disk.State, (byte)disk.Health, disk.Identify ? (byte)1 : (byte)0 });
+      }
+      return new Guid(MD5.HashData(bytes.ToArray()));
+    }
+
+    /// <summary>
+    /// Adds a line to the node's log, as the node's services do for each command and change.
+    /// </summary>
+    internal void Write(string theFormat, params object[] theArguments)
+    {
+      Log.Add(DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + HostName + " " + string.Format(theFormat, theArguments));
+    }
+  }
+
+  /// <summary>
+  /// One disk slot of a node; slots count from 0 per type, as the native layer numbers them.
+  /// </summary>
+  internal sealed class SimulatedDisk
+  {
+    internal TALDERIXApp_Common.DiskSlotType Type;
+    internal ushort Slot;
+    internal TALDERIXApp_Common.DiskSlotState SlotState = TALDERIXApp_Common.DiskSlotState.Online;
+    internal TALDERIXApp_Common.DiskState State = TALDERIXApp_Common.DiskState.Online;
+    internal TALDERIXApp_Common.DiskHealth Health = TALDERIXApp_Common.DiskHealth.Healthy;
+    internal ulong Size;
+    /// <summary>
+    /// The identify LED.
+    /// </summary>
+    internal bool Identify;
+
+    internal SimulatedDisk(TALDERIXApp_Common.DiskSlotType theType, ushort theSlot, ulong theSize)
+    {
+      Type = theType;
+      Slot = theSlot;
+      Size = theSize;
+    }
+  }
+}
