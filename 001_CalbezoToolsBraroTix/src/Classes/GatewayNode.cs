@@ -301,8 +301,8 @@ namespace Calbezo.Tools.BraroTix.Classes
           Status.CacheUsedBlocks = aCache.UsedBlocks;
           Status.CacheDirtyBlocks = aCache.DirtyBlocks;
           // The previous dirty count moves in CopyToPrevious, so this is the change since the
-          // last poll: negative while the cache is being cleaned.
-          Status.CacheDirtyBlocksDelta = (long)Status.CacheDirtyBlocks - (long)Status.PrevCacheDirtyBlocks;
+          // last poll: negative while the cache is being cleaned. The first poll has no change.
+          Status.CacheDirtyBlocksDelta = myIsFirstTime ? 0 : (long)Status.CacheDirtyBlocks - (long)Status.PrevCacheDirtyBlocks;
           Status.TotalBytesFlushed = aCache.TotalFlushBytes;
         }
 
