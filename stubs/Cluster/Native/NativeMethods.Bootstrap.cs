@@ -85,12 +85,13 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       return NodeCommand(0, theTargetServer, "update firmware", theNode =>
       {
         theNode.UpdateStatus = 0x81;
-        SimulatedRequest.Begin(theNode, () =>
+        // Nobody waits for the end of the update: discovery shows it.
+        SimulatedRequest.Forget(SimulatedRequest.Begin(theNode, () =>
         {
           theNode.UpdateStatus = 0;
           theNode.Write("Firmware update finished");
           return (int)ErrorCode.None;
-        });
+        }));
         return ErrorCode.None;
       });
     }

@@ -137,14 +137,17 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
   {
     public static unsafe class NEs
     {
+      /// <summary>
+      /// Both layers lay addresses and spans out alike.
+      /// </summary>
       public static long ipToLong(TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
       {
-        return (uint)System.Net.IPAddress.HostToNetworkOrder((int)theAddress->myAddress);
+        return TALDERIXApp_Common.NEs.ipToLong((TALDERIXApp_Common.IPAddress*)theAddress);
       }
 
       public static int get_seconds(TALDERIXApp_BootstrapCommon.TimeSpan* theSpan)
       {
-        return theSpan->mySeconds;
+        return TALDERIXApp_Common.NEs.get_seconds((TALDERIXApp_Common.TimeSpan*)theSpan);
       }
     }
   }

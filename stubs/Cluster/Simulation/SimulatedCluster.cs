@@ -58,7 +58,7 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// Forgets every cluster, so the next Find reads the settings file again.
+    /// Forgets every cluster and node, so the next Find reads the settings file again.
     /// </summary>
     public static void Reset()
     {
