@@ -20,7 +20,7 @@ namespace Calbezo.Tools.BraroTix.Classes {
         internal const int MaxPublicIPs = 8;
         /// <summary>
         /// Sentinel returned by FindClusterNetwork when nothing matches: NetworkId -1, VlanId -1,
-        /// empty name, type Unassigned.
+        /// empty name, type None.
         /// </summary>
         private static readonly GatewayClusterNetwork myNoClusterNetwork;
 
@@ -52,9 +52,9 @@ namespace Calbezo.Tools.BraroTix.Classes {
 
         /// <summary>
         /// Repairs the cluster's network list in place and returns true if anything was retyped,
-        /// removed or added. Unassigned networks get a type from their id: 0 becomes cluster
-        /// management, 1 to 64 becomes public, and anything else is removed. Only the first cluster
-        /// management and the first management network are kept. Missing private (id 0) and
+        /// removed or added. None-typed networks get a type from their id: 0 becomes
+        /// private, 1 to 64 becomes public, and anything else is removed. Only the first private
+        /// and the first management network are kept. Missing private (id 0) and
         /// management (id 200) networks are added. Ids that servers use but the cluster lacks are
         /// added as public networks when they fall in 1 to 64.
         /// </summary>
@@ -624,7 +624,7 @@ namespace Calbezo.Tools.BraroTix.Classes {
         }
 
         /// <summary>
-        /// Cluster management uses the private address. Management prefers the gateway's management
+        /// Private uses the private address. Management prefers the gateway's management
         /// address and falls back to the server address. Antivirus gives null unless the gateway
         /// has an address for it, and any other type gives null.
         /// </summary>

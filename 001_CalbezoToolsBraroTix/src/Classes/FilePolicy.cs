@@ -195,8 +195,8 @@ namespace Calbezo.Tools.BraroTix.Classes
         }
 
         /// <summary>
-        /// Flags starts with no bits and PolicyName starts as null. Tier TIER01 makes IsTierEnable
-        /// true, and NOCODING makes IsFileEncodingEnable false.
+        /// Flags starts with no bits and PolicyName starts as null. Tier Tier0 makes IsTierEnable
+        /// true, and Default makes IsFileEncodingEnable false.
         /// </summary>
         public FilePolicy()
         {

@@ -752,7 +752,7 @@ namespace Calbezo.Tools.BraroTix.Classes
             for (int n = 0; n < 10; n++)
             {
                 error = Cluster.TakeNodeOnlineEnd(theCookie, theTimeoutMilliseconds);
-                // ClusterIsReceivingVolumeDataCannotMakeConfigurationChanges is final, like OK. It
+                // ReadOnly (the cluster is receiving volume data) is final, like None. It
                 // goes back to the caller and is not retried.
                 if (error == ManagementErrorCode.None || error == ManagementErrorCode.ReadOnly)
                 {

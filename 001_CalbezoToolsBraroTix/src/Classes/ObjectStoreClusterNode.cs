@@ -765,7 +765,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         }
 
         /// <summary>
-        /// Starts bringing a server online, with up to 5 tries 50 ms apart; NODE_IN_CLUSTER counts
+        /// Starts bringing a server online, with up to 5 tries 50 ms apart; AlreadyJoined counts
         /// as success. Otherwise it returns the last error together with the cookie from the last
         /// try. Cluster must be set.
         /// </summary>
@@ -794,7 +794,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         }
 
         /// <summary>
-        /// Finishes bringing the server online, with up to 10 tries. On NODE_TIMEOUT it waits 2 s
+        /// Finishes bringing the server online, with up to 10 tries. On Timeout it waits 2 s
         /// and starts again with a new cookie. The worst case therefore waits about 10 × (2000 +
         /// 50) ms = 20.5 s, plus the call timeouts.
         /// </summary>

@@ -365,7 +365,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                // True if either role is ONLINE. IsOffline uses the same rule, so one role online
+                // True if either role is Online. IsOffline uses the same rule, so one role online
                 // and the other offline makes both true.
                 bool result = false;
                 if (ObjectStoreNode != null && ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Online)

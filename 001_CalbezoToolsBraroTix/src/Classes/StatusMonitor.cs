@@ -25,6 +25,11 @@ namespace Calbezo.Tools.BraroTix.Classes
         /// see the change without a lock.
         /// </summary>
         private static volatile bool        myMaintenanceThreadStop;
+        /// <summary>
+        /// Moves the cluster chart positions on once per graph interval, as the nodes' own
+        /// stopwatches do for theirs.
+        /// </summary>
+        private static Stopwatch            myGraphStopWatch = Stopwatch.StartNew();
         private static SystemNode           mySystemNode;
         private static Management           myManagement;
         private static BootstrapManagement  myBootstrapManagement;
@@ -195,6 +200,22 @@ namespace Calbezo.Tools.BraroTix.Classes
                     // Any other code that locks the system node waits for the whole pass.
                     lock (SystemNode)
                     {
+                        // The cluster chart positions are shared by every cluster, so they move
+                        // on once per pass at most, before any cluster writes its sums.
+                        if (myGraphStopWatch.ElapsedMilliseconds >= Common.GraphIntervalSec * 1000)
+                        {
+                            myGraphStopWatch.Restart();
+                            ObjectStoreClusterNode.SopsChartPos = (ObjectStoreClusterNode.SopsChartPos + 1) % ObjectStoreClusterNode.SopsChartLength;
+                            ObjectStoreClusterNode.RopsChartPos = (ObjectStoreClusterNode.RopsChartPos + 1) % ObjectStoreClusterNode.RopsChartLength;
+                            GatewayClusterNode.ReadChartPos = (GatewayClusterNode.ReadChartPos + 1) % GatewayClusterNode.ReadChartLength;
+                            GatewayClusterNode.WriteChartPos = (GatewayClusterNode.WriteChartPos + 1) % GatewayClusterNode.WriteChartLength;
+                            GatewayClusterNode.CosReadChartPos = (GatewayClusterNode.CosReadChartPos + 1) % GatewayClusterNode.CosReadChartLength;
+                            GatewayClusterNode.CosWriteChartPos = (GatewayClusterNode.CosWriteChartPos + 1) % GatewayClusterNode.CosWriteChartLength;
+                            GatewayClusterNode.IopsChartPos = (GatewayClusterNode.IopsChartPos + 1) % GatewayClusterNode.IopsChartLength;
+                            GatewayClusterNode.AsyncOpsChartPos = (GatewayClusterNode.AsyncOpsChartPos + 1) % GatewayClusterNode.AsyncOpsChartLength;
+                            GatewayClusterNode.AsyncThroughputChartPos = (GatewayClusterNode.AsyncThroughputChartPos + 1) % GatewayClusterNode.AsyncThroughputChartLength;
+                        }
+
                         foreach (var clusterNode in mySystemNode.ClusterList)
                         {
                             // Each flag stays true until a node shows the problem, and a false
@@ -266,7 +287,10 @@ namespace Calbezo.Tools.BraroTix.Classes
                                         {
                                             hardwareAlert = false;
                                         }
-                                        chunkSegmentUsed += serverNode.ObjectStoreNode.Status.DiskTotal;
+                                        if (null != serverNode.ObjectStoreNode)
+                                        {
+                                            chunkSegmentUsed += serverNode.ObjectStoreNode.Status.DiskTotal;
+                                        }
                                     }
                                 }
                                 finally
@@ -288,7 +312,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                 // check if license exceeded
                                 if (chunkSegmentUsed > clusterNode.License.StorageLimit * 1000L * 1000L * 1000L * 1000L)
                                 {
-                                    // Used capacity is compared with StorageLimit scaled by 10^12.
+                                    // Installed capacity is compared with StorageLimit scaled by 10^12.
                                     // A limit of 5 allows 5,000,000,000,000 before this alert.
                                     clusterNode.AlertReasons.Add(new AlertReason(clusterNode.Name, "License", AlertType.LicenseExceedCapacity));
                                     licenseAlert = false;
@@ -798,7 +822,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                 {
                                     DiskInfo diskInfo = diskSlotInfos[offset];
 
-                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Online) || diskInfo.State != DiskState.Online)
+                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Empty) || diskInfo.State != DiskState.None)
                                     {
                                         // Locate enclosure information
                                         EnclosureInfo enclosureInfo = serverNode.GetEnclosureInfo(diskInfo.EnclosureHost, diskInfo.EnclosureBus, diskInfo.EnclosureTarget, diskInfo.EnclosureLun);
@@ -1123,7 +1147,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                 {
                                     DiskInfo diskInfo = diskSlotInfos[offset];
 
-                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Online) || diskInfo.State != DiskState.Online)
+                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Empty) || diskInfo.State != DiskState.None)
                                     {
                                         // Locate enclosure information
                                         EnclosureInfo enclosureInfo = serverNode.GetEnclosureInfo(diskInfo.EnclosureHost, diskInfo.EnclosureBus, diskInfo.EnclosureTarget, diskInfo.EnclosureLun);
@@ -1611,9 +1635,8 @@ namespace Calbezo.Tools.BraroTix.Classes
         /// </summary>
         internal static bool IsIpFiltered(uint theServerName)
         {
-            // A value whose upper 16 bits contain every bit of 0xA9FE is always accepted, and no
-            // range is checked. The shift is applied before the mask, so 0xA9FE0001 passes here.
-            if((theServerName >> 16 & 0xA9FE) == 0xA9FE)
+            // A link-local address (169.254.x.x) is always accepted, and no range is checked.
+            if((theServerName >> 16) == 0xA9FE)
                 return false;
 
             for (int offset = 0; offset < StatusMonitor.SystemNode.IPFilterStart.Length; offset++)

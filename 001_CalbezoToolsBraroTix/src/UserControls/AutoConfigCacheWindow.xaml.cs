@@ -232,7 +232,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     myCancelButton.Visibility = Visibility.Hidden;
                     myCloseButton.Visibility = Visibility.Visible;
 
-                    // Runs until no disk in initList is CONNECTING_DISK or the cancel flag is set.
+                    // Runs until no disk in initList is Pending or the cancel flag is set.
                     // With an empty initList, the first pass ends it.
                     while (!success && !myIsCancling)
                     {

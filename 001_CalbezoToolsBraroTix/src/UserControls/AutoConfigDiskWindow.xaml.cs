@@ -180,9 +180,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 }
             }
 
-            // When no prefix is free, this only throws if some selected disk is not an SSD, has
-            // slot state NEW or USED without disk state INITIALIZED, has slot state EMPTY without
-            // INITIALIZING, or has the range 0..0. Otherwise the disks keep their current prefixes
+            // When no prefix is free, this only throws if some selected disk is not a storage disk, has
+            // slot state New or Online without disk state Online, has slot state Empty without
+            // disk state None, or has the range 0..0. Otherwise the disks keep their current prefixes
             // and slots.
             if (freePrefixes.Count == 0)
             {
@@ -355,7 +355,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                     bool isInit = false;
                     myBusyIndicator.BusyContent = "Waiting for disk initialization to finish... It is safe to close this window \nthe operation will continue in background.";
-                    // Runs until no disk in initializingDisks reports slot state INITIALIZING, or
+                    // Runs until no disk in initializingDisks reports slot state Initializing, or
                     // until cancel, close or window-closed sets myIsCancling.
                     while (!isInit && !myIsCancling)
                     {

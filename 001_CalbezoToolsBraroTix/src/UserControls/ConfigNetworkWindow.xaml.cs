@@ -327,7 +327,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 ServerNode aServerNode = aGatewayNode.ParentNode as ServerNode;
                 ManagementErrorCode result = ((ClusterNode)aServerNode.ParentNode).GatewayClusterNode.Cluster.TakeNodeOfflineBegin(aServerNode.ServerName, true, true, out aRequiredSeqNumber);
 
-                // PENDING is the expected reply from Begin. Any other code means the request was
+                // Pending is the expected reply from Begin. Any other code means the request was
                 // not accepted.
                 if (result != ManagementErrorCode.Pending)
                 {

@@ -388,8 +388,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
 
             // Storage-only licences show a capacity limit, gateway and COS licences show a node
-            // limit, and any other licence shows both. A GatewayLimit of 0 or less is shown as "No
-            // limit".
+            // limit, and any other licence shows both. A negative GatewayLimit is shown as "No limit".
             if (mySelectedClusterNode.License.IsStorage)
             {
                 myNodeLimit.Visibility = System.Windows.Visibility.Collapsed;
@@ -400,7 +399,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
             else if (mySelectedClusterNode.License.IsGateway)
             {
-                myNodeLimit.Text = mySelectedClusterNode.License.GatewayLimit > 0 ? mySelectedClusterNode.License.GatewayLimit.ToString() : "No limit";
+                myNodeLimit.Text = mySelectedClusterNode.License.GatewayLimit >= 0 ? mySelectedClusterNode.License.GatewayLimit.ToString() : "No limit";
                 myNodeLimit.Visibility = System.Windows.Visibility.Visible;
                 myNodeLimitText.Visibility = System.Windows.Visibility.Visible;
                 myCapacityLimit.Text = mySelectedClusterNode.License.StorageLimit + " TB";
@@ -409,7 +408,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
             else if (mySelectedClusterNode.License.IsCOS)
             {
-                myNodeLimit.Text = mySelectedClusterNode.License.GatewayLimit > 0 ? mySelectedClusterNode.License.GatewayLimit.ToString() : "No limit";
+                myNodeLimit.Text = mySelectedClusterNode.License.GatewayLimit >= 0 ? mySelectedClusterNode.License.GatewayLimit.ToString() : "No limit";
                 myNodeLimit.Visibility = System.Windows.Visibility.Visible;
                 myNodeLimitText.Visibility = System.Windows.Visibility.Visible;
                 myCapacityLimit.Text = mySelectedClusterNode.License.StorageLimit + " TB";
@@ -418,7 +417,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
             else
             {
-                myNodeLimit.Text = mySelectedClusterNode.License.GatewayLimit > 0 ? mySelectedClusterNode.License.GatewayLimit.ToString() : "No limit";
+                myNodeLimit.Text = mySelectedClusterNode.License.GatewayLimit >= 0 ? mySelectedClusterNode.License.GatewayLimit.ToString() : "No limit";
                 myNodeLimit.Visibility = System.Windows.Visibility.Visible;
                 myNodeLimitText.Visibility = System.Windows.Visibility.Visible;
                 myCapacityLimit.Text = mySelectedClusterNode.License.StorageLimit + " TB";
@@ -2167,7 +2166,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             for (int i = 0; i < foundDisks.Count; i++)
                             {
                                 TALDERIX.TALDERIXApp.ManagementAPI.DiskInfo di = foundDisks[i];
-                                // Each found disk becomes a NotUsed DiskNode. Its
+                                // Each found disk becomes a None-typed DiskNode. Its
                                 // Host:Bus:Target:Lun is later sent back to InitializeDisk.
                                 DiskNode dn = new DiskNode(TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.None);
                                 dn.ParentNode = theGatewayNode;
@@ -2564,7 +2563,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     Common.DoEvents();
                 }
 
-                // Storage comes online first. Begin returns Progress while the operation runs, and
+                // Storage comes online first. Begin returns Pending while the operation runs, and
                 // End is polled with the DiskTimeoutTime setting until it returns anything else. A
                 // final error is only traced.
                 if (mySelectedClusterNode.License.ContainsStorage)

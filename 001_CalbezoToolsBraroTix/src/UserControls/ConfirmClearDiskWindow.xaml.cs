@@ -112,8 +112,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 myBusyIndicator.BusyContent = "Taking the " + myDiskNounAccordingToCount
                     + " offline...";
 
-                // Counts disks that were already Uninitialized plus those whose
-                // InitializeDiskBegin returned RequestPending. It does not count disks confirmed
+                // Counts disks that were already New plus those whose
+                // InitializeDiskBegin returned Pending. It does not count disks confirmed
                 // online.
                 int lInitializedDisksCount = 0;
 
@@ -330,7 +330,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         }
 
                         // If no request was started, for example when every disk was already
-                        // Uninitialized, this ends on the first pass.
+                        // New, this ends on the first pass.
                         if (lStartedDiskInitializing.Count <= 0)
                         {
                             lReady = true; // Finished
@@ -363,7 +363,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     } while (myIsCanceling == false && lInitiazingDisks == false);
                 }
 
-                // For example, with 1 disk already Uninitialized and 2 started this reads "3 …
+                // For example, with 1 disk already New and 2 started this reads "3 …
                 // cleared". The noun and verb come from DiskCount, not from this count.
                 myProgressText.Text = lInitializedDisksCount + " " + 
                     myNodeNounWithParticipleAccourdingToCount + " cleared.";
@@ -469,7 +469,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 do  // Spin until the request has a result
                 {
                     // ToList takes a snapshot so Remove on the live list is allowed during the
-                    // loop. Any result other than RequestPending drops the id, failures included.
+                    // loop. Any result other than Pending drops the id, failures included.
                     foreach (UInt64 lRequestId in kvpDiskNode.Value.ToList())
                     {
                         if (((ClusterNode)((ServerNode)lGatewayNode.ParentNode).ParentNode).GatewayClusterNode.Cluster.TakeDiskOfflineEnd(

@@ -579,7 +579,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 		#region TakeNodeOffline
 
 		/// <summary>
-		/// ManagementBusy from Begin means the operation was accepted and is running. Any other
+		/// Pending from Begin means the operation was accepted and is running. Any other
 		/// code counts as a failure: the server is put in myFailedNodeList and gets no End poll.
 		/// All errors are shown together in one warning. Draining then happens before the wait for
 		/// the offline state.
@@ -1078,9 +1078,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 					foreach (DiskNode diskNode in item.Value)
 					{
-						// Broken in a Fresh slot is the state this wait treats as the end of the
+						// Offline in an Offline slot is the state this wait treats as the end of the
 						// offline phase.
-						if (diskNode.DiskState == DiskState.Missing && diskNode.SlotState == DiskSlotState.New)
+						if (diskNode.DiskState == DiskState.Offline && diskNode.SlotState == DiskSlotState.Offline)
 						{
 							if (retiredStorageDisksReverted.ContainsKey(serverNode))
 							{

@@ -59,7 +59,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             myBusyIndicator.IsBusy = true;
             myProgressText.Text = "Shutting down the " + myNodeNounAccourdingToCount + "...";
 
-            // ShutdownNodeBegin returning INITIALIZED means the request started. Only those nodes
+            // ShutdownNodeBegin returning Pending means the request started. Only those nodes
             // are kept, keyed by their operation key. A repeated key would make Add throw.
             Dictionary<ulong, uint> operations = new Dictionary<ulong,uint>();
             foreach (ServerNode aServerNode in mySelectedServerNodes)
@@ -80,7 +80,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             {
                 int index = 0;
                 TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode theErrorCode;
-                // Polls with the configured timeout while the result is still INITIALIZED. It
+                // Polls with the configured timeout while the result is still Pending. It
                 // stops on cancel or after 100 calls.
                 do
                 {

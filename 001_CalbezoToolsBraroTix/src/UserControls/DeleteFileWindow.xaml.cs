@@ -78,7 +78,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 FileInfo theFileInfo = theStorageCluster.GetFileInfo(theFileId);
 
                 CalbezoError theError = CalbezoError.None;
-                // A missing file is reported as Not_Found without calling Delete.
+                // A missing file is reported as FileNotFound without calling Delete.
                 if (!theFileInfo.Exists)
                 {
                     theError = CalbezoError.FileNotFound;

@@ -83,7 +83,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Bootstrap, 
 								TALDERIX.TALDERIXApp.ManagementAPI.LogType.System, myCalendar.SelectedDate.Value, out theRequestId);
 
-							// Poll every 50 ms until the request leaves StillWorking. Any other
+							// Poll every 50 ms until the request leaves Pending. Any other
 							// code ends the wait; anything but None is shown, and the loop goes on
 							// to the next log type.
 							while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
@@ -100,7 +100,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						if (myStorageLogCheckBox.IsChecked.Value)
 						{
 							ulong theRequestId = 0;
-							// The storage log box maps to Traffic target and Traffic type on
+							// The storage log box maps to ObjectStore target and Traffic type on
 							// object store nodes.
 							theErrorCode = theObjectStoreClusterNode.Cluster.DeleteLogBegin(
 								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.ObjectStore, 
@@ -175,7 +175,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						if (myGatewayLogCheckBox.IsChecked.Value)
 						{
 							ulong theRequestId = 0;
-							// The gateway log box maps to System target with Traffic type.
+							// The gateway log box maps to Gateway target with Traffic type.
 							theErrorCode = theGatewayClusterNode.Cluster.DeleteLogBegin(
 								theServerNode.ServerName, TALDERIX.TALDERIXApp.ManagementAPI.LogTarget.Gateway, 
 								TALDERIX.TALDERIXApp.ManagementAPI.LogType.Traffic, myCalendar.SelectedDate.Value, out theRequestId);

@@ -234,9 +234,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             var clusterNode = serverNode.ParentNode as ClusterNode;
     
                             result = clusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOfflineBegin(serverNode.ServerName, diskNode.DiskType, (ushort)diskNode.Slot, out aCommandId);
-                            // Begin returns CommandInProgress while the command runs, and End is
+                            // Begin returns Pending while the command runs, and End is
                             // then polled with the configured timeout. The loop ends only when a
-                            // result other than CommandInProgress comes back. DoEvents keeps the
+                            // result other than Pending comes back. DoEvents keeps the
                             // UI pumping meanwhile, so other handlers, including further clicks,
                             // can run inside this loop.
                             while (result == ManagementErrorCode.Pending)

@@ -16,6 +16,7 @@ using SystemNode = Calbezo.Tools.BraroTix.Classes.SystemNode;
 using ClusterNode = Calbezo.Tools.BraroTix.Classes.ClusterNode;
 using ObjectStoreClusterNode = Calbezo.Tools.BraroTix.Classes.ObjectStoreClusterNode;
 using GatewayClusterNode = Calbezo.Tools.BraroTix.Classes.GatewayClusterNode;
+using LicenseManagement = Calbezo.Tools.BraroTix.Classes.LicenseManagement;
 #endregion
 
 namespace Calbezo.Tools.BraroTix.UserControls
@@ -113,13 +114,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
             ClusterNode theExistingClusterNode = StatusMonitor.FindClusterNode(theLicense.ClusterIP);
             if (theExistingClusterNode != null)
             {
-                // This is the same string the caller received, because ActivateLicense(string)
-                // hands back myEncodedLicense unchanged.
-                theExistingClusterNode.LicenseStr = this.myEncodedLicense;
+                theExistingClusterNode.LicenseStr = theClusterNode.LicenseStr;
                 theExistingClusterNode.License = theLicense;
-                // Copies the install date from the existing object-store config, so replacing a
-                // license keeps the cluster's original install date.
-                theExistingClusterNode.License.InstallDate = theExistingClusterNode.ObjectStoreClusterNode.PublishedConfig.InstallDate;
+                // Copies the install date from the existing object-store config, or the gateway
+                // config of a gateway-only cluster, so replacing a license keeps the cluster's
+                // original install date.
+                theExistingClusterNode.License.InstallDate = theExistingClusterNode.ObjectStoreClusterNode != null ? theExistingClusterNode.ObjectStoreClusterNode.PublishedConfig.InstallDate : theExistingClusterNode.GatewayClusterNode.PublishedConfig.InstallDate;
 
                 theSystemNode.SaveConfig();
                 this.LicenseImported = true;
@@ -186,7 +186,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
         private string ActivateLicense(string theTicket)
         {
-            return theTicket;
+            return LicenseManagement.ActivateLicense(theTicket);
         }
 
         private void ActivateLicense()

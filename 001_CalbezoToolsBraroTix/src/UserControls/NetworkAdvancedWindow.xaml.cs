@@ -148,7 +148,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			foreach( NetworkInfo networkInfo in myNetworkInfos )
 			{
 				string bondMode = "";
-				// An exact match, so an interface with BondMaster and another flag gets no mode
+				// An exact match, so an interface with Master and another flag gets no mode
 				// suffix and is not listed as a bond.
 				if( networkInfo.Flags == NetworkInfoFlag.Master )
 				{
@@ -617,7 +617,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						}
 					
 						// Done when at least one bond master is gone and every interface that had
-						// this bond as parent reports a link without the BondSlave flag. Example:
+						// this bond as parent reports a link without the Slave flag. Example:
 						// 2 masters and slaves eth0 and eth1 before; done at 1 master with eth0
 						// and eth1 both linked.
 						if( bondedInterfaceCountNow <= bondedInterfaceCount-1 && interfaceCount == interfaceNames.Count ) break;

@@ -49,7 +49,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             result.Status = NetworkTaskStatus.OK;
 
 
-            // A delete of any network type other than NetworkAny goes ahead only if every earlier
+            // A delete of any network type other than None goes ahead only if every earlier
             // task result is OK. An empty result list passes this check.
             if (data.DeleteNetwork && data.Network.Type != GatewayClusterNetworkType.None)
             {

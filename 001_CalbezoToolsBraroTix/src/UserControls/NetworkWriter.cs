@@ -815,7 +815,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         }
 
         /// <summary>
-        /// theFlag must be a non-zero bit: with NETWORK_INFO_FLAG_NONE (0) the test would always
+        /// theFlag must be a non-zero bit: with None (0) the test would always
         /// pass.
         /// </summary>
         private void WriteInfoFlag(AsciiWriter theWriter, int theIndent, NetworkInfoFlag theFlags, NetworkInfoFlag theFlag)

@@ -284,7 +284,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 		private void OnLogLevelChanged(object theSender, System.Windows.RoutedEventArgs theE)
 		{
 			// The flag set is rebuilt from scratch on each click, so clearing every box stores
-			// None. For example, SmbCommand and CacheDisk checked give SmbCommand | CacheDisk.
+			// None. For example, CIFS_Command and Cache_Disk checked give CIFS_Command | Cache_Disk.
 			GatewayLogLevel aLogLevel = GatewayLogLevel.None;
 
 			// IsChecked.Value throws when a box is null, so these boxes must not be left in the

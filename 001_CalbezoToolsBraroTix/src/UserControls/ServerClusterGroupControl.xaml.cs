@@ -343,17 +343,16 @@ namespace Calbezo.Tools.BraroTix.UserControls
             foreach (Classes.ServerNode node in myUninitializedGridView.SelectedItems)
             {
                Classes.ServerNode tmpNode = Classes.StatusMonitor.FindGlobalServerNode(node.IPAddress);
-               // One selected node missing from the global list ends the handler here. Resets
-               // already begun are not polled and no warning is shown.
+               // A selected node missing from the global list is skipped; the rest still reboot.
                if (tmpNode == null)
                {
                   Trace.WriteLine("Discovered node not found: " + node.Name);
-                  return;
+                  continue;
                }
 
                UInt64 cookie = 0;
                ManagementErrorCode errorCode = Classes.StatusMonitor.BootstrapManagement.ResetNodeBegin(node.ServerName, BootstrapResetType.Reset, out cookie);
-               // Only InProgress counts as started. Any other code, including Success, is reported
+               // Only Pending counts as started. Any other code, including None, is reported
                // as a failure.
                if (errorCode == ManagementErrorCode.Pending)
                   cookieToNode.Add(cookie, tmpNode);

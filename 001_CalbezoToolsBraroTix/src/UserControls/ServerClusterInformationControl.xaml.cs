@@ -312,7 +312,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             // MB to GB by integer division, so a server with under 1000 MB used
                             // shows 0.
                             int nodeDiskUsedScaledDown = (int)(nodeDiskUsed / 1000); // To GB
-                            // A server whose node state is not NodeOk is drawn with 0 size and 0
+                            // A server whose node state is not Online is drawn with 0 size and 0
                             // used, but still keeps its category on the axis.
                             myDiskSizeSeries.DataPoints.Add(new Telerik.Charting.CategoricalDataPoint()
                             {

@@ -48,9 +48,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // The long expiry row is filled only in level-1 support mode. Otherwise it is
                 // blanked, so nothing from an earlier cluster remains.
                 this.myLicenseExpiresLongTextBlock.Text = theClusterNode.IsLevel1SupportModeEnable ? theLicense.ExpiresOn == DateTime.MaxValue ? "Never" : theLicense.ExpiresOn.ToString() : "";
-                // PublishedConfig is read only in level-1 support mode, so outside it a missing
-                // gateway node or config is never touched.
-                this.myLicenseInstallDateTextBlock.Text = theClusterNode.IsLevel1SupportModeEnable ? theClusterNode.GatewayClusterNode.PublishedConfig.InstallDate.ToString() : "";
+                // The install date, which the licence takes from the published cluster config, is
+                // shown only in level-1 support mode.
+                this.myLicenseInstallDateTextBlock.Text = theClusterNode.IsLevel1SupportModeEnable ? theLicense.InstallDate.ToString() : "";
                 // A negative GatewayLimit means "No limit". Otherwise the word is pluralised only
                 // above one: 1 gives "1 node", 4 gives "4 nodes". The row stays empty when the
                 // license has no gateway.

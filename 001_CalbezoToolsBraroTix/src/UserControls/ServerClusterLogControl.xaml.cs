@@ -421,7 +421,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             for (UInt32 TimeoutCounter = 0; MEC == ManagementErrorCode.Pending && TimeoutCounter < Settings.Default.LogTimeout; TimeoutCounter += Settings.Default.DiskTimeoutTime)
                             {
                                 Common.DoEvents();
-                                MEC = Calbezo.Tools.BraroTix.Classes.StatusMonitor.BootstrapManagement.ReadLogEnd(FutureHandle, Settings.Default.LogTimeout, LogData, MaxLogPacketSize, out BytesRead, out NextFileOffset);
+                                MEC = Calbezo.Tools.BraroTix.Classes.StatusMonitor.BootstrapManagement.ReadLogEnd(FutureHandle, Settings.Default.DiskTimeoutTime, LogData, MaxLogPacketSize, out BytesRead, out NextFileOffset);
                                 if (myCancel) { return; }
                             }
 
@@ -600,7 +600,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
         /// <summary>
         /// Maps the combo selection to what the server expects. With nothing selected it returns
-        /// NONE, which OnFind rejects.
+        /// None, which OnFind rejects.
         /// </summary>
         Tuple<LogType, LogTarget> GetLogType()
         {

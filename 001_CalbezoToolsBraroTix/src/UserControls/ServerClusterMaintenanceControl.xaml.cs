@@ -457,8 +457,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     isDiskOperationActive = true;
                                     // This break leaves the whole foreach, not just the lock, so
                                     // the first node with a busy disk ends the scan. A busy
-                                    // storage disk is one in any state other than ONLINE, OFFLINE
-                                    // or RETIRED.
+                                    // storage disk is one in any state other than Online, Offline
+                                    // or Retired.
                                     break;
                                 }
                             }
@@ -472,8 +472,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 if(serverNode.GatewayNode.CacheNodeList.FindAll(diskNode => (diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online && 
                                     diskNode.DiskState != TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Offline)).Count > 0)
                                 {
-                                    // A busy cache disk is one in any state other than ONLINE or
-                                    // OFFLINE.
+                                    // A busy cache disk is one in any state other than Online or
+                                    // Offline.
                                     isDiskOperationActive = true;
                                     break;
                                 }

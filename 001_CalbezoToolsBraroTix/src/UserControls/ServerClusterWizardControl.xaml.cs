@@ -262,7 +262,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 }
             }
 
-            // Only client networks satisfy this check. Private networks are not counted.
+            // Only public networks satisfy this check. Private networks are not counted.
             if (theClusterNode.GatewayClusterNode != null)
             {
                 lock (theClusterNode.GatewayClusterNode.Networks)
@@ -365,7 +365,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             {
                 foreach(GatewayClusterNetwork gatewayClusterNetwork in gatewayClusterNode.Networks)
                 {
-                    // only client networks can be selected, the private networks are left out
+                    // only public networks can be selected, the private networks are left out
                     if(gatewayClusterNetwork.Type == GatewayClusterNetworkType.Public)
                     {
                         RadComboBoxItem item = new RadComboBoxItem();
@@ -491,8 +491,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             RadComboBoxItem tmp = new RadComboBoxItem();
                             tmp.Content = description[i];
                             tmp.IsEnabled = (vals[i] <= myNumPrimaryNodes) && (resilience[i] >= theResilianceLimit);
-                            // The default pick follows the limit: METRO_DUAL_REPLICATION at 1,
-                            // METRO_SINGLE_REPLICATION otherwise.
+                            // The default pick follows the limit: Metro_3 at 1,
+                            // Metro_2_4 otherwise.
                             tmp.IsSelected = (ObjectEncoding)values.GetValue(i) == (theResilianceLimit == 1 ? ObjectEncoding.Metro_3 : ObjectEncoding.Metro_2_4);
                             myObjectCoding.Items.Add(tmp);
                         }
@@ -518,8 +518,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             RadComboBoxItem tmp = new RadComboBoxItem();
                             tmp.Content = description[i];
                             tmp.IsEnabled = (vals[i] <= myNumPrimaryNodes) && (resilience[i] >= theResilianceLimit);
-                            // The default pick follows the limit: TRIPLE_SINGLE_REPLICATION at 1,
-                            // DUAL_TRIPLE_REPLICATION otherwise.
+                            // The default pick follows the limit: Copies_3 at 1,
+                            // Copies_5 otherwise.
                             tmp.IsSelected = (ObjectEncoding)values.GetValue(i) == (theResilianceLimit == 1 ? ObjectEncoding.Copies_3 : ObjectEncoding.Copies_5);
                             myObjectCoding.Items.Add(tmp);
                         }
@@ -1650,7 +1650,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         ulong jobId = 0;
                         ManagementErrorCode status = theClusterNode.GatewayClusterNode.Cluster.TakeNodeOnlineBegin(serverNode.ServerName, out jobId);
                         // TakeNodeOnlineEnd is polled with the configured timeout until it stops
-                        // reporting operation_inprogress. Any final status other than success is
+                        // reporting Pending. Any final status other than success is
                         // traced and the next node is tried.
                         while (status == ManagementErrorCode.Pending)
                         {

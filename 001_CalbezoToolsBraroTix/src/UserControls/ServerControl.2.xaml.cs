@@ -951,7 +951,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 {
                                     myServerLabel.Background = Brushes.White;
                                 }
-                                // Unspecified maps to the first combo item. Any other tier is
+                                // Any (no tier) maps to the first combo item. Any other tier is
                                 // matched by the enum's description text, and when nothing
                                 // matches, the current selection is left unchanged.
                                 if (objectStoreNode.CurrentConfig.Tier == ObjectTier.Any)
@@ -1076,17 +1076,17 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 // selects AllFlash and locks the combo. A mode that matches none
                                 // of the known values clears the selection and leaves the combo
                                 // editable.
-                                if (clusterNode.License.IsAllFlash == true || gatewayNode.CurrentConfig.CacheMode == CacheMode.Disabled)
+                                if (clusterNode.License.IsAllFlash == true || gatewayNode.CurrentConfig.CacheMode == TALDERIX.TALDERIXApp.ManagementAPI.CacheMode.Disabled)
                                 {
                                     myCacheModeAllFlash.IsSelected = true;
                                     myCacheMode.IsEnabled = false;
                                 }
-                                else if (gatewayNode.CurrentConfig.CacheMode == CacheMode.ReadWrite)
+                                else if (gatewayNode.CurrentConfig.CacheMode == TALDERIX.TALDERIXApp.ManagementAPI.CacheMode.ReadWrite)
                                 {
                                     myCacheModeReadWrite.IsSelected = true;
                                     myCacheMode.IsEnabled = true;
                                 }
-                                else if (gatewayNode.CurrentConfig.CacheMode == CacheMode.Write)
+                                else if (gatewayNode.CurrentConfig.CacheMode == TALDERIX.TALDERIXApp.ManagementAPI.CacheMode.Write)
                                 {
                                     myCacheModeWrite.IsSelected = true;
                                     myCacheMode.IsEnabled = true;
@@ -1142,6 +1142,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     myRetireDiskButton.Visibility = clusterNode.License.IsCOS ? Visibility.Collapsed : Visibility.Visible;
                     myRetireDiskSeparator.Visibility = clusterNode.License.IsCOS ? Visibility.Collapsed : Visibility.Visible;
 
+                    if (myEnclosureMaintenanceTab.IsSelected == true)
+                    {
+                        DrawEnclosure(node);
+                    }
 
 
                     // The disk signature starts from the node state, so a state change alone

@@ -46,9 +46,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 myDiskMaintenanceTab.IsSelected = true;
             }
 
-            // The enclosure tab is collapsed on every call, whatever the response state or
-            // enclosure count.
-            myEnclosureMaintenanceTab.Visibility = System.Windows.Visibility.Collapsed;
+            // The enclosure tab is shown only while the node reports enclosures.
+            myEnclosureMaintenanceTab.Visibility = theServerNode.EnclosureInfos.Count > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
 
         /// <summary>

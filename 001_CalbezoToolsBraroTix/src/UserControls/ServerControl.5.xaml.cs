@@ -654,9 +654,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 ulong configOperationId = 0;
                 managementError = clusterNode.GatewayClusterNode.Cluster.SetServerConfigBegin(gatewayNode.ServerName,
                     gatewayNode.CreateServerConfig(), out configOperationId);
-                // Begin may finish at once or report StillInProgress. While it does, End is polled
+                // Begin may finish at once or report Pending. While it does, End is polled
                 // with Properties.Settings.Default.DiskTimeoutTime on each call, and the loop ends
-                // only when End returns something other than StillInProgress.
+                // only when End returns something other than Pending.
                 while (managementError == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending)
                 {
                     Common.DoEvents();

@@ -106,9 +106,9 @@ namespace Calbezo.Tools.BraroTix.UserControls {
                         ulong diskTakeOfflineStatusMessage = 0;
                         ManagementAPI.ManagementErrorCode ec = theClusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOfflineBegin( theServerNode.ServerName, diskNode.DiskType, ( ushort )diskNode.Slot, out diskTakeOfflineStatusMessage );
                       
-                        // Only a TimeOut result puts the disk on the list that is polled below;
+                        // Only a Pending result puts the disk on the list that is polled below;
                         // any other result is only written to the trace.
-                        if (ec == ManagementAPI.ManagementErrorCode.Timeout)
+                        if (ec == ManagementAPI.ManagementErrorCode.Pending)
                         {
                             // Let's keep track of the task...
                             diskTakeOfflineStatusMessages.Add(diskNode, diskTakeOfflineStatusMessage);
@@ -130,13 +130,13 @@ namespace Calbezo.Tools.BraroTix.UserControls {
                     DiskNode diskNode = pair.Key;
                     ulong diskTakeOfflineStatusMessage = pair.Value;
                     ManagementAPI.ManagementErrorCode ec = ManagementAPI.ManagementErrorCode.None;
-                    // TakeDiskOfflineEnd runs at least once and repeats while each wait of
-                    // DiskTimeoutTime times out. There is no overall limit.
+                    // TakeDiskOfflineEnd runs at least once and repeats while the request is still
+                    // Pending after each wait of DiskTimeoutTime. There is no overall limit.
                     do
                     {
                         Common.DoEvents();
                         ec = theClusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOfflineEnd(diskTakeOfflineStatusMessage, Settings.Default.DiskTimeoutTime);
-                    } while (ec == ManagementAPI.ManagementErrorCode.Timeout);
+                    } while (ec == ManagementAPI.ManagementErrorCode.Pending);
 
                     // Each failed disk shows its own modal warning before the next disk is polled.
                     if (ec != ManagementAPI.ManagementErrorCode.None)
@@ -281,7 +281,7 @@ namespace Calbezo.Tools.BraroTix.UserControls {
                 onlineSelection = onlineSelection && diskNode.SlotState == ManagementAPI.DiskSlotState.Online;
                 // True when no selected disk is online, whatever its other state.
                 offlineSelection = offlineSelection && diskNode.SlotState != ManagementAPI.DiskSlotState.Online;
-                // True only when every selected disk is exactly SlotStateOffline.
+                // True only when every selected disk is exactly Offline.
                 notOnlineSelection = notOnlineSelection && diskNode.SlotState == ManagementAPI.DiskSlotState.Offline;
                 retiredSelection = retiredSelection && diskNode.DiskState == ManagementAPI.DiskState.Retired;
             }
@@ -386,7 +386,7 @@ namespace Calbezo.Tools.BraroTix.UserControls {
             }
             
             // Either no disk is online and not all are uninitialized, or all are uninitialized
-            // slots whose disk state is DiskOnline.
+            // slots whose disk state is Online.
             myRemoveDiskButton.IsEnabled = ( ( offlineSelection && onlineSelection == false && newDiskSelection == false ) || ( newDiskSelection && diskInitializedSelection ) );
             if (myRemoveDiskButton.IsEnabled == true)
             {

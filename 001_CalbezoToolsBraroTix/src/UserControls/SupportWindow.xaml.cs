@@ -1337,7 +1337,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         }
 
         /// <summary>
-        /// theGatewayNetworkConfig stays null unless the call reports NoError. The return value
+        /// theGatewayNetworkConfig stays null unless the call reports None. The return value
         /// follows the same empty-or-message rule as GetOsInformation.
         /// </summary>
         private String GetServerNetworkConfig(ClusterNode theClusterNode, ServerNode theServerNode, out GatewayNetworkConfig theGatewayNetworkConfig)

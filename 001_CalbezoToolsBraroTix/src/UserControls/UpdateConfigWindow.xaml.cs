@@ -56,9 +56,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
             myCancelButton.Visibility = System.Windows.Visibility.Visible;
 
             ConfirmWindow confirmWindow = new ConfirmWindow(
-                settingHeader: myHeader.Text,
-                confirmHeader: "Publish configuration",
-                confirmMessage: "Are you sure you want to publish new configuration to the cluster?")
+                theHeader: myHeader.Text,
+                theCaller: "Publish configuration",
+                theMessage: "Are you sure you want to publish new configuration to the cluster?")
             {
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 Owner = this
@@ -206,9 +206,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         }
 
                         WarningWindow warningWindow = new WarningWindow(
-                            settingHeader: myHeader.Text,
-                            warningHeader: "Errors",
-                            warningMessage: theErrorMessage)
+                            theTitle: myHeader.Text,
+                            theHeader: "Errors",
+                            theDetail: theErrorMessage)
                         {
                             WindowStartupLocation = WindowStartupLocation.CenterOwner,
                             Owner = this
@@ -236,9 +236,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
         private void OnCancel(object theSender, RoutedEventArgs theE)
         {
             ConfirmWindow confirmWindow = new ConfirmWindow(
-                settingHeader: "Confirm operation",
-                confirmHeader: "Warning",
-                confirmMessage: "Canceling may interrupt the successful update of the configuration.\r\nAre you sure you want to continue?")
+                theHeader: "Confirm operation",
+                theCaller: "Warning",
+                theMessage: "Canceling may interrupt the successful update of the configuration.\r\nAre you sure you want to continue?")
             {
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 Owner = this

@@ -42,7 +42,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         }
 
         /// <summary>
-        /// Queries only servers whose object store is responding and Serving. The public and
+        /// Queries only servers whose object store is responding and Online. The public and
         /// private address lists are filled together, so the same index refers to the same server.
         /// </summary>
         void Refresh(Guid theFileId)

@@ -928,7 +928,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
           // A prefix counts as complete only when the reported index lies one past the expected
           // span. For example, start 100 and stop 150 on prefix 0 expect 50 and need a reported
-          // index of 151. Any other value marks the node with OperationTimedOut, and the merge
+          // index of 151. Any other value marks the node with Timeout, and the merge
           // loop below counts that as a failed request.
           int anExpectedNum = theStop - theStart;
           int aReceivedNum = (aEndIndex - aStartIndex - 1);
