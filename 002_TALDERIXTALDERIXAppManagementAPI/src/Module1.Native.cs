@@ -172,7 +172,8 @@ internal unsafe partial class Module1
 	/// </summary>
 	internal static void bwn(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
 	{
-		theError->myCode = (int)((Cluster.Simulation.SimulatedCluster.Find(self->myClusterAddress) == null) ? TALDERIXAppManagementErrorCode.NotFound : TALDERIXAppManagementErrorCode.None);
+		Cluster.Simulation.SimulatedNode node = Cluster.Simulation.SimulatedCluster.FindNode(theServerName);
+		theError->myCode = (int)((node == null || node.ClusterAddress != self->myClusterAddress) ? TALDERIXAppManagementErrorCode.NotFound : TALDERIXAppManagementErrorCode.None);
 	}
 
 	internal static void bwm(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)

@@ -10,6 +10,7 @@ namespace Cluster.Simulation
     readonly Action myWork;
     readonly int myInterval;
     Timer myTimer;
+    volatile bool myStopping;
 
     /// <summary>
     /// Runs theWork every theInterval milliseconds, the first time at once; one run at a time.
@@ -18,17 +19,19 @@ namespace Cluster.Simulation
     {
       myWork = theWork;
       myInterval = Math.Max(theInterval, 1);
-      myTimer = new Timer(Run, null, 0, Timeout.Infinite);
+      lock (this)
+        myTimer = new Timer(Run, null, 0, Timeout.Infinite);
     }
 
     void Run(object theState)
     {
       lock (this)
       {
-        if (myTimer == null)
+        if (myStopping)
           return;
         myWork();
-        myTimer.Change(myInterval, Timeout.Infinite);
+        if (!myStopping)
+          myTimer.Change(myInterval, Timeout.Infinite);
       }
     }
 
@@ -37,9 +40,7 @@ namespace Cluster.Simulation
     /// </summary>
     internal void PrepareToStop()
     {
-      Timer timer = myTimer;
-      if (timer != null)
-        timer.Change(Timeout.Infinite, Timeout.Infinite);
+      myStopping = true;
     }
 
     /// <summary>
@@ -47,6 +48,7 @@ namespace Cluster.Simulation
     /// </summary>
     internal void Stop()
     {
+      myStopping = true;
       lock (this)
       {
         if (myTimer != null)
