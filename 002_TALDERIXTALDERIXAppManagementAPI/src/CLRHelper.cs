@@ -660,6 +660,19 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             return ToError((TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode)theError);
         }
 
+        internal unsafe static ManagementError
+        ToError(
+            TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError
+        )
+        {
+            // Success gives the shared ManagementError.None, which callers compare by reference;
+            // a failure gets its own object with the code's name as the message.
+            ManagementErrorCode code = ToError(theError->myCode);
+            if (code == ManagementErrorCode.None)
+                return ManagementError.None;
+            return new ManagementError(code, code.ToString());
+        }
+
         internal static FileAttributes
         ToFileAttribute(
             TALDERIXApp_Common.ObjectAttributes theAttibute
