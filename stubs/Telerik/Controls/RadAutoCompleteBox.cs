@@ -1,8 +1,10 @@
 // Stand-in for Telerik UI for WPF, which no registry serves (see README): RadAutoCompleteBox on an
 // editable WPF ComboBox.
 using System;
+using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace Telerik.Windows.Controls
 {
@@ -28,6 +30,15 @@ namespace Telerik.Windows.Controls
         }
 
         public AutoCompleteSelectionMode SelectionMode { get; set; }
+
+        /// <summary>
+        /// The suggestions. The box filters a view of its own, since boxes may share one list.
+        /// </summary>
+        public new IEnumerable ItemsSource
+        {
+            get { return base.ItemsSource; }
+            set { base.ItemsSource = value is IList ? new ListCollectionView((IList)value) : value; }
+        }
 
         /// <summary>
         /// The typed text.

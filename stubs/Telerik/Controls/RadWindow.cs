@@ -43,7 +43,9 @@ namespace Telerik.Windows.Controls
             set
             {
                 myOwner = value;
-                base.Owner = value == null ? null : GetWindow(value);
+                // WPF takes only a shown window as owner; the original takes any element.
+                Window aWindow = value == null ? null : GetWindow(value);
+                base.Owner = aWindow != null && aWindow.IsVisible ? aWindow : null;
             }
         }
 

@@ -55,13 +55,13 @@ namespace Telerik.Windows.DragDrop
             if ((bool)theE.NewValue)
             {
                 aElement.PreviewMouseLeftButtonDown += OnMouseDown;
-                aElement.MouseMove += OnMouseMove;
+                aElement.PreviewMouseMove += OnMouseMove;
                 aElement.Drop += OnDrop;
             }
             else
             {
                 aElement.PreviewMouseLeftButtonDown -= OnMouseDown;
-                aElement.MouseMove -= OnMouseMove;
+                aElement.PreviewMouseMove -= OnMouseMove;
                 aElement.Drop -= OnDrop;
             }
         }

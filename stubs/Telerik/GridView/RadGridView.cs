@@ -2,6 +2,7 @@
 // DataGrid.
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -23,6 +24,8 @@ namespace Telerik.Windows.Controls
         public RadGridView()
         {
             myColumns = new GridViewColumnCollection(base.Columns);
+            // Like the original, no row for new items is shown.
+            CanUserAddRows = false;
         }
 
         public new GridViewColumnCollection Columns
@@ -74,19 +77,46 @@ namespace Telerik.Windows.Controls
         protected override void OnAutoGeneratingColumn(DataGridAutoGeneratingColumnEventArgs theE)
         {
             base.OnAutoGeneratingColumn(theE);
-            PropertyDescriptor aDescriptor = theE.PropertyDescriptor as PropertyDescriptor;
+            GridViewDataColumn aColumn = GenerateColumn(theE.PropertyName, theE.PropertyDescriptor as PropertyDescriptor);
+            theE.Column = aColumn;
+            theE.Cancel = theE.Cancel || aColumn == null;
+        }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs theE)
+        {
+            base.OnItemsChanged(theE);
+            // The original also makes the columns for items added one by one, not only for an
+            // items source.
+            if (AutoGenerateColumns && ItemsSource == null && base.Columns.Count == 0 && Items.Count > 0)
+            {
+                foreach (ItemPropertyInfo aProperty in ((IItemProperties)Items).ItemProperties)
+                {
+                    GridViewDataColumn aColumn = GenerateColumn(aProperty.Name, aProperty.Descriptor as PropertyDescriptor);
+                    if (aColumn != null)
+                    {
+                        base.Columns.Add(aColumn);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The column of a property, headed by its display name, or null when a handler of
+        /// AutoGeneratingColumn cancels it.
+        /// </summary>
+        private GridViewDataColumn GenerateColumn(string thePropertyName, PropertyDescriptor theDescriptor)
+        {
             GridViewDataColumn aColumn = new GridViewDataColumn();
-            aColumn.Header = aDescriptor != null ? aDescriptor.DisplayName : theE.PropertyName;
-            aColumn.UniqueName = theE.PropertyName;
-            aColumn.DataMemberBinding = new Binding(theE.PropertyName);
-            aColumn.IsReadOnly = theE.Column.IsReadOnly;
+            aColumn.Header = theDescriptor != null ? theDescriptor.DisplayName : thePropertyName;
+            aColumn.UniqueName = thePropertyName;
+            aColumn.DataMemberBinding = new Binding(thePropertyName);
+            aColumn.IsReadOnly = theDescriptor != null && theDescriptor.IsReadOnly;
             GridViewAutoGeneratingColumnEventArgs aArgs = new GridViewAutoGeneratingColumnEventArgs(aColumn);
             if (AutoGeneratingColumn != null)
             {
                 AutoGeneratingColumn(this, aArgs);
             }
-            theE.Column = aColumn;
-            theE.Cancel = theE.Cancel || aArgs.Cancel;
+            return aArgs.Cancel ? null : aColumn;
         }
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs theE)
