@@ -35,15 +35,22 @@ namespace Calbezo.Tools.BraroTix.UserControls
         }
 
         /// <summary>
-        /// Rebuilds the tree of file systems only for a new cluster or a forced redraw, so the
-        /// selection survives the timer's updates. With no file system and the tab on screen, the
-        /// wizard is started instead. A failure is only traced.
+        /// With no file system and the tab on screen the wizard is started. Otherwise the tree is
+        /// rebuilt only for a new cluster or a forced redraw, so the selection survives the timer's
+        /// updates. A failure is only traced.
         /// </summary>
         internal void InvokeUpdate(ClusterNode theClusterNode, ActivateFsWizard theActivateFsWizardDelegate, bool theForceRedraw)
         {
             try
             {
                 this.myFileSystemHeader.Text = theClusterNode.Name;
+                // Only while the tab is on screen, so a forced redraw behind another tab does not
+                // switch to the wizard.
+                if (theClusterNode.NumFileSystem == 0 && this.IsVisible)
+                {
+                    theActivateFsWizardDelegate();
+                    return;
+                }
                 if (theClusterNode == this.myClusterNode && !theForceRedraw && !this.myForceRedraw)
                 {
                     return;
@@ -72,11 +79,6 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     theRoot.Enable = true;
                     theRoot.DomainFlags = theDomain.Flags;
                     this.myFileSystemTreeView.Items.Add(this.CreateItem(new FileSystemNode(theDomain.Name, FileSystemNodeType.Root, null, theRoot.RootID, theRoot), theRootList[0]));
-                }
-
-                if (theDomains.Count == 0 && this.IsVisible)
-                {
-                    theActivateFsWizardDelegate();
                 }
             }
             catch (Exception theException)
