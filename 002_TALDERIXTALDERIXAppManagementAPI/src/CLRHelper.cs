@@ -1233,8 +1233,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             lock (node)
             {
                 ToNodeStatus(node, theDestination.Node);
-                theDestination.ClusterConfigVersion = node.ClusterConfigVersion;
-                theDestination.ServerConfigVersion = node.ServerConfigVersion;
+                theDestination.ClusterConfigVersion = node.GatewayClusterConfigVersion;
+                theDestination.ServerConfigVersion = node.GatewayServerConfigVersion;
                 theDestination.ClusterMulticastIp = ToIPAddress(node.ClusterAddress);
                 theDestination.StartTime = node.StartTime;
                 theDestination.Version = node.GatewayVersion;
@@ -1242,6 +1242,37 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.MemoryFreeKb = (uint)((memory.TotalAvailableMemoryBytes - memory.MemoryLoadBytes) / 1024);
                 theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
+                theDestination.IsCOSStorageInConflict = node.CosConflict;
+            }
+        }
+
+        /// <summary>
+        /// Adds each copy of a disk as the node reports it; slots count from 1 here and from 0
+        /// natively, so a disk in no slot (65535) gives 0.
+        /// </summary>
+        internal static void
+        ToDiskInfo(
+            System.Collections.Generic.List<Cluster.Simulation.SimulatedDisk> theSources,
+            System.Collections.Generic.List<DiskInfo> theDestinations
+        )
+        {
+            foreach (Cluster.Simulation.SimulatedDisk source in theSources)
+            {
+                DiskInfo diskInfo = new DiskInfo();
+                diskInfo.Slot = (ushort)(source.Slot + 1);
+                diskInfo.DiskTarget = source.Target;
+                diskInfo.EnclosureHost = Cluster.Simulation.SimulatedNode.EnclosureHost;
+                diskInfo.EnclosureIndex = source.Target;
+                diskInfo.PrefixStart = source.PrefixStart;
+                diskInfo.PrefixEnd = source.PrefixEnd;
+                diskInfo.State = ToDiskState(source.State);
+                diskInfo.SlotState = ToDiskSlotState(source.SlotState);
+                diskInfo.Health = ToDiskHealth(source.Health);
+                diskInfo.Capacity = (long)source.Size;
+                diskInfo.IsRotational = source.Type != TALDERIXApp_Common.DiskSlotType.Cache;
+                diskInfo.Model = source.Model;
+                diskInfo.Serial = source.Serial;
+                theDestinations.Add(diskInfo);
             }
         }
 

@@ -259,6 +259,137 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
       return CLRHelper.ToError(error);
     }
 
+    unsafe public ManagementErrorCode GetClusterConfig(UInt32 theServerName, GatewayClusterConfig theConfig)
+    {
+      // The server writes the configuration it holds into theConfig.
+      int error = NativeMethods.GatewayClusterGetClusterConfig((GatewayClusterInternal*)myInternal, theServerName, theConfig);
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// The server keeps the configuration; its status reports the ConfigVersion from then on.
+    /// </summary>
+    unsafe public ManagementErrorCode SetClusterConfig(UInt32 theServerName, GatewayClusterConfig theConfig)
+    {
+      int error = NativeMethods.GatewayClusterSetClusterConfig((GatewayClusterInternal*)myInternal, theServerName, theConfig);
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode GetServerConfig(UInt32 theServerName, GatewayServerConfig theConfig)
+    {
+      int error = NativeMethods.GatewayClusterGetServerConfig((GatewayClusterInternal*)myInternal, theServerName, theConfig);
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode SetServerConfig(UInt32 theServerName, GatewayServerConfig theConfig)
+    {
+      int error = NativeMethods.GatewayClusterSetServerConfig((GatewayClusterInternal*)myInternal, theServerName, theConfig);
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Returns Pending with the cookie once the request is accepted; SetServerConfigEnd waits for
+    /// it.
+    /// </summary>
+    unsafe public ManagementErrorCode SetServerConfigBegin(UInt32 theServerName, GatewayServerConfig theConfig, out UInt64 theCookie)
+    {
+      UInt64 cookie;
+      int error = NativeMethods.GatewayClusterSetServerConfigBegin((GatewayClusterInternal*)myInternal, theServerName, theConfig, &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Adds the disks in slots of the given type, in slot order; None adds every disk of the
+    /// server, in a slot or not.
+    /// </summary>
+    unsafe public ManagementErrorCode GetDiskSlots(UInt32 theServerName, DiskSlotType theSlotType, System.Collections.Generic.List<DiskInfo> theDisks)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      System.Collections.Generic.List<Cluster.Simulation.SimulatedDisk> disks = new System.Collections.Generic.List<Cluster.Simulation.SimulatedDisk>();
+      int error = NativeMethods.GatewayClusterGetDisks((GatewayClusterInternal*)myInternal, theServerName, slotType, disks);
+      CLRHelper.ToDiskInfo(disks, theDisks);
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Every disk the server holds; those in no slot have slot 0.
+    /// </summary>
+    public ManagementErrorCode GetUnusedDisks(UInt32 theServerName, System.Collections.Generic.List<DiskInfo> theDisks)
+    {
+      return GetDiskSlots(theServerName, DiskSlotType.None, theDisks);
+    }
+
+    /// <summary>
+    /// Puts the disk of the given host, bus, target and LUN into the slot, emptied, with the given
+    /// prefix range.
+    /// </summary>
+    unsafe public ManagementErrorCode InitializeDisk(UInt32 theServerName, DiskSlotType theSlotType, UInt16 theSlot, UInt16 theHost, UInt16 theBus, UInt16 theTarget, UInt16 theLun, byte thePrefixStart, byte thePrefixEnd)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      int error = NativeMethods.GatewayClusterInitializeDisk((GatewayClusterInternal*)myInternal, theServerName, slotType, (UInt16)(theSlot - 1), theHost, theBus, theTarget, theLun, thePrefixStart, thePrefixEnd);
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode InitializeDiskBegin(UInt32 theServerName, DiskSlotType theSlotType, UInt16 theSlot, UInt16 theHost, UInt16 theBus, UInt16 theTarget, UInt16 theLun, byte thePrefixStart, byte thePrefixEnd, out UInt64 theCookie)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      UInt64 cookie;
+      int error = NativeMethods.GatewayClusterInitializeDiskBegin((GatewayClusterInternal*)myInternal, theServerName, slotType, (UInt16)(theSlot - 1), theHost, theBus, theTarget, theLun, thePrefixStart, thePrefixEnd, &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode TakeDiskOfflineBegin(UInt32 theServerName, DiskSlotType theSlotType, UInt16 theSlot, out UInt64 theCookie)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      UInt64 cookie;
+      int error = NativeMethods.GatewayClusterTakeDiskOfflineBegin((GatewayClusterInternal*)myInternal, theServerName, slotType, (UInt16)(theSlot - 1), &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode TakeDiskOnlineBegin(UInt32 theServerName, DiskSlotType theSlotType, UInt16 theSlot, out UInt64 theCookie)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      UInt64 cookie;
+      int error = NativeMethods.GatewayClusterTakeDiskOnlineBegin((GatewayClusterInternal*)myInternal, theServerName, slotType, (UInt16)(theSlot - 1), &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Only an online node is taken offline.
+    /// </summary>
+    unsafe public ManagementErrorCode TakeNodeOfflineBegin(UInt32 theServerName, bool theDrain, bool theForce, out UInt64 theCookie)
+    {
+      UInt64 cookie;
+      int error = NativeMethods.GatewayClusterTakeNodeOfflineBegin((GatewayClusterInternal*)myInternal, theServerName, (theDrain == true) ? (byte)1 : (byte)0, (theForce == true) ? (byte)1 : (byte)0, &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode TakeNodeOnlineBegin(UInt32 theServerName, out UInt64 theCookie)
+    {
+      UInt64 cookie;
+      int error = NativeMethods.GatewayClusterTakeNodeOnlineBegin((GatewayClusterInternal*)myInternal, theServerName, &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Deletes what the log of the given target and type holds from before theDate.
+    /// </summary>
+    unsafe public ManagementErrorCode DeleteLogBegin(UInt32 theServerName, LogTarget theLogTarget, LogType theLogType, DateTime theDate, out UInt64 theCookie)
+    {
+      // The native layer counts milliseconds since midnight, 1 January 1970 UTC.
+      UInt64 time = (UInt64)(theDate.ToUniversalTime() - DateTime.UnixEpoch).TotalMilliseconds;
+      UInt64 cookie;
+      int error = NativeMethods.GatewayClusterDeleteLogBegin((GatewayClusterInternal*)myInternal, theServerName, CLRHelper.ToLogTarget(theLogTarget), CLRHelper.ToLogType(theLogType), time, &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
     internal GatewayCluster()
     {
       // Built once here; OnStatus passes this same object, by reference, on every update.

@@ -154,6 +154,194 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Storage
       return CLRHelper.ToError(error);
     }
 
+    unsafe public ManagementErrorCode GetClusterConfig(UInt32 theServerName, ObjectStoreClusterConfig theConfig)
+    {
+      // The server writes the configuration it holds into theConfig.
+      int error = NativeMethods.StorageClusterGetClusterConfig((StorageClusterInternal*)myInternal, theServerName, theConfig);
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// The server keeps the configuration; its status reports the ClusterConfigVersion from then
+    /// on.
+    /// </summary>
+    unsafe public ManagementErrorCode SetClusterConfig(UInt32 theServerName, ObjectStoreClusterConfig theConfig)
+    {
+      int error = NativeMethods.StorageClusterSetClusterConfig((StorageClusterInternal*)myInternal, theServerName, theConfig);
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode GetServerConfig(UInt32 theServerName, ObjectStoreServerConfig theConfig)
+    {
+      int error = NativeMethods.StorageClusterGetServerConfig((StorageClusterInternal*)myInternal, theServerName, theConfig);
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode SetServerConfig(UInt32 theServerName, ObjectStoreServerConfig theConfig)
+    {
+      int error = NativeMethods.StorageClusterSetServerConfig((StorageClusterInternal*)myInternal, theServerName, theConfig);
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Adds the disks in slots of the given type, in slot order; None adds every disk of the
+    /// server, in a slot or not.
+    /// </summary>
+    unsafe public ManagementErrorCode GetDiskSlots(UInt32 theServerName, DiskSlotType theSlotType, System.Collections.Generic.List<DiskInfo> theDisks)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      System.Collections.Generic.List<Cluster.Simulation.SimulatedDisk> disks = new System.Collections.Generic.List<Cluster.Simulation.SimulatedDisk>();
+      int error = NativeMethods.StorageClusterGetDisks((StorageClusterInternal*)myInternal, theServerName, slotType, disks);
+      CLRHelper.ToDiskInfo(disks, theDisks);
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Every disk the server holds; those in no slot have slot 0.
+    /// </summary>
+    public ManagementErrorCode GetUnusedDisks(UInt32 theServerName, System.Collections.Generic.List<DiskInfo> theDisks)
+    {
+      return GetDiskSlots(theServerName, DiskSlotType.None, theDisks);
+    }
+
+    unsafe public ManagementErrorCode GetDiskEnclosures(UInt32 theServerName, System.Collections.Generic.List<EnclosureInfo> theEnclosures)
+    {
+      string name;
+      uint numberOfSlots;
+      byte host;
+      int error = NativeMethods.StorageClusterGetEnclosure((StorageClusterInternal*)myInternal, theServerName, out name, out numberOfSlots, out host);
+      if (error == 0)
+      {
+        EnclosureInfo enclosure = new EnclosureInfo();
+        enclosure.Name = name;
+        enclosure.NumberOfSlots = numberOfSlots;
+        enclosure.Host = host;
+        theEnclosures.Add(enclosure);
+      }
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// The native layer takes each disk as four bytes: host, bus, target and LUN.
+    /// </summary>
+    unsafe static void ToDiskAddresses(System.Collections.Generic.List<DiskHBTL> theDisks, byte* theAddresses)
+    {
+      for (int index = 0; index < theDisks.Count; index++)
+      {
+        theAddresses[4 * index] = theDisks[index].DiskHost;
+        theAddresses[4 * index + 1] = theDisks[index].DiskBus;
+        theAddresses[4 * index + 2] = theDisks[index].DiskTarget;
+        theAddresses[4 * index + 3] = theDisks[index].DiskLun;
+      }
+    }
+
+    /// <summary>
+    /// Bit n of theStatus (byte n / 8, bit n % 8) is the identify LED of disk n of the list.
+    /// </summary>
+    unsafe public ManagementErrorCode GetDiskIdentifyStatus(UInt32 theServerName, System.Collections.Generic.List<DiskHBTL> theDisks, byte[] theStatus)
+    {
+      byte* disks = stackalloc byte[4 * theDisks.Count];
+      ToDiskAddresses(theDisks, disks);
+      fixed (byte* status = theStatus)
+      {
+        int error = NativeMethods.StorageClusterGetDiskIdentifyStatus((StorageClusterInternal*)myInternal, theServerName, disks, theDisks.Count, status);
+        return CLRHelper.ToError(error);
+      }
+    }
+
+    unsafe public ManagementErrorCode SetDiskIdentifyStatus(UInt32 theServerName, System.Collections.Generic.List<DiskHBTL> theDisks, byte[] theStatus)
+    {
+      byte* disks = stackalloc byte[4 * theDisks.Count];
+      ToDiskAddresses(theDisks, disks);
+      fixed (byte* status = theStatus)
+      {
+        int error = NativeMethods.StorageClusterSetDiskIdentifyStatus((StorageClusterInternal*)myInternal, theServerName, disks, theDisks.Count, status);
+        return CLRHelper.ToError(error);
+      }
+    }
+
+    /// <summary>
+    /// Puts the disk of the given host, bus, target and LUN into the slot, emptied, with the given
+    /// prefix range.
+    /// </summary>
+    unsafe public ManagementErrorCode InitializeDisk(UInt32 theServerName, DiskSlotType theSlotType, UInt16 theSlot, UInt16 theHost, UInt16 theBus, UInt16 theTarget, UInt16 theLun, byte thePrefixStart, byte thePrefixEnd)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      int error = NativeMethods.StorageClusterInitializeDisk((StorageClusterInternal*)myInternal, theServerName, slotType, (UInt16)(theSlot - 1), theHost, theBus, theTarget, theLun, thePrefixStart, thePrefixEnd);
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode InitializeDiskBegin(UInt32 theServerName, DiskSlotType theSlotType, UInt16 theSlot, UInt16 theHost, UInt16 theBus, UInt16 theTarget, UInt16 theLun, byte thePrefixStart, byte thePrefixEnd, out UInt64 theCookie)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      UInt64 cookie;
+      int error = NativeMethods.StorageClusterInitializeDiskBegin((StorageClusterInternal*)myInternal, theServerName, slotType, (UInt16)(theSlot - 1), theHost, theBus, theTarget, theLun, thePrefixStart, thePrefixEnd, &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode TakeDiskOfflineBegin(UInt32 theServerName, DiskSlotType theSlotType, UInt16 theSlot, out UInt64 theCookie)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      UInt64 cookie;
+      int error = NativeMethods.StorageClusterTakeDiskOfflineBegin((StorageClusterInternal*)myInternal, theServerName, slotType, (UInt16)(theSlot - 1), &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode TakeDiskOnlineBegin(UInt32 theServerName, DiskSlotType theSlotType, UInt16 theSlot, out UInt64 theCookie)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      UInt64 cookie;
+      int error = NativeMethods.StorageClusterTakeDiskOnlineBegin((StorageClusterInternal*)myInternal, theServerName, slotType, (UInt16)(theSlot - 1), &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode RemoveDiskBegin(UInt32 theServerName, DiskSlotType theSlotType, UInt16 theSlot, out UInt64 theCookie)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      UInt64 cookie;
+      int error = NativeMethods.StorageClusterRemoveDiskBegin((StorageClusterInternal*)myInternal, theServerName, slotType, (UInt16)(theSlot - 1), &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode RetireDiskBegin(UInt32 theServerName, DiskSlotType theSlotType, UInt16 theSlot, out UInt64 theCookie)
+    {
+      Common.DiskSlotType slotType = CLRHelper.ToDiskSlotType(theSlotType);
+      UInt64 cookie;
+      int error = NativeMethods.StorageClusterRetireDiskBegin((StorageClusterInternal*)myInternal, theServerName, slotType, (UInt16)(theSlot - 1), &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Only an online node is taken offline. The grace period is how long the cluster waits
+    /// before it heals the node's data on other nodes; it is sent in whole seconds.
+    /// </summary>
+    unsafe public ManagementErrorCode TakeNodeOfflineBegin(UInt32 theServerName, TimeSpan theGracePeriod, bool theDrain, bool theForce, out UInt64 theCookie)
+    {
+      Common.TimeSpan gracePeriod;
+      UInt64 cookie;
+      int error = NativeMethods.StorageClusterTakeNodeOfflineBegin((StorageClusterInternal*)myInternal, theServerName, CLRHelper.ToTimeSpan(&gracePeriod, theGracePeriod), (theDrain == true) ? (byte)1 : (byte)0, (theForce == true) ? (byte)1 : (byte)0, &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Deletes what the log of the given target and type holds from before theDate.
+    /// </summary>
+    unsafe public ManagementErrorCode DeleteLogBegin(UInt32 theServerName, LogTarget theLogTarget, LogType theLogType, DateTime theDate, out UInt64 theCookie)
+    {
+      // The native layer counts milliseconds since midnight, 1 January 1970 UTC.
+      UInt64 time = (UInt64)(theDate.ToUniversalTime() - DateTime.UnixEpoch).TotalMilliseconds;
+      UInt64 cookie;
+      int error = NativeMethods.StorageClusterDeleteLogBegin((StorageClusterInternal*)myInternal, theServerName, CLRHelper.ToLogTarget(theLogTarget), CLRHelper.ToLogType(theLogType), time, &cookie);
+      theCookie = cookie;
+      return CLRHelper.ToError(error);
+    }
+
     internal StorageCluster()
     {
       // The status object and its fixed-size arrays (256, 256, 256 and 16 entries) are allocated

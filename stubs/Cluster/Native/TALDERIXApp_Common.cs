@@ -326,9 +326,14 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     {
     }
 
+    /// <summary>
+    /// The interfaces of a gateway node: the GCHandle of the simulated node, which the reader
+    /// frees.
+    /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 10304)]
     public struct CommonBlob10304A
     {
+      public nint myNode;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 14936)]

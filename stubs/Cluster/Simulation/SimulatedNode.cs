@@ -70,6 +70,7 @@ namespace Cluster.Simulation
         Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot, diskSize));
       for (int slot = 0; slot < ((int?)theElement.Attribute("cacheDisks") ?? 0); slot++)
         Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Cache, (ushort)slot, diskSize));
+      ReadSpares(theElement, diskSize);
       Write("Node {0} started, state {1}", HostName, State);
     }
 
@@ -99,14 +100,15 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// Changes whenever a slot of the given type changes, so a caller knows to read the slots again.
+    /// Changes whenever a slot of the given type (None: any disk) changes, so a caller knows to read
+    /// the slots again.
     /// </summary>
     internal Guid DiskChecksum(TALDERIXApp_Common.DiskSlotType theType)
     {
       List<byte> bytes = new List<byte>();
       foreach (SimulatedDisk disk in Disks)
       {
-        if (disk.Type == theType)
+        if (theType == TALDERIXApp_Common.DiskSlotType.None || disk.Type == theType)
           bytes.AddRange(new byte[] { (byte)disk.Slot, (byte)disk.SlotState, (byte)disk.State, (byte)disk.Health, disk.Identify ? (byte)1 : (byte)0 });
       }
       return new Guid(MD5.HashData(bytes.ToArray()));
@@ -124,7 +126,7 @@ namespace Cluster.Simulation
   /// <summary>
   /// One disk slot of a node; slots count from 0 per type, as the native layer numbers them.
   /// </summary>
-  internal sealed class SimulatedDisk
+  internal sealed partial class SimulatedDisk
   {
     internal TALDERIXApp_Common.DiskSlotType Type;
     internal ushort Slot;

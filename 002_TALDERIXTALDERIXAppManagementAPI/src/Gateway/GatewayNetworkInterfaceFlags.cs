@@ -1,0 +1,14 @@
+using System;
+
+namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway {
+	/// <summary>
+	/// The gateway's names for bits of GatewayNetworkInfo.Flags that NetworkInfoFlag leaves
+	/// unnamed.
+	/// </summary>
+	public static class GatewayNetworkInterfaceFlags {
+		/// <summary>
+		/// The loopback interface: the bit above Management.
+		/// </summary>
+		public const NetworkInfoFlag Loopback = (NetworkInfoFlag)0x100;
+	}
+}

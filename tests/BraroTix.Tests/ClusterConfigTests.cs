@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Xml.Linq;
+using Cluster.Simulation;
+using TALDERIX.TALDERIXApp.ManagementAPI;
+using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
+using TALDERIX.TALDERIXApp.ManagementAPI.Storage;
+using Xunit;
+
+namespace BraroTix.Tests
+{
+    /// <summary>
+    /// The configuration, disk, node and network members of StorageCluster and GatewayCluster on a
+    /// fresh simulated cluster of tests/BraroTix.Tests/cluster.xml.
+    /// </summary>
+    [Collection("SimulatedCluster")]
+    public class ClusterConfigTests
+    {
+        const int Interval = 20;
+        static readonly XElement ourSettings = ClusterSettings.Load().Root;
+        static readonly IPAddress ourMulticastAddress = IPAddress.Parse((string)ourSettings.Element("cluster").Attribute("multicast"));
+
+        public ClusterConfigTests()
+        {
+            SimulatedCluster.Reset();
+        }
+
+        static uint ServerName(string theHostName, string theAddress = "address")
+        {
+            XElement node = ourSettings.Elements("node").Single(theNode => (string)theNode.Attribute("hostname") == theHostName);
+            return ClusterSettings.ToServerName(IPAddress.Parse((string)node.Attribute(theAddress)));
+        }
+
+        static void WaitFor(Func<bool> theCondition)
+        {
+            Assert.True(SpinWait.SpinUntil(theCondition, 5000));
+        }
+
+        [Fact]
+        public void StorageConfigSetIsReturnedByTheNextGetAndShownInTheNextStatus()
+        {
+            uint serverName = ServerName("node1");
+            var versions = new ConcurrentDictionary<uint, Tuple<short, short>>();
+            using (StorageManagement storage = new StorageManagement())
+            {
+                storage.Start((theServerName, theAddress, theStatus) => versions[theServerName] = Tuple.Create(theStatus.ClusterConfigVersion, theStatus.ServerConfigVersion), Interval);
+                StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
+
+                // Before any Set the node holds its cluster's name and object-store members.
+                var clusterConfig = new ObjectStoreClusterConfig();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetClusterConfig(serverName, clusterConfig));
+                Assert.Equal((string)ourSettings.Element("cluster").Attribute("name"), clusterConfig.Name);
+                Assert.Equal(new[] { "node1", "node2", "node3", "node5", "node6" }.Select(theNode => ServerName(theNode, "private")), clusterConfig.PrimaryServerNames.OrderBy(theName => theName));
+
+                clusterConfig.ClusterConfigVersion = 1;
+                clusterConfig.SmtpServer = "mail.cluster.test";
+                Assert.Equal(ManagementErrorCode.None, cluster.SetClusterConfig(serverName, clusterConfig));
+                var serverConfig = new ObjectStoreServerConfig();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetServerConfig(serverName, serverConfig));
+                serverConfig.ConfigVersion = 2;
+                serverConfig.ServerLabel = "rack 7";
+                Assert.Equal(ManagementErrorCode.None, cluster.SetServerConfig(serverName, serverConfig));
+                WaitFor(() => versions.ContainsKey(serverName) && versions[serverName].Equals(Tuple.Create((short)1, (short)2)));
+
+                var readCluster = new ObjectStoreClusterConfig();
+                var readServer = new ObjectStoreServerConfig();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetClusterConfig(serverName, readCluster));
+                Assert.Equal(ManagementErrorCode.None, cluster.GetServerConfig(serverName, readServer));
+                Assert.Equal("mail.cluster.test", readCluster.SmtpServer);
+                Assert.Equal(clusterConfig.PrimaryServerNames, readCluster.PrimaryServerNames);
+                Assert.Equal("rack 7", readServer.ServerLabel);
+                storage.PrepareRemoveCluster(cluster);
+                storage.RemoveCluster(cluster);
+            }
+        }
+
+        [Fact]
+        public void GatewayConfigSetIsReturnedByTheNextGetAndShownInTheNextStatus()
+        {
+            uint serverName = ServerName("node2");
+            var versions = new ConcurrentDictionary<uint, Tuple<short, short>>();
+            using (GatewayManagement gateway = new GatewayManagement())
+            {
+                gateway.Start((theServerName, theAddress, theStatus) => versions[theServerName] = Tuple.Create(theStatus.ClusterConfigVersion, theStatus.ServerConfigVersion), Interval);
+                GatewayCluster cluster = gateway.AddCluster(ourMulticastAddress);
+
+                var clusterConfig = new GatewayClusterConfig();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetClusterConfig(serverName, clusterConfig));
+                Assert.Equal(new[] { ServerName("node1", "private"), ServerName("node2", "private") }, clusterConfig.PrimaryGatewayNames.OrderBy(theName => theName));
+                Assert.Empty(clusterConfig.Networks);
+                clusterConfig.ConfigVersion = 3;
+                clusterConfig.SmtpServer = "mail.cluster.test";
+                Assert.Equal(ManagementErrorCode.None, cluster.SetClusterConfig(serverName, clusterConfig));
+
+                var serverConfig = new GatewayServerConfig();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetServerConfig(serverName, serverConfig));
+                serverConfig.ConfigVersion = 4;
+                serverConfig.CacheMode = CacheMode.Disabled;
+                ulong cookie;
+                Assert.Equal(ManagementErrorCode.Pending, cluster.SetServerConfigBegin(serverName, serverConfig, out cookie));
+                Assert.Equal(ManagementErrorCode.None, cluster.SetServerConfigEnd(cookie, 5000));
+                WaitFor(() => versions.ContainsKey(serverName) && versions[serverName].Equals(Tuple.Create((short)3, (short)4)));
+
+                var readServer = new GatewayServerConfig();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetServerConfig(serverName, readServer));
+                Assert.Equal(CacheMode.Disabled, readServer.CacheMode);
+                Assert.Equal(ClusterSettings.ToAddress(ServerName("node2", "private")), readServer.ServerIp);
+                gateway.PrepareRemoveCluster(cluster);
+                gateway.RemoveCluster(cluster);
+            }
+        }
+
+        [Fact]
+        public void SpareDiskInitializedIntoASlotThenIdentified()
+        {
+            uint serverName = ServerName("node3");
+            using (StorageManagement storage = new StorageManagement())
+            {
+                StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
+                var disks = new List<DiskInfo>();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetUnusedDisks(serverName, disks));
+                DiskInfo spare = disks.Single(theDisk => theDisk.Slot == 0);
+
+                ulong cookie;
+                Assert.Equal(ManagementErrorCode.Pending, cluster.InitializeDiskBegin(serverName, DiskSlotType.Storage, 5, spare.DiskHost, spare.DiskBus, spare.DiskTarget, spare.DiskLun, 200, 255, out cookie));
+                Assert.Equal(ManagementErrorCode.None, cluster.InitializeDiskEnd(cookie, 5000));
+                var slots = new List<DiskInfo>();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetDiskSlots(serverName, DiskSlotType.Storage, slots));
+                DiskInfo initialized = slots.Single(theDisk => theDisk.Slot == 5);
+                Assert.Equal(new object[] { DiskSlotState.Online, spare.DiskTarget, (byte)200, (byte)255 }, new object[] { initialized.SlotState, initialized.DiskTarget, initialized.PrefixStart, initialized.PrefixEnd });
+
+                var address = new List<DiskHBTL> { new DiskHBTL { DiskHost = initialized.DiskHost, DiskBus = initialized.DiskBus, DiskTarget = initialized.DiskTarget, DiskLun = initialized.DiskLun } };
+                Assert.Equal(ManagementErrorCode.None, cluster.SetDiskIdentifyStatus(serverName, address, new byte[] { 1 }));
+                byte[] identify = new byte[32];
+                Assert.Equal(ManagementErrorCode.None, cluster.GetDiskIdentifyStatus(serverName, address, identify));
+                Assert.Equal(1, identify[0]);
+
+                var enclosures = new List<EnclosureInfo>();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetDiskEnclosures(serverName, enclosures));
+                Assert.Equal((uint)disks.Count, enclosures.Single().NumberOfSlots);
+                Assert.Equal(initialized.EnclosureHost, enclosures.Single().Host);
+                storage.RemoveCluster(cluster);
+            }
+        }
+
+        [Fact]
+        public void DiskCommandsRefuseATakenSlotAnOnlineDiskABadSlotAndAnUnknownServer()
+        {
+            uint serverName = ServerName("node1");
+            using (StorageManagement storage = new StorageManagement())
+            {
+                StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
+                var slots = new List<DiskInfo>();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetDiskSlots(serverName, DiskSlotType.Storage, slots));
+                DiskInfo second = slots.Single(theDisk => theDisk.Slot == 2);
+
+                Assert.Equal(ManagementErrorCode.InvalidArgument, cluster.InitializeDisk(serverName, DiskSlotType.Storage, 1, second.DiskHost, second.DiskBus, second.DiskTarget, second.DiskLun, 0, 1));
+                Assert.Equal(ManagementErrorCode.InvalidDiskState, cluster.InitializeDisk(serverName, DiskSlotType.Storage, 2, second.DiskHost, second.DiskBus, second.DiskTarget, second.DiskLun, 0, 1));
+                ulong cookie;
+                Assert.Equal(ManagementErrorCode.InvalidArgument, cluster.TakeDiskOfflineBegin(serverName, DiskSlotType.Storage, 9, out cookie));
+                var unknown = new List<DiskHBTL> { new DiskHBTL { DiskTarget = 99 } };
+                Assert.Equal(ManagementErrorCode.InvalidArgument, cluster.GetDiskIdentifyStatus(serverName, unknown, new byte[32]));
+                Assert.Equal(ManagementErrorCode.NotFound, cluster.GetDiskSlots(ClusterSettings.ToServerName(ourMulticastAddress), DiskSlotType.Storage, slots));
+                storage.RemoveCluster(cluster);
+            }
+        }
+
+        [Fact]
+        public void NodeTakenOfflineByRequestShowsInTheNextStatus()
+        {
+            uint serverName = ServerName("node3");
+            var states = new ConcurrentDictionary<uint, NodeState>();
+            using (StorageManagement storage = new StorageManagement())
+            using (GatewayManagement gateway = new GatewayManagement())
+            {
+                storage.Start((theServerName, theAddress, theStatus) => states[theServerName] = theStatus.Node.State, Interval);
+                StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
+                ulong cookie;
+                Assert.Equal(ManagementErrorCode.Pending, cluster.TakeNodeOfflineBegin(serverName, TimeSpan.FromMinutes(30), true, true, out cookie));
+                Assert.Equal(ManagementErrorCode.None, cluster.TakeNodeOfflineEnd(cookie, 5000));
+                WaitFor(() => states.ContainsKey(serverName) && states[serverName] == NodeState.Offline);
+                Assert.Equal(ManagementErrorCode.InvalidNodeState, cluster.TakeNodeOfflineBegin(serverName, TimeSpan.Zero, true, true, out cookie));
+
+                GatewayCluster gatewayCluster = gateway.AddCluster(ourMulticastAddress);
+                Assert.Equal(ManagementErrorCode.Pending, gatewayCluster.TakeNodeOfflineBegin(ServerName("node2"), true, true, out cookie));
+                Assert.Equal(ManagementErrorCode.None, gatewayCluster.TakeNodeOfflineEnd(cookie, 5000));
+                Assert.Equal(ManagementErrorCode.Pending, gatewayCluster.TakeNodeOnlineBegin(ServerName("node2"), out cookie));
+                Assert.Equal(ManagementErrorCode.None, gatewayCluster.TakeNodeOnlineEnd(cookie, 5000));
+                gateway.RemoveCluster(gatewayCluster);
+                storage.PrepareRemoveCluster(cluster);
+                storage.RemoveCluster(cluster);
+            }
+        }
+
+    }
+}
