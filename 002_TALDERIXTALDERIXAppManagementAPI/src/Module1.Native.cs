@@ -136,9 +136,12 @@ internal unsafe partial class Module1
 		return NativeMethods.IsLocalAddress(theAddress->myAddress);
 	}
 
+	/// <summary>
+	/// Management.Start's check; the address it accepts is the local address from then on.
+	/// </summary>
 	internal static bool ctd(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
 	{
-		return NativeMethods.IsLocalAddress(theAddress->myAddress);
+		return NativeMethods.ManagementStart(theAddress->myAddress);
 	}
 
 	internal static bool ctb(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
@@ -210,10 +213,11 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// Geolocation grouping is not kept natively; the groups are left as given.
+	/// Groups the servers by their geolocation.
 	/// </summary>
 	internal static void djh(global::TALDERIXApp_Common.CommonBlob8E* theServerGeoLocation, uint theNumberOfGroups, global::TALDERIXApp_Common.ClusterConfigFlags theFlags, global::TALDERIXApp_Common.CommonBlob8T* theGroups)
 	{
+		NativeMethods.GroupServers(theServerGeoLocation, theNumberOfGroups, theFlags, theGroups);
 	}
 
 	/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 
 namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
@@ -24,6 +25,16 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
     {
       myCluster = theCluster;
       myInternal = NativeMethods.PolicyManagementCreate((uint)CLRHelper.ToServerName(theCluster.ClusterAddress));
+    }
+
+    /// <summary>
+    /// Checks the antivirus settings: the connection string's host:port entries and the timeouts.
+    /// </summary>
+    unsafe public ManagementError VerifyAntivirusConfiguration(UInt16 theProvider, String theConnectionString, UInt16 theTimeout, UInt16 theBackgroundScanTimeout)
+    {
+      TALDERIXAppManagementError error;
+      NativeMethods.PolicyManagementVerifyAntivirusConfiguration((PolicyManagementInternal*)myInternal, &error, theProvider, theConnectionString, theTimeout, theBackgroundScanTimeout);
+      return CLRHelper.ToError(&error);
     }
 
     /// <summary>
@@ -64,9 +75,201 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
 
     public ManagementErrorCode GetISCSITarget(System.Guid theTargetId, out GatewayISCSITargetDetailed theTarget)
     {
-      theTarget = null;
-      return ManagementErrorCode.None;
+      List<object> targets = new List<object>();
+      int error = NativeMethods.DomainManagementGetISCSITarget((DomainManagementInternal*)myInternal, theTargetId, targets);
+      theTarget = (targets.Count > 0) ? (GatewayISCSITargetDetailed)targets[0] : null;
+      return CLRHelper.ToError(error);
     }
+
+    /// <summary>
+    /// A domain as the cluster keeps it, with the flags of its metadata.
+    /// </summary>
+    static GatewayDomain ToDomain(Cluster.Simulation.SimulatedCluster.Domain theDomain)
+    {
+      GatewayDomain domain = new GatewayDomain();
+      domain.StorageCluster = CLRHelper.ToIPAddress(theDomain.StorageCluster);
+      domain.DomainId = theDomain.Id;
+      domain.Name = theDomain.Name;
+      domain.Flags = ((GatewayDomainMetadata)theDomain.Metadata).Flags;
+      return domain;
+    }
+
+    /// <summary>
+    /// Replaces the list's entries with the first theMaxCount domains; theCount gives how many
+    /// there are, so a caller that asked for fewer asks again.
+    /// </summary>
+    unsafe public ManagementErrorCode GetDomains(UInt32 theMaxCount, List<GatewayDomain> theDomains, out UInt32 theCount)
+    {
+      List<Cluster.Simulation.SimulatedCluster.Domain> domains = new List<Cluster.Simulation.SimulatedCluster.Domain>();
+      UInt32 count;
+      int error = NativeMethods.DomainManagementGetDomains((DomainManagementInternal*)myInternal, theMaxCount, domains, &count);
+      theCount = count;
+      theDomains.Clear();
+      foreach (Cluster.Simulation.SimulatedCluster.Domain domain in domains)
+        theDomains.Add(ToDomain(domain));
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode GetDomain(Guid theDomainId, out GatewayDomain theDomain, out GatewayDomainMetadata theMetadata)
+    {
+      List<Cluster.Simulation.SimulatedCluster.Domain> domains = new List<Cluster.Simulation.SimulatedCluster.Domain>();
+      int error = NativeMethods.DomainManagementGetDomain((DomainManagementInternal*)myInternal, theDomainId, domains);
+      theDomain = (domains.Count > 0) ? ToDomain(domains[0]) : null;
+      theMetadata = (domains.Count > 0) ? (GatewayDomainMetadata)domains[0].Metadata : null;
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// The domain keeps its files in the storage cluster of the multicast address given.
+    /// </summary>
+    unsafe public ManagementErrorCode CreateDomain(Int64 theStorageCluster, String theName, GatewayDomainMetadata theMetadata, out Guid theDomainId)
+    {
+      Guid domainId;
+      int error = NativeMethods.DomainManagementCreateDomain((DomainManagementInternal*)myInternal, (uint)CLRHelper.ToServerName(theStorageCluster), theName, theMetadata, &domainId);
+      theDomainId = domainId;
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// What the gateway node of the server name serves of the domain.
+    /// </summary>
+    unsafe public ManagementErrorCode SetDomainInformation(UInt32 theServerName, Guid theDomainId, GatewayDomainGatewayMetadata theMetadata)
+    {
+      int error = NativeMethods.DomainManagementSetDomainInformation((DomainManagementInternal*)myInternal, theServerName, theDomainId, theMetadata);
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Exports the folder (Guid.Empty: the domain's root, which the first export creates); the
+    /// flags become the export's options.
+    /// </summary>
+    unsafe public ManagementErrorCode CreateDomainExport(Guid theDomainId, Guid theFilesystemNodeId, String theName, GatewayExportType theTypes, Byte[] theS3AccountSid, String theS3ApiEndpoint, String theS3WebsiteEndpoint, String theS3WebsiteBucketDomains, String theNFSAccessFilter, String thePath, List<GatewayAce> theCIFSFileSecurity, String theCIFSAccessFilter, GatewayExportFlags theFlags, Boolean theEnabled)
+    {
+      GatewayExportMetadata metadata = new GatewayExportMetadata();
+      metadata.Name = theName;
+      metadata.Types = theTypes;
+      metadata.Enabled = theEnabled;
+      metadata.S3AccountSid = theS3AccountSid;
+      metadata.S3ApiEndpoint = theS3ApiEndpoint;
+      metadata.S3WebsiteEndpoint = theS3WebsiteEndpoint;
+      metadata.S3WebsiteBucketDomains = theS3WebsiteBucketDomains;
+      metadata.NFSAccessFilter = theNFSAccessFilter;
+      metadata.CIFSFileSecurity = theCIFSFileSecurity;
+      metadata.CIFSAccessFilter = theCIFSAccessFilter;
+      metadata.NFSAllowRootAccess = (theFlags & GatewayExportFlags.NFSAllowRootAccess) != 0;
+      metadata.NFSAllowAnonymous = (theFlags & GatewayExportFlags.NFSAllowAnonymous) != 0;
+      metadata.NFSUse32bitINodes = (theFlags & GatewayExportFlags.NFSUse32bitINodes) != 0;
+      metadata.NFSDisableShareModeCheck = (theFlags & GatewayExportFlags.NFSDisableShareModeCheck) != 0;
+      metadata.NFSDisableDelegates = (theFlags & GatewayExportFlags.NFSDisableDelegates) != 0;
+      metadata.NFSDisableSync = (theFlags & GatewayExportFlags.NFSDisableSync) != 0;
+      metadata.NFSDisableUserMapping = (theFlags & GatewayExportFlags.NFSDisableUserMapping) != 0;
+      metadata.NFSAuthAllowSys = (theFlags & GatewayExportFlags.NFSAuthAllowedSys) != 0;
+      metadata.NFSAuthAllowKrb5 = (theFlags & GatewayExportFlags.NFSAuthAllowedKrb5) != 0;
+      metadata.NFSAuthAllowKrb5i = (theFlags & GatewayExportFlags.NFSAuthAllowedKrb5i) != 0;
+      metadata.NFSAuthAllowKrb5p = (theFlags & GatewayExportFlags.NFSAuthAllowedKrb5p) != 0;
+      metadata.CIFSAllowAnonymous = (theFlags & GatewayExportFlags.CIFSAllowAnonymous) != 0;
+      metadata.CIFSForceLevelIIOpLock = (theFlags & GatewayExportFlags.CIFSForceLevelIIOpLock) != 0;
+      metadata.CIFSEncrypted = (theFlags & GatewayExportFlags.CIFSEncrypted) != 0;
+      metadata.CIFSClustered = (theFlags & GatewayExportFlags.CIFSClustered) != 0;
+      metadata.CIFSAllowOfflineCaching = (theFlags & GatewayExportFlags.CIFSAllowOfflineCaching) != 0;
+      metadata.CIFSAccessBasedEnum = (theFlags & GatewayExportFlags.CIFSAccessBasedEnum) != 0;
+      metadata.CIFSDistributedFileSystem = (theFlags & GatewayExportFlags.CIFSDistributedFileSystem) != 0;
+      GatewayExport export = new GatewayExport();
+      export.Path = thePath;
+      export.Metadata = metadata;
+      Guid folderId;
+      int error = NativeMethods.DomainManagementCreateDomainExport((DomainManagementInternal*)myInternal, theDomainId, theFilesystemNodeId, theName, export, &folderId);
+      export.FilesystemNodeId = folderId;
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode CreateDomainGroup(Guid theDomainId, String theName, GatewayDomainGroupMetadata theMetadata, out Guid theGroupId)
+    {
+      Guid groupId;
+      int error = NativeMethods.DomainManagementCreateDomainGroup((DomainManagementInternal*)myInternal, theDomainId, theName, theMetadata, &groupId);
+      theGroupId = groupId;
+      return CLRHelper.ToError(error);
+    }
+
+    unsafe public ManagementErrorCode CreateDomainMember(Guid theDomainId, String theName, String thePassword, GatewayDomainMemberMetadata theMetadata, out Guid theMemberId)
+    {
+      Guid memberId;
+      int error = NativeMethods.DomainManagementCreateDomainMember((DomainManagementInternal*)myInternal, theDomainId, theName, thePassword, theMetadata, &memberId);
+      theMemberId = memberId;
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Replaces the list's entries with the first theMaxCount folders and files under the parent
+    /// (Guid.Empty: the domain's root folder); theCount gives how many there are.
+    /// </summary>
+    unsafe public ManagementErrorCode ListDomainFilesystem(Guid theDomainId, Guid theParentId, UInt32 theMaxCount, List<GatewayFilesystemNode> theNodes, out UInt32 theCount)
+    {
+      List<NativeMethods.FilesystemEntry> entries = new List<NativeMethods.FilesystemEntry>();
+      UInt32 count;
+      int error = NativeMethods.DomainManagementListFilesystem((DomainManagementInternal*)myInternal, theDomainId, theParentId, theMaxCount, entries, &count);
+      theCount = count;
+      theNodes.Clear();
+      foreach (NativeMethods.FilesystemEntry entry in entries)
+      {
+        GatewayFilesystemNode node = new GatewayFilesystemNode();
+        node.Id = entry.Id;
+        node.Name = entry.Name;
+        node.Type = entry.IsFolder ? GatewayFilesystemNodeType.Directory : GatewayFilesystemNodeType.File;
+        node.HasExport = entry.HasExport;
+        node.IsEncrypted = (CLRHelper.ToFileAttribute(entry.Attributes) & FileAttributes.Encrypted) != 0;
+        node.IsCompressed = (CLRHelper.ToFileAttribute(entry.Attributes) & FileAttributes.Compressed) != 0;
+        theNodes.Add(node);
+      }
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// A folder's or file's properties, read through the node of the private server name; a
+    /// folder's used size counts everything below it.
+    /// </summary>
+    unsafe public ManagementErrorCode GetFileProperties(Guid theId, UInt32 thePrivateServerName, out GatewayFilesystemNodeDetailed theNode)
+    {
+      List<NativeMethods.FilesystemEntry> entries = new List<NativeMethods.FilesystemEntry>();
+      int error = NativeMethods.DomainManagementGetFileProperties((DomainManagementInternal*)myInternal, theId, thePrivateServerName, entries);
+      theNode = null;
+      if (entries.Count > 0)
+      {
+        NativeMethods.FilesystemEntry entry = entries[0];
+        theNode = new GatewayFilesystemNodeDetailed();
+        theNode.Id = entry.Id;
+        theNode.ParentId = entry.ParentId;
+        theNode.Name = entry.Name;
+        theNode.Type = entry.IsFolder ? GatewayFilesystemNodeType.Directory : GatewayFilesystemNodeType.File;
+        theNode.HasExport = entry.HasExport;
+        theNode.IsEncrypted = (CLRHelper.ToFileAttribute(entry.Attributes) & FileAttributes.Encrypted) != 0;
+        theNode.IsCompressed = (CLRHelper.ToFileAttribute(entry.Attributes) & FileAttributes.Compressed) != 0;
+        theNode.Size = entry.Size;
+        theNode.UsedSize = entry.UsedSize;
+        theNode.DiskSize = entry.UsedSize;
+        theNode.DirCount = entry.DirCount;
+        theNode.FileCount = entry.FileCount;
+        theNode.Object_ParentID = entry.ParentId;
+        theNode.Object_NumServerNames = entry.ServerNames.Count;
+        theNode.Object_ServerNames = entry.ServerNames.ConvertAll(theServerName => (UInt64)theServerName).ToArray();
+      }
+      return CLRHelper.ToError(error);
+    }
+
+    /// <summary>
+    /// Reads the object from theOffset into the buffer; theBytesRemaining counts the bytes from
+    /// theOffset to its end, those read included, so the first read gives the object's size.
+    /// </summary>
+    unsafe public ManagementErrorCode ReadObjectData(Guid theObjectId, UInt64 theOffset, Byte[] theBuffer, out UInt32 theBytesRead, out UInt32 theBytesRemaining)
+    {
+      UInt32 bytesRead;
+      UInt32 bytesRemaining;
+      int error = NativeMethods.DomainManagementReadObjectData((DomainManagementInternal*)myInternal, theObjectId, theOffset, theBuffer, &bytesRead, &bytesRemaining);
+      theBytesRead = bytesRead;
+      theBytesRemaining = bytesRemaining;
+      return CLRHelper.ToError(error);
+    }
+
 
     internal DomainManagement()
     {

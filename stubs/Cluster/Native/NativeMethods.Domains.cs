@@ -1,0 +1,393 @@
+// Stand-in for the native management client library (see README): the domains of a gateway
+// cluster, their file-system tree in the object store, object reads and the antivirus check of the
+// policy manager. Not part of the product.
+using System;
+using System.Collections.Generic;
+using Cluster.Simulation;
+using DomainManagementInternal = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.DomainManagementInternal;
+using ErrorCode = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode;
+using PolicyManagementInternal = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.PolicyManagementInternal;
+using Software = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_BootstrapCommon.SoftwareComponent;
+
+namespace TALDERIX.TALDERIXApp.ManagementAPI
+{
+  internal static unsafe partial class NativeMethods
+  {
+    /// <summary>
+    /// A node of a domain's file system: a folder or a file object of the store.
+    /// </summary>
+    internal sealed class FilesystemEntry
+    {
+      internal Guid Id;
+      internal Guid ParentId;
+      internal string Name;
+      internal bool IsFolder;
+      internal bool HasExport;
+      internal ulong Size;
+      internal ulong UsedSize;
+      internal ulong DirCount;
+      internal ulong FileCount;
+      internal TALDERIXApp_Common.ObjectAttributes Attributes;
+      internal List<uint> ServerNames;
+    }
+
+    /// <summary>
+    /// The gateway cluster answers through any of its gateway nodes that answers.
+    /// </summary>
+    static ErrorCode DomainRequest(DomainManagementInternal* self, Func<SimulatedCluster, ErrorCode> theWork)
+    {
+      SimulatedCluster cluster = Target<SimulatedCluster>(self->myTarget);
+      if (cluster == null)
+        return ErrorCode.NotFound;
+      if (Members(cluster.MulticastAddress, Software.Gateway).Count == 0)
+        return ErrorCode.NetworkFailed;
+      return theWork(cluster);
+    }
+
+    /// <summary>
+    /// The first theMaxCount domains and how many there are.
+    /// </summary>
+    internal static int DomainManagementGetDomains(DomainManagementInternal* self, uint theMaxCount, List<SimulatedCluster.Domain> theDomains, uint* theCount)
+    {
+      *theCount = 0;
+      uint count = 0;
+      ErrorCode error = DomainRequest(self, theCluster =>
+      {
+        List<SimulatedCluster.Domain> domains = theCluster.Domains;
+        count = (uint)domains.Count;
+        theDomains.AddRange(domains.GetRange(0, (int)Math.Min(theMaxCount, count)));
+        return ErrorCode.None;
+      });
+      *theCount = count;
+      return (int)error;
+    }
+
+    internal static int DomainManagementGetDomain(DomainManagementInternal* self, Guid theDomainId, List<SimulatedCluster.Domain> theDomain)
+    {
+      return (int)DomainRequest(self, theCluster =>
+      {
+        SimulatedCluster.Domain domain = theCluster.FindDomain(theDomainId);
+        if (domain == null)
+          return ErrorCode.NotFound;
+        theDomain.Add(domain);
+        return ErrorCode.None;
+      });
+    }
+
+    /// <summary>
+    /// The domain keeps its files in the storage cluster of the given multicast address.
+    /// </summary>
+    internal static int DomainManagementCreateDomain(DomainManagementInternal* self, uint theStorageCluster, string theName, object theMetadata, Guid* theDomainId)
+    {
+      Guid domainId = Guid.Empty;
+      ErrorCode error = DomainRequest(self, theCluster =>
+      {
+        if (string.IsNullOrEmpty(theName))
+          return ErrorCode.InvalidArgument;
+        if (SimulatedCluster.Find(theStorageCluster) == null)
+          return ErrorCode.NotFound;
+        SimulatedCluster.Domain domain = theCluster.AddDomain(theName, theStorageCluster, theMetadata);
+        if (domain == null)
+          return ErrorCode.AlreadyExists;
+        domainId = domain.Id;
+        return ErrorCode.None;
+      });
+      *theDomainId = domainId;
+      return (int)error;
+    }
+
+    /// <summary>
+    /// What the gateway node serves of the domain (its public addresses, DNS and name).
+    /// </summary>
+    internal static int DomainManagementSetDomainInformation(DomainManagementInternal* self, uint theServerName, Guid theDomainId, object theMetadata)
+    {
+      return (int)DomainRequest(self, theCluster =>
+      {
+        SimulatedCluster.Domain domain = theCluster.FindDomain(theDomainId);
+        if (domain == null)
+          return ErrorCode.NotFound;
+        return NodeCommand(theCluster.MulticastAddress, theServerName, "set information of domain " + domain.Name, theNode =>
+        {
+          if (!theNode.Has(Software.Gateway))
+            return ErrorCode.NotFound;
+          lock (theCluster.Lock)
+            domain.GatewayInformation[theServerName] = theMetadata;
+          return ErrorCode.None;
+        });
+      });
+    }
+
+    /// <summary>
+    /// True for an object of the domain's tree: the root or an object below it.
+    /// </summary>
+    static bool InDomain(SimulatedCluster theStorage, SimulatedCluster.Domain theDomain, SimulatedCluster.StoredObject theObject)
+    {
+      for (SimulatedCluster.StoredObject parent = theObject; parent != null; parent = theStorage.FindObject(parent.ParentID))
+      {
+        if (parent.ParentID == theDomain.Id)
+          return true;
+      }
+      return false;
+    }
+
+    /// <summary>
+    /// The folder of the domain's tree, or null.
+    /// </summary>
+    static SimulatedCluster.StoredObject FindFolder(SimulatedCluster theStorage, SimulatedCluster.Domain theDomain, Guid theFolderId)
+    {
+      SimulatedCluster.StoredObject folder = theStorage.FindObject(theFolderId);
+      return (InDomain(theStorage, theDomain, folder) && SimulatedCluster.IsFolder(folder)) ? folder : null;
+    }
+
+    /// <summary>
+    /// Exports a folder (Guid.Empty: the root, which the first export creates); an export's name
+    /// is used once per domain.
+    /// </summary>
+    internal static int DomainManagementCreateDomainExport(DomainManagementInternal* self, Guid theDomainId, Guid theFolderId, string theName, object theExport, Guid* theExportedFolderId)
+    {
+      Guid folderId = Guid.Empty;
+      ErrorCode error = DomainRequest(self, theCluster =>
+      {
+        SimulatedCluster.Domain domain = theCluster.FindDomain(theDomainId);
+        if (domain == null)
+          return ErrorCode.NotFound;
+        if (string.IsNullOrEmpty(theName))
+          return ErrorCode.InvalidArgument;
+        SimulatedCluster storage = SimulatedCluster.Find(domain.StorageCluster);
+        lock (theCluster.Lock)
+        {
+          foreach (List<KeyValuePair<string, object>> exports in domain.Exports.Values)
+          {
+            if (exports.Exists(theOther => string.Equals(theOther.Key, theName, StringComparison.OrdinalIgnoreCase)))
+              return ErrorCode.AlreadyExists;
+          }
+          if (theFolderId == Guid.Empty)
+          {
+            if (domain.RootId == Guid.Empty)
+            {
+              domain.RootId = storage.CreateFolder(domain.Id);
+              domain.FolderNames[domain.RootId] = domain.Name;
+            }
+            folderId = domain.RootId;
+          }
+          else if (FindFolder(storage, domain, theFolderId) != null)
+            folderId = theFolderId;
+          else
+            return ErrorCode.NotFound;
+          if (!domain.Exports.ContainsKey(folderId))
+            domain.Exports[folderId] = new List<KeyValuePair<string, object>>();
+          domain.Exports[folderId].Add(new KeyValuePair<string, object>(theName, theExport));
+        }
+        return ErrorCode.None;
+      });
+      *theExportedFolderId = folderId;
+      return (int)error;
+    }
+
+    /// <summary>
+    /// A group or member; its name is used once per domain.
+    /// </summary>
+    static int AddPrincipal(DomainManagementInternal* self, Guid theDomainId, string theName, string thePassword, object theMetadata, bool theIsGroup, Guid* theId)
+    {
+      Guid id = Guid.Empty;
+      ErrorCode error = DomainRequest(self, theCluster =>
+      {
+        SimulatedCluster.Domain domain = theCluster.FindDomain(theDomainId);
+        if (domain == null)
+          return ErrorCode.NotFound;
+        if (string.IsNullOrEmpty(theName))
+          return ErrorCode.InvalidArgument;
+        lock (theCluster.Lock)
+        {
+          List<SimulatedCluster.Principal> principals = theIsGroup ? domain.Groups : domain.Members;
+          if (principals.Exists(thePrincipal => string.Equals(thePrincipal.Name, theName, StringComparison.OrdinalIgnoreCase)))
+            return ErrorCode.AlreadyExists;
+          id = Guid.NewGuid();
+          principals.Add(new SimulatedCluster.Principal { Id = id, Name = theName, Password = thePassword, Metadata = theMetadata });
+        }
+        return ErrorCode.None;
+      });
+      *theId = id;
+      return (int)error;
+    }
+
+    internal static int DomainManagementCreateDomainGroup(DomainManagementInternal* self, Guid theDomainId, string theName, object theMetadata, Guid* theGroupId)
+    {
+      return AddPrincipal(self, theDomainId, theName, null, theMetadata, true, theGroupId);
+    }
+
+    internal static int DomainManagementCreateDomainMember(DomainManagementInternal* self, Guid theDomainId, string theName, string thePassword, object theMetadata, Guid* theMemberId)
+    {
+      return AddPrincipal(self, theDomainId, theName, thePassword, theMetadata, false, theMemberId);
+    }
+
+    /// <summary>
+    /// The entry of an object of the domain's tree; a folder counts what lies below it.
+    /// </summary>
+    static FilesystemEntry ToEntry(SimulatedCluster theStorage, SimulatedCluster.Domain theDomain, Guid theId, SimulatedCluster.StoredObject theObject)
+    {
+      FilesystemEntry entry = new FilesystemEntry { Id = theId, ParentId = theObject.ParentID, IsFolder = SimulatedCluster.IsFolder(theObject), Size = (ulong)theObject.Data.Length };
+      lock (theStorage.Lock)
+      {
+        entry.Name = theDomain.FolderNames.TryGetValue(theId, out entry.Name) ? entry.Name : theId.ToString();
+        entry.HasExport = theDomain.Exports.ContainsKey(theId);
+      }
+      entry.UsedSize = theStorage.UsedSize(theId);
+      foreach (SimulatedCluster.StoredObject child in theStorage.Children(theId).Values)
+      {
+        if (SimulatedCluster.IsFolder(child))
+          entry.DirCount++;
+        else
+          entry.FileCount++;
+      }
+      entry.Attributes = (((theObject.Attributes & MeltaNex.ObjectAttributes.oaBlock) != 0) ? TALDERIXApp_Common.ObjectAttributes.Extent : 0) | (entry.IsFolder ? TALDERIXApp_Common.ObjectAttributes.Envelope : 0);
+      entry.ServerNames = theStorage.Holders(theId);
+      return entry;
+    }
+
+    /// <summary>
+    /// The folders and files under theParentId (Guid.Empty: the domain's root folder), at most
+    /// theMaxCount, and how many there are.
+    /// </summary>
+    internal static int DomainManagementListFilesystem(DomainManagementInternal* self, Guid theDomainId, Guid theParentId, uint theMaxCount, List<FilesystemEntry> theEntries, uint* theCount)
+    {
+      uint count = 0;
+      ErrorCode error = DomainRequest(self, theCluster =>
+      {
+        SimulatedCluster.Domain domain = theCluster.FindDomain(theDomainId);
+        if (domain == null)
+          return ErrorCode.NotFound;
+        SimulatedCluster storage = SimulatedCluster.Find(domain.StorageCluster);
+        SortedDictionary<Guid, SimulatedCluster.StoredObject> children = new SortedDictionary<Guid, SimulatedCluster.StoredObject>();
+        if (theParentId == Guid.Empty)
+        {
+          if (domain.RootId != Guid.Empty && storage.FindObject(domain.RootId) != null)
+            children[domain.RootId] = storage.FindObject(domain.RootId);
+        }
+        else if (FindFolder(storage, domain, theParentId) != null)
+          children = storage.Children(theParentId);
+        else
+          return ErrorCode.NotFound;
+        count = (uint)children.Count;
+        foreach (KeyValuePair<Guid, SimulatedCluster.StoredObject> child in children)
+        {
+          if (theEntries.Count >= theMaxCount)
+            break;
+          theEntries.Add(ToEntry(storage, domain, child.Key, child.Value));
+        }
+        return ErrorCode.None;
+      });
+      *theCount = count;
+      return (int)error;
+    }
+
+    /// <summary>
+    /// The properties of a folder or file of any domain, read through the node of the private
+    /// server name.
+    /// </summary>
+    internal static int DomainManagementGetFileProperties(DomainManagementInternal* self, Guid theId, uint thePrivateServerName, List<FilesystemEntry> theEntry)
+    {
+      return (int)DomainRequest(self, theCluster =>
+      {
+        SimulatedNode node = SimulatedCluster.AllNodes.Find(theNode => theNode.PrivateServerName == thePrivateServerName);
+        if (node == null)
+          return ErrorCode.NotFound;
+        if (!node.PoweredOn)
+          return ErrorCode.NetworkFailed;
+        foreach (SimulatedCluster.Domain domain in theCluster.Domains)
+        {
+          SimulatedCluster storage = SimulatedCluster.Find(domain.StorageCluster);
+          SimulatedCluster.StoredObject storedObject = storage.FindObject(theId);
+          if (InDomain(storage, domain, storedObject))
+          {
+            theEntry.Add(ToEntry(storage, domain, theId, storedObject));
+            return ErrorCode.None;
+          }
+        }
+        return ErrorCode.NotFound;
+      });
+    }
+
+    /// <summary>
+    /// Reads from theOffset as much of the object as the buffer holds; theRemaining counts the
+    /// bytes from theOffset to the end, those read included. The object is looked for in the
+    /// storage clusters of the domains and in the gateway's own cluster.
+    /// </summary>
+    internal static int DomainManagementReadObjectData(DomainManagementInternal* self, Guid theObjectId, ulong theOffset, byte[] theBuffer, uint* theRead, uint* theRemaining)
+    {
+      *theRead = 0;
+      *theRemaining = 0;
+      byte[] data = null;
+      ErrorCode error = DomainRequest(self, theCluster =>
+      {
+        List<uint> storages = theCluster.Domains.ConvertAll(theDomain => theDomain.StorageCluster);
+        storages.Add(theCluster.MulticastAddress);
+        foreach (uint storage in storages)
+        {
+          SimulatedCluster.StoredObject storedObject = SimulatedCluster.Find(storage).FindObject(theObjectId);
+          if (storedObject != null)
+          {
+            data = storedObject.Data;
+            return ErrorCode.None;
+          }
+        }
+        return ErrorCode.NotFound;
+      });
+      if (error != ErrorCode.None)
+        return (int)error;
+      if (theOffset > (ulong)data.Length)
+        return (int)ErrorCode.InvalidArgument;
+      *theRemaining = (uint)(data.Length - (long)theOffset);
+      *theRead = (uint)Math.Min(*theRemaining, theBuffer.Length);
+      Array.Copy(data, (long)theOffset, theBuffer, 0, *theRead);
+      return (int)ErrorCode.None;
+    }
+
+    /// <summary>
+    /// A target of a domain, as it was given when it was made.
+    /// </summary>
+    internal static int DomainManagementGetISCSITarget(DomainManagementInternal* self, Guid theTargetId, List<object> theTarget)
+    {
+      return (int)DomainRequest(self, theCluster =>
+      {
+        foreach (SimulatedCluster.Domain domain in theCluster.Domains)
+        {
+          object target;
+          lock (theCluster.Lock)
+            domain.ISCSITargets.TryGetValue(theTargetId, out target);
+          if (target != null)
+          {
+            theTarget.Add(target);
+            return ErrorCode.None;
+          }
+        }
+        return ErrorCode.NotFound;
+      });
+    }
+
+    /// <summary>
+    /// Checks the form of the antivirus settings: one or more host:port entries (separated by
+    /// commas or semicolons) and timeouts above zero. No antivirus server is called: the
+    /// simulated cluster has none.
+    /// </summary>
+    internal static void PolicyManagementVerifyAntivirusConfiguration(PolicyManagementInternal* self, TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError, ushort theProvider, string theConnectionString, ushort theTimeout, ushort theBackgroundScanTimeout)
+    {
+      theError->myCode = (int)ErrorCode.InvalidArgument;
+      if (Target<SimulatedCluster>(self->myTarget) == null)
+      {
+        theError->myCode = (int)ErrorCode.NotFound;
+        return;
+      }
+      if (theProvider == 0 || theTimeout == 0 || theBackgroundScanTimeout == 0 || string.IsNullOrWhiteSpace(theConnectionString))
+        return;
+      foreach (string server in theConnectionString.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+      {
+        string[] parts = server.Trim().Split(':');
+        ushort port;
+        if (parts.Length != 2 || parts[0].Length == 0 || Uri.CheckHostName(parts[0]) == UriHostNameType.Unknown || !ushort.TryParse(parts[1], out port) || port == 0)
+          return;
+      }
+      theError->myCode = (int)ErrorCode.None;
+    }
+  }
+}
