@@ -1276,6 +1276,56 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             }
         }
 
+        /// <summary>
+        /// The interfaces and networks of the gateway node that theInfo names, read under the node's
+        /// lock; the name is released afterwards.
+        /// </summary>
+        internal unsafe static void
+        ToGatewayNetworkConfig(
+            TALDERIXApp_Common.CommonBlob10304A* theInfo,
+            Gateway.GatewayNetworkConfig theDestination
+        )
+        {
+            System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.FromIntPtr(theInfo->myNode);
+            Cluster.Simulation.SimulatedNode node = (Cluster.Simulation.SimulatedNode)handle.Target;
+            handle.Free();
+            theDestination.Interfaces = new System.Collections.Generic.List<Gateway.GatewayNetworkInfo>();
+            theDestination.Networks = new System.Collections.Generic.List<Gateway.GatewayNetwork>();
+            theDestination.PublicIPs = new System.Collections.Generic.List<Gateway.GatewayPublicIP>();
+            lock (node)
+            {
+                foreach (Cluster.Simulation.SimulatedInterface source in node.Interfaces)
+                {
+                    Gateway.GatewayNetworkInfo networkInfo = new Gateway.GatewayNetworkInfo();
+                    networkInfo.Name = source.Name;
+                    networkInfo.Index = theDestination.Interfaces.Count;
+                    networkInfo.ParentIndex = source.ParentIndex;
+                    networkInfo.Flags = ToNetworkInfoFlag(node.GatewayFlags(source));
+                    networkInfo.MacAddress = source.MacAddress;
+                    networkInfo.LinkSpeed = source.LinkSpeed;
+                    networkInfo.MTU = source.MTU;
+                    networkInfo.BondMode = source.BondMode;
+                    networkInfo.BondXmitHashPolicy = source.BondXmitHashPolicy;
+                    networkInfo.BondLacpRate = source.BondLacpRate;
+                    networkInfo.BondMiiMon = source.BondMiiMon;
+                    networkInfo.IsLinkDown = source.IsLinkDown;
+                    networkInfo.VlanId = source.VlanId;
+                    networkInfo.Gateway = source.Gateway;
+                    networkInfo.DnsServer = source.DnsServer;
+                    networkInfo.Address = new System.Collections.Generic.List<long>(source.Address);
+                    networkInfo.Netmask = new System.Collections.Generic.List<long>(source.Netmask);
+                    theDestination.Interfaces.Add(networkInfo);
+                }
+                foreach (System.Collections.Generic.KeyValuePair<int, string> network in node.Networks)
+                {
+                    Gateway.GatewayNetwork gatewayNetwork = new Gateway.GatewayNetwork();
+                    gatewayNetwork.NetworkId = network.Key;
+                    gatewayNetwork.InterfaceIndex = node.Interfaces.IndexOf(node.FindInterface(network.Value));
+                    theDestination.Networks.Add(gatewayNetwork);
+                }
+            }
+        }
+
         internal static TALDERIXApp_Common.ServerDatacenter
         ToServerDatacenter(
             ServerDatacenter theDatacenter

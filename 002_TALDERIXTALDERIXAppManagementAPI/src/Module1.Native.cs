@@ -171,12 +171,12 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// The status read of a gateway node: NotFound for a node the cluster does not hold.
+	/// The status read of a gateway node: its NTP server, and in theInfo the node whose interfaces
+	/// and networks the caller reads; NotFound for a server name that no node has.
 	/// </summary>
 	internal static void bwn(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
 	{
-		Cluster.Simulation.SimulatedNode node = Cluster.Simulation.SimulatedCluster.FindNode(theServerName);
-		theError->myCode = (int)((node == null || node.ClusterAddress != self->myClusterAddress) ? TALDERIXAppManagementErrorCode.NotFound : TALDERIXAppManagementErrorCode.None);
+		NativeMethods.GatewayClusterGetNetworkConfig(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo);
 	}
 
 	internal static void bwm(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using Cluster.Simulation;
@@ -14,17 +15,25 @@ using Xunit;
 namespace BraroTix.Tests
 {
     /// <summary>
-    /// The configuration, disk, node and network members of StorageCluster and GatewayCluster on a
-    /// fresh simulated cluster of tests/BraroTix.Tests/cluster.xml.
+    /// The configuration, disk, node and network members of StorageCluster and GatewayCluster, each
+    /// test on a fresh simulated cluster of tests/BraroTix.Tests/cluster.xml.
     /// </summary>
     [Collection("SimulatedCluster")]
-    public class ClusterConfigTests
+    public class ClusterConfigTests : IDisposable
     {
         const int Interval = 20;
         static readonly XElement ourSettings = ClusterSettings.Load().Root;
         static readonly IPAddress ourMulticastAddress = IPAddress.Parse((string)ourSettings.Element("cluster").Attribute("multicast"));
 
         public ClusterConfigTests()
+        {
+            SimulatedCluster.Reset();
+        }
+
+        /// <summary>
+        /// The next test class finds the cluster as the settings file describes it.
+        /// </summary>
+        public void Dispose()
         {
             SimulatedCluster.Reset();
         }
@@ -92,9 +101,12 @@ namespace BraroTix.Tests
                 Assert.Equal(ManagementErrorCode.None, cluster.GetClusterConfig(serverName, clusterConfig));
                 Assert.Equal(new[] { ServerName("node1", "private"), ServerName("node2", "private") }, clusterConfig.PrimaryGatewayNames.OrderBy(theName => theName));
                 Assert.Empty(clusterConfig.Networks);
+                // A test alert needs the SMTP server of the configuration.
+                Assert.Equal(ManagementErrorCode.InvalidArgument, cluster.TestAlertMessage(serverName).Code);
                 clusterConfig.ConfigVersion = 3;
                 clusterConfig.SmtpServer = "mail.cluster.test";
                 Assert.Equal(ManagementErrorCode.None, cluster.SetClusterConfig(serverName, clusterConfig));
+                Assert.Same(ManagementError.None, cluster.TestAlertMessage(serverName));
 
                 var serverConfig = new GatewayServerConfig();
                 Assert.Equal(ManagementErrorCode.None, cluster.GetServerConfig(serverName, serverConfig));
@@ -196,5 +208,81 @@ namespace BraroTix.Tests
             }
         }
 
+        [Fact]
+        public void NetworkChangesOfAGatewayNodeAreSeenInItsNetworkConfig()
+        {
+            uint serverName = ServerName("node1");
+            using (GatewayManagement gateway = new GatewayManagement())
+            {
+                GatewayCluster cluster = gateway.AddCluster(ourMulticastAddress);
+                Assert.Same(ManagementError.None, cluster.CreateVlan(serverName, "eth1", 10));
+                uint address = ServerName("node1", "private") + 0x100;
+                Assert.Same(ManagementError.None, cluster.AssignNetworkInterfaceToNetwork(serverName, 3, "eth1", 10, address, 0xFFFFFF00));
+                var change = new NetworkConfiguration { TargetName = "eth0", Gateway = 1, DnsServer = 2 };
+                Assert.Same(ManagementError.None, cluster.ModifyNetworkInterface(serverName, NetworkInterfaceIPFlags.Gateway | NetworkInterfaceIPFlags.DNS, change));
+                Assert.Same(ManagementError.None, cluster.ModifyNtpServer(serverName, "ntp.cluster.test"));
+
+                var config = new GatewayNetworkConfig();
+                Assert.Same(ManagementError.None, cluster.GetServerNetworkConfig(serverName, config));
+                GatewayNetworkInfo vlan = config.Interfaces.Single(theInterface => theInterface.Name == "eth1.10");
+                Assert.Equal(new object[] { (short)10, config.Interfaces.FindIndex(theInterface => theInterface.Name == "eth1"), NetworkInfoFlag.VLAN }, new object[] { vlan.VlanId, vlan.ParentIndex, vlan.Flags });
+                Assert.Equal((uint)IPAddress.HostToNetworkOrder((int)address), vlan.Address.Single());
+                Assert.Equal(vlan.Index, config.Networks.Single(theNetwork => theNetwork.NetworkId == 3).InterfaceIndex);
+                GatewayNetworkInfo eth0 = config.Interfaces.Single(theInterface => theInterface.Name == "eth0");
+                Assert.Equal(new long[] { 1, 2 }, new[] { eth0.Gateway, eth0.DnsServer });
+                Assert.Equal("ntp.cluster.test", config.NtpServer);
+
+                var sections = new List<GatewayOsInformationSection>();
+                byte[] report;
+                Assert.Same(ManagementError.None, cluster.GetOsInformation(serverName, GatewayOsInformationType.NetworkConfig, sections, out report));
+                Assert.Equal(config.Interfaces.Count, sections.Count);
+                Assert.Contains("eth1.10", Encoding.ASCII.GetString(report, (int)sections.Last().Offset, (int)sections.Last().Length));
+
+                Assert.Same(ManagementError.None, cluster.DeleteVlan(serverName, "eth1", 10));
+                config = new GatewayNetworkConfig();
+                cluster.GetServerNetworkConfig(serverName, config);
+                Assert.DoesNotContain(config.Interfaces, theInterface => theInterface.Name == "eth1.10");
+                Assert.Empty(config.Networks);
+                gateway.RemoveCluster(cluster);
+            }
+        }
+
+        [Fact]
+        public void TakingTheCosBucketOverEndsTheConflictThatTheStatusReports()
+        {
+            uint serverName = ServerName("node1");
+            var conflicts = new ConcurrentDictionary<uint, bool>();
+            using (GatewayManagement gateway = new GatewayManagement())
+            {
+                gateway.Start((theServerName, theAddress, theStatus) => conflicts[theServerName] = theStatus.IsCOSStorageInConflict, Interval);
+                GatewayCluster cluster = gateway.AddCluster(ourMulticastAddress);
+                WaitFor(() => conflicts.ContainsKey(serverName) && conflicts[serverName]);
+
+                Assert.Same(ManagementError.None, cluster.CosTakeOwnerhipOfStorage(ServerName("node2")));
+                WaitFor(() => !conflicts[serverName]);
+                gateway.PrepareRemoveCluster(cluster);
+                gateway.RemoveCluster(cluster);
+            }
+        }
+
+        [Fact]
+        public void NetworkCommandsReportTheLibraryErrors()
+        {
+            uint serverName = ServerName("node1");
+            using (GatewayManagement gateway = new GatewayManagement())
+            {
+                GatewayCluster cluster = gateway.AddCluster(ourMulticastAddress);
+                Assert.Equal(ManagementErrorCode.NotFound, cluster.CreateVlan(serverName, "eth9", 10).Code);
+                Assert.Equal(ManagementErrorCode.InvalidArgument, cluster.CreateVlan(serverName, "eth1", 0).Code);
+                Assert.Same(ManagementError.None, cluster.CreateVlan(serverName, "eth1", 20));
+                Assert.Equal(ManagementErrorCode.AlreadyExists, cluster.CreateVlan(serverName, "eth1", 20).Code);
+                Assert.Equal(ManagementErrorCode.NotFound, cluster.DeleteVlan(serverName, "eth1", 30).Code);
+                Assert.Equal(ManagementErrorCode.NotFound, cluster.ModifyNetworkInterface(serverName, NetworkInterfaceIPFlags.MTU, new NetworkConfiguration { TargetName = "eth9" }).Code);
+                // node3 runs no gateway, and the multicast address names no node.
+                Assert.Equal(ManagementErrorCode.NotFound, cluster.GetServerNetworkConfig(ServerName("node3"), new GatewayNetworkConfig()).Code);
+                Assert.Equal(ManagementErrorCode.NotFound, cluster.ModifyNtpServer(ClusterSettings.ToServerName(ourMulticastAddress), "ntp.cluster.test").Code);
+                gateway.RemoveCluster(cluster);
+            }
+        }
     }
 }

@@ -593,6 +593,115 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
       return CLRHelper.ToError(error);
     }
 
+    /// <summary>
+    /// The NTP server, interfaces and cluster networks of the node, read with the gateway status
+    /// call; theConfig is filled only when the read succeeds.
+    /// </summary>
+    unsafe public ManagementError GetServerNetworkConfig(UInt32 theServerName, GatewayNetworkConfig theConfig)
+    {
+      TALDERIXAppManagementError error;
+      sbyte* ntpServer = stackalloc sbyte[256];
+      Common.CommonBlob10304A info;
+      Common.CommonBlob184A networks;
+      Common.CommonBlob1008A publicIPs;
+      Module1.GatewayClusterGetStatus((GatewayClusterInternal*)myInternal, &error, theServerName, ntpServer, 256, &info, &networks, &publicIPs);
+      if (error.myCode == 0)
+      {
+        theConfig.NtpServer = new string(ntpServer);
+        CLRHelper.ToGatewayNetworkConfig(&info, theConfig);
+      }
+      return CLRHelper.ToError(&error);
+    }
+
+    /// <summary>
+    /// Changes, on the interface theConfig names, the settings that theFlags select; TakeOnline
+    /// brings the interface up.
+    /// </summary>
+    unsafe public ManagementError ModifyNetworkInterface(UInt32 theServerName, NetworkInterfaceIPFlags theFlags, NetworkConfiguration theConfig)
+    {
+      GatewayCommon.GatewayNetworkInterfaceFlags flags;
+      CLRHelper.ToGatewayNetworkInterfaceIPFlags(theFlags, &flags);
+      TALDERIXAppManagementError error;
+      NativeMethods.GatewayClusterModifyNetworkInterface((GatewayClusterInternal*)myInternal, &error, theServerName, theConfig.TargetName, flags, theConfig.IpAddress, theConfig.SubnetMask, theConfig.Gateway, theConfig.DnsServer, theConfig.MTU);
+      return CLRHelper.ToError(&error);
+    }
+
+    unsafe public ManagementError ModifyNtpServer(UInt32 theServerName, String theNtpServer)
+    {
+      TALDERIXAppManagementError error;
+      NativeMethods.GatewayClusterModifyNtpServer((GatewayClusterInternal*)myInternal, &error, theServerName, theNtpServer);
+      return CLRHelper.ToError(&error);
+    }
+
+    /// <summary>
+    /// The interface (or its VLAN theVlanId, -1 for none) carries the cluster network, with the
+    /// address and netmask given as server names (0 keeps the interface's); an empty interface name
+    /// takes the network off the node.
+    /// </summary>
+    unsafe public ManagementError AssignNetworkInterfaceToNetwork(UInt32 theServerName, Int32 theNetworkId, String theInterfaceName, Int16 theVlanId, UInt32 theIPAddress, UInt32 theNetmask)
+    {
+      TALDERIXAppManagementError error;
+      NativeMethods.GatewayClusterAssignNetworkInterfaceToNetwork((GatewayClusterInternal*)myInternal, &error, theServerName, theNetworkId, theInterfaceName, theVlanId, theIPAddress, theNetmask);
+      return CLRHelper.ToError(&error);
+    }
+
+    unsafe public ManagementError CreateVlan(UInt32 theServerName, String theInterfaceName, Int16 theVlanId)
+    {
+      TALDERIXAppManagementError error;
+      NativeMethods.GatewayClusterCreateVlan((GatewayClusterInternal*)myInternal, &error, theServerName, theInterfaceName, theVlanId);
+      return CLRHelper.ToError(&error);
+    }
+
+    unsafe public ManagementError DeleteVlan(UInt32 theServerName, String theInterfaceName, Int16 theVlanId)
+    {
+      TALDERIXAppManagementError error;
+      NativeMethods.GatewayClusterDeleteVlan((GatewayClusterInternal*)myInternal, &error, theServerName, theInterfaceName, theVlanId);
+      return CLRHelper.ToError(&error);
+    }
+
+    /// <summary>
+    /// The node sends a test alert through the SMTP server of the cluster configuration it holds.
+    /// </summary>
+    unsafe public ManagementError TestAlertMessage(UInt32 theServerName)
+    {
+      TALDERIXAppManagementError error;
+      NativeMethods.GatewayClusterTestAlertMessage((GatewayClusterInternal*)myInternal, &error, theServerName);
+      return CLRHelper.ToError(&error);
+    }
+
+    /// <summary>
+    /// The node's report of the given type in theBuffer (ASCII); each section gives the offset and
+    /// length of one part of it.
+    /// </summary>
+    unsafe public ManagementError GetOsInformation(UInt32 theServerName, GatewayOsInformationType theType, System.Collections.Generic.List<GatewayOsInformationSection> theSections, out byte[] theBuffer)
+    {
+      System.Collections.Generic.List<string> sections = new System.Collections.Generic.List<string>();
+      TALDERIXAppManagementError error;
+      NativeMethods.GatewayClusterGetOsInformation((GatewayClusterInternal*)myInternal, &error, theServerName, CLRHelper.ToGatewayOsInformationType(theType), sections);
+      theBuffer = System.Text.Encoding.ASCII.GetBytes(string.Concat(sections));
+      UInt32 offset = 0;
+      foreach (string section in sections)
+      {
+        GatewayOsInformationSection informationSection = new GatewayOsInformationSection();
+        informationSection.Offset = offset;
+        informationSection.Length = (UInt32)section.Length;
+        theSections.Add(informationSection);
+        offset += informationSection.Length;
+      }
+      return CLRHelper.ToError(&error);
+    }
+
+    /// <summary>
+    /// The cluster takes over the COS bucket that another cluster holds; its gateway nodes no
+    /// longer report a conflict.
+    /// </summary>
+    unsafe public ManagementError CosTakeOwnerhipOfStorage(UInt32 theServerName)
+    {
+      TALDERIXAppManagementError error;
+      NativeMethods.GatewayClusterCosTakeOwnerhipOfStorage((GatewayClusterInternal*)myInternal, &error, theServerName);
+      return CLRHelper.ToError(&error);
+    }
+
     internal GatewayCluster()
     {
       // Built once here; OnStatus passes this same object, by reference, on every update.

@@ -168,6 +168,20 @@ namespace Cluster.Simulation
       get { return HostName + " enclosure"; }
     }
 
+    /// <summary>
+    /// The interface's flags as the gateway reports them: the interface that holds the node's
+    /// private address carries the private network, the one that holds its own address the
+    /// management network.
+    /// </summary>
+    internal TALDERIXApp_GatewayCommon.GatewayNetworkInfoFlag GatewayFlags(SimulatedInterface theInterface)
+    {
+      TALDERIXApp_GatewayCommon.GatewayNetworkInfoFlag flags = theInterface.Flags;
+      if (theInterface.Address.Contains(ToAddress(PrivateServerName)))
+        flags |= TALDERIXApp_GatewayCommon.GatewayNetworkInfoFlag.Private;
+      if (theInterface.Address.Contains(ToAddress(ServerName)))
+        flags |= TALDERIXApp_GatewayCommon.GatewayNetworkInfoFlag.Management;
+      return flags;
+    }
   }
 
   internal sealed partial class SimulatedDisk
