@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Xml.Linq;
+using Cluster.Simulation;
+using TALDERIX.TALDERIXApp.ManagementAPI;
+using TALDERIX.TALDERIXApp.ManagementAPI.Debug;
+using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
+using TALDERIX.TALDERIXApp.TALDERIXAppAPI;
+using Xunit;
+using FileInfo = TALDERIX.TALDERIXApp.ManagementAPI.FileInfo;
+using FileStream = TALDERIX.TALDERIXApp.TALDERIXAppAPI.FileStream;
+
+namespace BraroTix.Tests
+{
+    /// <summary>
+    /// DomainManagement, PolicyManagement and DebugManagement on the simulated cluster of
+    /// tests/BraroTix.Tests/cluster.xml, as the file-system wizard and tab, DownloadFileWindow,
+    /// the antivirus settings and VerifyClusterWindow drive them. The cluster is started afresh
+    /// after each test.
+    /// </summary>
+    [Collection("SimulatedCluster")]
+    public class DomainDebugTests : IDisposable
+    {
+        static readonly XElement ourSettings = ClusterSettings.Load().Root;
+        static readonly IPAddress ourMulticastAddress = IPAddress.Parse((string)ourSettings.Element("cluster").Attribute("multicast"));
+
+        readonly GatewayManagement myGateway = new GatewayManagement();
+        readonly GatewayCluster myCluster;
+
+        public DomainDebugTests()
+        {
+            myGateway.Start((theServerName, theAddress, theStatus) => { }, 1000);
+            myCluster = myGateway.AddCluster(ourMulticastAddress);
+        }
+
+        public void Dispose()
+        {
+            myGateway.PrepareRemoveCluster(myCluster);
+            myGateway.RemoveCluster(myCluster);
+            myGateway.Stop();
+            SimulatedCluster.Reset();
+        }
+
+        static uint PrivateServerName(string theHostName)
+        {
+            return ClusterSettings.ToServerName(IPAddress.Parse((string)ourSettings.Elements("node").Single(theNode => (string)theNode.Attribute("hostname") == theHostName).Attribute("private")));
+        }
+
+        /// <summary>
+        /// The storage server names of the cluster, as VerifyClusterWindow lists them.
+        /// </summary>
+        static List<int> StorageServerNames()
+        {
+            return ourSettings.Elements("node").Where(theNode => (string)theNode.Attribute("cluster") != null && ((string)theNode.Attribute("roles")).Contains("ObjectStore"))
+                .Select(theNode => (int)ClusterSettings.ToServerName(IPAddress.Parse((string)theNode.Attribute("address")))).ToList();
+        }
+
+        /// <summary>
+        /// Writes the bytes as a new object through the data path, as UploadFileWindow does.
+        /// </summary>
+        static Guid Upload(byte[] theData)
+        {
+            Guid fileID = Guid.NewGuid();
+            using (CalbezoStorageCluster storage = new CalbezoStorageCluster(IPAddress.Loopback, ourMulticastAddress))
+            using (TALDERIX.TALDERIXApp.TALDERIXAppAPI.FileInfo fileInfo = storage.GetFileInfo(fileID))
+            {
+                FileStream fileStream;
+                Assert.Equal(CalbezoError.None, fileInfo.Create(out fileStream));
+                Assert.Equal(CalbezoError.None, fileStream.Write(theData, 0, theData.Length));
+                Assert.Equal(CalbezoError.None, fileStream.Close());
+            }
+            return fileID;
+        }
+
+        /// <summary>
+        /// The wizard's steps: the file system, its share, a group and a member.
+        /// </summary>
+        static Guid CreateFileSystem(DomainManagement theDomains, string theName)
+        {
+            Guid domainId;
+            var metadata = new GatewayDomainMetadata { Enabled = true, DefaultTier = ObjectTier.Tier0, Flags = GatewayDomainFlags.UseHomeDir };
+            Assert.Equal(ManagementErrorCode.None, theDomains.CreateDomain(ourMulticastAddress.Address, theName, metadata, out domainId));
+            Assert.Equal(ManagementErrorCode.None, theDomains.CreateDomainExport(domainId, Guid.Empty, theName + "share", GatewayExportType.SMB, null, "", "", "", null, "", null, "", GatewayExportFlags.NFSAllowRootAccess, true));
+            return domainId;
+        }
+
+        [Fact]
+        public void DomainExportGroupAndMemberAreCreatedAndSeenByGetDomains()
+        {
+            DomainManagement domains = myCluster.GetDomainManagement();
+            Guid first = CreateFileSystem(domains, "fs1");
+            Guid second = CreateFileSystem(domains, "fs2");
+
+            var list = new List<GatewayDomain>();
+            uint count;
+            Assert.Equal(ManagementErrorCode.None, domains.GetDomains(1, list, out count));
+            Assert.Equal(2u, count);
+            Assert.Equal(new[] { first }, list.Select(theDomain => theDomain.DomainId));
+            Assert.Equal(ManagementErrorCode.None, domains.GetDomains(count, list, out count));
+            Assert.Equal(new[] { "fs1", "fs2" }, list.Select(theDomain => theDomain.Name));
+            Assert.Equal(GatewayDomainFlags.UseHomeDir, list[0].Flags);
+            Assert.Equal(ourMulticastAddress.Address, list[0].StorageCluster);
+
+            GatewayDomain domain;
+            GatewayDomainMetadata metadata;
+            Assert.Equal(ManagementErrorCode.None, domains.GetDomain(second, out domain, out metadata));
+            Assert.Equal(ObjectTier.Tier0, metadata.DefaultTier);
+
+            Guid groupId;
+            Guid memberId;
+            Assert.Equal(ManagementErrorCode.None, domains.CreateDomainGroup(first, "users", new GatewayDomainGroupMetadata(), out groupId));
+            Assert.Equal(ManagementErrorCode.None, domains.CreateDomainMember(first, "admin", "secret", new GatewayDomainMemberMetadata { MainGroup = groupId }, out memberId));
+            Assert.NotEqual(Guid.Empty, memberId);
+            Assert.Equal(ManagementErrorCode.AlreadyExists, domains.CreateDomainGroup(first, "Users", new GatewayDomainGroupMetadata(), out groupId));
+            Assert.Equal(ManagementErrorCode.AlreadyExists, domains.CreateDomain(ourMulticastAddress.Address, "fs1", new GatewayDomainMetadata(), out groupId));
+        }
+
+        [Fact]
+        public void FileSystemListsTheRootFolderThenWhatLiesUnderIt()
+        {
+            DomainManagement domains = myCluster.GetDomainManagement();
+            Guid domainId = CreateFileSystem(domains, "fs1");
+            var roots = new List<GatewayFilesystemNode>();
+            uint count;
+            Assert.Equal(ManagementErrorCode.None, domains.ListDomainFilesystem(domainId, Guid.Empty, 1, roots, out count));
+            GatewayFilesystemNode root = Assert.Single(roots);
+            Assert.Equal("fs1", root.Name);
+            Assert.Equal(GatewayFilesystemNodeType.Directory, root.Type);
+            Assert.True(root.HasExport);
+
+            // A client of the share writes a file into the root folder.
+            SimulatedCluster storage = SimulatedCluster.Find(ourMulticastAddress);
+            Guid fileId = Guid.NewGuid();
+            storage.CreateObject(fileId, MeltaNex.ObjectAttributes.oaInitialized, root.Id);
+            storage.WriteObject(fileId, new byte[1000]);
+
+            var entries = new List<GatewayFilesystemNode>();
+            Assert.Equal(ManagementErrorCode.None, domains.ListDomainFilesystem(domainId, root.Id, 64, entries, out count));
+            Assert.Equal(GatewayFilesystemNodeType.File, Assert.Single(entries).Type);
+
+            GatewayFilesystemNodeDetailed detailed;
+            Assert.Equal(ManagementErrorCode.None, domains.GetFileProperties(root.Id, PrivateServerName("node1"), out detailed));
+            Assert.Equal(1UL, detailed.FileCount);
+            // The folder's own envelope is the 4-byte header.
+            Assert.Equal(1004UL, detailed.UsedSize);
+
+            // The folder's envelope is an object of the store, as EnvelopeWindow reads it.
+            byte[] buffer = new byte[16];
+            uint read;
+            uint remaining;
+            Assert.Equal(ManagementErrorCode.None, domains.ReadObjectData(root.Id, 0, buffer, out read, out remaining));
+            Assert.Equal("ENV", System.Text.Encoding.ASCII.GetString(buffer, 0, 3));
+        }
+
+        [Fact]
+        public void ObjectWrittenThroughTheDataPathReadsBackInPieces()
+        {
+            byte[] data = Enumerable.Range(0, 2500).Select(theIndex => (byte)theIndex).ToArray();
+            Guid fileID = Upload(data);
+            DomainManagement domains = myCluster.GetDomainManagement();
+
+            var read = new MemoryStream();
+            byte[] buffer = new byte[1024];
+            uint bytesRead;
+            uint bytesRemaining;
+            Assert.Equal(ManagementErrorCode.None, domains.ReadObjectData(fileID, 0, buffer, out bytesRead, out bytesRemaining));
+            // The first read gives the object's size, as DownloadFileWindow takes it.
+            Assert.Equal((uint)data.Length, bytesRemaining);
+            ulong offset = 0;
+            while (bytesRead > 0)
+            {
+                read.Write(buffer, 0, (int)bytesRead);
+                offset += bytesRead;
+                Assert.Equal(ManagementErrorCode.None, domains.ReadObjectData(fileID, offset, buffer, out bytesRead, out bytesRemaining));
+            }
+            Assert.Equal(data, read.ToArray());
+        }
+
+        [Fact]
+        public void UnknownDomainFolderObjectOrTargetIsNotFound()
+        {
+            DomainManagement domains = myCluster.GetDomainManagement();
+            Guid domainId = CreateFileSystem(domains, "fs1");
+            GatewayDomain domain;
+            GatewayDomainMetadata metadata;
+            Assert.Equal(ManagementErrorCode.NotFound, domains.GetDomain(Guid.NewGuid(), out domain, out metadata));
+            Assert.Null(domain);
+            uint count;
+            Assert.Equal(ManagementErrorCode.NotFound, domains.ListDomainFilesystem(domainId, Guid.NewGuid(), 64, new List<GatewayFilesystemNode>(), out count));
+            GatewayFilesystemNodeDetailed detailed;
+            Assert.Equal(ManagementErrorCode.NotFound, domains.GetFileProperties(Guid.NewGuid(), PrivateServerName("node1"), out detailed));
+            uint read;
+            uint remaining;
+            Assert.Equal(ManagementErrorCode.NotFound, domains.ReadObjectData(Guid.NewGuid(), 0, new byte[16], out read, out remaining));
+            GatewayISCSITargetDetailed target;
+            Assert.Equal(ManagementErrorCode.NotFound, domains.GetISCSITarget(Guid.NewGuid(), out target));
+            Assert.Null(target);
+            Guid groupId;
+            Assert.Equal(ManagementErrorCode.NotFound, domains.CreateDomainGroup(Guid.NewGuid(), "users", new GatewayDomainGroupMetadata(), out groupId));
+            Assert.Equal(ManagementErrorCode.NotFound, domains.SetDomainInformation(PrivateServerName("node1"), domainId, new GatewayDomainGatewayMetadata()));
+        }
+
+        [Fact]
+        public void AntivirusSettingsNeedHostAndPortEntriesAndTimeouts()
+        {
+            PolicyManagement policies = myCluster.GetPolicyManagement();
+            Assert.Equal(ManagementErrorCode.None, policies.VerifyAntivirusConfiguration(1, "av1.local:1344, av2.local:1344", 30, 300).Code);
+            Assert.Equal(ManagementErrorCode.InvalidArgument, policies.VerifyAntivirusConfiguration(1, "av1.local", 30, 300).Code);
+            Assert.Equal(ManagementErrorCode.InvalidArgument, policies.VerifyAntivirusConfiguration(1, "av1.local:70000", 30, 300).Code);
+            Assert.Equal(ManagementErrorCode.InvalidArgument, policies.VerifyAntivirusConfiguration(1, "av1.local:1344", 0, 300).Code);
+        }
+
+        [Fact]
+        public void ServersAreGroupedByTheirLocation()
+        {
+            var servers = new Dictionary<int, GeoLocation>
+            {
+                { 1, new GeoLocation { Latitude = 59.33, Longitude = 18.06, Location = "Stockholm" } },
+                { 2, new GeoLocation { Latitude = 59.33, Longitude = 18.06, Location = "Stockholm" } },
+                { 3, new GeoLocation { Latitude = 59.86, Longitude = 17.64, Location = "Uppsala" } },
+                { 4, new GeoLocation { Latitude = 40.71, Longitude = -74.00, Location = "New York" } },
+            };
+            using (DebugManagement debug = new DebugManagement())
+            {
+                Assert.Equal(ManagementErrorCode.None, debug.Start(ourMulticastAddress));
+                var groups = new List<ServerGroup>();
+                Assert.Equal(ManagementErrorCode.None, debug.GetServerGroups(servers, 2, ClusterConfigFlags.None, groups));
+                Assert.Equal(new[] { new[] { 1, 2, 3 }, new[] { 4 } }, groups.Select(theGroup => theGroup.Servers.Keys.OrderBy(theKey => theKey).ToArray()));
+
+                // By location name, and never more groups than sites.
+                groups.Clear();
+                servers[3].Location = "Stockholm";
+                Assert.Equal(ManagementErrorCode.None, debug.GetServerGroups(servers, 3, ClusterConfigFlags.UseLocation, groups));
+                Assert.Equal(new[] { new[] { 1, 2, 3 }, new[] { 4 } }, groups.Select(theGroup => theGroup.Servers.Keys.OrderBy(theKey => theKey).ToArray()));
+            }
+        }
+
+        [Fact]
+        public void FileListsShowTheCopiesAndSynchronizeAddsThem()
+        {
+            Guid fileID = Upload(new byte[] { 1, 2, 3 });
+            List<int> servers = StorageServerNames();
+            int copies = (int)ourSettings.Element("cluster").Attribute("copies");
+            using (DebugManagement debug = new DebugManagement())
+            {
+                Assert.Equal(ManagementErrorCode.None, debug.Start(ourMulticastAddress));
+                var infos = new Dictionary<int, FileInfo>();
+                Assert.Equal(ManagementErrorCode.None, debug.GetFileInfo(fileID, servers, servers, infos, true));
+                Assert.Equal(copies, infos.Count);
+                FileInfo copy = infos.Values.First();
+                Assert.Equal(3UL, copy.Size);
+                Assert.Equal(TALDERIX.TALDERIXApp.ManagementAPI.FileState.NONE, copy.State);
+
+                // Each holder lists the object when it scans the whole index range.
+                AsyncResult result = null;
+                Assert.Equal(ManagementErrorCode.None, debug.BeginGetFileList((uint)copy.ServerName, 0, 0, 0, 0, 0xFF, 0xFF, 0xF, false, ref result));
+                var files = new List<FileInfo>();
+                byte privateId;
+                byte prefixId;
+                byte uniqueId;
+                Assert.Equal(ManagementErrorCode.None, debug.EndGetFileList(result, files, out privateId, out prefixId, out uniqueId));
+                Assert.Contains(files, theFile => theFile.FileID == fileID);
+                Assert.Equal(new byte[] { 0, 0, 0 }, new[] { privateId, prefixId, uniqueId });
+                debug.ForgetRequest(result);
+
+                Assert.Equal(ManagementErrorCode.None, debug.Synchronize(fileID, servers.ToArray()));
+                infos.Clear();
+                Assert.Equal(ManagementErrorCode.None, debug.GetFileInfo(fileID, servers, servers, infos, true));
+                Assert.Equal(servers.Count, infos.Count);
+                Assert.Equal(servers.Count, infos.Values.First().ServerNames.Length);
+
+                Assert.Equal(ManagementErrorCode.NotFound, debug.Synchronize(Guid.NewGuid(), servers));
+                Assert.Equal(ManagementErrorCode.NotFound, debug.GetFileInfo(Guid.NewGuid(), servers, servers, infos, true));
+            }
+        }
+    }
+}
