@@ -45,6 +45,24 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
+    /// theWork on a domain of the cluster, under the cluster's lock; NotFound for an unknown
+    /// domain, InvalidArgument for an empty name.
+    /// </summary>
+    static ErrorCode DomainCommand(DomainManagementInternal* self, Guid theDomainId, string theName, Func<SimulatedCluster, SimulatedCluster.Domain, ErrorCode> theWork)
+    {
+      return DomainRequest(self, theCluster =>
+      {
+        SimulatedCluster.Domain domain = theCluster.FindDomain(theDomainId);
+        if (domain == null)
+          return ErrorCode.NotFound;
+        if (string.IsNullOrEmpty(theName))
+          return ErrorCode.InvalidArgument;
+        lock (theCluster.Lock)
+          return theWork(theCluster, domain);
+      });
+    }
+
+    /// <summary>
     /// The first theMaxCount domains and how many there are.
     /// </summary>
     internal static int DomainManagementGetDomains(DomainManagementInternal* self, uint theMaxCount, List<SimulatedCluster.Domain> theDomains, uint* theCount)
@@ -146,38 +164,30 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     internal static int DomainManagementCreateDomainExport(DomainManagementInternal* self, Guid theDomainId, Guid theFolderId, string theName, object theExport, Guid* theExportedFolderId)
     {
       Guid folderId = Guid.Empty;
-      ErrorCode error = DomainRequest(self, theCluster =>
+      ErrorCode error = DomainCommand(self, theDomainId, theName, (theCluster, theDomain) =>
       {
-        SimulatedCluster.Domain domain = theCluster.FindDomain(theDomainId);
-        if (domain == null)
-          return ErrorCode.NotFound;
-        if (string.IsNullOrEmpty(theName))
-          return ErrorCode.InvalidArgument;
-        SimulatedCluster storage = SimulatedCluster.Find(domain.StorageCluster);
-        lock (theCluster.Lock)
+        SimulatedCluster storage = SimulatedCluster.Find(theDomain.StorageCluster);
+        foreach (List<KeyValuePair<string, object>> exports in theDomain.Exports.Values)
         {
-          foreach (List<KeyValuePair<string, object>> exports in domain.Exports.Values)
-          {
-            if (exports.Exists(theOther => string.Equals(theOther.Key, theName, StringComparison.OrdinalIgnoreCase)))
-              return ErrorCode.AlreadyExists;
-          }
-          if (theFolderId == Guid.Empty)
-          {
-            if (domain.RootId == Guid.Empty)
-            {
-              domain.RootId = storage.CreateFolder(domain.Id);
-              domain.FolderNames[domain.RootId] = domain.Name;
-            }
-            folderId = domain.RootId;
-          }
-          else if (FindFolder(storage, domain, theFolderId) != null)
-            folderId = theFolderId;
-          else
-            return ErrorCode.NotFound;
-          if (!domain.Exports.ContainsKey(folderId))
-            domain.Exports[folderId] = new List<KeyValuePair<string, object>>();
-          domain.Exports[folderId].Add(new KeyValuePair<string, object>(theName, theExport));
+          if (exports.Exists(theOther => string.Equals(theOther.Key, theName, StringComparison.OrdinalIgnoreCase)))
+            return ErrorCode.AlreadyExists;
         }
+        if (theFolderId == Guid.Empty)
+        {
+          if (theDomain.RootId == Guid.Empty)
+          {
+            theDomain.RootId = storage.CreateFolder(theDomain.Id);
+            theDomain.FolderNames[theDomain.RootId] = theDomain.Name;
+          }
+          folderId = theDomain.RootId;
+        }
+        else if (FindFolder(storage, theDomain, theFolderId) != null)
+          folderId = theFolderId;
+        else
+          return ErrorCode.NotFound;
+        if (!theDomain.Exports.ContainsKey(folderId))
+          theDomain.Exports[folderId] = new List<KeyValuePair<string, object>>();
+        theDomain.Exports[folderId].Add(new KeyValuePair<string, object>(theName, theExport));
         return ErrorCode.None;
       });
       *theExportedFolderId = folderId;
@@ -190,21 +200,13 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     static int AddPrincipal(DomainManagementInternal* self, Guid theDomainId, string theName, string thePassword, object theMetadata, bool theIsGroup, Guid* theId)
     {
       Guid id = Guid.Empty;
-      ErrorCode error = DomainRequest(self, theCluster =>
+      ErrorCode error = DomainCommand(self, theDomainId, theName, (theCluster, theDomain) =>
       {
-        SimulatedCluster.Domain domain = theCluster.FindDomain(theDomainId);
-        if (domain == null)
-          return ErrorCode.NotFound;
-        if (string.IsNullOrEmpty(theName))
-          return ErrorCode.InvalidArgument;
-        lock (theCluster.Lock)
-        {
-          List<SimulatedCluster.Principal> principals = theIsGroup ? domain.Groups : domain.Members;
-          if (principals.Exists(thePrincipal => string.Equals(thePrincipal.Name, theName, StringComparison.OrdinalIgnoreCase)))
-            return ErrorCode.AlreadyExists;
-          id = Guid.NewGuid();
-          principals.Add(new SimulatedCluster.Principal { Id = id, Name = theName, Password = thePassword, Metadata = theMetadata });
-        }
+        List<SimulatedCluster.Principal> principals = theIsGroup ? theDomain.Groups : theDomain.Members;
+        if (principals.Exists(thePrincipal => string.Equals(thePrincipal.Name, theName, StringComparison.OrdinalIgnoreCase)))
+          return ErrorCode.AlreadyExists;
+        id = Guid.NewGuid();
+        principals.Add(new SimulatedCluster.Principal { Id = id, Name = theName, Password = thePassword, Metadata = theMetadata });
         return ErrorCode.None;
       });
       *theId = id;
