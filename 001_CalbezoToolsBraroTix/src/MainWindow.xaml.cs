@@ -204,7 +204,8 @@ namespace Calbezo.Tools.BraroTix
 
         /// <summary>
         /// Collects the recent log at start and every minute, and each second rebuilds the tree
-        /// if needed and updates the visible page.
+        /// if needed and updates the visible page. The first collection waits 5 seconds for the
+        /// discovery to find the servers.
         /// </summary>
         private void UpdateThread()
         {
@@ -212,7 +213,7 @@ namespace Calbezo.Tools.BraroTix
             {
                 try
                 {
-                    if (aPass % 60 == 0)
+                    if (aPass % 60 == 5)
                     {
                         CollectLogs();
                     }
