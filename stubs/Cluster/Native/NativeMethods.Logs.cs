@@ -28,21 +28,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// </summary>
     static readonly Dictionary<ulong, LogPiece> ourLogPieces = new Dictionary<ulong, LogPiece>();
 
-    /// <summary>
-    /// Runs theWork on the node that answers, without a line in its log (a read is no command).
-    /// </summary>
-    static ErrorCode ReadNode(uint theTargetServer, Func<SimulatedNode, ErrorCode> theWork)
-    {
-      SimulatedNode node = FindNode(0, theTargetServer);
-      if (node == null)
-        return (SimulatedCluster.FindNode(theTargetServer) == null) ? ErrorCode.NotFound : ErrorCode.NetworkFailed;
-      lock (node)
-        return theWork(node);
-    }
-
     internal static ErrorCode BootstrapGetLogInfo(BootstrapManagementInternal* self, uint theTargetServer, LogTarget theTarget, LogType theType, SortedDictionary<DateTime, long> theFiles)
     {
-      return ReadNode(theTargetServer, theNode =>
+      return (ErrorCode)NodeRead(0, theTargetServer, theNode =>
       {
         foreach (KeyValuePair<DateTime, long> file in theNode.LogFiles(theTarget, theType))
           theFiles[file.Key] = file.Value;
@@ -81,7 +69,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       byte[] piece = null;
       *theBytesWritten = 0;
       *theNextPosition = thePosition;
-      ErrorCode error = ReadNode(theTargetServer, theNode => ReadLog(theNode, theTarget, theType, theDate, thePosition, theFilter, theSize, out piece));
+      ErrorCode error = (ErrorCode)NodeRead(0, theTargetServer, theNode => ReadLog(theNode, theTarget, theType, theDate, thePosition, theFilter, theSize, out piece));
       if (error == ErrorCode.None)
         CopyPiece(piece, theBuffer, thePosition, theBytesWritten, theNextPosition);
       return error;
@@ -94,7 +82,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     {
       LogPiece piece = new LogPiece { myPosition = thePosition };
       ulong cookie = 0;
-      ErrorCode error = ReadNode(theTargetServer, theNode =>
+      ErrorCode error = (ErrorCode)NodeRead(0, theTargetServer, theNode =>
       {
         cookie = SimulatedRequest.Begin(theNode, () => (int)ReadLog(theNode, theTarget, theType, theDate, thePosition, theFilter, theSize, out piece.myData));
         lock (ourLogPieces)
@@ -169,7 +157,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       byte[] file = null;
       *theBytesWritten = 0;
       *theNextPosition = thePosition;
-      ErrorCode error = ReadNode(theTargetServer, theNode =>
+      ErrorCode error = (ErrorCode)NodeRead(0, theTargetServer, theNode =>
       {
         file = ConfigFile(theNode, theFile);
         return (file == null) ? ErrorCode.NotFound : ErrorCode.None;

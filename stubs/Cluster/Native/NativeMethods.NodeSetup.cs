@@ -45,15 +45,11 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// </summary>
     internal static void BootstrapGetNetworkInterfaces(BootstrapManagementInternal* self, Error* theError, uint theTargetServer, List<SimulatedInterface> theInterfaces)
     {
-      SimulatedNode node = FindNode(0, theTargetServer);
-      if (node == null)
+      theError->myCode = NodeRead(0, theTargetServer, theNode =>
       {
-        theError->myCode = (int)((SimulatedCluster.FindNode(theTargetServer) == null) ? ErrorCode.NotFound : ErrorCode.NetworkFailed);
-        return;
-      }
-      lock (node)
-        theInterfaces.AddRange(node.Interfaces.ConvertAll(theInterface => theInterface.Copy()));
-      theError->myCode = (int)ErrorCode.None;
+        theInterfaces.AddRange(theNode.Interfaces.ConvertAll(theInterface => theInterface.Copy()));
+        return ErrorCode.None;
+      });
     }
 
     /// <summary>
@@ -360,20 +356,6 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       });
     }
 
-    /// <summary>
-    /// A node command that a node carries out shortly after: the node must answer now, and the
-    /// request's result is theCommand's.
-    /// </summary>
-    static ErrorCode BeginNodeCommand(uint theTargetServer, ulong* theCookie, Func<ErrorCode> theCommand)
-    {
-      *theCookie = 0;
-      SimulatedNode node = FindNode(0, theTargetServer);
-      if (node == null)
-        return (SimulatedCluster.FindNode(theTargetServer) == null) ? ErrorCode.NotFound : ErrorCode.NetworkFailed;
-      *theCookie = SimulatedRequest.Begin(node, () => (int)theCommand());
-      return ErrorCode.Pending;
-    }
-
     internal static ErrorCode BootstrapResetNodeBegin(BootstrapManagementInternal* self, uint theTargetServer, ResetType theResetType, ulong* theCookie)
     {
       if (self == null)
@@ -381,7 +363,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       if (theResetType == ResetType.Invalid)
         return ErrorCode.InvalidArgument;
       nint bootstrap = (nint)self;
-      return BeginNodeCommand(theTargetServer, theCookie, () => BootstrapResetNode((BootstrapManagementInternal*)bootstrap, theTargetServer, theResetType));
+      return (ErrorCode)Request(0, theTargetServer, "reset " + theResetType, theNode => ErrorCode.None, () => (int)BootstrapResetNode((BootstrapManagementInternal*)bootstrap, theTargetServer, theResetType), theCookie);
     }
 
     internal static ErrorCode BootstrapShutdownNodeBegin(BootstrapManagementInternal* self, uint theTargetServer, ulong* theCookie)
@@ -389,7 +371,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       if (self == null)
         return ErrorCode.InitializationFailed;
       nint bootstrap = (nint)self;
-      return BeginNodeCommand(theTargetServer, theCookie, () => BootstrapShutdownNode((BootstrapManagementInternal*)bootstrap, theTargetServer));
+      return (ErrorCode)Request(0, theTargetServer, "shutdown", theNode => ErrorCode.None, () => (int)BootstrapShutdownNode((BootstrapManagementInternal*)bootstrap, theTargetServer), theCookie);
     }
 
     /// <summary>
