@@ -353,7 +353,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             sw.Start();
                             
                             DomainManagement domainManagement = clusterNode.GatewayClusterNode.Cluster.GetDomainManagement();
-                            int rv;
+                            ManagementErrorCode rv;
                             Int64 superblockSize = -1;
                             UInt32 indexStart = 1;
                             UInt32 count = 1;
