@@ -224,14 +224,16 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// The entry of an object of the domain's tree; a folder counts what lies below it.
+    /// The entry of an object of the domain's tree; a folder counts what lies below it. The
+    /// domain's names and exports are read under its gateway cluster's lock.
     /// </summary>
-    static FilesystemEntry ToEntry(SimulatedCluster theStorage, SimulatedCluster.Domain theDomain, Guid theId, SimulatedCluster.StoredObject theObject)
+    static FilesystemEntry ToEntry(SimulatedCluster theCluster, SimulatedCluster theStorage, SimulatedCluster.Domain theDomain, Guid theId, SimulatedCluster.StoredObject theObject)
     {
       FilesystemEntry entry = new FilesystemEntry { Id = theId, ParentId = theObject.ParentID, IsFolder = SimulatedCluster.IsFolder(theObject), Size = (ulong)theObject.Data.Length };
-      lock (theStorage.Lock)
+      string name;
+      lock (theCluster.Lock)
       {
-        entry.Name = theDomain.FolderNames.TryGetValue(theId, out entry.Name) ? entry.Name : theId.ToString();
+        entry.Name = theDomain.FolderNames.TryGetValue(theId, out name) ? name : theId.ToString();
         entry.HasExport = theDomain.Exports.ContainsKey(theId);
       }
       entry.UsedSize = theStorage.UsedSize(theId);
@@ -275,7 +277,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         {
           if (theEntries.Count >= theMaxCount)
             break;
-          theEntries.Add(ToEntry(storage, domain, child.Key, child.Value));
+          theEntries.Add(ToEntry(theCluster, storage, domain, child.Key, child.Value));
         }
         return ErrorCode.None;
       });
@@ -302,7 +304,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
           SimulatedCluster.StoredObject storedObject = storage.FindObject(theId);
           if (InDomain(storage, domain, storedObject))
           {
-            theEntry.Add(ToEntry(storage, domain, theId, storedObject));
+            theEntry.Add(ToEntry(theCluster, storage, domain, theId, storedObject));
             return ErrorCode.None;
           }
         }
