@@ -125,7 +125,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       {
         node.Write("Command: {0}", theCommand);
         ErrorCode error = theWork(node);
-        if (error != ErrorCode.None)
+        if (error != ErrorCode.None && error != ErrorCode.Pending)
           node.Write("Command {0} failed: {1}", theCommand, error);
         return error;
       }
