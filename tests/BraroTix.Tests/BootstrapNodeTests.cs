@@ -174,6 +174,7 @@ namespace BraroTix.Tests
         {
             uint serverName = ServerName("node1");
             Assert.Equal(ManagementErrorCode.None, myBootstrap.GenerateThreadDump(serverName, SoftwareComponent.ObjectStore));
+            Assert.Equal(ManagementErrorCode.InvalidHostname, myBootstrap.SetHostname(Address("node1"), "bad_name").Code);
             var files = new List<LogFile>();
             Assert.Equal(ManagementErrorCode.None, myBootstrap.GetLogInfo(serverName, LogTarget.Bootstrap, LogType.System, files));
             LogFile file = Assert.Single(files);
@@ -193,6 +194,7 @@ namespace BraroTix.Tests
             Assert.Equal(file.Length, pieces.Count);
             string log = Encoding.UTF8.GetString(pieces.ToArray());
             Assert.Contains("|Info|node1|Bootstrap|Thread dump of ObjectStore", log);
+            Assert.Contains("|Error|node1|Bootstrap|Command set host name bad_name failed: InvalidHostname", log);
 
             ulong cookie;
             byte[] whole = new byte[file.Length];

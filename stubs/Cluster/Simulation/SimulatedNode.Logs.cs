@@ -25,12 +25,14 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// A line as a row of the log file: time|level|host|component|text.
+    /// A line as a row of the log file: time|level|host|component|text; a failed command is an
+    /// Error row.
     /// </summary>
     static string ToRow(string theLine)
     {
       string[] parts = theLine.Split(new[] { ' ' }, 4);
-      return parts[1].Replace(":", "").Replace(".", "") + "|Info|" + parts[2] + "|Bootstrap|" + parts[3] + "\n";
+      string level = (parts[3].StartsWith("Command ") && parts[3].Contains(" failed: ")) ? "Error" : "Info";
+      return parts[1].Replace(":", "").Replace(".", "") + "|" + level + "|" + parts[2] + "|Bootstrap|" + parts[3] + "\n";
     }
 
     /// <summary>
