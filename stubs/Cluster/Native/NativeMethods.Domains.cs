@@ -100,7 +100,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       Guid domainId = Guid.Empty;
       ErrorCode error = DomainRequest(self, theCluster =>
       {
-        if (string.IsNullOrEmpty(theName))
+        if (string.IsNullOrEmpty(theName) || theMetadata == null)
           return ErrorCode.InvalidArgument;
         if (SimulatedCluster.Find(theStorageCluster) == null)
           return ErrorCode.NotFound;
