@@ -274,6 +274,67 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 		[Description(@"Metro (6+2)|16|2")]
 		Metro_6_8 = 30,
 		/// <summary>
+		/// Codings an object may report but a policy never chooses: in its ServerNames each entry
+		/// carries per-coding bits in the high 32 bits (copy count, chain position or slice number).
+		/// </summary>
+		Block32Overwrite = 31,
+		Block_2_4 = 32,
+		Block_3_6 = 33,
+		Block_4_8 = 34,
+		Block_5_15 = 35,
+		Block_6_18 = 36,
+		Block_9_27 = 37,
+		Block_10_30 = 38,
+		Block_14_42 = 39,
+		Block_20_30 = 40,
+		Block_23_69 = 41,
+		Block_40_60 = 42,
+		Block_41_82 = 43,
+		Block_70_105 = 44,
+		Block_140_210 = 45,
+		Block_280_420 = 46,
+		Block_560_840 = 47,
+		Drain = 48,
+		DrainAndDelete = 49,
+		DrainLocal = 50,
+		DrainLocalAndDelete = 51,
+		DrainLocalRemote = 52,
+		DrainLocalRemoteAndDelete = 53,
+		DrainRandom = 54,
+		DrainRandomAndDelete = 55,
+		Stream = 56,
+		StreamAndDelete = 57,
+		StreamLocal = 58,
+		StreamLocalAndDelete = 59,
+		DSP_Puts_1_1 = 60,
+		DSP_Puts_2_1 = 61,
+		DSP_Puts_3_1 = 62,
+		DSP_Puts_4_1 = 63,
+		DSP_Puts_5_1 = 64,
+		DSP_Puts_6_1 = 65,
+		DSP_Puts_7_1 = 66,
+		DSP_Puts_8_1 = 67,
+		DSP_Puts_9_1 = 68,
+		DSP_Puts_10_1 = 69,
+		DSP_Puts_11_1 = 70,
+		DSP_Puts_12_1 = 71,
+		DSP_Puts_14_1 = 72,
+		DSP_Puts_15_1 = 73,
+		DSP_Puts_32_1 = 74,
+		DSP_Puts_64_1 = 75,
+		DSP_Gets_1_1 = 76,
+		DSP_Gets_2_1 = 77,
+		DSP_Put_ErasureCode_1_1 = 78,
+		DSP_Put_ErasureCode_2_1 = 79,
+		DSP_Put_ErasureCode_3_1 = 80,
+		DSP_Put_ErasureCode_4_1 = 81,
+		DSP_Put_ErasureCode_5_1 = 82,
+		DSP_Put_ErasureCode_6_1 = 83,
+		DSP_Put_ErasureCode_7_1 = 84,
+		DSP_Put_ErasureCode_8_1 = 85,
+		DSP_Put_ErasureCode_9_1 = 86,
+		DSP_Put_ErasureCode_10_1 = 87,
+		/// <summary>
 		/// 255 is a sentinel that means the cluster-wide setting applies. It is not an encoding in
 		/// its own right.
 		/// </summary>
@@ -342,7 +403,11 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 		None = 0,
 		System = 1,
 		Traffic = 2,
-		Statistics = 3
+		Statistics = 3,
+		/// <summary>
+		/// Rows that name an object: the fifth field is its Guid.
+		/// </summary>
+		Dump = 4
 	}
 	#endregion
 
@@ -416,7 +481,16 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 		VLAN = 0x10,
 		Private = 0x20,
 		Public = 0x40,
-		Management = 0x80
+		Management = 0x80,
+		Primary = 0x100,
+		Iscsi = 0x200,
+		IPDeleted = 0x400,
+		IPOpen = 0x800,
+		S3Ssl = 0x1000,
+		/// <summary>
+		/// The console offers no activation for a downed interface with this flag.
+		/// </summary>
+		Excessive = 0x2000
 	}
 	#endregion
 
@@ -446,7 +520,12 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 		Paused = 3,
 		TakingOffline = 4,
 		TakingOnline = 5,
-		Online = 6
+		Online = 6,
+		/// <summary>
+		/// The node's service failed; the console counts it with Starting and Stopping as an
+		/// operation in progress.
+		/// </summary>
+		Error = 7
 	}
 	#endregion
 

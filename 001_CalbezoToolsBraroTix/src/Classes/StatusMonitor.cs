@@ -96,7 +96,7 @@ namespace Calbezo.Tools.BraroTix.Classes
 
             // Start the TALDERIX management API on the local interface
             myManagement = new Management();
-            myManagement.Start(theSystemNode.SelectedLocalIP);
+            myManagement.Start(new IPAddress(theSystemNode.SelectedLocalIP));
 
             myBootstrapManagement = new BootstrapManagement();
             myBootstrapManagement.Start(BootstrapCallback, 1000);
@@ -822,7 +822,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                 {
                                     DiskInfo diskInfo = diskSlotInfos[offset];
 
-                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Empty) || diskInfo.State != DiskState.None)
+                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Online) || diskInfo.State != DiskState.None)
                                     {
                                         // Locate enclosure information
                                         EnclosureInfo enclosureInfo = serverNode.GetEnclosureInfo(diskInfo.EnclosureHost, diskInfo.EnclosureBus, diskInfo.EnclosureTarget, diskInfo.EnclosureLun);
@@ -1147,7 +1147,7 @@ namespace Calbezo.Tools.BraroTix.Classes
                                 {
                                     DiskInfo diskInfo = diskSlotInfos[offset];
 
-                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Empty) || diskInfo.State != DiskState.None)
+                                    if ((diskInfo.SlotState != DiskSlotState.Empty && diskInfo.SlotState != DiskSlotState.Online) || diskInfo.State != DiskState.None)
                                     {
                                         // Locate enclosure information
                                         EnclosureInfo enclosureInfo = serverNode.GetEnclosureInfo(diskInfo.EnclosureHost, diskInfo.EnclosureBus, diskInfo.EnclosureTarget, diskInfo.EnclosureLun);

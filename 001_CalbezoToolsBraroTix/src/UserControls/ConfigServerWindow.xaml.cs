@@ -29,6 +29,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
     {
         #region Members
 
+        internal RadWindow MainWindow;
+
         // Firmware update
         private volatile bool myIsCancling = false;
         /// <summary>
@@ -263,7 +265,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 foreach (var network in myNetworkInfos)
                 {
                     // Hide disconnected interfaces (interfaces that is not virtual or physical)
-                    if (network.Flags != 0 && (network.Flags & (NetworkInfoFlag.Physical | NetworkInfoFlag.VLAN)) == 0)
+                    if (network.Flags != 0 && (network.Flags & (NetworkInfoFlag.Master | NetworkInfoFlag.VLAN)) == 0)
                         continue;
 
                     string pi = "";

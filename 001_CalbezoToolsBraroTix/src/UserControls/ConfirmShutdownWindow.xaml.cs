@@ -86,7 +86,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     index++;
                     Common.DoEvents();
-                    theErrorCode = StatusMonitor.BootstrapManagement.ShutdownNodeEnd(operation.Key, (int)Properties.Settings.Default.DiskTimeoutTime);
+                    theErrorCode = StatusMonitor.BootstrapManagement.ShutdownNodeEnd(operation.Key, (uint)Properties.Settings.Default.DiskTimeoutTime);
                 }
                 while (theErrorCode == TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode.Pending
                     && !myIsCancling && index < 100);

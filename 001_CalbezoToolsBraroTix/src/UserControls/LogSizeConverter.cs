@@ -20,7 +20,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
       {
         if( theValue is long )
         {
-          s = Common.GetCapacityString( ( ulong ) ( ( long? ) theValue ).Value, Common.CapacityUnit.Byte );
+          s = Common.GetCapacityString( ( ( long? ) theValue ).Value, Common.CapacityUnit.Byte );
           return s;
         }
       }

@@ -699,13 +699,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         theWriter.WriteListItem(aIndentOuter, "Flags");
                         aIndentOuter++;
 
-                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_PRIMARY);
+                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.Primary);
                         WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.Slave);
                         WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.Master);
-                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_ISCSI);
-                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_IP_DELETED);
-                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_IP_OPEN);
-                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.NETWORK_INFO_FLAG_S3_SSL);
+                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.Iscsi);
+                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.IPDeleted);
+                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.IPOpen);
+                        WriteInfoFlag(theWriter, aIndentOuter, aInfo.Flags, NetworkInfoFlag.S3Ssl);
 
                         aIndentOuter--;
                     }

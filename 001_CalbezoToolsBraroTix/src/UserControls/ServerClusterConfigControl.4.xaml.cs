@@ -91,7 +91,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     anImage.Opacity = 1;
                     aPanel.Children.Add(anImage);
                     aTextBlock = new TextBlock();
-                    aTextBlock.Text = ClusterNetworkConfig.GetInterfaceDescription(aGatewayConfig, aGatewayNode);
+                    aTextBlock.Text = ClusterNetworkConfig.GetInterfaceDescription(aGatewayConfig, aGatewayNode, aGatewayNode.VlanId);
                     aTextBlock.Margin = new Thickness(3, 0, 0, 0);
                     aPanel.Children.Add(aTextBlock);
                     aNetworkCardNode.Header = aPanel;
@@ -140,7 +140,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             anImage.Opacity = 1;
                             aPanel.Children.Add(anImage);
                             aTextBlock = new TextBlock();
-                            aTextBlock.Text = ClusterNetworkConfig.GetInterfaceDescription(aGatewayConfig, aGatewayVlanNode);
+                            aTextBlock.Text = ClusterNetworkConfig.GetInterfaceDescription(aGatewayConfig, aGatewayVlanNode, aGatewayVlanNode.VlanId);
                             aTextBlock.Margin = new Thickness(3, 0, 0, 0);
                             aPanel.Children.Add(aTextBlock);
                             aTagNode.Header = aPanel;
@@ -500,7 +500,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                             // The activate button is offered only when the Excessive flag is
                             // clear.
-                            if ((aNetworkNodeTag.Flags & (int)GatewayNetworkFlags.Excessive) == 0)
+                            if ((aNetworkNodeTag.Flags & TALDERIX.TALDERIXApp.ManagementAPI.NetworkInfoFlag.Excessive) == 0)
                             {
                                 myInterfaceActivateButton.Visibility = Visibility.Visible;
                             }

@@ -1772,7 +1772,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 type |= myNNTPIsSelected ? GatewayExportType.NNTP : 0;
                 type |= myNDMPIsSelected ? GatewayExportType.NDMP : 0;
                 GatewayExportFlags flags = 0;
-                flags |= GatewayExportFlags.EnableCaching;
+                flags |= GatewayExportFlags.CIFSAllowOfflineCaching;
                 flags |= GatewayExportFlags.EnableWriteThrough;
                 flags |= GatewayExportFlags.NFSAllowRootAccess;
                 flags |= GatewayExportFlags.PrimaryExport;

@@ -445,12 +445,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                         // Each bit of ReplicationActivity drives one LED: 1 high, 2 mid, 4 low, 8
                         // sync, 16 delete, 32 scan. Bits above 32 are not shown.
-                        myReplLedHigh.Source = ((objectStoreNode.Status.ReplicationActivity & 1) == 1) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
-                        myReplLedMid.Source = ((objectStoreNode.Status.ReplicationActivity & 2) == 2) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
-                        myReplLedLow.Source = ((objectStoreNode.Status.ReplicationActivity & 4) == 4) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
-                        myReplLedSync.Source = ((objectStoreNode.Status.ReplicationActivity & 8) == 8) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
-                        myReplLedDel.Source = ((objectStoreNode.Status.ReplicationActivity & 16) == 16) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
-                        myReplLedScan.Source = ((objectStoreNode.Status.ReplicationActivity & 32) == 32) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
+                        myReplLedHigh.Source = (((int)objectStoreNode.Status.ReplicationActivity & 1) == 1) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
+                        myReplLedMid.Source = (((int)objectStoreNode.Status.ReplicationActivity & 2) == 2) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
+                        myReplLedLow.Source = (((int)objectStoreNode.Status.ReplicationActivity & 4) == 4) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
+                        myReplLedSync.Source = (((int)objectStoreNode.Status.ReplicationActivity & 8) == 8) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
+                        myReplLedDel.Source = (((int)objectStoreNode.Status.ReplicationActivity & 16) == 16) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
+                        myReplLedScan.Source = (((int)objectStoreNode.Status.ReplicationActivity & 32) == 32) ? (ImageSource)myLedOnImg.Source : (ImageSource)myLedOffImg.Source;
                     }
                     #endregion
                 }

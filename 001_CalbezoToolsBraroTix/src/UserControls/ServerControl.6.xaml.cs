@@ -386,7 +386,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 } while (true);
                 // The list shown follows the log kind selected when the read ends. Storage and
                 // gateway traffic share one list.
-                object cLogItems = null;
+                System.Collections.IEnumerable cLogItems = null;
                 if (mySelectedBootLog.IsSelected)
                 {
                     cLogItems = myBootLogItemList;

@@ -131,8 +131,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
 
 	#region Enum: GatewayExportFlags
 	/// <summary>
-	/// Bits below 2048 apply to NFS, 2048 through 131072 to CIFS, and the top two to iSCSI. A share
-	/// can carry bits for several protocols at once.
+	/// Bits below 2048 apply to NFS, 2048 through 131072 to CIFS, the next two to iSCSI and the top
+	/// two to the export itself. A share can carry bits for several protocols at once.
 	/// </summary>
 	[Flags]
 	public enum GatewayExportFlags : int
@@ -158,7 +158,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
 		CIFSAccessBasedEnum = 		65536,		// Access based enumeration (only allowing listing of entries that clients are permitted to view)
 		CIFSDistributedFileSystem = 	131072,		// Make this share a domain based distributed file system (DFS) share.
 		ISCSIAllowAnonymous = 		262144,		// Allow anonymous access to a target. Obviously very unsafe
-		ISCSIAllowMPIO = 		524288
+		ISCSIAllowMPIO = 		524288,
+		EnableWriteThrough = 		1048576,	// Writes reach the store before they are acknowledged
+		PrimaryExport = 		2097152		// The domain's first export
 	}
 	#endregion
 
