@@ -5,6 +5,7 @@ using System.Windows;
 using Calbezo.Tools.BraroTix.Classes;
 using Calbezo.Tools.BraroTix.Properties;
 using Calbezo.Tools.BraroTix.UserControls;
+using TALDERIX.TALDERIXApp.ManagementAPI;
 
 namespace Calbezo.Tools.BraroTix
 {
@@ -82,9 +83,16 @@ namespace Calbezo.Tools.BraroTix
                 mySystemNode.SaveConfig();
             }
 
-            if (!mySystemNode.AvailableNetworkInterfaces.Exists(theInfo => theInfo.Address == mySystemNode.SelectedLocalIP))
+            Predicate<NetworkInfo> aIsSelectedInterface = theInfo => theInfo.Address == mySystemNode.SelectedLocalIP;
+            if (!mySystemNode.AvailableNetworkInterfaces.Exists(aIsSelectedInterface))
             {
                 new NetworkInterfaceWindow(mySystemNode, false).ShowDialog();
+                // The management API starts only on a local interface.
+                if (!mySystemNode.AvailableNetworkInterfaces.Exists(aIsSelectedInterface))
+                {
+                    Shutdown();
+                    return;
+                }
             }
 
             StatusMonitor.Run(mySystemNode);
