@@ -25,7 +25,6 @@ namespace Calbezo.Tools.BraroTix
         internal RadTreeViewItem myClusterGroupTreeViewItem;
 
         private readonly SystemNode mySystemNode;
-        private readonly Thread myUpdateThread;
         private volatile bool myUpdateThreadStop;
         /// <summary>
         /// The visible page's UpdateCallback, called by the update thread; null while no page
@@ -35,7 +34,8 @@ namespace Calbezo.Tools.BraroTix
         private object myShownTag;
 
         /// <summary>
-        /// Rows of the system page's recent log, newest first.
+        /// The system page's recent log keeps this many rows, read from this many bytes at the
+        /// end of each log.
         /// </summary>
         private const int MaxRecentLogItems = 100;
         private const uint MaxRecentLogBytes = 16 * 1024;
@@ -51,7 +51,6 @@ namespace Calbezo.Tools.BraroTix
             myServerClusterGroupControl.MainWindow = this;
             myServerClusterControl.MainWindow = this;
             myServerControl.MainWindow = this;
-            myServerControl.TreeView = mySystemTreeView;
             myDiskControl.MainWindow = this;
 
             mySystemControl.myCheckUpdateStackPanel.Visibility = Visibility.Visible;
@@ -59,8 +58,7 @@ namespace Calbezo.Tools.BraroTix
 
             BuildSystemTree(theSystemNode, true);
 
-            myUpdateThread = new Thread(UpdateThread) { IsBackground = true };
-            myUpdateThread.Start();
+            new Thread(UpdateThread) { IsBackground = true }.Start();
         }
 
         /// <summary>
