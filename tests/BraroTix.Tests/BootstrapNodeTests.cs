@@ -45,17 +45,17 @@ namespace BraroTix.Tests
             SimulatedCluster.Reset();
         }
 
-        static IPAddress Address(string theHostName)
+        internal static IPAddress Address(string theHostName)
         {
             return IPAddress.Parse((string)ourSettings.Elements("node").Single(theNode => (string)theNode.Attribute("hostname") == theHostName).Attribute("address"));
         }
 
-        static uint ServerName(string theHostName)
+        internal static uint ServerName(string theHostName)
         {
             return ClusterSettings.ToServerName(Address(theHostName));
         }
 
-        static void WaitFor(Func<bool> theCondition)
+        internal static void WaitFor(Func<bool> theCondition)
         {
             Assert.True(SpinWait.SpinUntil(theCondition, 5000));
         }

@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Calbezo.Tools.BraroTix.Classes;
+using Cluster.Simulation;
+using TALDERIX.TALDERIXApp.ManagementAPI;
+using TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap;
+using TALDERIX.TALDERIXApp.ManagementAPI.Storage;
+using Xunit;
+using static BraroTix.Tests.BootstrapNodeTests;
+using LogLevel = Calbezo.Tools.BraroTix.Classes.LogLevel;
+
+namespace BraroTix.Tests
+{
+    /// <summary>
+    /// The library calls of the windows' jobs that no other test makes, in the order the windows
+    /// make them, on the simulated cluster of tests/BraroTix.Tests/cluster.xml: configuring a node
+    /// (ConfigServerWindow), the node clock and SSH console (ServerClusterGroupControl,
+    /// ServerClusterMaintenanceControl), cluster logs (ServerClusterLogControl), deleting old logs
+    /// (DeleteLogsWindow), retiring a disk (ConfirmRetireNodesWindow, DiskControl) and clearing one
+    /// (ConfirmClearDiskWindow). The cluster is started afresh after each test.
+    /// </summary>
+    [Collection("SimulatedCluster")]
+    public class JobTests : IDisposable
+    {
+        const int Interval = 20;
+        static readonly IPAddress ourMulticastAddress = IPAddress.Parse((string)ClusterSettings.Load().Root.Element("cluster").Attribute("multicast"));
+
+        readonly StorageManagement myStorage = new StorageManagement();
+        readonly BootstrapManagement myBootstrap = new BootstrapManagement();
+        readonly StorageCluster myCluster;
+        /// <summary>
+        /// The latest node state each server's status reported.
+        /// </summary>
+        readonly ConcurrentDictionary<uint, NodeState> myStates = new ConcurrentDictionary<uint, NodeState>();
+        /// <summary>
+        /// The latest service issues and node time each server's discovery reported.
+        /// </summary>
+        readonly ConcurrentDictionary<uint, Tuple<ServiceIssues, DateTime>> myDiscovered = new ConcurrentDictionary<uint, Tuple<ServiceIssues, DateTime>>();
+
+        public JobTests()
+        {
+            myBootstrap.Start((theServerName, theIP, thePrivateIP, theHostName, theFirmware, theMulticastIP, theComponents, theISO, theKernel, theObjectStore, theGateway, theIssues, theUpdating, theProgress, theNodeTime, theStartTime, theOs) =>
+                myDiscovered[theServerName] = Tuple.Create(theIssues, theNodeTime), Interval);
+            myStorage.Start((theServerName, theAddress, theStatus) => myStates[theServerName] = theStatus.Node.State, Interval);
+            myCluster = myStorage.AddCluster(ourMulticastAddress);
+        }
+
+        public void Dispose()
+        {
+            myStorage.PrepareRemoveCluster(myCluster);
+            myStorage.RemoveCluster(myCluster);
+            myStorage.Dispose();
+            myBootstrap.Stop();
+            SimulatedCluster.Reset();
+        }
+
+        /// <summary>
+        /// The rows of the node's bootstrap log of today, read in packets by ReadLogBegin and
+        /// ReadLogEnd and parsed as ServerClusterLogControl.AddLogItem parses them.
+        /// </summary>
+        List<BootLogItem> ReadTodaysLog(string theHostName)
+        {
+            var files = new List<LogFile>();
+            Assert.Equal(ManagementErrorCode.None, myBootstrap.GetLogInfo(ServerName(theHostName), LogTarget.Bootstrap, LogType.System, files));
+            LogFile file = files.Single(theFile => theFile.Date == DateTime.UtcNow.Date);
+            var text = new StringBuilder();
+            byte[] packet = new byte[4096];
+            ulong offset = 0;
+            uint bytesRead = 0;
+            do
+            {
+                ulong cookie;
+                ManagementErrorCode error = myBootstrap.ReadLogBegin(ServerName(theHostName), LogTarget.Bootstrap, LogType.System, file.Date, offset, "", (uint)packet.Length, out cookie);
+                while (error == ManagementErrorCode.Pending)
+                {
+                    error = myBootstrap.ReadLogEnd(cookie, 500, packet, (uint)packet.Length, out bytesRead, out offset);
+                }
+                Assert.Equal(ManagementErrorCode.None, error);
+                text.Append(Encoding.UTF8.GetString(packet, 0, (int)bytesRead));
+            }
+            while (bytesRead > 0);
+            return text.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(theRow => new BootLogItem(file.Date, Address(theHostName), theRow)).ToList();
+        }
+
+        [Fact]
+        public void ConfiguredNodeGetsItsServerConfigThenComesOnline()
+        {
+            uint serverName = ServerName("node4");
+            var privateConfig = new NetworkConfiguration { TargetName = "eth0", IpAddress = Address("node4").Address, SubnetMask = IPAddress.Parse("255.0.0.0").Address };
+            Assert.Equal(ManagementErrorCode.None, myBootstrap.ConfigureNode(serverName, SoftwareComponent.ObjectStore, true, privateConfig, privateConfig, ClusterSettings.ToServerName(ourMulticastAddress), 200, 0).Code);
+            WaitFor(() => myStates.ContainsKey(serverName));
+            Assert.Equal(NodeState.Offline, myStates[serverName]);
+
+            var serverConfig = new ObjectStoreServerConfig();
+            Assert.Equal(ManagementErrorCode.None, myCluster.GetServerConfig(serverName, serverConfig));
+            serverConfig.ServerLabel = "node4";
+            serverConfig.WriteCache = true;
+            Assert.Equal(ManagementErrorCode.None, myCluster.SetServerConfig(serverName, serverConfig));
+            ulong cookie;
+            ManagementErrorCode result = myCluster.TakeNodeOnlineBegin(serverName, out cookie);
+            while (result == ManagementErrorCode.Pending)
+            {
+                result = myCluster.TakeNodeOnlineEnd(cookie, 500);
+            }
+            Assert.Equal(ManagementErrorCode.None, result);
+            WaitFor(() => myStates[serverName] == NodeState.Online);
+
+            var readConfig = new ObjectStoreServerConfig();
+            Assert.Equal(ManagementErrorCode.None, myCluster.GetServerConfig(serverName, readConfig));
+            Assert.True(readConfig.WriteCache);
+        }
+
+        [Fact]
+        public void DiscoveryReportsTheNodeClockAndTheOpenSshConsole()
+        {
+            uint serverName = ServerName("node3");
+            WaitFor(() => myDiscovered.ContainsKey(serverName));
+            // The clock tab compares each node's time with the others'; the simulated nodes keep this machine's time.
+            Assert.InRange(myDiscovered[serverName].Item2.ToUniversalTime(), DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow.AddSeconds(5));
+            Assert.Equal(ServiceIssues.None, myDiscovered[serverName].Item1 & ServiceIssues.Ssh);
+
+            Assert.Same(ManagementError.None, myBootstrap.SetConsoleStatus(serverName, true));
+            WaitFor(() => (myDiscovered[serverName].Item1 & ServiceIssues.Ssh) == ServiceIssues.Ssh);
+            Assert.Same(ManagementError.None, myBootstrap.SetConsoleStatus(serverName, false));
+            WaitFor(() => (myDiscovered[serverName].Item1 & ServiceIssues.Ssh) == ServiceIssues.None);
+        }
+
+        [Fact]
+        public void FailedCommandIsAnErrorRowOfTheClusterLog()
+        {
+            Assert.Equal(ManagementErrorCode.InvalidHostname, myBootstrap.SetHostname(Address("node2"), "bad_name").Code);
+            Assert.Equal(ManagementErrorCode.None, myBootstrap.GenerateThreadDump(ServerName("node2"), SoftwareComponent.Gateway));
+
+            List<BootLogItem> rows = ReadTodaysLog("node2");
+            BootLogItem error = rows.Single(theRow => theRow.Level == LogLevel.Error);
+            Assert.Equal(new[] { "node2", "Bootstrap", "127.0.10.2" }, new[] { error.Caller, error.Method, error.IPAddress });
+            Assert.Contains("bad_name", error.Description);
+            Assert.Contains(rows, theRow => theRow.Level == LogLevel.Info && theRow.Description.StartsWith("Thread dump"));
+            Assert.All(rows, theRow => Assert.NotNull(theRow.Description));
+        }
+
+        [Fact]
+        public void DeletingOldLogsDropsTheRowsBeforeTheChosenDay()
+        {
+            uint serverName = ServerName("node1");
+            Assert.Equal(ManagementErrorCode.None, myBootstrap.GenerateThreadDump(serverName, SoftwareComponent.ObjectStore));
+            Assert.True(ReadTodaysLog("node1").Count > 0);
+
+            ulong cookie;
+            ManagementErrorCode result = myCluster.DeleteLogBegin(serverName, LogTarget.Bootstrap, LogType.System, DateTime.Now.AddMinutes(1), out cookie);
+            while (result == ManagementErrorCode.Pending)
+            {
+                Thread.Sleep(50);
+                result = myCluster.DeleteLogEnd(cookie, 500);
+            }
+            Assert.Equal(ManagementErrorCode.None, result);
+            BootLogItem left = Assert.Single(ReadTodaysLog("node1"));
+            Assert.EndsWith("log lines deleted", left.Description);
+            Assert.NotEqual(ManagementErrorCode.None, myCluster.DeleteLogBegin(serverName, LogTarget.None, LogType.System, DateTime.Now, out cookie));
+        }
+
+        [Fact]
+        public void RetiredDiskStaysOutOfService()
+        {
+            uint serverName = ServerName("node1");
+            ulong cookie;
+            Assert.Equal(ManagementErrorCode.Pending, myCluster.RetireDiskBegin(serverName, DiskSlotType.Storage, 3, out cookie));
+            Assert.Equal(ManagementErrorCode.None, myCluster.RetireDiskEnd(cookie, 5000));
+            var slots = new List<DiskInfo>();
+            Assert.Equal(ManagementErrorCode.None, myCluster.GetDiskSlots(serverName, DiskSlotType.Storage, slots));
+            Assert.Equal(DiskState.Retired, slots.Single(theDisk => theDisk.Slot == 3).State);
+
+            Assert.Equal(ManagementErrorCode.InvalidDiskState, myCluster.TakeDiskOnline(serverName, DiskSlotType.Storage, 3));
+            Assert.Equal(ManagementErrorCode.InvalidDiskState, myCluster.RetireDisk(serverName, DiskSlotType.Storage, 3));
+            Assert.Equal(ManagementErrorCode.None, myCluster.RetireDisk(serverName, DiskSlotType.Storage, 4));
+        }
+
+        [Fact]
+        public void ClearedDiskIsTakenOfflineThenInitializedIntoItsSlot()
+        {
+            uint serverName = ServerName("node2");
+            var slots = new List<DiskInfo>();
+            Assert.Equal(ManagementErrorCode.None, myCluster.GetDiskSlots(serverName, DiskSlotType.Storage, slots));
+            DiskInfo disk = slots.Single(theDisk => theDisk.Slot == 1);
+
+            ulong cookie;
+            Assert.Equal(ManagementErrorCode.Pending, myCluster.TakeDiskOfflineBegin(serverName, DiskSlotType.Storage, 1, out cookie));
+            Assert.Equal(ManagementErrorCode.None, myCluster.TakeDiskOfflineEnd(cookie, 5000));
+            Assert.Equal(ManagementErrorCode.Pending, myCluster.InitializeDiskBegin(serverName, DiskSlotType.Storage, 1, disk.DiskHost, disk.DiskBus, disk.DiskTarget, disk.DiskLun, 0, 255, out cookie));
+            Assert.Equal(ManagementErrorCode.None, myCluster.InitializeDiskEnd(cookie, 5000));
+
+            slots.Clear();
+            Assert.Equal(ManagementErrorCode.None, myCluster.GetDiskSlots(serverName, DiskSlotType.Storage, slots));
+            DiskInfo cleared = slots.Single(theDisk => theDisk.Slot == 1);
+            Assert.Equal(new object[] { DiskSlotState.Online, disk.DiskTarget }, new object[] { cleared.SlotState, cleared.DiskTarget });
+        }
+    }
+}
