@@ -10,7 +10,8 @@ namespace BraroTix.Tests
     /// <summary>
     /// Licence keys as LicenseWindow and SystemNode.ParseConfig open them (Base64, then
     /// RSAEncryption.PublicDecryption with the vendor's public key), and the terms of a License.
-    /// No key here is signed by the vendor: License objects are built directly.
+    /// Activation asks the vendor's licence service. No key here is signed by the vendor: License
+    /// objects are built directly.
     /// </summary>
     public class LicenseTests
     {
@@ -44,6 +45,14 @@ namespace BraroTix.Tests
             }
 
             Assert.Throws<FormatException>(() => Open("not a licence key"));
+        }
+
+        [Fact]
+        public void ActivationWithoutTheVendorServerGivesNoKey()
+        {
+            // LicenseWindow shows "Failed to contact license server" for the null.
+            Assert.Null(LicenseManagement.ActivateLicense("ticket"));
+            LicenseManagement.Stop();
         }
 
         [Fact]
