@@ -202,8 +202,8 @@ namespace Calbezo.Tools.BraroTix
 
         /// <summary>
         /// Collects the recent log at start and every minute, and each second rebuilds the tree
-        /// if needed and updates the visible page. The first collection waits 5 seconds for the
-        /// discovery to find the servers.
+        /// if needed and updates the visible page. The first collection, and the update check,
+        /// wait 5 seconds for the discovery to find the servers.
         /// </summary>
         private void UpdateThread()
         {
@@ -214,6 +214,12 @@ namespace Calbezo.Tools.BraroTix
                     if (aPass % 60 == 5)
                     {
                         CollectLogs();
+                    }
+
+                    // The automatic update check, when enabled, once the servers' versions are known.
+                    if (aPass == 5 && !mySystemControl.LoadUpdateDocumentAndCurrentVersions(mySystemNode, false))
+                    {
+                        Dispatcher.Invoke(new InvokeCallback(mySystemControl.ShowDownloadUpdate));
                     }
 
                     Dispatcher.Invoke(new InvokeCallback(InvokeUpdate));

@@ -7,14 +7,15 @@ namespace Calbezo.Tools.BraroTix.Classes
 {
     /// <summary>
     /// The published updates, read from the vendor's update.xml:
-    /// &lt;Update&gt;&lt;Management Version="1.2.0.0-100.200" /&gt;&lt;Server Version="..." /&gt;&lt;/Update&gt;
-    /// with any number of Management and Server entries. Versions use the Version.Parse forms.
-    /// An entry that cannot be read is skipped.
+    /// &lt;Update Url="..."&gt;&lt;Management Version="1.2.0.0-100.200" /&gt;&lt;Server Version="..." /&gt;&lt;/Update&gt;
+    /// with any number of Management and Server entries; Url is the download page. Versions use
+    /// the Version.Parse forms. An entry that cannot be read is skipped.
     /// </summary>
     internal class Update
     {
         private Version myManagementUpdateVersion;
         private Version myServerUpdateVersion;
+        private string myDownloadUrl;
 
         /// <summary>
         /// Keeps the newest management version above theManagementVersion, and the newest server
@@ -24,6 +25,8 @@ namespace Calbezo.Tools.BraroTix.Classes
         internal Update(XmlDocument theDocument, List<Version> theServerVersions, Version theManagementVersion)
         {
             myManagementUpdateVersion = FindNewest(theDocument, "Management", theManagementVersion);
+            XmlAttribute attUrl = theDocument.DocumentElement.Attributes["Url"];
+            myDownloadUrl = attUrl != null ? attUrl.Value : null;
 
             Version oldestServerVersion = null;
             foreach (Version serverVersion in theServerVersions)
@@ -53,6 +56,14 @@ namespace Calbezo.Tools.BraroTix.Classes
         internal Version GetServerUpdateVersion()
         {
             return myServerUpdateVersion;
+        }
+
+        /// <summary>
+        /// The download page named by the document, or null.
+        /// </summary>
+        internal string GetDownloadUrl()
+        {
+            return myDownloadUrl;
         }
 
         private static Version FindNewest(XmlDocument theDocument, string theTagName, Version theCurrentVersion)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
-using System.Security.Policy;
 using Telerik.Windows.Controls;
 using System.Windows;
 using System.Windows.Controls;
@@ -268,13 +267,15 @@ namespace Calbezo.Tools.BraroTix.UserControls
 		{
 			try
 			{
-				var url = (theSender as Button).Tag as Url;
+				// The address is kept as text: the framework's Url evidence keeps no value.
+				var url = (theSender as Button).Tag as string;
 				Uri download_uri;
-				if (!string.IsNullOrEmpty(url.Value)
-					&& Uri.TryCreate(url.Value, UriKind.Absolute, out download_uri)
+				if (!string.IsNullOrEmpty(url)
+					&& Uri.TryCreate(url, UriKind.Absolute, out download_uri)
 					&& (download_uri.Scheme == Uri.UriSchemeHttp || download_uri.Scheme == Uri.UriSchemeHttps))
 				{
-					Process.Start(download_uri.AbsoluteUri);
+					// Only the shell opens an address in the browser.
+					Process.Start(new ProcessStartInfo(download_uri.AbsoluteUri) { UseShellExecute = true });
 				}
 			}
 			catch (Exception ex)
@@ -303,6 +304,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						if (mgmt_update_version != null || svr_update_version != null)
 						{
 							new InfoWindow(Common.ProductName, "Check for updates", "New updates found") { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = MainWindow }.ShowDialog();
+							ShowDownloadUpdate();
 						}
 						else
 						{
@@ -316,6 +318,18 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			catch (Exception ex)
 			{
 				Trace.WriteLine("[SystemControl::OnCheckUpdateSoftware] " + ex);
+			}
+		}
+
+		/// <summary>
+		/// Offers the download when the last check found a newer version and a download page.
+		/// </summary>
+		internal void ShowDownloadUpdate()
+		{
+			if (Update != null && (Update.GetManagementUpdateVersion() != null || Update.GetServerUpdateVersion() != null) && Update.GetDownloadUrl() != null)
+			{
+				myDownloadUpdateButton.Tag = Update.GetDownloadUrl();
+				myDownloadUpdateStackPanel.Visibility = Visibility.Visible;
 			}
 		}
 
