@@ -935,7 +935,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 					foreach (DiskNode diskNode in item.Value)
 					{
-						if (diskNode.DiskState == DiskState.Retired && diskNode.SlotState == DiskSlotState.Online)
+						// A retired disk stays in its slot, offline, as the status reports it.
+						if (diskNode.DiskState == DiskState.Retired && diskNode.SlotState == DiskSlotState.Offline)
 						{
 							if (retiredStorageDisks.ContainsKey(serverNode))
 							{

@@ -1094,8 +1094,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 if (lParentNode.License.ContainsStorage)
                 {
                     // TrueForAll returns true for an empty list, so a node with no entries in
-                    // DiskNodeList passes this test and the two tests below.
-                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Retired && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Empty)))
+                    // DiskNodeList passes this test and the two tests below. A retired disk's
+                    // slot is offline, an online disk's slot online.
+                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Retired && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Offline)))
                     {
                         isAllStorageDisksRetired = true;
                     }
@@ -1103,7 +1104,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 if (lParentNode.License.ContainsStorage)
                 {
-                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskType == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Storage && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Empty)))
+                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskType == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Storage && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Online)))
                     {
                         isAllStorageDisksOnline = true;
                     }
@@ -1111,7 +1112,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 if (lParentNode.License.ContainsStorage)
                 {
-                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskType == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Cache && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Empty)))
+                    if (serverNode.ObjectStoreNode.DiskNodeList.TrueForAll(diskNode => (diskNode.DiskType == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotType.Cache && diskNode.DiskState == TALDERIX.TALDERIXApp.ManagementAPI.DiskState.Online && diskNode.SlotState == TALDERIX.TALDERIXApp.ManagementAPI.DiskSlotState.Online)))
                     {
                         isAllCacheDisksOnline = true;
                     }
