@@ -24,12 +24,12 @@ namespace Cluster.Simulation
     internal bool CosConflict;
 
     /// <summary>
-    /// Disks in no slot (the spareDisks attribute) and the COS conflict of the settings file.
+    /// Disks in no slot, new to the node (the spareDisks attribute), and the COS conflict of the settings file.
     /// </summary>
     void ReadSpares(XElement theElement, ulong theDiskSize)
     {
       for (int count = 0; count < ((int?)theElement.Attribute("spareDisks") ?? 0); count++)
-        Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.None, ushort.MaxValue, theDiskSize) { SlotState = TALDERIXApp_Common.DiskSlotState.Empty, State = TALDERIXApp_Common.DiskState.None });
+        Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.None, ushort.MaxValue, theDiskSize) { SlotState = TALDERIXApp_Common.DiskSlotState.New, State = TALDERIXApp_Common.DiskState.None });
       CosConflict = (bool?)theElement.Attribute("cosConflict") ?? false;
     }
 
