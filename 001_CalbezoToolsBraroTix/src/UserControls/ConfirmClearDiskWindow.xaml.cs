@@ -408,9 +408,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         foreach (DiskNode lDiskNode in lServerNode.GatewayNode.CacheNodeList)
                         {
-                            // Requests go only to disks whose SlotState is Offline. The final wait
-                            // still checks DiskState on every disk in the lists.
-                            if (lDiskNode.SlotState == DiskSlotState.Offline)
+                            // Requests go only to disks whose SlotState is Online; the others
+                            // are offline already. The final wait still checks DiskState on
+                            // every disk in the lists.
+                            if (lDiskNode.SlotState == DiskSlotState.Online)
                             {
                                 UInt64 lRequestId = 0;
                                 ManagementErrorCode lErrorCode = ((ClusterNode)lServerNode.ParentNode).
@@ -441,7 +442,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         foreach (DiskNode lDiskNode in lServerNode.ObjectStoreNode.DiskNodeList)
                         {
-                            if (lDiskNode.SlotState == DiskSlotState.Offline)
+                            if (lDiskNode.SlotState == DiskSlotState.Online)
                             {
                                 UInt64 lRequestId = 0;
                                 ManagementErrorCode lErrorCode = ((ClusterNode)lServerNode.ParentNode).
