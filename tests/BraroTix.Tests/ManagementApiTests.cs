@@ -203,7 +203,9 @@ namespace BraroTix.Tests
 
                 Assert.Equal(ManagementErrorCode.None, bootstrap.UpdateFirmware(serverName));
                 WaitFor(() => updating[serverName]);
-                WaitFor(() => !updating[serverName]);
+                // The update ends with the node's restart.
+                WaitFor(() => !updating[serverName] && started[serverName] > startTime);
+                startTime = started[serverName];
 
                 Thread.Sleep(5);
                 Assert.Equal(ManagementErrorCode.None, bootstrap.ResetNode(serverName, BootstrapResetType.Reset));

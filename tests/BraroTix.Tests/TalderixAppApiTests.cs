@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using Cluster.Simulation;
 using TALDERIX.TALDERIXApp.TALDERIXAppAPI;
 using Xunit;
 using FileInfo = TALDERIX.TALDERIXApp.TALDERIXAppAPI.FileInfo;
 using FileStream = TALDERIX.TALDERIXApp.TALDERIXAppAPI.FileStream;
+using StorageCluster = TALDERIX.TALDERIXApp.ManagementAPI.Storage.StorageCluster;
+using StorageManagement = TALDERIX.TALDERIXApp.ManagementAPI.Storage.StorageManagement;
+using StorageOperationTypes = TALDERIX.TALDERIXApp.ManagementAPI.StorageOperationTypes;
 
 namespace BraroTix.Tests
 {
@@ -127,6 +132,32 @@ namespace BraroTix.Tests
                     fileStream.Close();
                 }
                 Assert.Equal(new byte[] { 1, 2, 3 }, Download(cluster, fileID));
+            }
+        }
+
+        /// <summary>
+        /// The nodes that hold an object count the operations they serve in the storage operation
+        /// counters of their status, which ObjectStoreNode.Update reads.
+        /// </summary>
+        [Fact]
+        public void UploadGrowsTheStorageCountersInTheNextStatus()
+        {
+            var operations = new ConcurrentDictionary<uint, ulong[]>();
+            int clusterNodes = ClusterSettings.Load().Root.Elements("node").Count(theNode => theNode.Attribute("cluster") != null);
+            Func<StorageOperationTypes, ulong> total = theType => operations.Values.Aggregate(0ul, (theSum, theCounters) => theSum + theCounters[(int)theType]);
+            using (StorageManagement storage = new StorageManagement())
+            using (CalbezoStorageCluster cluster = Connect())
+            {
+                storage.Start((theServerName, theAddress, theStatus) => operations[theServerName] = (ulong[])theStatus.StorageOperations.Clone(), 20);
+                StorageCluster storageCluster = storage.AddCluster(ourMulticastAddress);
+                Assert.True(SpinWait.SpinUntil(() => operations.Count == clusterNodes, 5000));
+                ulong creates = total(StorageOperationTypes.Create);
+                ulong writes = total(StorageOperationTypes.Write);
+
+                Upload(cluster, new byte[] { 1, 2, 3 });
+                Assert.True(SpinWait.SpinUntil(() => total(StorageOperationTypes.Create) > creates && total(StorageOperationTypes.Write) > writes, 5000));
+                storage.PrepareRemoveCluster(storageCluster);
+                storage.RemoveCluster(storageCluster);
             }
         }
 

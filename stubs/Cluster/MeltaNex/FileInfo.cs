@@ -57,6 +57,7 @@ namespace MeltaNex
       {
         return error;
       }
+      Multicast.Find(myMulticastAddress).Count(myFileID, StorageOperation.GetFileInfo);
       myExists = 1;
       myAttributes = storedObject.Attributes;
       myParentID = storedObject.ParentID;
@@ -75,6 +76,7 @@ namespace MeltaNex
       {
         return error;
       }
+      Multicast.Find(myMulticastAddress).Count(myFileID, StorageOperation.Open);
       *theStream = new FileStream(myMulticastAddress, myFileID, storedObject.Data, theWritable);
       return CalbezoError.None;
     }

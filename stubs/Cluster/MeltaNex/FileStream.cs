@@ -55,6 +55,7 @@ namespace MeltaNex
     /// </summary>
     public int Read(byte* theBuffer, int theCount)
     {
+      Multicast.Find(myMulticastAddress).Count(myFileID, StorageOperation.ReadBlock);
       return WorkingCopy.Read(new Span<byte>(theBuffer, theCount));
     }
 
@@ -107,13 +108,17 @@ namespace MeltaNex
     public CalbezoError Close()
     {
       CalbezoError error = CalbezoError.None;
+      SimulatedCluster cluster = Multicast.Find(myMulticastAddress);
       if (myChanged != 0)
       {
-        SimulatedCluster cluster = Multicast.Find(myMulticastAddress);
         if (cluster == null || !cluster.WriteObject(myFileID, WorkingCopy.ToArray()))
         {
           error = CalbezoError.FileNotFound;
         }
+      }
+      if (error == CalbezoError.None)
+      {
+        cluster.Count(myFileID, StorageOperation.Close);
       }
       GCHandle.FromIntPtr(myWorkingCopy).Free();
       myWorkingCopy = IntPtr.Zero;

@@ -56,14 +56,32 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         if (!node.PoweredOn)
           continue;
         nint hostName = Marshal.StringToHGlobalAnsi(node.HostName);
+        byte updateStatus = node.UpdateStatus;
         try
         {
-          theCallback((int)node.ServerName, (int)node.PrivateServerName, (sbyte*)hostName, node.FirmwareVersion, node.ClusterAddress, node.Components, node.IsoVersion, node.ObjectStoreVersion, node.GatewayVersion, node.KernelVersion, node.ServiceIssues, node.UpdateStatus, ToMilliseconds(DateTime.UtcNow), ToMilliseconds(node.StartTime), node.OsType);
+          theCallback((int)node.ServerName, (int)node.PrivateServerName, (sbyte*)hostName, node.FirmwareVersion, node.ClusterAddress, node.Components, node.IsoVersion, node.ObjectStoreVersion, node.GatewayVersion, node.KernelVersion, node.ServiceIssues, updateStatus, ToMilliseconds(DateTime.UtcNow), ToMilliseconds(node.StartTime), node.OsType);
         }
         finally
         {
           Marshal.FreeHGlobal(hostName);
         }
+        if ((updateStatus & 0x80) != 0)
+          EndUpdate(node);
+      }
+    }
+
+    /// <summary>
+    /// An update that a report has shown ends once its time is up: the node restarts.
+    /// </summary>
+    static void EndUpdate(SimulatedNode theNode)
+    {
+      lock (theNode)
+      {
+        if (theNode.UpdateStatus == 0 || DateTime.UtcNow < theNode.UpdateEnd)
+          return;
+        theNode.UpdateStatus = 0;
+        theNode.StartTime = DateTime.UtcNow;
+        theNode.Write("Firmware update finished");
       }
     }
 
@@ -76,7 +94,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// The update runs for a while (bit 7 of the update status set), then ends.
+    /// The update runs for a while (bit 7 of the update status set), then ends at the next
+    /// discovery, so discovery always shows it.
     /// </summary>
     internal static ErrorCode BootstrapUpdateFirmware(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer)
     {
@@ -86,12 +105,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       {
         theNode.UpdateStatus = 0x81;
         // Nobody waits for the end of the update: discovery shows it.
-        SimulatedRequest.Forget(SimulatedRequest.Begin(theNode, () =>
-        {
-          theNode.UpdateStatus = 0;
-          theNode.Write("Firmware update finished");
-          return (int)ErrorCode.None;
-        }));
+        theNode.UpdateEnd = DateTime.UtcNow.AddMilliseconds(SimulatedRequest.Duration);
         return ErrorCode.None;
       });
     }

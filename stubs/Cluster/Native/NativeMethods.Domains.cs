@@ -328,9 +328,11 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         storages.Add(theCluster.MulticastAddress);
         foreach (uint storage in storages)
         {
-          SimulatedCluster.StoredObject storedObject = SimulatedCluster.Find(storage).FindObject(theObjectId);
+          SimulatedCluster storageCluster = SimulatedCluster.Find(storage);
+          SimulatedCluster.StoredObject storedObject = storageCluster.FindObject(theObjectId);
           if (storedObject != null)
           {
+            storageCluster.Count(theObjectId, StorageOperation.OpenReadClose);
             data = storedObject.Data;
             return ErrorCode.None;
           }

@@ -2,6 +2,7 @@
 // Not part of the product.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 
 namespace Cluster.Simulation
@@ -65,6 +66,19 @@ namespace Cluster.Simulation
           myHolders[theFileID] = holders;
         }
         return new List<uint>(holders);
+      }
+    }
+
+    /// <summary>
+    /// Counts the operation on each online node that holds the object, for the nodes' status.
+    /// </summary>
+    internal void Count(Guid theFileID, StorageOperation theOperation)
+    {
+      foreach (uint serverName in Holders(theFileID))
+      {
+        SimulatedNode node = FindNode(serverName);
+        if (node.State == TALDERIXApp_Common.NodeState.Online)
+          Interlocked.Increment(ref node.StorageOperations[(int)theOperation]);
       }
     }
 

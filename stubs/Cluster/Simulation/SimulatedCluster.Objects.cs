@@ -60,6 +60,7 @@ namespace Cluster.Simulation
       {
         myObjects[theFileID] = storedObject;
       }
+      Count(theFileID, StorageOperation.Create);
       return storedObject;
     }
 
@@ -76,16 +77,22 @@ namespace Cluster.Simulation
           return false;
         }
         storedObject.Data = theData;
-        return true;
       }
+      Count(theFileID, StorageOperation.Write);
+      return true;
     }
 
     public bool DeleteObject(Guid theFileID)
     {
       lock (Lock)
       {
-        return myObjects.Remove(theFileID);
+        if (!myObjects.Remove(theFileID))
+        {
+          return false;
+        }
       }
+      Count(theFileID, StorageOperation.Delete);
+      return true;
     }
   }
 }

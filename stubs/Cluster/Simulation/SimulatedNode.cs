@@ -33,6 +33,10 @@ namespace Cluster.Simulation
     /// Bit 7: an update runs; bits 0-3: its step.
     /// </summary>
     internal byte UpdateStatus;
+    /// <summary>
+    /// When a running update may end; it ends at the next discovery that reports it.
+    /// </summary>
+    internal DateTime UpdateEnd;
     internal DateTime StartTime;
     /// <summary>
     /// False once the node is shut down: it answers nothing.
@@ -121,6 +125,22 @@ namespace Cluster.Simulation
     {
       Log.Add(DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + HostName + " " + string.Format(theFormat, theArguments));
     }
+  }
+
+  /// <summary>
+  /// The kinds of StorageOperations that the stand-in serves, with the values of
+  /// ManagementAPI.StorageOperationTypes.
+  /// </summary>
+  internal enum StorageOperation
+  {
+    GetFileInfo = 1,
+    Open = 2,
+    Close = 3,
+    Create = 4,
+    Delete = 6,
+    ReadBlock = 7,
+    Write = 8,
+    OpenReadClose = 0xc,
   }
 
   /// <summary>
