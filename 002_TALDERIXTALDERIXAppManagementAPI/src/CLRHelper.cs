@@ -1219,6 +1219,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.StorageDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Storage);
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
                 Array.Copy(node.StorageOperations, theDestination.StorageOperations, node.StorageOperations.Length);
+                theDestination.DirectoryOperations = node.DirectoryOperations;
             }
         }
 

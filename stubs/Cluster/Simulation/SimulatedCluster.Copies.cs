@@ -78,7 +78,10 @@ namespace Cluster.Simulation
       {
         SimulatedNode node = FindNode(serverName);
         if (node.State == TALDERIXApp_Common.NodeState.Online)
+        {
           Interlocked.Increment(ref node.StorageOperations[(int)theOperation]);
+          Interlocked.Increment(ref node.DirectoryOperations);
+        }
       }
     }
 

@@ -51,6 +51,10 @@ namespace Cluster.Simulation
     /// Operations served, by kind (the 16 storage operation counters of the status).
     /// </summary>
     internal readonly ulong[] StorageOperations = new ulong[16];
+    /// <summary>
+    /// Operations of every kind that passed the node's directory.
+    /// </summary>
+    internal ulong DirectoryOperations;
 
     internal SimulatedNode(XElement theElement)
     {
