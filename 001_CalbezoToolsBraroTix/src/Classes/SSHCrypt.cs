@@ -52,14 +52,18 @@ namespace Calbezo.Tools.BraroTix.Classes
             byte[] aSalt = Encoding.UTF8.GetBytes(aSaltString);
 
             // Digest B: password, salt, password.
-            byte[] aB = Hash(aPassword, aSalt, aPassword);
+            MemoryStream aDB = new MemoryStream();
+            Append(aDB, aPassword);
+            Append(aDB, aSalt);
+            Append(aDB, aPassword);
+            byte[] aB = SHA512.HashData(aDB.ToArray());
 
             // Digest A: password, salt, B repeated to the password length, then B or the password
             // for each bit of the length, lowest first.
             MemoryStream aA = new MemoryStream();
             Append(aA, aPassword);
             Append(aA, aSalt);
-            AppendRepeated(aA, aB, aPassword.Length);
+            Append(aA, Repeat(aB, aPassword.Length));
             for (int aLength = aPassword.Length; aLength > 0; aLength >>= 1)
             {
                 Append(aA, (aLength & 1) != 0 ? aB : aPassword);
@@ -103,24 +107,9 @@ namespace Calbezo.Tools.BraroTix.Classes
             return aResult.ToString();
         }
 
-        private static byte[] Hash(params byte[][] theParts)
-        {
-            MemoryStream aStream = new MemoryStream();
-            foreach (byte[] aPart in theParts)
-            {
-                Append(aStream, aPart);
-            }
-            return SHA512.HashData(aStream.ToArray());
-        }
-
         private static void Append(MemoryStream theStream, byte[] theBytes)
         {
             theStream.Write(theBytes, 0, theBytes.Length);
-        }
-
-        private static void AppendRepeated(MemoryStream theStream, byte[] theBytes, int theLength)
-        {
-            Append(theStream, Repeat(theBytes, theLength));
         }
 
         /// <summary>
