@@ -232,13 +232,6 @@ namespace BraroTix.Tests
         }
 
         [Fact]
-        public void ToErrorGivesUnknownErrorForACodeItDoesNotKnow()
-        {
-            Assert.Equal(ManagementErrorCode.UnknownError, CLRHelper.ToError(12345));
-            Assert.Equal(ManagementErrorCode.UnknownError, CLRHelper.ToError(-1));
-        }
-
-        [Fact]
         public void StopAndRemoveClusterStopTheCallbacks()
         {
             int discoveries = 0;

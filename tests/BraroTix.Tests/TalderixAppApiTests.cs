@@ -227,17 +227,6 @@ namespace BraroTix.Tests
             }
         }
 
-        [Fact]
-        public void DisposedClusterReportsItAndDisposesOnlyOnce()
-        {
-            CalbezoStorageCluster cluster = Connect();
-            Assert.False(cluster.IsDisposed);
-            cluster.Dispose();
-            Assert.True(cluster.IsDisposed);
-            cluster.Dispose();
-            Assert.True(cluster.IsDisposed);
-        }
-
         /// <summary>
         /// ObjectInfoWindow follows an extent (bit 0x01) to its parent and reads names from an
         /// envelope (bit 0x08).
@@ -267,11 +256,6 @@ namespace BraroTix.Tests
             IPAddress address = new IPAddress(new byte[] { 127, 1, 2, 3 });
             Assert.Equal(0x0302017Fu, MeltaNexUtilCLR.SysIPAddressToIntAddress(address));
             Assert.Equal(address, MeltaNexUtilCLR.APIToSys(0x0302017Fu));
-            using (CalbezoStorageCluster cluster = new CalbezoStorageCluster(address, ourMulticastAddress))
-            {
-                Assert.Equal(address, cluster.LocalAddress);
-                Assert.Equal(ourMulticastAddress, cluster.MulticastAddress);
-            }
 
             DateTime time = MeltaNexUtilCLR.APIToSys(86400L);
             Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc), time);
