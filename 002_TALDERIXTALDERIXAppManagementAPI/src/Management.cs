@@ -16,7 +16,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
     /// <summary>
     /// Starts the management library on a local interface; an address that is not this machine's
-    /// gives InitializationFailed.
+    /// gives UnknownError (the native InitializationFailed has no public code).
     /// </summary>
     unsafe public ManagementErrorCode Start(System.Net.IPAddress theLocalAddress)
     {

@@ -7,8 +7,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway {
 	/// </summary>
 	public static class GatewayNetworkInterfaceFlags {
 		/// <summary>
-		/// The loopback interface: the bit above Management.
+		/// The loopback interface: the bit above Excessive.
 		/// </summary>
-		public const NetworkInfoFlag Loopback = (NetworkInfoFlag)0x100;
+		public const NetworkInfoFlag Loopback = (NetworkInfoFlag)0x4000;
 	}
 }
