@@ -31,8 +31,6 @@ namespace Calbezo.Tools.BraroTix.Classes
             get { return Common.GetDescriptionFromEnumName(typeof(AlertType), myAlertType.ToString()); }
         }
 
-        internal AlertType AlertType { get { return myAlertType; } }
-
         public override int GetHashCode()
         {
             return mySource.GetHashCode() ^ (myCategory.GetHashCode() * 31) ^ ((int)myAlertType << 16);

@@ -2135,7 +2135,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                         List<TALDERIX.TALDERIXApp.ManagementAPI.DiskInfo> foundDisks = new List<TALDERIX.TALDERIXApp.ManagementAPI.DiskInfo>();
 
-                        // "Again" is retried after a pause of up to 1.5 s in 50 ms steps. Any
+                        // Pending is retried after a pause of up to 1.5 s in 50 ms steps. Any
                         // other error ends the loop and is thrown below, which shows a dialog.
                         do
                         {
@@ -2442,7 +2442,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode mer;
                         do
                         {
-                            // Every attempt, including the first, waits up to 500 ms. "Again"
+                            // Every attempt, including the first, waits up to 500 ms. Pending
                             // repeats it with no limit.
                             var pausingTime = DateTime.Now.AddMilliseconds(500);
                             for (int r = 0; r < 10; ++r)

@@ -146,8 +146,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     else
                                     {
                                         UInt64 lRequestId = 0;
-                                        // Gateway cache disks are started as SSD and object store
-                                        // disks as HDD. The UInt16 casts are unchecked by default,
+                                        // Gateway cache disks are started as Cache and object store
+                                        // disks as Storage. The UInt16 casts are unchecked by default,
                                         // so values above 65535 wrap.
                                         ManagementErrorCode lErrorCode = ((ClusterNode)lServerNode.ParentNode).
                                             GatewayClusterNode.Cluster.InitializeDiskBegin(

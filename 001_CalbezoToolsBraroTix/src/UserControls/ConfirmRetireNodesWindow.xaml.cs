@@ -330,7 +330,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 									// with integer division to match UsedMB. Example: Total
 									// 4,000,000,000,000 and UsedMB 1,500,000 add 2,500,000. Only
 									// online servers that are not selected count, and only their
-									// disks that are online in a normal slot.
+									// disks that are online in an online slot.
 									targetCapacityMB += (diskNode.Total / 1000000) - diskNode.UsedMB;
 								}
 							}
@@ -361,7 +361,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					{
 						foreach (DiskNode diskNode in serverNode.ObjectStoreNode.DiskNodeList)
 						{
-							// Used space counts every disk in a normal slot, whatever its disk
+							// Used space counts every disk in an online slot, whatever its disk
 							// state and whether or not the server is online. The total is then
 							// raised by 10%: 1,000,000 MB used becomes 1,100,000 MB needed.
 							if (diskNode.SlotState == DiskSlotState.Online)
@@ -1228,7 +1228,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						foreach (DiskNode diskNode in item.Key.ObjectStoreNode.DiskNodeList)
 						{
 							// This scans the server's whole current disk list, not the recorded
-							// disks. A disk counts once it is online in a normal slot.
+							// disks. A disk counts once it is online in an online slot.
 							if (diskNode.DiskState == DiskState.Online && diskNode.SlotState == DiskSlotState.Online)
 							{
 								if (retiredStorageDisksReverted.ContainsKey(serverNode))

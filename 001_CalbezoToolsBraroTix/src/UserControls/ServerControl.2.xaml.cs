@@ -309,7 +309,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 i++;
                                 // Total is divided by 1,000,000,000 and UsedMB by 1000, both
                                 // giving decimal GB. Example: 4,000,787,030,016 bytes gives 4000.
-                                // Slots not in the Used state plot 0 but keep their category, so
+                                // Slots not in the Online state plot 0 but keep their category, so
                                 // the numbering follows slot order starting at 1.
                                 int size = (diskNode.SlotState == DiskSlotState.Online) ? (int)(diskNode.Total / 0x3B9ACA00) : 0;
                                 int used = (diskNode.SlotState == DiskSlotState.Online) ? diskNode.UsedMB / 1000 : 0;
