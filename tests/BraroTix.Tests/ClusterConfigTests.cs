@@ -4,13 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 using Cluster.Simulation;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using TALDERIX.TALDERIXApp.ManagementAPI.Storage;
 using Xunit;
+using static BraroTix.Tests.BootstrapNodeTests;
 
 namespace BraroTix.Tests
 {
@@ -42,11 +42,6 @@ namespace BraroTix.Tests
         {
             XElement node = ourSettings.Elements("node").Single(theNode => (string)theNode.Attribute("hostname") == theHostName);
             return ClusterSettings.ToServerName(IPAddress.Parse((string)node.Attribute(theAddress)));
-        }
-
-        static void WaitFor(Func<bool> theCondition)
-        {
-            Assert.True(SpinWait.SpinUntil(theCondition, 5000));
         }
 
         [Fact]

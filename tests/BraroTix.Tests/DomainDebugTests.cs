@@ -11,7 +11,6 @@ using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using TALDERIX.TALDERIXApp.TALDERIXAppAPI;
 using Xunit;
 using FileInfo = TALDERIX.TALDERIXApp.ManagementAPI.FileInfo;
-using FileStream = TALDERIX.TALDERIXApp.TALDERIXAppAPI.FileStream;
 
 namespace BraroTix.Tests
 {
@@ -63,16 +62,8 @@ namespace BraroTix.Tests
         /// </summary>
         static Guid Upload(byte[] theData)
         {
-            Guid fileID = Guid.NewGuid();
             using (CalbezoStorageCluster storage = new CalbezoStorageCluster(IPAddress.Loopback, ourMulticastAddress))
-            using (TALDERIX.TALDERIXApp.TALDERIXAppAPI.FileInfo fileInfo = storage.GetFileInfo(fileID))
-            {
-                FileStream fileStream;
-                Assert.Equal(CalbezoError.None, fileInfo.Create(out fileStream));
-                Assert.Equal(CalbezoError.None, fileStream.Write(theData, 0, theData.Length));
-                Assert.Equal(CalbezoError.None, fileStream.Close());
-            }
-            return fileID;
+                return TalderixAppApiTests.Upload(storage, theData);
         }
 
         /// <summary>

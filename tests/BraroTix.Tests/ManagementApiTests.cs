@@ -11,6 +11,7 @@ using TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using TALDERIX.TALDERIXApp.ManagementAPI.Storage;
 using Xunit;
+using static BraroTix.Tests.BootstrapNodeTests;
 
 namespace BraroTix.Tests
 {
@@ -30,11 +31,6 @@ namespace BraroTix.Tests
             return ourSettings.Elements("node").Single(theNode => (string)theNode.Attribute("hostname") == theHostName);
         }
 
-        static uint ServerName(string theHostName)
-        {
-            return ClusterSettings.ToServerName(IPAddress.Parse((string)Node(theHostName).Attribute("address")));
-        }
-
         /// <summary>
         /// A version as the settings file gives it, in the layout Common.GetVersionFromLong reads.
         /// </summary>
@@ -42,11 +38,6 @@ namespace BraroTix.Tests
         {
             System.Version version = System.Version.Parse((string)theNode.Attribute(theComponent));
             return ((ulong)version.Major << 56) | ((ulong)version.Minor << 48) | ((ulong)version.Build << 32) | (uint)version.Revision;
-        }
-
-        static void WaitFor(Func<bool> theCondition)
-        {
-            Assert.True(SpinWait.SpinUntil(theCondition, 5000));
         }
 
         /// <summary>

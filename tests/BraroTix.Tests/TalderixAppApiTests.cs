@@ -32,7 +32,7 @@ namespace BraroTix.Tests
         /// <summary>
         /// Creates the object and stores the bytes, as UploadFileWindow does for a new id.
         /// </summary>
-        static Guid Upload(CalbezoStorageCluster theCluster, byte[] theData)
+        internal static Guid Upload(CalbezoStorageCluster theCluster, byte[] theData)
         {
             Guid fileID = Guid.NewGuid();
             using (FileInfo fileInfo = theCluster.GetFileInfo(fileID))
