@@ -11,9 +11,9 @@ namespace Calbezo.Tools.BraroTix.Classes
     /// </summary>
     internal static class SSHCrypt
     {
-        private const string myItoa64 = "./0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
-        private const int myRounds = 5000;
-        private const int mySaltLength = 16;
+        private const string Itoa64 = "./0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
+        private const int Rounds = 5000;
+        private const int SaltLength = 16;
 
         /// <summary>
         /// Byte triples of the final digest in the order the spec encodes them; the last byte is
@@ -31,11 +31,11 @@ namespace Calbezo.Tools.BraroTix.Classes
         /// </summary>
         internal static string GetSalt()
         {
-            byte[] aRandom = RandomNumberGenerator.GetBytes(mySaltLength);
-            StringBuilder aSalt = new StringBuilder(mySaltLength);
+            byte[] aRandom = RandomNumberGenerator.GetBytes(SaltLength);
+            StringBuilder aSalt = new StringBuilder(SaltLength);
             foreach (byte aByte in aRandom)
             {
-                aSalt.Append(myItoa64[aByte & 0x3f]);
+                aSalt.Append(Itoa64[aByte & 0x3f]);
             }
             return aSalt.ToString();
         }
@@ -48,7 +48,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         internal static string CreateSha512(string thePassword, string theSalt)
         {
             byte[] aPassword = Encoding.UTF8.GetBytes(thePassword);
-            string aSaltString = theSalt.Length > mySaltLength ? theSalt.Substring(0, mySaltLength) : theSalt;
+            string aSaltString = theSalt.Length > SaltLength ? theSalt.Substring(0, SaltLength) : theSalt;
             byte[] aSalt = Encoding.UTF8.GetBytes(aSaltString);
 
             // Digest B: password, salt, password.
@@ -86,7 +86,7 @@ namespace Calbezo.Tools.BraroTix.Classes
             }
             byte[] aSSequence = Repeat(SHA512.HashData(aDS.ToArray()), aSalt.Length);
 
-            for (int aRound = 0; aRound < myRounds; aRound++)
+            for (int aRound = 0; aRound < Rounds; aRound++)
             {
                 MemoryStream aC = new MemoryStream();
                 Append(aC, (aRound & 1) != 0 ? aPSequence : aDigest);
@@ -133,7 +133,7 @@ namespace Calbezo.Tools.BraroTix.Classes
             int aWord = (theB2 << 16) | (theB1 << 8) | theB0;
             for (int i = 0; i < theCount; i++)
             {
-                theResult.Append(myItoa64[aWord & 0x3f]);
+                theResult.Append(Itoa64[aWord & 0x3f]);
                 aWord >>= 6;
             }
         }
