@@ -140,14 +140,14 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       {
         file.AppendFormat("Name={0}\n", SimulatedCluster.Find(theNode.ClusterAddress).Name);
         file.AppendFormat("ClusterAddress={0}\n", ClusterSettings.ToAddress(theNode.ClusterAddress));
-        file.AppendFormat("ConfigVersion={0}\n", theNode.ClusterConfigVersion);
+        file.AppendFormat("ConfigVersion={0}\n", isGateway ? theNode.GatewayClusterConfigVersion : theNode.ClusterConfigVersion);
       }
       else
       {
         file.AppendFormat("ServerLabel={0}\n", theNode.HostName);
         file.AppendFormat("ManagementIp={0}\n", ClusterSettings.ToAddress(theNode.ServerName));
         file.AppendFormat("ServerIp={0}\n", ClusterSettings.ToAddress(theNode.PrivateServerName));
-        file.AppendFormat("ConfigVersion={0}\n", theNode.ServerConfigVersion);
+        file.AppendFormat("ConfigVersion={0}\n", isGateway ? theNode.GatewayServerConfigVersion : theNode.ServerConfigVersion);
       }
       return Encoding.UTF8.GetBytes(file.ToString());
     }
