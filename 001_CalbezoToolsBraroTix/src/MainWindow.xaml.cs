@@ -251,9 +251,13 @@ namespace Calbezo.Tools.BraroTix
                 // Both sums are compared, so every cluster stores its new values.
                 aIsChanged |= IsClusterChanged(aClusterNode);
 
+                bool aIsCosConflict;
+                lock (aClusterNode.ServerNodeList)
+                {
+                    aIsCosConflict = aClusterNode.ServerNodeList.Values.Any(theNode => theNode.GatewayNode != null && theNode.GatewayNode.Status.CosStorageConflict);
+                }
                 GatewayClusterNode aGatewayClusterNode = aClusterNode.GatewayClusterNode;
-                if (aGatewayClusterNode != null && !aGatewayClusterNode.IgnoreCosClusterIdentifierConflict &&
-                    aClusterNode.ServerNodeList.Values.ToArray().Any(theNode => theNode.GatewayNode != null && theNode.GatewayNode.Status.CosStorageConflict))
+                if (aGatewayClusterNode != null && !aGatewayClusterNode.IgnoreCosClusterIdentifierConflict && aIsCosConflict)
                 {
                     var aCosConflictWindow = new CosConflictWindow(aClusterNode) { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = this };
                     aCosConflictWindow.ShowDialog();
