@@ -350,25 +350,11 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// A target of a domain, as it was given when it was made.
+    /// No call makes an iSCSI target in the simulated cluster, so every target id is unknown.
     /// </summary>
     internal static int DomainManagementGetISCSITarget(DomainManagementInternal* self, Guid theTargetId, List<object> theTarget)
     {
-      return (int)DomainRequest(self, theCluster =>
-      {
-        foreach (SimulatedCluster.Domain domain in theCluster.Domains)
-        {
-          object target;
-          lock (theCluster.Lock)
-            domain.ISCSITargets.TryGetValue(theTargetId, out target);
-          if (target != null)
-          {
-            theTarget.Add(target);
-            return ErrorCode.None;
-          }
-        }
-        return ErrorCode.NotFound;
-      });
+      return (int)DomainRequest(self, theCluster => ErrorCode.NotFound);
     }
 
     /// <summary>

@@ -45,7 +45,6 @@ namespace Cluster.Simulation
       internal readonly List<Principal> Groups = new List<Principal>();
       internal readonly List<Principal> Members = new List<Principal>();
       internal readonly Dictionary<uint, object> GatewayInformation = new Dictionary<uint, object>();
-      internal readonly Dictionary<Guid, object> ISCSITargets = new Dictionary<Guid, object>();
     }
 
     /// <summary>
