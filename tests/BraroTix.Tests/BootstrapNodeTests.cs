@@ -230,6 +230,22 @@ namespace BraroTix.Tests
         }
 
         [Fact]
+        public void ObjectsStayReadableAfterTheirNodesChangeTheirManagementAddresses()
+        {
+            using (var cluster = new TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoStorageCluster(IPAddress.Loopback, ourMulticastAddress))
+            {
+                Guid fileID = TalderixAppApiTests.Upload(cluster, new byte[] { 1, 2, 3 });
+                foreach (string hostName in new[] { "node1", "node2", "node3", "node5", "node6" })
+                {
+                    var config = new NetworkConfiguration { TargetName = "eth0", IpAddress = IPAddress.Parse("127.0.11." + hostName.Substring(4)).Address, SubnetMask = IPAddress.Parse("255.0.0.0").Address };
+                    Assert.Equal(ManagementErrorCode.None, myBootstrap.SetManagementIP(Address(hostName), config, "").Code);
+                }
+                using (var fileInfo = cluster.GetFileInfo(fileID))
+                    Assert.True(fileInfo.Exists);
+            }
+        }
+
+        [Fact]
         public void ResetAndShutdownAreRequestsAndAShutDownNodeAnswersNothing()
         {
             uint serverName = ServerName("node4");

@@ -70,14 +70,15 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// Counts the operation on each online node that holds the object, for the nodes' status.
+    /// Counts the operation on each online node that holds the object, for the nodes' status; a
+    /// holder whose management address has changed since is no longer found under its old name.
     /// </summary>
     internal void Count(Guid theFileID, StorageOperation theOperation)
     {
       foreach (uint serverName in Holders(theFileID))
       {
         SimulatedNode node = FindNode(serverName);
-        if (node.State == TALDERIXApp_Common.NodeState.Online)
+        if (node != null && node.State == TALDERIXApp_Common.NodeState.Online)
         {
           Interlocked.Increment(ref node.StorageOperations[(int)theOperation]);
           Interlocked.Increment(ref node.DirectoryOperations);
