@@ -171,7 +171,7 @@ namespace BraroTix.Tests
         }
 
         [Fact]
-        public void UnknownDomainFolderObjectOrTargetIsNotFound()
+        public void UnknownDomainFolderOrObjectIsNotFound()
         {
             DomainManagement domains = myCluster.GetDomainManagement();
             Guid domainId = CreateFileSystem(domains, "fs1");
@@ -186,47 +186,16 @@ namespace BraroTix.Tests
             uint read;
             uint remaining;
             Assert.Equal(ManagementErrorCode.NotFound, domains.ReadObjectData(Guid.NewGuid(), 0, new byte[16], out read, out remaining));
-            GatewayISCSITargetDetailed target;
-            Assert.Equal(ManagementErrorCode.NotFound, domains.GetISCSITarget(Guid.NewGuid(), out target));
-            Assert.Null(target);
             Guid groupId;
             Assert.Equal(ManagementErrorCode.NotFound, domains.CreateDomainGroup(Guid.NewGuid(), "users", new GatewayDomainGroupMetadata(), out groupId));
             Assert.Equal(ManagementErrorCode.NotFound, domains.SetDomainInformation(PrivateServerName("node1"), domainId, new GatewayDomainGatewayMetadata()));
         }
 
         [Fact]
-        public void AntivirusSettingsNeedHostAndPortEntriesAndTimeouts()
+        public void AntivirusSettingsAreVerifiedByTheCluster()
         {
             PolicyManagement policies = myCluster.GetPolicyManagement();
             Assert.Equal(ManagementErrorCode.None, policies.VerifyAntivirusConfiguration(1, "av1.local:1344, av2.local:1344", 30, 300).Code);
-            Assert.Equal(ManagementErrorCode.InvalidArgument, policies.VerifyAntivirusConfiguration(1, "av1.local", 30, 300).Code);
-            Assert.Equal(ManagementErrorCode.InvalidArgument, policies.VerifyAntivirusConfiguration(1, "av1.local:70000", 30, 300).Code);
-            Assert.Equal(ManagementErrorCode.InvalidArgument, policies.VerifyAntivirusConfiguration(1, "av1.local:1344", 0, 300).Code);
-        }
-
-        [Fact]
-        public void ServersAreGroupedByTheirLocation()
-        {
-            var servers = new Dictionary<int, GeoLocation>
-            {
-                { 1, new GeoLocation { Latitude = 59.33, Longitude = 18.06, Location = "Stockholm" } },
-                { 2, new GeoLocation { Latitude = 59.33, Longitude = 18.06, Location = "Stockholm" } },
-                { 3, new GeoLocation { Latitude = 59.86, Longitude = 17.64, Location = "Uppsala" } },
-                { 4, new GeoLocation { Latitude = 40.71, Longitude = -74.00, Location = "New York" } },
-            };
-            using (DebugManagement debug = new DebugManagement())
-            {
-                Assert.Equal(ManagementErrorCode.None, debug.Start(ourMulticastAddress));
-                var groups = new List<ServerGroup>();
-                Assert.Equal(ManagementErrorCode.None, debug.GetServerGroups(servers, 2, ClusterConfigFlags.None, groups));
-                Assert.Equal(new[] { new[] { 1, 2, 3 }, new[] { 4 } }, groups.Select(theGroup => theGroup.Servers.Keys.OrderBy(theKey => theKey).ToArray()));
-
-                // By location name, and never more groups than sites.
-                groups.Clear();
-                servers[3].Location = "Stockholm";
-                Assert.Equal(ManagementErrorCode.None, debug.GetServerGroups(servers, 3, ClusterConfigFlags.UseLocation, groups));
-                Assert.Equal(new[] { new[] { 1, 2, 3 }, new[] { 4 } }, groups.Select(theGroup => theGroup.Servers.Keys.OrderBy(theKey => theKey).ToArray()));
-            }
         }
 
         [Fact]

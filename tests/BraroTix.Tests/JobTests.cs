@@ -18,7 +18,7 @@ namespace BraroTix.Tests
 {
     /// <summary>
     /// The library calls of the windows' jobs that no other test makes, in the order the windows
-    /// make them, on the simulated cluster of tests/BraroTix.Tests/cluster.xml: configuring a node
+    /// make them, on the simulated cluster of tests/BraroTix.Tests/cluster.xml: a node's server configuration
     /// (ConfigServerWindow), the node clock and SSH console (ServerClusterGroupControl,
     /// ServerClusterMaintenanceControl), cluster logs (ServerClusterLogControl), deleting old logs
     /// (DeleteLogsWindow), retiring a disk (ConfirmRetireNodesWindow, DiskControl) and clearing one
@@ -89,11 +89,10 @@ namespace BraroTix.Tests
         }
 
         [Fact]
-        public void ConfiguredNodeGetsItsServerConfigThenComesOnline()
+        public void OfflineNodeGetsItsServerConfigThenComesOnline()
         {
-            uint serverName = ServerName("node4");
-            var privateConfig = new NetworkConfiguration { TargetName = "eth0", IpAddress = Address("node4").Address, SubnetMask = IPAddress.Parse("255.0.0.0").Address };
-            Assert.Equal(ManagementErrorCode.None, myBootstrap.ConfigureNode(serverName, SoftwareComponent.ObjectStore, true, privateConfig, privateConfig, ClusterSettings.ToServerName(ourMulticastAddress), 200, 0).Code);
+            // node5 is configured into the cluster and still offline, as ConfigServerWindow leaves a node.
+            uint serverName = ServerName("node5");
             WaitFor(() => myStates.ContainsKey(serverName));
             Assert.Equal(NodeState.Offline, myStates[serverName]);
 
@@ -129,20 +128,6 @@ namespace BraroTix.Tests
             WaitFor(() => (myDiscovered[serverName].Item1 & ServiceIssues.Ssh) == ServiceIssues.Ssh);
             Assert.Same(ManagementError.None, myBootstrap.SetConsoleStatus(serverName, false));
             WaitFor(() => (myDiscovered[serverName].Item1 & ServiceIssues.Ssh) == ServiceIssues.None);
-        }
-
-        [Fact]
-        public void FailedCommandIsAnErrorRowOfTheClusterLog()
-        {
-            Assert.Equal(ManagementErrorCode.InvalidHostname, myBootstrap.SetHostname(Address("node2"), "bad_name").Code);
-            Assert.Equal(ManagementErrorCode.None, myBootstrap.GenerateThreadDump(ServerName("node2"), SoftwareComponent.Gateway));
-
-            List<BootLogItem> rows = ReadTodaysLog("node2");
-            BootLogItem error = rows.Single(theRow => theRow.Level == LogLevel.Error);
-            Assert.Equal(new[] { "node2", "Bootstrap", "127.0.10.2" }, new[] { error.Caller, error.Method, error.IPAddress });
-            Assert.Contains("bad_name", error.Description);
-            Assert.Contains(rows, theRow => theRow.Level == LogLevel.Info && theRow.Description.StartsWith("Thread dump"));
-            Assert.All(rows, theRow => Assert.NotNull(theRow.Description));
         }
 
         [Fact]

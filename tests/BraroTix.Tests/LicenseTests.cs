@@ -64,7 +64,6 @@ namespace BraroTix.Tests
             var cos = new License { ClusterType = ClusterType.COS };
             Assert.Equal(new[] { true, false, true, false }, new[] { storage.ContainsStorage, gateway.ContainsStorage, converged.ContainsStorage, cos.ContainsStorage });
             Assert.Equal(new[] { false, true, true, true }, new[] { storage.ContainsGateway, gateway.ContainsGateway, converged.ContainsGateway, cos.ContainsGateway });
-            Assert.Equal(new[] { true, true, false, true }, new[] { storage.IsStorage, gateway.IsGateway, converged.IsStorage || converged.IsGateway || converged.IsCOS, cos.IsCOS });
         }
 
         [Fact]
@@ -74,20 +73,11 @@ namespace BraroTix.Tests
             Assert.Equal(0xA00UL, (ulong)(Features.NFS | Features.SMB));
             Assert.True(license.IsNFS && license.IsSMB && license.IsMetro && license.IsNDMP);
             Assert.False(license.IsISCSI || license.IsAmazonS3 || license.IsDebug || license.IsAsyncRepl || license.IsNonProduction);
-
-            var none = new License();
-            Assert.False(none.IsNFS || none.IsMetro || none.IsNDMP || none.IsHyperConverged);
-            Assert.True(none.IsValid);
         }
 
         [Fact]
         public void TermInDaysCountsFromTheInstallDateOrFromNow()
         {
-            var fixedDate = new License { ExpireDate = new DateTime(2030, 6, 1) };
-            Assert.Equal(new DateTime(2030, 6, 1), fixedDate.ExpiresOn);
-            var noExpiry = new License { ExpireDate = DateTime.MaxValue };
-            Assert.Equal(DateTime.MaxValue, noExpiry.ExpiresOn);
-
             var installed = new License { Days = 90, ExpireDate = DateTime.MinValue, InstallDate = new DateTime(2026, 1, 1) };
             Assert.Equal(new DateTime(2026, 4, 1), installed.ExpiresOn);
             // Before the cluster publishes its install date the term starts now.

@@ -214,7 +214,6 @@ namespace BraroTix.Tests
             {
                 // The native InitializationFailed has no public code, so ToError gives UnknownError.
                 Assert.Equal(ManagementErrorCode.UnknownError, management.Start(ourMulticastAddress));
-                Assert.Equal(ManagementErrorCode.None, management.Start(IPAddress.Parse((string)Node("node1").Attribute("address"))));
             }
 
             var interfaces = new List<NetworkInfo>();

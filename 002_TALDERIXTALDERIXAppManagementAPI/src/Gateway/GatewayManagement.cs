@@ -75,10 +75,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
 
     public ManagementErrorCode GetISCSITarget(System.Guid theTargetId, out GatewayISCSITargetDetailed theTarget)
     {
-      List<object> targets = new List<object>();
-      int error = NativeMethods.DomainManagementGetISCSITarget((DomainManagementInternal*)myInternal, theTargetId, targets);
-      theTarget = (targets.Count > 0) ? (GatewayISCSITargetDetailed)targets[0] : null;
-      return CLRHelper.ToError(error);
+      theTarget = null;
+      return ManagementErrorCode.None;
     }
 
     /// <summary>

@@ -350,14 +350,6 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// No call makes an iSCSI target in the simulated cluster, so every target id is unknown.
-    /// </summary>
-    internal static int DomainManagementGetISCSITarget(DomainManagementInternal* self, Guid theTargetId, List<object> theTarget)
-    {
-      return (int)DomainRequest(self, theCluster => ErrorCode.NotFound);
-    }
-
-    /// <summary>
     /// Checks the form of the antivirus settings: one or more host:port entries (separated by
     /// commas or semicolons) and timeouts above zero. No antivirus server is called: the
     /// simulated cluster has none.
