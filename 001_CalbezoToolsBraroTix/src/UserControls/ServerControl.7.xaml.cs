@@ -230,7 +230,7 @@ namespace Calbezo.Tools.BraroTix.UserControls {
             foreach( DiskNode disk in myMaintenanceDiskList ) {
                 count++;
                 if( disk.SlotState == ManagementAPI.DiskSlotState.New
-                    || disk.SlotState == ManagementAPI.DiskSlotState.Online ) {
+                    || disk.SlotState == ManagementAPI.DiskSlotState.Initializing ) {
                         uninitialized++;
                 } 
                 else {
