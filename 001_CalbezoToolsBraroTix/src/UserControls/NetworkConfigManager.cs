@@ -292,7 +292,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                    (networkVlanChanged || data.DeleteNetwork))
                 {
                     // The node is not completely idle, so we need to skip this node and try again when is idle
-                    if (theServerNode.GatewayNode.Management.NodeState != NodeState.Online)
+                    if (theServerNode.GatewayNode.Management.NodeState != NodeState.Offline)
                     {
                         result.Status = NetworkTaskStatus.SKIPPED;
                         return result;
@@ -587,7 +587,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             // for a later retry.
             if (data.ChangeNetwork)
             {
-                if (theServerNode.GatewayNode.Management.NodeState != NodeState.Online)
+                if (theServerNode.GatewayNode.Management.NodeState != NodeState.Offline)
                 {
                     result.Status = NetworkTaskStatus.SKIPPED;
                     return result;
