@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Media;
 using System.Windows.Threading;
 using Telerik.Windows.Controls.GridView;
 
@@ -111,6 +112,13 @@ namespace Telerik.Windows.Controls
             aColumn.UniqueName = thePropertyName;
             aColumn.DataMemberBinding = new Binding(thePropertyName);
             aColumn.IsReadOnly = theDescriptor != null && theDescriptor.IsReadOnly;
+            // An image property shows its image, not the image's address.
+            if (theDescriptor != null && typeof(ImageSource).IsAssignableFrom(theDescriptor.PropertyType))
+            {
+                FrameworkElementFactory aImage = new FrameworkElementFactory(typeof(Image));
+                aImage.SetBinding(Image.SourceProperty, new Binding(thePropertyName));
+                aColumn.CellTemplate = new DataTemplate { VisualTree = aImage };
+            }
             GridViewAutoGeneratingColumnEventArgs aArgs = new GridViewAutoGeneratingColumnEventArgs(aColumn);
             if (AutoGeneratingColumn != null)
             {
