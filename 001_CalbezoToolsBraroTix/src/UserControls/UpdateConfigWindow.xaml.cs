@@ -98,7 +98,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
             // Whether each config changed is read once, so every node gets the same decision.
             bool objectStoreIsConfigChanged = (objectStoreClusterNode != null) ? objectStoreClusterNode.IsConfigChanged() : false;
-            bool gatewayIsConfigChanged = gatewayClusterNode.IsConfigChanged();
+            bool gatewayIsConfigChanged = (gatewayClusterNode != null) ? gatewayClusterNode.IsConfigChanged() : false;
 
             foreach (ServerNode theServerNode in myClusterNode.ServerNodeList.Values)
             {
@@ -222,8 +222,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     myProgressText.Text = "Configuration updated successfully.";
             }
 
-            // Also set after a cancel, as long as both sides already had a success.
-            if (theTotalChangedNodeCount > 0 && theTotalChangedGatewayNodeCount > 0)
+            // Also set after a cancel, as long as each part the licence holds already had a success.
+            if ((objectStoreClusterNode == null || theTotalChangedNodeCount > 0) && (gatewayClusterNode == null || theTotalChangedGatewayNodeCount > 0))
             {
                 this.Success = true;
             }
