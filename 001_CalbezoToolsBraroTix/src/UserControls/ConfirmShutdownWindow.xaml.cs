@@ -130,7 +130,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
         private void OnCancel(object theSender, RoutedEventArgs theE)
         {
-            string theClusterId = myClusterNode.Name;
+            string theClusterId = myClusterNode != null ? myClusterNode.Name : string.Empty;
             ConfirmWindow theConfirmWindow
                 = new ConfirmWindow(theClusterId, "Cancel operation", "Some operations may still continue to exercise on the selected servers.\r\n\r\nAre you sure you want to continue?", "Yes", "No")
                       {
