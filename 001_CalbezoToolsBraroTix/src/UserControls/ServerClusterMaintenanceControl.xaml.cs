@@ -260,11 +260,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 foreach (ServerNode serverNode in myGridViewMaintenance.SelectedItems)
                 {
-                    if(serverNode.GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline || serverNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline)
+                    // A part the node does not have (storage-only or gateway-only licence) is skipped.
+                    if((serverNode.GatewayNode != null && serverNode.GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline) || (serverNode.ObjectStoreNode != null && serverNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline))
                         lStateChangeList.Add(serverNode);
-                    else if (myClusterNode.License.IsGateway && serverNode.GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline)
+                    else if (myClusterNode.License.IsGateway && serverNode.GatewayNode != null && serverNode.GatewayNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline)
                         lStateChangeList.Add(serverNode.GatewayNode);
-                    else if (myClusterNode.License.IsStorage && serverNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline)
+                    else if (myClusterNode.License.IsStorage && serverNode.ObjectStoreNode != null && serverNode.ObjectStoreNode.Management.NodeState == TALDERIX.TALDERIXApp.ManagementAPI.NodeState.Offline)
                         lStateChangeList.Add(serverNode.ObjectStoreNode);
                 }
 
@@ -587,12 +588,13 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 List<string> errorList = new List<string>();
                 foreach (ServerNode serverNode in myGridViewMaintenance.SelectedItems)
                 {
-                    // The global server node supplies the name used in error reports.
+                    // The global server node supplies the name used in error reports. A node
+                    // missing from the global list is skipped; the rest still reboot.
                     ServerNode bootstrapServerNode = StatusMonitor.FindGlobalServerNode(serverNode.IPAddress);
                     if(bootstrapServerNode == null)
                     {
                         Trace.WriteLine("Server node not found: " + serverNode.Name);
-                        return;
+                        continue;
                     }
 
                     ulong resetHandle = 0;
@@ -1048,7 +1050,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             isAllHasStorage = true;
             isAllHasCache = false;
             isDiskOperationActive = false;
-            isVirtualIp = myClusterNode.GatewayClusterNode.PublishedConfig.VirtualIpEnable;
+            isVirtualIp = myClusterNode.GatewayClusterNode != null && myClusterNode.GatewayClusterNode.PublishedConfig.VirtualIpEnable;
             isAllStorageDisksRetired = false;
             isAllNodesInClusterSelected = false;
             isAllStorageDisksOnline = false;
