@@ -150,9 +150,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
           }
 
-          // Unconfigured nodes are tracked by ServerName for the wait loop. Failures are tracked
-          // separately and are only reported, not retried.
-          List<UInt32> aUnconfiguredGlobalServerNodeNameList = new List<uint>();
+          // Unconfigured nodes are tracked by management address, the key of StatusMonitor's
+          // list, for the wait loop. Failures are tracked separately and are only reported, not
+          // retried.
+          List<long> aUnconfiguredGlobalServerNodeNameList = new List<long>();
           List<ServerNode> aFailedServerNodeNameList = new List<ServerNode>();
           foreach( ServerNode aServerNode in aServerNodeArray )
           {
@@ -172,7 +173,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             else
             {
               aServerNode.ClearConfig();
-              aUnconfiguredGlobalServerNodeNameList.Add( aServerNode.ServerName );
+              aUnconfiguredGlobalServerNodeNameList.Add( aServerNode.IPAddress );
               Trace.WriteLine( "Removed node: " + aServerNode.Name + " OK" );
             }
           }
@@ -185,9 +186,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
           while( aDone == false )
           {
             aDone = true;
-            foreach( UInt32 aServerName in aUnconfiguredGlobalServerNodeNameList )
+            foreach( long aIPAddress in aUnconfiguredGlobalServerNodeNameList )
             {
-              if( StatusMonitor.FindGlobalServerNode( aServerName ) != null )
+              if( StatusMonitor.FindGlobalServerNode( aIPAddress ) != null )
               {
                 aDone = false;
                 break;

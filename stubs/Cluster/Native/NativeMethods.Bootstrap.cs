@@ -53,7 +53,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return;
       foreach (SimulatedNode node in SimulatedCluster.AllNodes)
       {
-        if (!node.PoweredOn)
+        if (!node.PoweredOn || DateTime.UtcNow < node.RestartEnd)
           continue;
         nint hostName = Marshal.StringToHGlobalAnsi(node.HostName);
         byte updateStatus = node.UpdateStatus;

@@ -344,6 +344,10 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       });
     }
 
+    /// <summary>
+    /// The node leaves its cluster and restarts, unseen by discovery for 15 seconds: longer than
+    /// the console keeps a node it no longer hears from.
+    /// </summary>
     internal static void BootstrapUnconfigureNode(BootstrapManagementInternal* self, Error* theError, uint theTargetServer)
     {
       theError->myCode = (int)NodeCommand(0, theTargetServer, "unconfigure node", theNode =>
@@ -352,6 +356,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
           return ErrorCode.NotJoined;
         theNode.ClusterAddress = 0;
         theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        theNode.RestartEnd = theNode.StartTime = DateTime.UtcNow.AddSeconds(15);
         return ErrorCode.None;
       });
     }

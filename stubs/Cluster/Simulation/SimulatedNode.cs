@@ -39,6 +39,10 @@ namespace Cluster.Simulation
     internal DateTime UpdateEnd;
     internal DateTime StartTime;
     /// <summary>
+    /// Until when the node restarts after leaving its cluster; discovery does not see it meanwhile.
+    /// </summary>
+    internal DateTime RestartEnd;
+    /// <summary>
     /// False once the node is shut down: it answers nothing.
     /// </summary>
     internal bool PoweredOn = true;
