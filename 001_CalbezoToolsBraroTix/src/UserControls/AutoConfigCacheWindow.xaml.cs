@@ -160,7 +160,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 for (var i = 0; i < myDiskList.Count; ++i)
                 {
                     myDiskList[i].DiskPrefixStart = freePrefixList[offset];
-                    myDiskList[i].DiskPrefixEnd = offset + numberOfKeysPerDisk - 1 > freePrefixList.Count ? freePrefixList[freePrefixList.Count-1] : freePrefixList[offset + numberOfKeysPerDisk - 1];
+                    myDiskList[i].DiskPrefixEnd = offset + numberOfKeysPerDisk - 1 >= freePrefixList.Count ? freePrefixList[freePrefixList.Count-1] : freePrefixList[offset + numberOfKeysPerDisk - 1];
                     myDiskList[i].Slot = (byte) freeSlots[i];
 
                     // Each leftover prefix goes to disk i with chance extra / disks left. With 4
