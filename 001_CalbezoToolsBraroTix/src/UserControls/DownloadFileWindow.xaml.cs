@@ -86,7 +86,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             myFileDownloadProgressBar.Maximum = bytesTotal;
                             myFileDownloadProgressBar.Value = bytesTotal - myBytesRemaining;
                             myFileDownloadProgressText.Text = "Downloading...";
-                            myFileDownloadPctProgressText.Text = (((bytesTotal - myBytesRemaining) * 100) / bytesTotal) + "%";
+                            // An empty object is whole after the first read.
+                            myFileDownloadPctProgressText.Text = (bytesTotal == 0 ? 100 : ((bytesTotal - myBytesRemaining) * 100) / bytesTotal) + "%";
                             Common.DoEvents();
 
                             using (System.IO.FileStream theStream = System.IO.File.Create(theDestinationFileDialog.FileName))
