@@ -255,6 +255,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				{
 					gatewayClusterNode.ObjectStoreClusterNodeList.Add(selectedCluster);
 				}
+				UpdateStorageClusterLists();
 			}
 			else
 			{
@@ -271,11 +272,29 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				{
 					gatewayClusterNode.ObjectStoreClusterNodeList.Remove(selectedCluster);
 				}
+				UpdateStorageClusterLists();
 			}
 			else
 			{
 				new InfoWindow(myClusterNode.Name, "Remove node", "No nodes selected") { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = Application.Current.MainWindow }.ShowDialog();
 			}
+		}
+
+		/// <summary>
+		/// Shows the object-store clusters assigned to the gateway cluster, and as available the
+		/// licensed object-store clusters not yet assigned.
+		/// </summary>
+		internal void UpdateStorageClusterLists()
+		{
+			GatewayClusterNode gatewayClusterNode = myClusterNode.GatewayClusterNode;
+			myAvailableObjectStoreClusterList.Clear();
+			foreach (ClusterNode clusterNode in StatusMonitor.SystemNode.ClusterList)
+			{
+				if (clusterNode.ObjectStoreClusterNode != null && !gatewayClusterNode.ObjectStoreClusterNodeList.Contains(clusterNode.ObjectStoreClusterNode))
+					myAvailableObjectStoreClusterList.Add(clusterNode.ObjectStoreClusterNode);
+			}
+			myAvailableClustersGridView.Rebind();
+			myAssignedClustersGridView.ItemsSource = gatewayClusterNode.ObjectStoreClusterNodeList.ToList();
 		}
 	}
 }

@@ -174,6 +174,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     if ((theClusterNode.GatewayClusterNode.PublishedConfig.ConfigVersion > myGatewayConfigVersionDisplayed) | theForceRedraw)
                     {
                         UpdateGatewayConfigFields(theClusterNode);
+                        UpdateStorageClusterLists();
                     }
                     myGatewayAntivirusTab.Visibility = theClusterNode.License.IsAntiVirus ? Visibility.Visible : Visibility.Collapsed;
                 }
