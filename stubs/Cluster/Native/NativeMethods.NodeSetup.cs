@@ -345,8 +345,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// The node leaves its cluster and restarts, unseen by discovery for 15 seconds: longer than
-    /// the console keeps a node it no longer hears from.
+    /// The node leaves its cluster and restarts, unseen by discovery for a minute: longer than the
+    /// console keeps a node it no longer hears from.
     /// </summary>
     internal static void BootstrapUnconfigureNode(BootstrapManagementInternal* self, Error* theError, uint theTargetServer)
     {
@@ -356,7 +356,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
           return ErrorCode.NotJoined;
         theNode.ClusterAddress = 0;
         theNode.State = TALDERIXApp_Common.NodeState.Offline;
-        theNode.RestartEnd = theNode.StartTime = DateTime.UtcNow.AddSeconds(15);
+        theNode.RestartEnd = theNode.StartTime = DateTime.UtcNow.AddMinutes(1);
         return ErrorCode.None;
       });
     }
