@@ -51,11 +51,16 @@ namespace MeltaNex
     }
 
     /// <summary>
-    /// Reads up to theCount bytes from the current position; 0 at the end of the object.
+    /// Reads up to theCount bytes from the current position; 0 at the end of the object. The read
+    /// is counted by the cluster's nodes while the cluster is there.
     /// </summary>
     public int Read(byte* theBuffer, int theCount)
     {
-      Multicast.Find(myMulticastAddress).Count(myFileID, StorageOperation.ReadBlock);
+      SimulatedCluster cluster = Multicast.Find(myMulticastAddress);
+      if (cluster != null)
+      {
+        cluster.Count(myFileID, StorageOperation.ReadBlock);
+      }
       return WorkingCopy.Read(new Span<byte>(theBuffer, theCount));
     }
 
@@ -116,7 +121,7 @@ namespace MeltaNex
           error = CalbezoError.FileNotFound;
         }
       }
-      if (error == CalbezoError.None)
+      if (error == CalbezoError.None && cluster != null)
       {
         cluster.Count(myFileID, StorageOperation.Close);
       }
