@@ -1244,6 +1244,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
                 theDestination.IsCOSStorageInConflict = node.CosConflict;
+                Cluster.Simulation.SimulatedCluster cluster = Cluster.Simulation.SimulatedCluster.Find(node.ClusterAddress);
+                theDestination.NumberOfActiveDomains = (cluster == null) ? (ushort)0 : (ushort)cluster.Domains.Count;
             }
         }
 

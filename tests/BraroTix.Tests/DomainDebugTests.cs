@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -28,10 +29,14 @@ namespace BraroTix.Tests
 
         readonly GatewayManagement myGateway = new GatewayManagement();
         readonly GatewayCluster myCluster;
+        /// <summary>
+        /// The latest gateway status of each node: the file systems it counts.
+        /// </summary>
+        readonly ConcurrentDictionary<uint, ulong[]> myStatus = new ConcurrentDictionary<uint, ulong[]>();
 
         public DomainDebugTests()
         {
-            myGateway.Start((theServerName, theAddress, theStatus) => { }, 1000);
+            myGateway.Start((theServerName, theAddress, theStatus) => myStatus[theServerName] = new ulong[] { theStatus.NumberOfActiveDomains }, 20);
             myCluster = myGateway.AddCluster(ourMulticastAddress);
         }
 
@@ -107,6 +112,17 @@ namespace BraroTix.Tests
             Assert.NotEqual(Guid.Empty, memberId);
             Assert.Equal(ManagementErrorCode.AlreadyExists, domains.CreateDomainGroup(first, "Users", new GatewayDomainGroupMetadata(), out groupId));
             Assert.Equal(ManagementErrorCode.AlreadyExists, domains.CreateDomain(ourMulticastAddress.Address, "fs1", new GatewayDomainMetadata(), out groupId));
+        }
+
+        /// <summary>
+        /// GatewayNode hands the count on as the cluster's NumFileSystem, which opens the File
+        /// Systems tab instead of the wizard.
+        /// </summary>
+        [Fact]
+        public void GatewayStatusCountsTheFileSystems()
+        {
+            CreateFileSystem(myCluster.GetDomainManagement(), "fs1");
+            BootstrapNodeTests.WaitFor(() => myStatus.Count == 2 && myStatus.Values.All(theStatus => theStatus[0] == 1));
         }
 
         [Fact]
