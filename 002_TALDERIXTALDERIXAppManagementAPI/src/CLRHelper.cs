@@ -1281,20 +1281,37 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
         /// <summary>
         /// The interfaces and networks of the gateway node that theInfo names, read under the node's
-        /// lock; the name is released afterwards.
+        /// lock, and its public addresses of each domain (thePublicIPs); both names are released
+        /// afterwards.
         /// </summary>
         internal unsafe static void
         ToGatewayNetworkConfig(
             TALDERIXApp_Common.CommonBlob10304A* theInfo,
+            TALDERIXApp_Common.CommonBlob1008A* thePublicIPs,
             Gateway.GatewayNetworkConfig theDestination
         )
         {
             System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.FromIntPtr(theInfo->myNode);
             Cluster.Simulation.SimulatedNode node = (Cluster.Simulation.SimulatedNode)handle.Target;
             handle.Free();
+            handle = System.Runtime.InteropServices.GCHandle.FromIntPtr(thePublicIPs->myPublicIPs);
+            System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Guid, object>> publicIPs = (System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Guid, object>>)handle.Target;
+            handle.Free();
             theDestination.Interfaces = new System.Collections.Generic.List<Gateway.GatewayNetworkInfo>();
             theDestination.Networks = new System.Collections.Generic.List<Gateway.GatewayNetwork>();
             theDestination.PublicIPs = new System.Collections.Generic.List<Gateway.GatewayPublicIP>();
+            // The domain information holds addresses as IPAddress.Address does (the first octet
+            // in the lowest byte), the public IPs as server names.
+            foreach (System.Collections.Generic.KeyValuePair<Guid, object> information in publicIPs)
+            {
+                Gateway.GatewayDomainGatewayMetadata metadata = (Gateway.GatewayDomainGatewayMetadata)information.Value;
+                Gateway.GatewayPublicIP publicIP = new Gateway.GatewayPublicIP();
+                publicIP.DomainId = information.Key;
+                publicIP.HostName = metadata.ComputerName;
+                publicIP.Dns = (uint)ToServerName(metadata.Dns);
+                publicIP.IPs = Array.ConvertAll(metadata.IPs, theItem => new Gateway.GatewayPublicIPItem { NetworkId = theItem.NetworkId, PublicIP = (uint)ToServerName(theItem.PublicIP), PublicNetmask = (uint)ToServerName(theItem.PublicNetmask), FilesystemNetmask = (uint)ToServerName(theItem.FilesystemNetmask), Gateway = (uint)ToServerName(theItem.Gateway) });
+                theDestination.PublicIPs.Add(publicIP);
+            }
             lock (node)
             {
                 foreach (Cluster.Simulation.SimulatedInterface source in node.Interfaces)

@@ -171,12 +171,13 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// The status read of a gateway node: its NTP server, and in theInfo the node whose interfaces
-	/// and networks the caller reads; NotFound for a server name that no node has.
+	/// The status read of a gateway node: its NTP server, in theInfo the node whose interfaces
+	/// and networks the caller reads, and in thePublicIPs its public addresses of each domain;
+	/// NotFound for a server name that no node has.
 	/// </summary>
 	internal static void bwn(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
 	{
-		NativeMethods.GatewayClusterGetNetworkConfig(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo);
+		NativeMethods.GatewayClusterGetNetworkConfig(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, thePublicIPs);
 	}
 
 	internal static void bwm(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)

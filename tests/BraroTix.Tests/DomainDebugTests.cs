@@ -125,6 +125,27 @@ namespace BraroTix.Tests
             BootstrapNodeTests.WaitFor(() => myStatus.Count == 2 && myStatus.Values.All(theStatus => theStatus[0] == 1));
         }
 
+        /// <summary>
+        /// The wizard sets a gateway's public IP of a file system; the configuration page,
+        /// NetworkCommon and the support bundle read it back as a server name.
+        /// </summary>
+        [Fact]
+        public void PublicIPSetForAGatewayIsReadInItsNetworkConfig()
+        {
+            DomainManagement domains = myCluster.GetDomainManagement();
+            Guid domainId = CreateFileSystem(domains, "fs1");
+            var item = new GatewayDomainGatewayPublicIPItem { NetworkId = 2, PublicIP = IPAddress.Parse("127.0.30.1").Address, PublicNetmask = IPAddress.Parse("255.255.255.0").Address };
+            Assert.Equal(ManagementErrorCode.None, domains.SetDomainInformation(BootstrapNodeTests.ServerName("node1"), domainId, new GatewayDomainGatewayMetadata { ComputerName = "fs1", IPs = new[] { item } }));
+
+            var config = new GatewayNetworkConfig();
+            Assert.Same(ManagementError.None, myCluster.GetServerNetworkConfig(BootstrapNodeTests.ServerName("node1"), config));
+            GatewayPublicIP publicIP = Assert.Single(config.PublicIPs);
+            Assert.Equal(new object[] { domainId, "fs1", 2, 0x7F001E01L, 0xFFFFFF00L }, new object[] { publicIP.DomainId, publicIP.HostName, publicIP.IPs[0].NetworkId, publicIP.IPs[0].PublicIP, publicIP.IPs[0].PublicNetmask });
+            config = new GatewayNetworkConfig();
+            Assert.Same(ManagementError.None, myCluster.GetServerNetworkConfig(BootstrapNodeTests.ServerName("node2"), config));
+            Assert.Empty(config.PublicIPs);
+        }
+
         [Fact]
         public void FileSystemListsTheRootFolderThenWhatLiesUnderIt()
         {

@@ -608,7 +608,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
       if (error.myCode == 0)
       {
         theConfig.NtpServer = new string(ntpServer);
-        CLRHelper.ToGatewayNetworkConfig(&info, theConfig);
+        CLRHelper.ToGatewayNetworkConfig(&info, &publicIPs, theConfig);
       }
       return CLRHelper.ToError(&error);
     }

@@ -25,11 +25,14 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
     /// <summary>
     /// The NTP server as a C string within theCapacity bytes; theInfo names the node, whose
-    /// interfaces and networks the caller reads and then releases.
+    /// interfaces and networks the caller reads and then releases, and thePublicIPs what the
+    /// domains of the cluster were told the node serves of them (SetDomainInformation).
     /// </summary>
-    internal static void GatewayClusterGetNetworkConfig(GatewayClusterInternal* self, TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theCapacity, TALDERIXApp_Common.CommonBlob10304A* theInfo)
+    internal static void GatewayClusterGetNetworkConfig(GatewayClusterInternal* self, TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theCapacity, TALDERIXApp_Common.CommonBlob10304A* theInfo, TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
     {
       theInfo->myNode = 0;
+      thePublicIPs->myPublicIPs = 0;
+      SimulatedCluster cluster = SimulatedCluster.Find(self->myClusterAddress);
       theError->myCode = NodeRead(self->myClusterAddress, theServerName, theNode =>
       {
         if (!theNode.Has(Software.Gateway))
@@ -38,7 +41,21 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         int length = Math.Min(ntpServer.Length, (int)theCapacity - 1);
         Marshal.Copy(ntpServer, 0, (nint)theNtpServer, length);
         theNtpServer[length] = 0;
+        List<KeyValuePair<Guid, object>> publicIPs = new List<KeyValuePair<Guid, object>>();
+        if (cluster != null)
+        {
+          lock (cluster.Lock)
+          {
+            object information;
+            foreach (SimulatedCluster.Domain domain in cluster.Domains)
+            {
+              if (domain.GatewayInformation.TryGetValue(theServerName, out information))
+                publicIPs.Add(new KeyValuePair<Guid, object>(domain.Id, information));
+            }
+          }
+        }
         theInfo->myNode = GCHandle.ToIntPtr(GCHandle.Alloc(theNode));
+        thePublicIPs->myPublicIPs = GCHandle.ToIntPtr(GCHandle.Alloc(publicIPs));
         return ErrorCode.None;
       });
     }

@@ -321,9 +321,14 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     {
     }
 
+    /// <summary>
+    /// The public addresses of a gateway node: the GCHandle of a list of the domains' information
+    /// for the node (domain id and the metadata its caller set), which the reader frees.
+    /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 1008)]
     public struct CommonBlob1008A
     {
+      public nint myPublicIPs;
     }
 
     /// <summary>
