@@ -1246,6 +1246,33 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.IsCOSStorageInConflict = node.CosConflict;
                 Cluster.Simulation.SimulatedCluster cluster = Cluster.Simulation.SimulatedCluster.Find(node.ClusterAddress);
                 theDestination.NumberOfActiveDomains = (cluster == null) ? (ushort)0 : (ushort)cluster.Domains.Count;
+                // The simulated gateway keeps no cache: each operation misses it and goes to the
+                // object store, a folder listing or a file's properties as a metadata read, an
+                // export as a metadata write and a new folder as a write of its envelope.
+                ulong[] operations = node.GatewayOperations;
+                theDestination.Filesystem_Readdir = operations[(int)Cluster.Simulation.GatewayOperation.Readdir];
+                theDestination.Filesystem_Getattr = operations[(int)Cluster.Simulation.GatewayOperation.Getattr];
+                theDestination.Filesystem_Setattr = operations[(int)Cluster.Simulation.GatewayOperation.Setattr];
+                theDestination.Filesystem_Create = operations[(int)Cluster.Simulation.GatewayOperation.Create];
+                theDestination.Filesystem_Read = operations[(int)Cluster.Simulation.GatewayOperation.Read];
+                theDestination.TransferRead_Less1kb = node.GatewayReads[0];
+                theDestination.TransferRead_Less2kb = node.GatewayReads[1];
+                theDestination.TransferRead_Less4kb = node.GatewayReads[2];
+                theDestination.TransferRead_Less8kb = node.GatewayReads[3];
+                theDestination.TransferRead_Less16kb = node.GatewayReads[4];
+                theDestination.TransferRead_Less32kb = node.GatewayReads[5];
+                theDestination.TransferRead_Less64kb = node.GatewayReads[6];
+                theDestination.TransferRead_Less128kb = node.GatewayReads[7];
+                theDestination.TransferRead_Big = node.GatewayReads[8];
+                theDestination.CacheStatistics.ReadCacheMisses = theDestination.Filesystem_Read;
+                theDestination.CacheStatistics.TotalReadBytes = node.GatewayReadBytes;
+                theDestination.CacheStatistics.TotalWriteBytes = node.GatewayWriteBytes;
+                theDestination.CosTotalReadOperations = theDestination.Filesystem_Read;
+                theDestination.CosTotalReadBytes = node.GatewayReadBytes;
+                theDestination.CosTotalReadMetadataOperations = theDestination.Filesystem_Readdir + theDestination.Filesystem_Getattr;
+                theDestination.CosTotalWriteOperations = theDestination.Filesystem_Create;
+                theDestination.CosTotalWriteBytes = node.GatewayWriteBytes;
+                theDestination.CosTotalWriteMetadataOperations = theDestination.Filesystem_Setattr;
             }
         }
 

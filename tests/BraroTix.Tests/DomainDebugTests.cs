@@ -30,13 +30,13 @@ namespace BraroTix.Tests
         readonly GatewayManagement myGateway = new GatewayManagement();
         readonly GatewayCluster myCluster;
         /// <summary>
-        /// The latest gateway status of each node: the file systems it counts.
+        /// The latest gateway status of each node: the file systems it counts, its reads and their bytes.
         /// </summary>
         readonly ConcurrentDictionary<uint, ulong[]> myStatus = new ConcurrentDictionary<uint, ulong[]>();
 
         public DomainDebugTests()
         {
-            myGateway.Start((theServerName, theAddress, theStatus) => myStatus[theServerName] = new ulong[] { theStatus.NumberOfActiveDomains }, 20);
+            myGateway.Start((theServerName, theAddress, theStatus) => myStatus[theServerName] = new[] { theStatus.NumberOfActiveDomains, theStatus.Filesystem_Read, theStatus.CosTotalReadBytes }, 20);
             myCluster = myGateway.AddCluster(ourMulticastAddress);
         }
 
@@ -205,6 +205,24 @@ namespace BraroTix.Tests
                 Assert.Equal(ManagementErrorCode.None, domains.ReadObjectData(fileID, offset, buffer, out bytesRead, out bytesRemaining));
             }
             Assert.Equal(data, read.ToArray());
+        }
+
+        /// <summary>
+        /// The gateway charts and statistics show the reads the gateway served; DownloadFileWindow
+        /// reads into a 1 MiB buffer.
+        /// </summary>
+        [Fact]
+        public void DownloadGrowsTheGatewayReadCounters()
+        {
+            Guid fileID = Upload(new byte[3000]);
+            BootstrapNodeTests.WaitFor(() => myStatus.Count == 2);
+            Func<int, ulong> total = theColumn => myStatus.Values.Aggregate(0ul, (theSum, theStatus) => theSum + theStatus[theColumn]);
+            ulong reads = total(1);
+            ulong bytes = total(2);
+            uint bytesRead;
+            uint bytesRemaining;
+            Assert.Equal(ManagementErrorCode.None, myCluster.GetDomainManagement().ReadObjectData(fileID, 0, new byte[1024 * 1024], out bytesRead, out bytesRemaining));
+            BootstrapNodeTests.WaitFor(() => total(1) == reads + 1 && total(2) == bytes + 3000);
         }
 
         [Fact]

@@ -45,6 +45,17 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
+    /// Counts the operation on the gateway node that serves the cluster's requests: the first of
+    /// its gateway nodes that answers.
+    /// </summary>
+    static void CountGateway(SimulatedCluster theCluster, GatewayOperation theOperation, ulong theBytes)
+    {
+      List<SimulatedNode> nodes = Members(theCluster.MulticastAddress, Software.Gateway);
+      if (nodes.Count > 0)
+        nodes[0].Count(theOperation, theBytes);
+    }
+
+    /// <summary>
     /// theWork on a domain of the cluster, under the cluster's lock; NotFound for an unknown
     /// domain, InvalidArgument for an empty name.
     /// </summary>
@@ -178,6 +189,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
           {
             theDomain.RootId = storage.CreateFolder(theDomain.Id);
             theDomain.FolderNames[theDomain.RootId] = theDomain.Name;
+            CountGateway(theCluster, GatewayOperation.Create, (ulong)storage.FindObject(theDomain.RootId).Data.Length);
           }
           folderId = theDomain.RootId;
         }
@@ -188,6 +200,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         if (!theDomain.Exports.ContainsKey(folderId))
           theDomain.Exports[folderId] = new List<KeyValuePair<string, object>>();
         theDomain.Exports[folderId].Add(new KeyValuePair<string, object>(theName, theExport));
+        CountGateway(theCluster, GatewayOperation.Setattr, 0);
         return ErrorCode.None;
       });
       *theExportedFolderId = folderId;
@@ -279,6 +292,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             break;
           theEntries.Add(ToEntry(theCluster, storage, domain, child.Key, child.Value));
         }
+        CountGateway(theCluster, GatewayOperation.Readdir, 0);
         return ErrorCode.None;
       });
       *theCount = count;
@@ -305,6 +319,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
           if (InDomain(storage, domain, storedObject))
           {
             theEntry.Add(ToEntry(theCluster, storage, domain, theId, storedObject));
+            CountGateway(theCluster, GatewayOperation.Getattr, 0);
             return ErrorCode.None;
           }
         }
@@ -322,8 +337,10 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       *theRead = 0;
       *theRemaining = 0;
       byte[] data = null;
+      SimulatedCluster gateway = null;
       ErrorCode error = DomainRequest(self, theCluster =>
       {
+        gateway = theCluster;
         List<uint> storages = theCluster.Domains.ConvertAll(theDomain => theDomain.StorageCluster);
         storages.Add(theCluster.MulticastAddress);
         foreach (uint storage in storages)
@@ -346,6 +363,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       *theRemaining = (uint)(data.Length - (long)theOffset);
       *theRead = (uint)Math.Min(*theRemaining, theBuffer.Length);
       Array.Copy(data, (long)theOffset, theBuffer, 0, *theRead);
+      CountGateway(gateway, GatewayOperation.Read, *theRead);
       return (int)ErrorCode.None;
     }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Xml.Linq;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 
@@ -55,6 +56,16 @@ namespace Cluster.Simulation
     /// Operations of every kind that passed the node's directory.
     /// </summary>
     internal ulong DirectoryOperations;
+    /// <summary>
+    /// File-system operations the node's gateway served, by kind.
+    /// </summary>
+    internal readonly ulong[] GatewayOperations = new ulong[Enum.GetValues(typeof(GatewayOperation)).Length];
+    /// <summary>
+    /// The gateway's reads by size: under 1, 2, 4, 8, 16, 32, 64 and 128 KB, and bigger.
+    /// </summary>
+    internal readonly ulong[] GatewayReads = new ulong[9];
+    internal ulong GatewayReadBytes;
+    internal ulong GatewayWriteBytes;
 
     internal SimulatedNode(XElement theElement)
     {
@@ -123,6 +134,24 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
+    /// Counts an operation the node's gateway served, with the bytes it read or wrote.
+    /// </summary>
+    internal void Count(GatewayOperation theOperation, ulong theBytes)
+    {
+      Interlocked.Increment(ref GatewayOperations[(int)theOperation]);
+      if (theOperation == GatewayOperation.Read)
+      {
+        int size = 0;
+        while (size < GatewayReads.Length - 1 && theBytes >= (1024ul << size))
+          size++;
+        Interlocked.Increment(ref GatewayReads[size]);
+        Interlocked.Add(ref GatewayReadBytes, theBytes);
+      }
+      else
+        Interlocked.Add(ref GatewayWriteBytes, theBytes);
+    }
+
+    /// <summary>
     /// Adds a line to the node's log, as the node's services do for each command and change.
     /// </summary>
     internal void Write(string theFormat, params object[] theArguments)
@@ -145,6 +174,20 @@ namespace Cluster.Simulation
     ReadBlock = 7,
     Write = 8,
     OpenReadClose = 0xc,
+  }
+
+  /// <summary>
+  /// The kinds of file-system operations that a simulated gateway serves. It keeps no cache, so
+  /// each goes to the object store: a folder listing or a file's properties read metadata there,
+  /// a new folder writes its envelope, an export the folder's metadata, and a read the object.
+  /// </summary>
+  internal enum GatewayOperation
+  {
+    Readdir,
+    Getattr,
+    Setattr,
+    Create,
+    Read,
   }
 
   /// <summary>
