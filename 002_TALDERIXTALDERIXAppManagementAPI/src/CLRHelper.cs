@@ -1299,6 +1299,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 diskInfo.SlotState = ToDiskSlotState(source.SlotState);
                 diskInfo.Health = ToDiskHealth(source.Health);
                 diskInfo.Capacity = (long)source.Size;
+                diskInfo.UsedSpace = (long)source.Used;
                 diskInfo.IsRotational = source.Type != TALDERIXApp_Common.DiskSlotType.Cache;
                 diskInfo.Model = source.Model;
                 diskInfo.Serial = source.Serial;

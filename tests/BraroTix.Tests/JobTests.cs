@@ -181,6 +181,25 @@ namespace BraroTix.Tests
             Assert.Equal(ManagementErrorCode.None, myCluster.RetireDisk(serverName, DiskSlotType.Storage, 4));
         }
 
+        /// <summary>
+        /// The disk pages and the retire capacity check read each disk's used bytes: an object's
+        /// bytes on each node that holds a copy.
+        /// </summary>
+        [Fact]
+        public void UploadedObjectUsesDiskSpaceOnTheNodesThatHoldItsCopies()
+        {
+            Func<long> used = () => new[] { "node1", "node2", "node3", "node5", "node6" }.Sum(theHostName =>
+            {
+                var slots = new List<DiskInfo>();
+                Assert.Equal(ManagementErrorCode.None, myCluster.GetDiskSlots(ServerName(theHostName), DiskSlotType.Storage, slots));
+                return slots.Sum(theDisk => theDisk.UsedSpace);
+            });
+            long before = used();
+            using (var storage = new TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoStorageCluster(IPAddress.Loopback, ourMulticastAddress))
+                TalderixAppApiTests.Upload(storage, new byte[5000]);
+            Assert.Equal(before + 3 * 5000, used());
+        }
+
         [Fact]
         public void ClearedDiskIsTakenOfflineThenInitializedIntoItsSlot()
         {

@@ -67,7 +67,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
     /// <summary>
     /// Copies of the disks in slots of the given type, by slot; with None every disk of the node,
-    /// in a slot or not. A copy holds the target, model and serial number that the disk reports.
+    /// in a slot or not. A copy holds the target, model and serial number that the disk reports,
+    /// and its used bytes: the bytes of the objects the node holds, spread evenly over its online
+    /// storage disks (the later ones take a byte more where they do not divide).
     /// </summary>
     static int GetDisks(uint theClusterAddress, uint theServerName, SlotType theType, List<SimulatedDisk> theDisks)
     {
@@ -75,9 +77,13 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       {
         List<SimulatedDisk> disks = theNode.Disks.FindAll(theDisk => theType == SlotType.None || theDisk.Type == theType);
         disks.Sort((theFirst, theSecond) => theFirst.Slot.CompareTo(theSecond.Slot));
+        List<SimulatedDisk> online = theNode.Disks.FindAll(theDisk => theDisk.Type == SlotType.Storage && theDisk.SlotState == SlotState.Online);
+        SimulatedCluster cluster = SimulatedCluster.Find(theNode.ClusterAddress);
+        ulong held = (cluster == null) ? 0 : cluster.HeldBytes(theNode.ServerName);
         foreach (SimulatedDisk disk in disks)
         {
           SimulatedDisk copy = disk.Copy();
+          copy.Used = online.Contains(disk) ? (held + (ulong)online.IndexOf(disk)) / (ulong)online.Count : 0;
           copy.Target = theNode.Target(disk);
           copy.Model = string.Format("SIM-{0}G{1}", disk.Size / 1000000000, (disk.Type == SlotType.Cache) ? " SSD" : string.Empty);
           copy.Serial = theNode.HostName + "-" + copy.Target;

@@ -87,6 +87,28 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
+    /// The objects of which the node holds a copy.
+    /// </summary>
+    internal List<Guid> HeldBy(uint theServerName)
+    {
+      return ObjectIds.FindAll(theFileID => Holders(theFileID).Contains(theServerName));
+    }
+
+    /// <summary>
+    /// The bytes of the objects of which the node holds a copy.
+    /// </summary>
+    internal ulong HeldBytes(uint theServerName)
+    {
+      ulong bytes = 0;
+      foreach (Guid fileID in HeldBy(theServerName))
+      {
+        StoredObject storedObject = FindObject(fileID);
+        bytes += (storedObject == null) ? 0 : (ulong)storedObject.Data.Length;
+      }
+      return bytes;
+    }
+
+    /// <summary>
     /// The nodes copy the object to themselves; false where one is no storage node of the
     /// cluster.
     /// </summary>

@@ -194,6 +194,7 @@ namespace Cluster.Simulation
     internal byte Target;
     internal string Model;
     internal string Serial;
+    internal ulong Used;
 
     internal SimulatedDisk Copy()
     {
