@@ -1220,6 +1220,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
                 Array.Copy(node.StorageOperations, theDestination.StorageOperations, node.StorageOperations.Length);
                 theDestination.DirectoryOperations = node.DirectoryOperations;
+                // The metadata of the objects the node holds; a drain empties it.
+                Cluster.Simulation.SimulatedCluster cluster = Cluster.Simulation.SimulatedCluster.Find(node.ClusterAddress);
+                theDestination.FileMetadataCached = (cluster == null) ? 0 : (ulong)cluster.HeldBy(node.ServerName).Count;
             }
         }
 

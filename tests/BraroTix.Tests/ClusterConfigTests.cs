@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml.Linq;
 using Cluster.Simulation;
 using TALDERIX.TALDERIXApp.ManagementAPI;
+using TALDERIX.TALDERIXApp.ManagementAPI.Debug;
 using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using TALDERIX.TALDERIXApp.ManagementAPI.Storage;
 using Xunit;
@@ -198,6 +199,44 @@ namespace BraroTix.Tests
                 Assert.Equal(ManagementErrorCode.Pending, gatewayCluster.TakeNodeOnlineBegin(ServerName("node2"), out cookie));
                 Assert.Equal(ManagementErrorCode.None, gatewayCluster.TakeNodeOnlineEnd(cookie, 5000));
                 gateway.RemoveCluster(gatewayCluster);
+                storage.PrepareRemoveCluster(cluster);
+                storage.RemoveCluster(cluster);
+            }
+        }
+
+        /// <summary>
+        /// ConfirmTakeNodesOfflineWindow and ConfirmRetireNodesWindow drain a node and watch its
+        /// FileMetadataCached fall to 0; VerifyClusterWindow then finds the copies on the others.
+        /// </summary>
+        [Fact]
+        public void DrainedNodeHandsItsCopiesToTheOthersThenGoesOffline()
+        {
+            List<int> servers = new[] { "node1", "node2", "node3", "node5", "node6" }.Select(theNode => (int)ServerName(theNode)).ToList();
+            var held = new ConcurrentDictionary<uint, Tuple<NodeState, ulong>>();
+            Guid fileID;
+            using (var data = new TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoStorageCluster(IPAddress.Loopback, ourMulticastAddress))
+                fileID = TalderixAppApiTests.Upload(data, new byte[] { 1, 2, 3 });
+            using (StorageManagement storage = new StorageManagement())
+            using (DebugManagement debug = new DebugManagement())
+            {
+                storage.Start((theServerName, theAddress, theStatus) => held[theServerName] = Tuple.Create(theStatus.Node.State, theStatus.FileMetadataCached), Interval);
+                StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
+                // With node5 online too, every placement has an online node without a copy.
+                Assert.Equal(ManagementErrorCode.None, cluster.TakeNodeOnline(ServerName("node5")));
+                Assert.Equal(ManagementErrorCode.None, debug.Start(ourMulticastAddress));
+                var copies = new Dictionary<int, FileInfo>();
+                Assert.Equal(ManagementErrorCode.None, debug.GetFileInfo(fileID, servers, servers, copies, true));
+                uint drained = (uint)copies.Keys.First(theServerName => theServerName != (int)ServerName("node6"));
+                WaitFor(() => held.ContainsKey(drained) && held[drained].Item2 == 1);
+
+                ulong cookie;
+                Assert.Equal(ManagementErrorCode.Pending, cluster.TakeNodeOfflineBegin(drained, TimeSpan.Zero, true, false, out cookie));
+                Assert.Equal(ManagementErrorCode.None, cluster.TakeNodeOfflineEnd(cookie, 5000));
+                WaitFor(() => held[drained].Equals(Tuple.Create(NodeState.Offline, 0ul)));
+                copies.Clear();
+                Assert.Equal(ManagementErrorCode.None, debug.GetFileInfo(fileID, servers, servers, copies, true));
+                Assert.Equal(3, copies.Count);
+                Assert.DoesNotContain((int)drained, copies.Keys);
                 storage.PrepareRemoveCluster(cluster);
                 storage.RemoveCluster(cluster);
             }

@@ -212,11 +212,19 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// Only an online node goes offline; it is taking offline until the request has run.
+    /// How many of its copies a draining node moves in each step of its request.
     /// </summary>
-    static int TakeNodeOfflineBegin(uint theClusterAddress, uint theServerName, string theOptions, ulong* theCookie)
+    const int DrainStep = 100;
+
+    /// <summary>
+    /// Only an online node goes offline; it is taking offline until the request has run. A drain
+    /// first moves the objects the node holds to the other online nodes of its cluster, a step at
+    /// a time, while the status reports how many are left.
+    /// </summary>
+    static int TakeNodeOfflineBegin(uint theClusterAddress, uint theServerName, string theOptions, bool theDrain, ulong* theCookie)
     {
       SimulatedNode node = null;
+      SimulatedCluster cluster = SimulatedCluster.Find(theClusterAddress);
       return Request(theClusterAddress, theServerName, "take node offline (" + theOptions + ")", theNode =>
       {
         if (theNode.State != NodeState.Online)
@@ -226,6 +234,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.None;
       }, () =>
       {
+        if (theDrain && cluster != null && cluster.Drain(node.ServerName, DrainStep) > 0)
+          return (int)ErrorCode.Pending;
         node.State = NodeState.Offline;
         node.Write("Node offline");
         return (int)ErrorCode.None;
@@ -335,7 +345,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// </summary>
     internal static int StorageClusterTakeNodeOfflineBegin(StorageClusterInternal* self, uint theServerName, TALDERIXApp_Common.TimeSpan* theGracePeriod, byte theDrain, byte theForce, ulong* theCookie)
     {
-      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, "grace " + theGracePeriod->mySeconds + " s, drain " + theDrain + ", force " + theForce, theCookie);
+      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, "grace " + theGracePeriod->mySeconds + " s, drain " + theDrain + ", force " + theForce, theDrain != 0, theCookie);
     }
 
     internal static int StorageClusterDeleteLogBegin(StorageClusterInternal* self, uint theServerName, TALDERIXApp_Common.LogTarget theTarget, TALDERIXApp_Common.LogType theType, ulong theTime, ulong* theCookie)
@@ -396,9 +406,12 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       return DiskRequest(cluster, theServerName, theType, theSlot, "take online", () => TakeDiskOnline(cluster, theServerName, theType, theSlot), theCookie);
     }
 
+    /// <summary>
+    /// A gateway drains its cache, and the simulated gateway keeps none: it holds no object to move.
+    /// </summary>
     internal static int GatewayClusterTakeNodeOfflineBegin(GatewayClusterInternal* self, uint theServerName, byte theDrain, byte theForce, ulong* theCookie)
     {
-      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, "drain " + theDrain + ", force " + theForce, theCookie);
+      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, "drain " + theDrain + ", force " + theForce, false, theCookie);
     }
 
     internal static int GatewayClusterTakeNodeOnlineBegin(GatewayClusterInternal* self, uint theServerName, ulong* theCookie)

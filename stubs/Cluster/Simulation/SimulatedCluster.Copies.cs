@@ -109,6 +109,28 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
+    /// Moves up to theCount of the node's copies, each to an online storage node of the cluster
+    /// that holds none of the object (a copy with nowhere to go is dropped); returns how many the
+    /// node still holds.
+    /// </summary>
+    internal int Drain(uint theServerName, int theCount)
+    {
+      List<Guid> held = HeldBy(theServerName);
+      List<SimulatedNode> online = StorageNodes.FindAll(theNode => theNode.ServerName != theServerName && theNode.State == TALDERIXApp_Common.NodeState.Online);
+      foreach (Guid fileID in held.GetRange(0, Math.Min(theCount, held.Count)))
+      {
+        List<uint> holders = Holders(fileID);
+        holders.Remove(theServerName);
+        SimulatedNode target = online.Find(theNode => !holders.Contains(theNode.ServerName));
+        if (target != null)
+          holders.Add(target.ServerName);
+        lock (Lock)
+          myHolders[fileID] = holders;
+      }
+      return Math.Max(held.Count - theCount, 0);
+    }
+
+    /// <summary>
     /// The nodes copy the object to themselves; false where one is no storage node of the
     /// cluster.
     /// </summary>

@@ -23,7 +23,8 @@ namespace Cluster.Simulation
 
     /// <summary>
     /// Records the request and returns its cookie; theNode runs theWork (under its lock) after
-    /// Duration milliseconds, and its result is what End returns.
+    /// Duration milliseconds, and again after each Duration while theWork returns Pending (a
+    /// request carried out in steps); its last result is what End returns.
     /// </summary>
     internal static ulong Begin(SimulatedNode theNode, Func<int> theWork)
     {
@@ -34,13 +35,21 @@ namespace Cluster.Simulation
         cookie = ++ourLastCookie;
         ourRequests[cookie] = request;
       }
+      request.Run(theNode, theWork);
+      return cookie;
+    }
+
+    void Run(SimulatedNode theNode, Func<int> theWork)
+    {
       Task.Delay(Duration).ContinueWith(theTask =>
       {
         lock (theNode)
-          request.myError = theWork();
-        request.myDone.Set();
+          myError = theWork();
+        if (myError == (int)TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.Pending)
+          Run(theNode, theWork);
+        else
+          myDone.Set();
       });
-      return cookie;
     }
 
     /// <summary>
