@@ -1220,6 +1220,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
                 Array.Copy(node.StorageOperations, theDestination.StorageOperations, node.StorageOperations.Length);
                 theDestination.DirectoryOperations = node.DirectoryOperations;
+                // The metadata of the objects the node holds; a drain empties it.
+                Cluster.Simulation.SimulatedCluster cluster = Cluster.Simulation.SimulatedCluster.Find(node.ClusterAddress);
+                theDestination.FileMetadataCached = (cluster == null) ? 0 : (ulong)cluster.HeldBy(node.ServerName).Count;
             }
         }
 
@@ -1244,6 +1247,35 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
                 theDestination.IsCOSStorageInConflict = node.CosConflict;
+                Cluster.Simulation.SimulatedCluster cluster = Cluster.Simulation.SimulatedCluster.Find(node.ClusterAddress);
+                theDestination.NumberOfActiveDomains = (cluster == null) ? (ushort)0 : (ushort)cluster.Domains.Count;
+                // The simulated gateway keeps no cache: each operation misses it and goes to the
+                // object store, a folder listing or a file's properties as a metadata read, an
+                // export as a metadata write and a new folder as a write of its envelope.
+                ulong[] operations = node.GatewayOperations;
+                theDestination.Filesystem_Readdir = operations[(int)Cluster.Simulation.GatewayOperation.Readdir];
+                theDestination.Filesystem_Getattr = operations[(int)Cluster.Simulation.GatewayOperation.Getattr];
+                theDestination.Filesystem_Setattr = operations[(int)Cluster.Simulation.GatewayOperation.Setattr];
+                theDestination.Filesystem_Create = operations[(int)Cluster.Simulation.GatewayOperation.Create];
+                theDestination.Filesystem_Read = operations[(int)Cluster.Simulation.GatewayOperation.Read];
+                theDestination.TransferRead_Less1kb = node.GatewayReads[0];
+                theDestination.TransferRead_Less2kb = node.GatewayReads[1];
+                theDestination.TransferRead_Less4kb = node.GatewayReads[2];
+                theDestination.TransferRead_Less8kb = node.GatewayReads[3];
+                theDestination.TransferRead_Less16kb = node.GatewayReads[4];
+                theDestination.TransferRead_Less32kb = node.GatewayReads[5];
+                theDestination.TransferRead_Less64kb = node.GatewayReads[6];
+                theDestination.TransferRead_Less128kb = node.GatewayReads[7];
+                theDestination.TransferRead_Big = node.GatewayReads[8];
+                theDestination.CacheStatistics.ReadCacheMisses = theDestination.Filesystem_Read;
+                theDestination.CacheStatistics.TotalReadBytes = node.GatewayReadBytes;
+                theDestination.CacheStatistics.TotalWriteBytes = node.GatewayWriteBytes;
+                theDestination.CosTotalReadOperations = theDestination.Filesystem_Read;
+                theDestination.CosTotalReadBytes = node.GatewayReadBytes;
+                theDestination.CosTotalReadMetadataOperations = theDestination.Filesystem_Readdir + theDestination.Filesystem_Getattr;
+                theDestination.CosTotalWriteOperations = theDestination.Filesystem_Create;
+                theDestination.CosTotalWriteBytes = node.GatewayWriteBytes;
+                theDestination.CosTotalWriteMetadataOperations = theDestination.Filesystem_Setattr;
             }
         }
 
@@ -1270,6 +1302,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 diskInfo.SlotState = ToDiskSlotState(source.SlotState);
                 diskInfo.Health = ToDiskHealth(source.Health);
                 diskInfo.Capacity = (long)source.Size;
+                diskInfo.UsedSpace = (long)source.Used;
                 diskInfo.IsRotational = source.Type != TALDERIXApp_Common.DiskSlotType.Cache;
                 diskInfo.Model = source.Model;
                 diskInfo.Serial = source.Serial;
@@ -1279,20 +1312,37 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
         /// <summary>
         /// The interfaces and networks of the gateway node that theInfo names, read under the node's
-        /// lock; the name is released afterwards.
+        /// lock, and its public addresses of each domain (thePublicIPs); both names are released
+        /// afterwards.
         /// </summary>
         internal unsafe static void
         ToGatewayNetworkConfig(
             TALDERIXApp_Common.CommonBlob10304A* theInfo,
+            TALDERIXApp_Common.CommonBlob1008A* thePublicIPs,
             Gateway.GatewayNetworkConfig theDestination
         )
         {
             System.Runtime.InteropServices.GCHandle handle = System.Runtime.InteropServices.GCHandle.FromIntPtr(theInfo->myNode);
             Cluster.Simulation.SimulatedNode node = (Cluster.Simulation.SimulatedNode)handle.Target;
             handle.Free();
+            handle = System.Runtime.InteropServices.GCHandle.FromIntPtr(thePublicIPs->myPublicIPs);
+            System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Guid, object>> publicIPs = (System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Guid, object>>)handle.Target;
+            handle.Free();
             theDestination.Interfaces = new System.Collections.Generic.List<Gateway.GatewayNetworkInfo>();
             theDestination.Networks = new System.Collections.Generic.List<Gateway.GatewayNetwork>();
             theDestination.PublicIPs = new System.Collections.Generic.List<Gateway.GatewayPublicIP>();
+            // The domain information holds addresses as IPAddress.Address does (the first octet
+            // in the lowest byte), the public IPs as server names.
+            foreach (System.Collections.Generic.KeyValuePair<Guid, object> information in publicIPs)
+            {
+                Gateway.GatewayDomainGatewayMetadata metadata = (Gateway.GatewayDomainGatewayMetadata)information.Value;
+                Gateway.GatewayPublicIP publicIP = new Gateway.GatewayPublicIP();
+                publicIP.DomainId = information.Key;
+                publicIP.HostName = metadata.ComputerName;
+                publicIP.Dns = (uint)ToServerName(metadata.Dns);
+                publicIP.IPs = Array.ConvertAll(metadata.IPs, theItem => new Gateway.GatewayPublicIPItem { NetworkId = theItem.NetworkId, PublicIP = (uint)ToServerName(theItem.PublicIP), PublicNetmask = (uint)ToServerName(theItem.PublicNetmask), FilesystemNetmask = (uint)ToServerName(theItem.FilesystemNetmask), Gateway = (uint)ToServerName(theItem.Gateway) });
+                theDestination.PublicIPs.Add(publicIP);
+            }
             lock (node)
             {
                 foreach (Cluster.Simulation.SimulatedInterface source in node.Interfaces)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -28,10 +29,14 @@ namespace BraroTix.Tests
 
         readonly GatewayManagement myGateway = new GatewayManagement();
         readonly GatewayCluster myCluster;
+        /// <summary>
+        /// The latest gateway status of each node: the file systems it counts, its reads and their bytes.
+        /// </summary>
+        readonly ConcurrentDictionary<uint, ulong[]> myStatus = new ConcurrentDictionary<uint, ulong[]>();
 
         public DomainDebugTests()
         {
-            myGateway.Start((theServerName, theAddress, theStatus) => { }, 1000);
+            myGateway.Start((theServerName, theAddress, theStatus) => myStatus[theServerName] = new[] { theStatus.NumberOfActiveDomains, theStatus.Filesystem_Read, theStatus.CosTotalReadBytes }, 20);
             myCluster = myGateway.AddCluster(ourMulticastAddress);
         }
 
@@ -109,6 +114,38 @@ namespace BraroTix.Tests
             Assert.Equal(ManagementErrorCode.AlreadyExists, domains.CreateDomain(ourMulticastAddress.Address, "fs1", new GatewayDomainMetadata(), out groupId));
         }
 
+        /// <summary>
+        /// GatewayNode hands the count on as the cluster's NumFileSystem, which opens the File
+        /// Systems tab instead of the wizard.
+        /// </summary>
+        [Fact]
+        public void GatewayStatusCountsTheFileSystems()
+        {
+            CreateFileSystem(myCluster.GetDomainManagement(), "fs1");
+            BootstrapNodeTests.WaitFor(() => myStatus.Count == 2 && myStatus.Values.All(theStatus => theStatus[0] == 1));
+        }
+
+        /// <summary>
+        /// The wizard sets a gateway's public IP of a file system; the configuration page,
+        /// NetworkCommon and the support bundle read it back as a server name.
+        /// </summary>
+        [Fact]
+        public void PublicIPSetForAGatewayIsReadInItsNetworkConfig()
+        {
+            DomainManagement domains = myCluster.GetDomainManagement();
+            Guid domainId = CreateFileSystem(domains, "fs1");
+            var item = new GatewayDomainGatewayPublicIPItem { NetworkId = 2, PublicIP = IPAddress.Parse("127.0.30.1").Address, PublicNetmask = IPAddress.Parse("255.255.255.0").Address };
+            Assert.Equal(ManagementErrorCode.None, domains.SetDomainInformation(BootstrapNodeTests.ServerName("node1"), domainId, new GatewayDomainGatewayMetadata { ComputerName = "fs1", IPs = new[] { item } }));
+
+            var config = new GatewayNetworkConfig();
+            Assert.Same(ManagementError.None, myCluster.GetServerNetworkConfig(BootstrapNodeTests.ServerName("node1"), config));
+            GatewayPublicIP publicIP = Assert.Single(config.PublicIPs);
+            Assert.Equal(new object[] { domainId, "fs1", 2, 0x7F001E01L, 0xFFFFFF00L }, new object[] { publicIP.DomainId, publicIP.HostName, publicIP.IPs[0].NetworkId, publicIP.IPs[0].PublicIP, publicIP.IPs[0].PublicNetmask });
+            config = new GatewayNetworkConfig();
+            Assert.Same(ManagementError.None, myCluster.GetServerNetworkConfig(BootstrapNodeTests.ServerName("node2"), config));
+            Assert.Empty(config.PublicIPs);
+        }
+
         [Fact]
         public void FileSystemListsTheRootFolderThenWhatLiesUnderIt()
         {
@@ -168,6 +205,24 @@ namespace BraroTix.Tests
                 Assert.Equal(ManagementErrorCode.None, domains.ReadObjectData(fileID, offset, buffer, out bytesRead, out bytesRemaining));
             }
             Assert.Equal(data, read.ToArray());
+        }
+
+        /// <summary>
+        /// The gateway charts and statistics show the reads the gateway served; DownloadFileWindow
+        /// reads into a 1 MiB buffer.
+        /// </summary>
+        [Fact]
+        public void DownloadGrowsTheGatewayReadCounters()
+        {
+            Guid fileID = Upload(new byte[3000]);
+            BootstrapNodeTests.WaitFor(() => myStatus.Count == 2);
+            Func<int, ulong> total = theColumn => myStatus.Values.Aggregate(0ul, (theSum, theStatus) => theSum + theStatus[theColumn]);
+            ulong reads = total(1);
+            ulong bytes = total(2);
+            uint bytesRead;
+            uint bytesRemaining;
+            Assert.Equal(ManagementErrorCode.None, myCluster.GetDomainManagement().ReadObjectData(fileID, 0, new byte[1024 * 1024], out bytesRead, out bytesRemaining));
+            BootstrapNodeTests.WaitFor(() => total(1) == reads + 1 && total(2) == bytes + 3000);
         }
 
         [Fact]

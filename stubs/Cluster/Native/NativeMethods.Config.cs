@@ -67,7 +67,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
     /// <summary>
     /// Copies of the disks in slots of the given type, by slot; with None every disk of the node,
-    /// in a slot or not. A copy holds the target, model and serial number that the disk reports.
+    /// in a slot or not. A copy holds the target, model and serial number that the disk reports,
+    /// and its used bytes: the bytes of the objects the node holds, spread evenly over its online
+    /// storage disks (the later ones take a byte more where they do not divide).
     /// </summary>
     static int GetDisks(uint theClusterAddress, uint theServerName, SlotType theType, List<SimulatedDisk> theDisks)
     {
@@ -75,9 +77,13 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       {
         List<SimulatedDisk> disks = theNode.Disks.FindAll(theDisk => theType == SlotType.None || theDisk.Type == theType);
         disks.Sort((theFirst, theSecond) => theFirst.Slot.CompareTo(theSecond.Slot));
+        List<SimulatedDisk> online = theNode.Disks.FindAll(theDisk => theDisk.Type == SlotType.Storage && theDisk.SlotState == SlotState.Online);
+        SimulatedCluster cluster = SimulatedCluster.Find(theNode.ClusterAddress);
+        ulong held = (cluster == null) ? 0 : cluster.HeldBytes(theNode.ServerName);
         foreach (SimulatedDisk disk in disks)
         {
           SimulatedDisk copy = disk.Copy();
+          copy.Used = online.Contains(disk) ? (held + (ulong)online.IndexOf(disk)) / (ulong)online.Count : 0;
           copy.Target = theNode.Target(disk);
           copy.Model = string.Format("SIM-{0}G{1}", disk.Size / 1000000000, (disk.Type == SlotType.Cache) ? " SSD" : string.Empty);
           copy.Serial = theNode.HostName + "-" + copy.Target;
@@ -206,11 +212,19 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// Only an online node goes offline; it is taking offline until the request has run.
+    /// How many of its copies a draining node moves in each step of its request.
     /// </summary>
-    static int TakeNodeOfflineBegin(uint theClusterAddress, uint theServerName, string theOptions, ulong* theCookie)
+    const int DrainStep = 100;
+
+    /// <summary>
+    /// Only an online node goes offline; it is taking offline until the request has run. A drain
+    /// first moves the objects the node holds to the other online nodes of its cluster, a step at
+    /// a time, while the status reports how many are left.
+    /// </summary>
+    static int TakeNodeOfflineBegin(uint theClusterAddress, uint theServerName, string theOptions, bool theDrain, ulong* theCookie)
     {
       SimulatedNode node = null;
+      SimulatedCluster cluster = SimulatedCluster.Find(theClusterAddress);
       return Request(theClusterAddress, theServerName, "take node offline (" + theOptions + ")", theNode =>
       {
         if (theNode.State != NodeState.Online)
@@ -220,6 +234,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.None;
       }, () =>
       {
+        if (theDrain && cluster != null && cluster.Drain(node.ServerName, DrainStep) > 0)
+          return (int)ErrorCode.Pending;
         node.State = NodeState.Offline;
         node.Write("Node offline");
         return (int)ErrorCode.None;
@@ -329,7 +345,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// </summary>
     internal static int StorageClusterTakeNodeOfflineBegin(StorageClusterInternal* self, uint theServerName, TALDERIXApp_Common.TimeSpan* theGracePeriod, byte theDrain, byte theForce, ulong* theCookie)
     {
-      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, "grace " + theGracePeriod->mySeconds + " s, drain " + theDrain + ", force " + theForce, theCookie);
+      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, "grace " + theGracePeriod->mySeconds + " s, drain " + theDrain + ", force " + theForce, theDrain != 0, theCookie);
     }
 
     internal static int StorageClusterDeleteLogBegin(StorageClusterInternal* self, uint theServerName, TALDERIXApp_Common.LogTarget theTarget, TALDERIXApp_Common.LogType theType, ulong theTime, ulong* theCookie)
@@ -390,9 +406,12 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       return DiskRequest(cluster, theServerName, theType, theSlot, "take online", () => TakeDiskOnline(cluster, theServerName, theType, theSlot), theCookie);
     }
 
+    /// <summary>
+    /// A gateway drains its cache, and the simulated gateway keeps none: it holds no object to move.
+    /// </summary>
     internal static int GatewayClusterTakeNodeOfflineBegin(GatewayClusterInternal* self, uint theServerName, byte theDrain, byte theForce, ulong* theCookie)
     {
-      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, "drain " + theDrain + ", force " + theForce, theCookie);
+      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, "drain " + theDrain + ", force " + theForce, false, theCookie);
     }
 
     internal static int GatewayClusterTakeNodeOnlineBegin(GatewayClusterInternal* self, uint theServerName, ulong* theCookie)
