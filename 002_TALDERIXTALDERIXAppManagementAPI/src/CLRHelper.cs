@@ -1184,16 +1184,18 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         }
 
         /// <summary>
-        /// The part that object-store and gateway status share. The native status names the node;
-        /// it is read under the node's lock, so the copy shows one moment of it.
+        /// The part that object-store and gateway status share, with the state of the node's part
+        /// that reports. The native status names the node; it is read under the node's lock, so the
+        /// copy shows one moment of it.
         /// </summary>
         private static void
         ToNodeStatus(
             Cluster.Simulation.SimulatedNode theNode,
+            TALDERIXApp_Common.NodeState theState,
             NodeStatus theDestination
         )
         {
-            theDestination.State = ToNodeState(theNode.State);
+            theDestination.State = ToNodeState(theState);
             theDestination.Uptime = DateTime.UtcNow - theNode.StartTime;
         }
 
@@ -1207,7 +1209,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             GCMemoryInfo memory = GC.GetGCMemoryInfo();
             lock (node)
             {
-                ToNodeStatus(node, theDestination.Node);
+                ToNodeStatus(node, node.ObjectStoreState, theDestination.Node);
                 theDestination.ClusterConfigVersion = node.ClusterConfigVersion;
                 theDestination.ServerConfigVersion = node.ServerConfigVersion;
                 theDestination.ClusterMulticastIp = ToIPAddress(node.ClusterAddress);
@@ -1233,7 +1235,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             GCMemoryInfo memory = GC.GetGCMemoryInfo();
             lock (node)
             {
-                ToNodeStatus(node, theDestination.Node);
+                ToNodeStatus(node, node.GatewayState, theDestination.Node);
                 theDestination.ClusterConfigVersion = node.GatewayClusterConfigVersion;
                 theDestination.ServerConfigVersion = node.GatewayServerConfigVersion;
                 theDestination.ClusterMulticastIp = ToIPAddress(node.ClusterAddress);

@@ -9,6 +9,7 @@ using Calbezo.Tools.BraroTix.Classes;
 using Cluster.Simulation;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap;
+using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using TALDERIX.TALDERIXApp.ManagementAPI.Storage;
 using Xunit;
 using static BraroTix.Tests.BootstrapNodeTests;
@@ -93,7 +94,7 @@ namespace BraroTix.Tests
         {
             uint serverName = ServerName("node4");
             var privateConfig = new NetworkConfiguration { TargetName = "eth0", IpAddress = Address("node4").Address, SubnetMask = IPAddress.Parse("255.0.0.0").Address };
-            Assert.Equal(ManagementErrorCode.None, myBootstrap.ConfigureNode(serverName, SoftwareComponent.ObjectStore, true, privateConfig, privateConfig, ClusterSettings.ToServerName(ourMulticastAddress), 200, 0).Code);
+            Assert.Equal(ManagementErrorCode.None, myBootstrap.ConfigureNode(serverName, SoftwareComponent.ObjectStore | SoftwareComponent.Gateway, true, privateConfig, privateConfig, ClusterSettings.ToServerName(ourMulticastAddress), 200, 0).Code);
             WaitFor(() => myStates.ContainsKey(serverName));
             Assert.Equal(NodeState.Offline, myStates[serverName]);
 
@@ -110,6 +111,14 @@ namespace BraroTix.Tests
             }
             Assert.Equal(ManagementErrorCode.None, result);
             WaitFor(() => myStates[serverName] == NodeState.Online);
+            // The gateway part comes online after the storage part, on its own request.
+            using (GatewayManagement gateway = new GatewayManagement())
+            {
+                GatewayCluster gatewayCluster = gateway.AddCluster(ourMulticastAddress);
+                Assert.Equal(ManagementErrorCode.Pending, gatewayCluster.TakeNodeOnlineBegin(serverName, out cookie));
+                Assert.Equal(ManagementErrorCode.None, gatewayCluster.TakeNodeOnlineEnd(cookie, 5000));
+                gateway.RemoveCluster(gatewayCluster);
+            }
 
             var readConfig = new ObjectStoreServerConfig();
             Assert.Equal(ManagementErrorCode.None, myCluster.GetServerConfig(serverName, readConfig));

@@ -145,8 +145,10 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             theNode.StartTime = DateTime.UtcNow;
             return ErrorCode.None;
           case ResetType.KillObjectStore:
+            theNode.ObjectStoreState = TALDERIXApp_Common.NodeState.Offline;
+            return ErrorCode.None;
           case ResetType.KillGateway:
-            theNode.State = TALDERIXApp_Common.NodeState.Offline;
+            theNode.GatewayState = TALDERIXApp_Common.NodeState.Offline;
             return ErrorCode.None;
           case ResetType.KillBootstrap:
           case ResetType.RestartObjectStore:
@@ -167,7 +169,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.InitializationFailed;
       return NodeCommand(0, theTargetServer, "shutdown", theNode =>
       {
-        theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        theNode.ObjectStoreState = theNode.GatewayState = TALDERIXApp_Common.NodeState.Offline;
         theNode.PoweredOn = false;
         return ErrorCode.None;
       });
@@ -179,7 +181,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.InitializationFailed;
       return NodeCommand(0, theTargetServer, "kill", theNode =>
       {
-        theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        theNode.ObjectStoreState = theNode.GatewayState = TALDERIXApp_Common.NodeState.Offline;
         return ErrorCode.None;
       });
     }
@@ -193,7 +195,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.InitializationFailed;
       return NodeCommand(0, theTargetServer, "thread dump " + theComponent, theNode =>
       {
-        theNode.Write("Thread dump of {0}, node state {1}", theComponent, theNode.State);
+        theNode.Write("Thread dump of {0}, node state {1}", theComponent, theNode.State(theComponent));
         return ErrorCode.None;
       });
     }

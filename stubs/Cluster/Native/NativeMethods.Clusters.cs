@@ -202,31 +202,31 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// A node that is online already stays so; any other is online at once.
+    /// A node's part that is online already stays so; any other is online at once.
     /// </summary>
-    static int TakeNodeOnline(uint theClusterAddress, uint theServerName)
+    static int TakeNodeOnline(uint theClusterAddress, uint theServerName, Software thePart)
     {
       return (int)NodeCommand(theClusterAddress, theServerName, "take node online", theNode =>
       {
-        theNode.State = NodeState.Online;
+        theNode.State(thePart) = NodeState.Online;
         return ErrorCode.None;
       });
     }
 
     /// <summary>
-    /// The node is taking online until the request has run; then it is online.
+    /// The node's part is taking online until the request has run; then it is online.
     /// </summary>
-    static int TakeNodeOnlineBegin(uint theClusterAddress, uint theServerName, ulong* theCookie)
+    static int TakeNodeOnlineBegin(uint theClusterAddress, uint theServerName, Software thePart, ulong* theCookie)
     {
       ulong cookie = 0;
       int error = (int)NodeCommand(theClusterAddress, theServerName, "take node online", theNode =>
       {
-        if (theNode.State == NodeState.Online)
+        if (theNode.State(thePart) == NodeState.Online)
           return ErrorCode.InvalidNodeState;
-        theNode.State = NodeState.TakingOnline;
+        theNode.State(thePart) = NodeState.TakingOnline;
         cookie = SimulatedRequest.Begin(theNode, () =>
         {
-          theNode.State = NodeState.Online;
+          theNode.State(thePart) = NodeState.Online;
           theNode.Write("Node online");
           return (int)ErrorCode.None;
         });
@@ -273,12 +273,12 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
     internal static int StorageClusterTakeNodeOnline(StorageClusterInternal* self, uint theServerName)
     {
-      return TakeNodeOnline(self->myClusterAddress, theServerName);
+      return TakeNodeOnline(self->myClusterAddress, theServerName, Software.ObjectStore);
     }
 
     internal static int StorageClusterTakeNodeOnlineBegin(StorageClusterInternal* self, uint theServerName, ulong* theCookie)
     {
-      return TakeNodeOnlineBegin(self->myClusterAddress, theServerName, theCookie);
+      return TakeNodeOnlineBegin(self->myClusterAddress, theServerName, Software.ObjectStore, theCookie);
     }
 
     internal static int GatewayClusterAbort(GatewayClusterInternal* self, uint theServerName, SlotType theType, ushort theSlot)
@@ -313,7 +313,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
     internal static int GatewayClusterTakeOnline(GatewayClusterInternal* self, uint theServerName)
     {
-      return TakeNodeOnline(self->myClusterAddress, theServerName);
+      return TakeNodeOnline(self->myClusterAddress, theServerName, Software.Gateway);
     }
 
     /// <summary>
@@ -321,7 +321,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// </summary>
     internal static uint GatewayClusterGetPreferedServerName(GatewayClusterInternal* self)
     {
-      SimulatedNode node = Members(self->myClusterAddress, Software.Gateway).Find(theNode => theNode.State == NodeState.Online);
+      SimulatedNode node = Members(self->myClusterAddress, Software.Gateway).Find(theNode => theNode.GatewayState == NodeState.Online);
       return (node == null) ? 0 : node.ServerName;
     }
   }

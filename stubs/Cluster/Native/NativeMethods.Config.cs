@@ -9,6 +9,7 @@ using GatewayClusterInternal = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_Ma
 using NodeState = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_Common.NodeState;
 using SlotState = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_Common.DiskSlotState;
 using SlotType = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_Common.DiskSlotType;
+using Software = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_BootstrapCommon.SoftwareComponent;
 using StorageClusterInternal = TALDERIX.TALDERIXApp.ManagementAPI.TALDERIXApp_ManagementAPI.StorageClusterInternal;
 
 namespace TALDERIX.TALDERIXApp.ManagementAPI
@@ -206,21 +207,21 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// Only an online node goes offline; it is taking offline until the request has run.
+    /// Only a node's online part goes offline; it is taking offline until the request has run.
     /// </summary>
-    static int TakeNodeOfflineBegin(uint theClusterAddress, uint theServerName, string theOptions, ulong* theCookie)
+    static int TakeNodeOfflineBegin(uint theClusterAddress, uint theServerName, Software thePart, string theOptions, ulong* theCookie)
     {
       SimulatedNode node = null;
       return Request(theClusterAddress, theServerName, "take node offline (" + theOptions + ")", theNode =>
       {
-        if (theNode.State != NodeState.Online)
+        if (theNode.State(thePart) != NodeState.Online)
           return ErrorCode.InvalidNodeState;
         node = theNode;
-        theNode.State = NodeState.TakingOffline;
+        theNode.State(thePart) = NodeState.TakingOffline;
         return ErrorCode.None;
       }, () =>
       {
-        node.State = NodeState.Offline;
+        node.State(thePart) = NodeState.Offline;
         node.Write("Node offline");
         return (int)ErrorCode.None;
       }, theCookie);
@@ -329,7 +330,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// </summary>
     internal static int StorageClusterTakeNodeOfflineBegin(StorageClusterInternal* self, uint theServerName, TALDERIXApp_Common.TimeSpan* theGracePeriod, byte theDrain, byte theForce, ulong* theCookie)
     {
-      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, "grace " + theGracePeriod->mySeconds + " s, drain " + theDrain + ", force " + theForce, theCookie);
+      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, Software.ObjectStore, "grace " + theGracePeriod->mySeconds + " s, drain " + theDrain + ", force " + theForce, theCookie);
     }
 
     internal static int StorageClusterDeleteLogBegin(StorageClusterInternal* self, uint theServerName, TALDERIXApp_Common.LogTarget theTarget, TALDERIXApp_Common.LogType theType, ulong theTime, ulong* theCookie)
@@ -392,12 +393,12 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
     internal static int GatewayClusterTakeNodeOfflineBegin(GatewayClusterInternal* self, uint theServerName, byte theDrain, byte theForce, ulong* theCookie)
     {
-      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, "drain " + theDrain + ", force " + theForce, theCookie);
+      return TakeNodeOfflineBegin(self->myClusterAddress, theServerName, Software.Gateway, "drain " + theDrain + ", force " + theForce, theCookie);
     }
 
     internal static int GatewayClusterTakeNodeOnlineBegin(GatewayClusterInternal* self, uint theServerName, ulong* theCookie)
     {
-      return TakeNodeOnlineBegin(self->myClusterAddress, theServerName, theCookie);
+      return TakeNodeOnlineBegin(self->myClusterAddress, theServerName, Software.Gateway, theCookie);
     }
 
     internal static int GatewayClusterDeleteLogBegin(GatewayClusterInternal* self, uint theServerName, TALDERIXApp_Common.LogTarget theTarget, TALDERIXApp_Common.LogType theType, ulong theTime, ulong* theCookie)

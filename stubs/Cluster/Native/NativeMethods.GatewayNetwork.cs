@@ -176,7 +176,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             foreach (Software component in Enum.GetValues(typeof(Software)))
             {
               if (component != 0 && theNode.Has(component))
-                theSections.Add(string.Format("{0}: {1} since {2:u}\n", component, theNode.State, theNode.StartTime));
+                theSections.Add(string.Format("{0}: {1} since {2:u}\n", component, theNode.State(component), theNode.StartTime));
             }
             break;
           case OsInformationType.Dmesg:

@@ -339,7 +339,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         }
         theNode.Components = theComponents;
         theNode.ClusterAddress = theClusterAddress;
-        theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        theNode.ObjectStoreState = theNode.GatewayState = TALDERIXApp_Common.NodeState.Offline;
         return ErrorCode.None;
       });
     }
@@ -351,7 +351,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         if (theNode.ClusterAddress == 0)
           return ErrorCode.NotJoined;
         theNode.ClusterAddress = 0;
-        theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        theNode.ObjectStoreState = theNode.GatewayState = TALDERIXApp_Common.NodeState.Offline;
         return ErrorCode.None;
       });
     }

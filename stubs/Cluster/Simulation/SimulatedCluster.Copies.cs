@@ -78,7 +78,7 @@ namespace Cluster.Simulation
       foreach (uint serverName in Holders(theFileID))
       {
         SimulatedNode node = FindNode(serverName);
-        if (node != null && node.State == TALDERIXApp_Common.NodeState.Online)
+        if (node != null && node.ObjectStoreState == TALDERIXApp_Common.NodeState.Online)
         {
           Interlocked.Increment(ref node.StorageOperations[(int)theOperation]);
           Interlocked.Increment(ref node.DirectoryOperations);

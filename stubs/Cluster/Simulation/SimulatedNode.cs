@@ -42,7 +42,12 @@ namespace Cluster.Simulation
     /// False once the node is shut down: it answers nothing.
     /// </summary>
     internal bool PoweredOn = true;
-    internal TALDERIXApp_Common.NodeState State;
+    /// <summary>
+    /// The state of the node's object-store part and of its gateway part: each part goes online
+    /// and offline on its own.
+    /// </summary>
+    internal TALDERIXApp_Common.NodeState ObjectStoreState;
+    internal TALDERIXApp_Common.NodeState GatewayState;
     internal readonly List<SimulatedDisk> Disks = new List<SimulatedDisk>();
     internal readonly List<string> Log = new List<string>();
     internal short ClusterConfigVersion;
@@ -71,7 +76,7 @@ namespace Cluster.Simulation
       ObjectStoreVersion = ToVersion((string)theElement.Attribute("objectStore"));
       GatewayVersion = ToVersion((string)theElement.Attribute("gateway"));
       string state = (string)theElement.Attribute("state") ?? ((ClusterAddress == 0) ? "Offline" : "Online");
-      State = (TALDERIXApp_Common.NodeState)Enum.Parse(typeof(TALDERIXApp_Common.NodeState), state);
+      ObjectStoreState = GatewayState = (TALDERIXApp_Common.NodeState)Enum.Parse(typeof(TALDERIXApp_Common.NodeState), state);
       StartTime = DateTime.UtcNow;
       ulong diskSize = (ulong)((int?)theElement.Attribute("diskSizeGB") ?? 0) * 1000000000ul;
       for (int slot = 0; slot < ((int?)theElement.Attribute("storageDisks") ?? 0); slot++)
@@ -79,7 +84,7 @@ namespace Cluster.Simulation
       for (int slot = 0; slot < ((int?)theElement.Attribute("cacheDisks") ?? 0); slot++)
         Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Cache, (ushort)slot, diskSize));
       ReadSpares(theElement, diskSize);
-      Write("Node {0} started, state {1}", HostName, State);
+      Write("Node {0} started, state {1}", HostName, ObjectStoreState);
     }
 
     /// <summary>
@@ -97,6 +102,16 @@ namespace Cluster.Simulation
     internal bool Has(TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
     {
       return (Components & theComponent) != 0;
+    }
+
+    /// <summary>
+    /// The state of the part: the gateway part's for Gateway, the object-store part's otherwise.
+    /// </summary>
+    internal ref TALDERIXApp_Common.NodeState State(TALDERIXApp_BootstrapCommon.SoftwareComponent thePart)
+    {
+      if (thePart == TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway)
+        return ref GatewayState;
+      return ref ObjectStoreState;
     }
 
     /// <summary>
