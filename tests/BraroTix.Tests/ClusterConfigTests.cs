@@ -63,10 +63,8 @@ namespace BraroTix.Tests
                 clusterConfig.ClusterConfigVersion = 1;
                 clusterConfig.SmtpServer = "mail.cluster.test";
                 Assert.Equal(ManagementErrorCode.None, cluster.SetClusterConfig(serverName, clusterConfig));
-                var serverConfig = new ObjectStoreServerConfig();
-                Assert.Equal(ManagementErrorCode.None, cluster.GetServerConfig(serverName, serverConfig));
-                serverConfig.ConfigVersion = 2;
-                serverConfig.ServerLabel = "rack 7";
+                // As ObjectStoreNode.CreateServerConfig builds it: no server address, any management address.
+                var serverConfig = new ObjectStoreServerConfig { ConfigVersion = 2, ServerLabel = "rack 7", Location = new GeoLocation(), ManagementIp = IPAddress.Any };
                 Assert.Equal(ManagementErrorCode.None, cluster.SetServerConfig(serverName, serverConfig));
                 WaitFor(() => versions.ContainsKey(serverName) && versions[serverName].Equals(Tuple.Create((short)1, (short)2)));
 
@@ -77,6 +75,7 @@ namespace BraroTix.Tests
                 Assert.Equal("mail.cluster.test", readCluster.SmtpServer);
                 Assert.Equal(clusterConfig.PrimaryServerNames, readCluster.PrimaryServerNames);
                 Assert.Equal("rack 7", readServer.ServerLabel);
+                Assert.Equal(new[] { ClusterSettings.ToAddress(ServerName("node1", "private")), ClusterSettings.ToAddress(serverName) }, new[] { readServer.ServerIp, readServer.ManagementIp });
                 storage.PrepareRemoveCluster(cluster);
                 storage.RemoveCluster(cluster);
             }

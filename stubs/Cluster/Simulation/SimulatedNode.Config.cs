@@ -34,7 +34,8 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// Writes the configuration's values into theConfig, field by field.
+    /// Writes the configuration's values into theConfig, field by field; a server configuration
+    /// gives the node's own private and management addresses, whatever the last one set carried.
     /// </summary>
     internal void GetConfig(object theConfig)
     {
@@ -42,6 +43,8 @@ namespace Cluster.Simulation
       if (!myConfigs.TryGetValue(theConfig.GetType().Name, out values))
         values = DefaultConfig(theConfig.GetType().Name);
       Fill(theConfig, values);
+      if (!theConfig.GetType().Name.EndsWith("ClusterConfig"))
+        Fill(theConfig, new Dictionary<string, object> { { "ServerIp", ClusterSettings.ToAddress(PrivateServerName) }, { "ManagementIp", ClusterSettings.ToAddress(ServerName) } });
     }
 
     /// <summary>
@@ -82,7 +85,7 @@ namespace Cluster.Simulation
 
     /// <summary>
     /// What a node holds before any configuration is set: its cluster's name (from the settings
-    /// file), address and members (private server names), its own addresses and host name.
+    /// file), address and members (private server names), and its host name.
     /// </summary>
     Dictionary<string, object> DefaultConfig(string theKind)
     {
@@ -108,8 +111,6 @@ namespace Cluster.Simulation
       }
       else
       {
-        values["ServerIp"] = ClusterSettings.ToAddress(PrivateServerName);
-        values["ManagementIp"] = ClusterSettings.ToAddress(ServerName);
         values["ServerLabel"] = HostName;
         values["Location"] = new Dictionary<string, object> { { "Location", string.Empty } };
       }
