@@ -54,19 +54,21 @@ namespace BraroTix.Tests
                 storage.Start((theServerName, theAddress, theStatus) => versions[theServerName] = Tuple.Create(theStatus.ClusterConfigVersion, theStatus.ServerConfigVersion), Interval);
                 StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
 
-                // Before any Set the node holds its cluster's name and object-store members.
+                // Before any Set the node holds what was published once (version 1): its cluster's
+                // name and object-store members.
                 var clusterConfig = new ObjectStoreClusterConfig();
                 Assert.Equal(ManagementErrorCode.None, cluster.GetClusterConfig(serverName, clusterConfig));
+                Assert.Equal(1, clusterConfig.ClusterConfigVersion);
                 Assert.Equal((string)ourSettings.Element("cluster").Attribute("name"), clusterConfig.Name);
                 Assert.Equal(new[] { "node1", "node2", "node3", "node5", "node6" }.Select(theNode => ServerName(theNode, "private")), clusterConfig.PrimaryServerNames.OrderBy(theName => theName));
 
-                clusterConfig.ClusterConfigVersion = 1;
+                clusterConfig.ClusterConfigVersion = 2;
                 clusterConfig.SmtpServer = "mail.cluster.test";
                 Assert.Equal(ManagementErrorCode.None, cluster.SetClusterConfig(serverName, clusterConfig));
                 // As ObjectStoreNode.CreateServerConfig builds it: no server address, any management address.
                 var serverConfig = new ObjectStoreServerConfig { ConfigVersion = 2, ServerLabel = "rack 7", Location = new GeoLocation(), ManagementIp = IPAddress.Any };
                 Assert.Equal(ManagementErrorCode.None, cluster.SetServerConfig(serverName, serverConfig));
-                WaitFor(() => versions.ContainsKey(serverName) && versions[serverName].Equals(Tuple.Create((short)1, (short)2)));
+                WaitFor(() => versions.ContainsKey(serverName) && versions[serverName].Equals(Tuple.Create((short)2, (short)2)));
 
                 var readCluster = new ObjectStoreClusterConfig();
                 var readServer = new ObjectStoreServerConfig();

@@ -84,8 +84,8 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// What a node holds before any configuration is set: its cluster's name (from the settings
-    /// file), address and members (private server names), and its host name.
+    /// What a node holds before any configuration is set: the version it holds, its cluster's name
+    /// (from the settings file), address and members (private server names), and its host name.
     /// </summary>
     Dictionary<string, object> DefaultConfig(string theKind)
     {
@@ -103,6 +103,7 @@ namespace Cluster.Simulation
         string prefix = (component == TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway) ? "Gateway" : "Server";
         values["Primary" + prefix + "Names"] = members.ToArray();
         values["Secondary" + prefix + "Names"] = new uint[0];
+        values["ClusterConfigVersion"] = values["ConfigVersion"] = (component == TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway) ? GatewayClusterConfigVersion : ClusterConfigVersion;
         values["Name"] = (cluster == null) ? null : cluster.Name;
         values["ClusterAddress"] = ClusterSettings.ToAddress(ClusterAddress);
         // The gateway serves the object store of its own cluster, named in network byte order.
@@ -111,6 +112,7 @@ namespace Cluster.Simulation
       }
       else
       {
+        values["ConfigVersion"] = (component == TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway) ? GatewayServerConfigVersion : ServerConfigVersion;
         values["ServerLabel"] = HostName;
         values["Location"] = new Dictionary<string, object> { { "Location", string.Empty } };
       }

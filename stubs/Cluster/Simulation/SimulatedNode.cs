@@ -68,6 +68,9 @@ namespace Cluster.Simulation
       HostName = (string)theElement.Attribute("hostname");
       string cluster = (string)theElement.Attribute("cluster");
       ClusterAddress = (cluster == null) ? 0 : ClusterSettings.ToServerName(IPAddress.Parse(cluster));
+      // A node of a configured cluster has had its configurations published once.
+      if (ClusterAddress != 0)
+        ClusterConfigVersion = ServerConfigVersion = GatewayClusterConfigVersion = GatewayServerConfigVersion = 1;
       Components = (TALDERIXApp_BootstrapCommon.SoftwareComponent)Enum.Parse(typeof(TALDERIXApp_BootstrapCommon.SoftwareComponent), (string)theElement.Attribute("roles") ?? "0");
       OsType = (TALDERIXApp_BootstrapCommon.OsType)Enum.Parse(typeof(TALDERIXApp_BootstrapCommon.OsType), (string)theElement.Attribute("os") ?? "Linux");
       FirmwareVersion = ToVersion((string)theElement.Attribute("firmware"));
