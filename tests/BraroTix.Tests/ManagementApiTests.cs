@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -182,21 +184,38 @@ namespace BraroTix.Tests
             uint serverName = ServerName("node2");
             var updating = new ConcurrentDictionary<uint, bool>();
             var started = new ConcurrentDictionary<uint, DateTime>();
+            var versions = new ConcurrentDictionary<uint, ulong[]>();
             using (BootstrapManagement bootstrap = new BootstrapManagement())
             {
                 bootstrap.Start((theServerName, theIP, thePrivateIP, theHostName, theFirmware, theMulticastIP, theComponents, theISO, theKernel, theObjectStore, theGateway, theIssues, theUpdating, theProgress, theNodeTime, theStartTime, theOs) =>
                 {
+                    versions[theServerName] = new[] { theFirmware, theObjectStore, theGateway };
                     updating[theServerName] = theUpdating;
                     started[theServerName] = theStartTime;
                 }, Interval);
                 WaitFor(() => started.ContainsKey(serverName));
                 DateTime startTime = started[serverName];
 
+                // Without a package there is nothing to update. This one, in the layout
+                // UpdateFirmwareWindow reads, holds no gateway.
+                Assert.Equal(ManagementErrorCode.NotFound, bootstrap.UpdateFirmware(serverName));
+                string package = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
+                using (ZipArchive archive = ZipFile.Open(package, ZipArchiveMode.Create))
+                {
+                    foreach (string part in new[] { "ObjectStore", "Bootstrap" })
+                        using (var writer = new StreamWriter(archive.CreateEntry(part + "/Linux64/Version").Open()))
+                            writer.Write("4.3.330.100\n");
+                }
+                ManagementErrorCode uploaded = bootstrap.UploadFirmwareFile(serverName, package);
+                File.Delete(package);
+                Assert.Equal(ManagementErrorCode.None, uploaded);
                 Assert.Equal(ManagementErrorCode.None, bootstrap.UpdateFirmware(serverName));
                 WaitFor(() => updating[serverName]);
-                // The update ends with the node's restart.
+                // The update ends with the node's restart, which brings the package's versions.
                 WaitFor(() => !updating[serverName] && started[serverName] > startTime);
                 startTime = started[serverName];
+                ulong version = (4ul << 56) | (3ul << 48) | (330ul << 32) | 100;
+                Assert.Equal(new[] { version, version, Version(Node("node2"), "gateway") }, versions[serverName]);
 
                 Thread.Sleep(5);
                 Assert.Equal(ManagementErrorCode.None, bootstrap.ResetNode(serverName, BootstrapResetType.Reset));
@@ -205,6 +224,8 @@ namespace BraroTix.Tests
                 Assert.Equal(ManagementErrorCode.None, bootstrap.GenerateThreadDump(serverName, SoftwareComponent.ObjectStore));
                 Assert.Equal(ManagementErrorCode.NotFound, bootstrap.ResetNode(ClusterSettings.ToServerName(ourMulticastAddress), BootstrapResetType.Reset));
             }
+            // The next test finds the node's versions as the settings file gives them.
+            SimulatedCluster.Reset();
         }
 
         [Fact]

@@ -71,7 +71,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// An update that a report has shown ends once its time is up: the node restarts.
+    /// An update that a report has shown ends once its time is up: the node installs its package
+    /// and restarts.
     /// </summary>
     static void EndUpdate(SimulatedNode theNode)
     {
@@ -80,6 +81,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         if (theNode.UpdateStatus == 0 || DateTime.UtcNow < theNode.UpdateEnd)
           return;
         theNode.UpdateStatus = 0;
+        theNode.InstallPackage();
         theNode.StartTime = DateTime.UtcNow;
         theNode.Write("Firmware update finished");
       }
@@ -94,8 +96,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// The update runs for a while (bit 7 of the update status set), then ends at the next
-    /// discovery, so discovery always shows it.
+    /// The update of the uploaded package runs for a while (bit 7 of the update status set), then
+    /// ends at the next discovery, so discovery always shows it; without a package there is none.
     /// </summary>
     internal static ErrorCode BootstrapUpdateFirmware(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer)
     {
@@ -103,6 +105,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.InitializationFailed;
       return NodeCommand(0, theTargetServer, "update firmware", theNode =>
       {
+        if (theNode.FirmwarePackage == null)
+          return ErrorCode.NotFound;
         theNode.UpdateStatus = 0x81;
         // Nobody waits for the end of the update: discovery shows it.
         theNode.UpdateEnd = DateTime.UtcNow.AddMilliseconds(SimulatedRequest.Duration);

@@ -375,16 +375,17 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// The node receives the file; the next update installs it.
+    /// The node receives the file and keeps it; the next update installs it.
     /// </summary>
     internal static ErrorCode BootstrapUploadFirmwareFile(BootstrapManagementInternal* self, uint theTargetServer, string theFileName)
     {
       if (string.IsNullOrEmpty(theFileName) || !File.Exists(theFileName))
         return ErrorCode.InvalidArgument;
-      long length = new System.IO.FileInfo(theFileName).Length;
+      byte[] package = File.ReadAllBytes(theFileName);
       return NodeCommand(0, theTargetServer, "upload firmware file " + Path.GetFileName(theFileName), theNode =>
       {
-        theNode.Write("Firmware file {0} received, {1} bytes", Path.GetFileName(theFileName), length);
+        theNode.FirmwarePackage = package;
+        theNode.Write("Firmware file {0} received, {1} bytes", Path.GetFileName(theFileName), package.Length);
         return ErrorCode.None;
       });
     }

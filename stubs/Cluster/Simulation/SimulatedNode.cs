@@ -2,6 +2,8 @@
 // part of the product.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Security.Cryptography;
 using System.Xml.Linq;
@@ -37,6 +39,10 @@ namespace Cluster.Simulation
     /// When a running update may end; it ends at the next discovery that reports it.
     /// </summary>
     internal DateTime UpdateEnd;
+    /// <summary>
+    /// The firmware package last uploaded, which an update installs; null before any.
+    /// </summary>
+    internal byte[] FirmwarePackage;
     internal DateTime StartTime;
     /// <summary>
     /// False once the node is shut down: it answers nothing.
@@ -100,6 +106,38 @@ namespace Cluster.Simulation
         return 0;
       System.Version version = System.Version.Parse(theVersion);
       return ((ulong)version.Major << 56) | ((ulong)version.Minor << 48) | ((ulong)version.Build << 32) | (uint)version.Revision;
+    }
+
+    /// <summary>
+    /// Gives the node the versions in the package's ObjectStore, Gateway and Bootstrap
+    /// "Linux64/Version" entries (text as in the settings file); a part the package leaves out
+    /// keeps its version; a file that is no zip, or a version that does not read, ends the install
+    /// there, in the node's log.
+    /// </summary>
+    internal void InstallPackage()
+    {
+      try
+      {
+        using (ZipArchive package = new ZipArchive(new MemoryStream(FirmwarePackage)))
+        {
+          ObjectStoreVersion = PackageVersion(package, "ObjectStore", ObjectStoreVersion);
+          GatewayVersion = PackageVersion(package, "Gateway", GatewayVersion);
+          FirmwareVersion = PackageVersion(package, "Bootstrap", FirmwareVersion);
+        }
+      }
+      catch (Exception exception) when (exception is InvalidDataException || exception is FormatException)
+      {
+        Write("Firmware package unreadable: {0}", exception.Message);
+      }
+    }
+
+    static ulong PackageVersion(ZipArchive thePackage, string thePart, ulong theVersion)
+    {
+      ZipArchiveEntry entry = thePackage.GetEntry(thePart + "/Linux64/Version");
+      if (entry == null)
+        return theVersion;
+      using (StreamReader reader = new StreamReader(entry.Open(), System.Text.Encoding.ASCII))
+        return ToVersion(reader.ReadToEnd().Trim());
     }
 
     internal bool Has(TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
