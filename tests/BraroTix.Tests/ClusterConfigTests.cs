@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
 using Cluster.Simulation;
@@ -59,6 +60,9 @@ namespace BraroTix.Tests
                 var clusterConfig = new ObjectStoreClusterConfig();
                 Assert.Equal(ManagementErrorCode.None, cluster.GetClusterConfig(serverName, clusterConfig));
                 Assert.Equal(1, clusterConfig.ClusterConfigVersion);
+                // The cluster's password logs in as ClusterNode.DoLogin checks it: salt, then hash.
+                byte[] password = clusterConfig.AdministratorPassword;
+                Assert.Equal(password.Skip(8), Rfc2898DeriveBytes.Pbkdf2(Encoding.ASCII.GetBytes("admin-pass"), password.Take(8).ToArray(), 10000, HashAlgorithmName.SHA1, 8));
                 Assert.Equal((string)ourSettings.Element("cluster").Attribute("name"), clusterConfig.Name);
                 Assert.Equal(new[] { "node1", "node2", "node3", "node5", "node6" }.Select(theNode => ServerName(theNode, "private")), clusterConfig.PrimaryServerNames.OrderBy(theName => theName));
 

@@ -3,6 +3,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Xml.Linq;
 
 namespace Cluster.Simulation
@@ -24,10 +26,22 @@ namespace Cluster.Simulation
 
     public string Name { get; private set; }
 
-    SimulatedCluster(uint theMulticastAddress, string theName)
+    /// <summary>
+    /// The administrator password of the cluster configurations, in the layout the console's
+    /// login reads: 8 bytes of salt, then the first 8 bytes of PBKDF2 (10000 iterations) of the
+    /// password the settings file gives; null where it gives none.
+    /// </summary>
+    internal byte[] AdministratorPassword { get; private set; }
+
+    SimulatedCluster(uint theMulticastAddress, string theName, string theAdministratorPassword)
     {
       MulticastAddress = theMulticastAddress;
       Name = theName;
+      if (theAdministratorPassword != null)
+      {
+        byte[] salt = RandomNumberGenerator.GetBytes(8);
+        AdministratorPassword = salt.Concat(Rfc2898DeriveBytes.Pbkdf2(Encoding.ASCII.GetBytes(theAdministratorPassword), salt, 10000, HashAlgorithmName.SHA1, 8)).ToArray();
+      }
     }
 
     /// <summary>
@@ -43,7 +57,7 @@ namespace Cluster.Simulation
           foreach (XElement element in ClusterSettings.Load().Root.Elements("cluster"))
           {
             uint address = ClusterSettings.ToServerName(IPAddress.Parse((string)element.Attribute("multicast")));
-            ourClusters[address] = new SimulatedCluster(address, (string)element.Attribute("name"));
+            ourClusters[address] = new SimulatedCluster(address, (string)element.Attribute("name"), (string)element.Attribute("administratorPassword"));
           }
         }
         SimulatedCluster cluster;

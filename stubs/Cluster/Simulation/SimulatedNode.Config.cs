@@ -85,7 +85,8 @@ namespace Cluster.Simulation
 
     /// <summary>
     /// What a node holds before any configuration is set: the version it holds, its cluster's name
-    /// (from the settings file), address and members (private server names), and its host name.
+    /// and administrator password (from the settings file), address and members (private server
+    /// names), and its host name.
     /// </summary>
     Dictionary<string, object> DefaultConfig(string theKind)
     {
@@ -105,6 +106,7 @@ namespace Cluster.Simulation
         values["Secondary" + prefix + "Names"] = new uint[0];
         values["ClusterConfigVersion"] = values["ConfigVersion"] = (component == TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway) ? GatewayClusterConfigVersion : ClusterConfigVersion;
         values["Name"] = (cluster == null) ? null : cluster.Name;
+        values["AdministratorPassword"] = (cluster == null) ? null : cluster.AdministratorPassword;
         values["ClusterAddress"] = ClusterSettings.ToAddress(ClusterAddress);
         // The gateway serves the object store of its own cluster, named in network byte order.
         values["StorageClusterNames"] = new uint[] { (uint)IPAddress.HostToNetworkOrder((int)ClusterAddress) };
