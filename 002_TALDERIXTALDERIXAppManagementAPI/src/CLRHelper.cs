@@ -1206,7 +1206,6 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         )
         {
             Cluster.Simulation.SimulatedNode node = NativeMethods.Target<Cluster.Simulation.SimulatedNode>(theSource->myNode);
-            GCMemoryInfo memory = GC.GetGCMemoryInfo();
             lock (node)
             {
                 ToNodeStatus(node, node.ObjectStoreState, theDestination.Node);
@@ -1215,13 +1214,20 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.ClusterMulticastIp = ToIPAddress(node.ClusterAddress);
                 theDestination.StartTime = node.StartTime;
                 theDestination.Version = node.ObjectStoreVersion;
-                theDestination.MemoryTotalKb = (uint)(memory.TotalAvailableMemoryBytes / 1024);
-                theDestination.MemoryFreeKb = (uint)((memory.TotalAvailableMemoryBytes - memory.MemoryLoadBytes) / 1024);
+                theDestination.MemoryTotalKb = node.MemoryTotalKb;
+                theDestination.MemoryFreeKb = node.MemoryFreeKb;
                 theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
                 theDestination.StorageDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Storage);
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
                 Array.Copy(node.StorageOperations, theDestination.StorageOperations, node.StorageOperations.Length);
                 theDestination.DirectoryOperations = node.DirectoryOperations;
+                // Bit 0 of a storage slot's entry: the disk answers slowly.
+                Array.Clear(theDestination.DiskStatus);
+                foreach (Cluster.Simulation.SimulatedDisk disk in node.Disks)
+                {
+                    if (disk.Type == TALDERIXApp_Common.DiskSlotType.Storage && disk.LongResponse)
+                        theDestination.DiskStatus[disk.Slot] = 1;
+                }
             }
         }
 
@@ -1232,7 +1238,6 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         )
         {
             Cluster.Simulation.SimulatedNode node = NativeMethods.Target<Cluster.Simulation.SimulatedNode>(theSource->myNode);
-            GCMemoryInfo memory = GC.GetGCMemoryInfo();
             lock (node)
             {
                 ToNodeStatus(node, node.GatewayState, theDestination.Node);
@@ -1241,8 +1246,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.ClusterMulticastIp = ToIPAddress(node.ClusterAddress);
                 theDestination.StartTime = node.StartTime;
                 theDestination.Version = node.GatewayVersion;
-                theDestination.MemoryTotalKb = (uint)(memory.TotalAvailableMemoryBytes / 1024);
-                theDestination.MemoryFreeKb = (uint)((memory.TotalAvailableMemoryBytes - memory.MemoryLoadBytes) / 1024);
+                theDestination.MemoryTotalKb = node.MemoryTotalKb;
+                theDestination.MemoryFreeKb = node.MemoryFreeKb;
                 theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
                 theDestination.IsCOSStorageInConflict = node.CosConflict;

@@ -160,6 +160,26 @@ namespace BraroTix.Tests
         }
 
         [Fact]
+        public void StatusReportsTheNodesMemoryAndSlowDiskAndItsSlotsTheDiskInError()
+        {
+            uint serverName = ServerName("node3");
+            var reports = new ConcurrentDictionary<uint, Tuple<uint, uint, byte>>();
+            using (StorageManagement storage = new StorageManagement())
+            {
+                // StatusMonitor reads a long response from the storage slot's DiskStatus entry.
+                storage.Start((theServerName, theAddress, theStatus) => reports[theServerName] = Tuple.Create(theStatus.MemoryTotalKb, theStatus.MemoryFreeKb, theStatus.DiskStatus[2]), Interval);
+                StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
+                WaitFor(() => reports.ContainsKey(serverName));
+                Assert.Equal(Tuple.Create(64u * 1024 * 1024, 16u * 1024 * 1024, (byte)1), reports[serverName]);
+                var slots = new List<DiskInfo>();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetDiskSlots(serverName, DiskSlotType.Storage, slots));
+                Assert.Equal(DiskSlotState.Error, slots.Single(theDisk => theDisk.Slot == 4).SlotState);
+                storage.PrepareRemoveCluster(cluster);
+                storage.RemoveCluster(cluster);
+            }
+        }
+
+        [Fact]
         public void DiskCommandsRefuseATakenSlotAnOnlineDiskABadSlotAndAnUnknownServer()
         {
             uint serverName = ServerName("node1");

@@ -130,9 +130,13 @@ namespace BraroTix.Tests
         {
             uint serverName = ServerName("node3");
             WaitFor(() => myDiscovered.ContainsKey(serverName));
-            // The clock tab compares each node's time with the others'; the simulated nodes keep this machine's time.
+            // The clock tab compares each node's time with the others'; node3 keeps this machine's time,
+            // node2 runs a minute ahead and has lost its NTP server, as the settings file gives them.
             Assert.InRange(myDiscovered[serverName].Item2.ToUniversalTime(), DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow.AddSeconds(5));
             Assert.Equal(ServiceIssues.None, myDiscovered[serverName].Item1 & ServiceIssues.Ssh);
+            WaitFor(() => myDiscovered.ContainsKey(ServerName("node2")));
+            Assert.InRange(myDiscovered[ServerName("node2")].Item2.ToUniversalTime(), DateTime.UtcNow.AddSeconds(55), DateTime.UtcNow.AddSeconds(65));
+            Assert.Equal(ServiceIssues.NTP, myDiscovered[ServerName("node2")].Item1);
 
             Assert.Same(ManagementError.None, myBootstrap.SetConsoleStatus(serverName, true));
             WaitFor(() => (myDiscovered[serverName].Item1 & ServiceIssues.Ssh) == ServiceIssues.Ssh);

@@ -59,7 +59,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         byte updateStatus = node.UpdateStatus;
         try
         {
-          theCallback((int)node.ServerName, (int)node.PrivateServerName, (sbyte*)hostName, node.FirmwareVersion, node.ClusterAddress, node.Components, node.IsoVersion, node.ObjectStoreVersion, node.GatewayVersion, node.KernelVersion, node.ServiceIssues, updateStatus, ToMilliseconds(DateTime.UtcNow), ToMilliseconds(node.StartTime), node.OsType);
+          theCallback((int)node.ServerName, (int)node.PrivateServerName, (sbyte*)hostName, node.FirmwareVersion, node.ClusterAddress, node.Components, node.IsoVersion, node.ObjectStoreVersion, node.GatewayVersion, node.KernelVersion, node.ServiceIssues, updateStatus, ToMilliseconds(DateTime.UtcNow + node.ClockOffset), ToMilliseconds(node.StartTime), node.OsType);
         }
         finally
         {

@@ -32,6 +32,12 @@ namespace Cluster.Simulation
     internal ulong GatewayVersion;
     internal uint ServiceIssues;
     /// <summary>
+    /// How far the node's clock runs ahead of this machine's.
+    /// </summary>
+    internal TimeSpan ClockOffset;
+    internal uint MemoryTotalKb;
+    internal uint MemoryFreeKb;
+    /// <summary>
     /// Bit 7: an update runs; bits 0-3: its step.
     /// </summary>
     internal byte UpdateStatus;
@@ -93,7 +99,27 @@ namespace Cluster.Simulation
       for (int slot = 0; slot < ((int?)theElement.Attribute("cacheDisks") ?? 0); slot++)
         Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Cache, (ushort)slot, diskSize));
       ReadSpares(theElement, diskSize);
+      ReadAlertInputs(theElement);
       Write("Node {0} started, state {1}", HostName, ObjectStoreState);
+    }
+
+    /// <summary>
+    /// What the settings file gives the console's alerts to see: the clock offset in seconds, the
+    /// service issues, the memory (16 GB, 8 GB free unless given) and a storage slot whose disk is
+    /// in error or answers slowly.
+    /// </summary>
+    void ReadAlertInputs(XElement theElement)
+    {
+      ClockOffset = TimeSpan.FromSeconds((double?)theElement.Attribute("clockOffset") ?? 0);
+      ServiceIssues = (uint)Enum.Parse(typeof(TALDERIXApp_BootstrapCommon.ServiceIssues), (string)theElement.Attribute("serviceIssues") ?? "0");
+      MemoryTotalKb = (uint)(((double?)theElement.Attribute("memoryGB") ?? 16) * 1024 * 1024);
+      MemoryFreeKb = (uint)(((double?)theElement.Attribute("freeMemoryGB") ?? 8) * 1024 * 1024);
+      int? slot = (int?)theElement.Attribute("errorDisk");
+      if (slot != null)
+        FindDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot).SlotState = TALDERIXApp_Common.DiskSlotState.Error;
+      slot = (int?)theElement.Attribute("slowDisk");
+      if (slot != null)
+        FindDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot).LongResponse = true;
     }
 
     /// <summary>
@@ -218,6 +244,10 @@ namespace Cluster.Simulation
     /// The identify LED.
     /// </summary>
     internal bool Identify;
+    /// <summary>
+    /// The disk answers slowly: the status reports a long response for its slot.
+    /// </summary>
+    internal bool LongResponse;
 
     internal SimulatedDisk(TALDERIXApp_Common.DiskSlotType theType, ushort theSlot, ulong theSize)
     {
