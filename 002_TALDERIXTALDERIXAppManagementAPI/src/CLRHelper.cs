@@ -1184,16 +1184,18 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         }
 
         /// <summary>
-        /// The part that object-store and gateway status share. The native status names the node;
-        /// it is read under the node's lock, so the copy shows one moment of it.
+        /// The part that object-store and gateway status share, with the state of the node's part
+        /// that reports. The native status names the node; it is read under the node's lock, so the
+        /// copy shows one moment of it.
         /// </summary>
         private static void
         ToNodeStatus(
             Cluster.Simulation.SimulatedNode theNode,
+            TALDERIXApp_Common.NodeState theState,
             NodeStatus theDestination
         )
         {
-            theDestination.State = ToNodeState(theNode.State);
+            theDestination.State = ToNodeState(theState);
             theDestination.Uptime = DateTime.UtcNow - theNode.StartTime;
         }
 
@@ -1204,17 +1206,16 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         )
         {
             Cluster.Simulation.SimulatedNode node = NativeMethods.Target<Cluster.Simulation.SimulatedNode>(theSource->myNode);
-            GCMemoryInfo memory = GC.GetGCMemoryInfo();
             lock (node)
             {
-                ToNodeStatus(node, theDestination.Node);
+                ToNodeStatus(node, node.ObjectStoreState, theDestination.Node);
                 theDestination.ClusterConfigVersion = node.ClusterConfigVersion;
                 theDestination.ServerConfigVersion = node.ServerConfigVersion;
                 theDestination.ClusterMulticastIp = ToIPAddress(node.ClusterAddress);
                 theDestination.StartTime = node.StartTime;
                 theDestination.Version = node.ObjectStoreVersion;
-                theDestination.MemoryTotalKb = (uint)(memory.TotalAvailableMemoryBytes / 1024);
-                theDestination.MemoryFreeKb = (uint)((memory.TotalAvailableMemoryBytes - memory.MemoryLoadBytes) / 1024);
+                theDestination.MemoryTotalKb = node.MemoryTotalKb;
+                theDestination.MemoryFreeKb = node.MemoryFreeKb;
                 theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
                 theDestination.StorageDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Storage);
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
@@ -1223,6 +1224,13 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 // The metadata of the objects the node holds; a drain empties it.
                 Cluster.Simulation.SimulatedCluster cluster = Cluster.Simulation.SimulatedCluster.Find(node.ClusterAddress);
                 theDestination.FileMetadataCached = (cluster == null) ? 0 : (ulong)cluster.HeldBy(node.ServerName).Count;
+                // Bit 0 of a storage slot's entry: the disk answers slowly.
+                Array.Clear(theDestination.DiskStatus);
+                foreach (Cluster.Simulation.SimulatedDisk disk in node.Disks)
+                {
+                    if (disk.Type == TALDERIXApp_Common.DiskSlotType.Storage && disk.LongResponse)
+                        theDestination.DiskStatus[disk.Slot] = 1;
+                }
             }
         }
 
@@ -1233,17 +1241,16 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         )
         {
             Cluster.Simulation.SimulatedNode node = NativeMethods.Target<Cluster.Simulation.SimulatedNode>(theSource->myNode);
-            GCMemoryInfo memory = GC.GetGCMemoryInfo();
             lock (node)
             {
-                ToNodeStatus(node, theDestination.Node);
+                ToNodeStatus(node, node.GatewayState, theDestination.Node);
                 theDestination.ClusterConfigVersion = node.GatewayClusterConfigVersion;
                 theDestination.ServerConfigVersion = node.GatewayServerConfigVersion;
                 theDestination.ClusterMulticastIp = ToIPAddress(node.ClusterAddress);
                 theDestination.StartTime = node.StartTime;
                 theDestination.Version = node.GatewayVersion;
-                theDestination.MemoryTotalKb = (uint)(memory.TotalAvailableMemoryBytes / 1024);
-                theDestination.MemoryFreeKb = (uint)((memory.TotalAvailableMemoryBytes - memory.MemoryLoadBytes) / 1024);
+                theDestination.MemoryTotalKb = node.MemoryTotalKb;
+                theDestination.MemoryFreeKb = node.MemoryFreeKb;
                 theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
                 theDestination.IsCOSStorageInConflict = node.CosConflict;

@@ -140,20 +140,16 @@ namespace BraroTix.Tests
         }
 
         [Fact]
-        public void ConfiguredNodeJoinsTheClusterStatusAndUnconfiguredLeavesIt()
+        public void JoinedNodeRefusesAConfigureAndUnconfiguredLeavesTheClusterStatus()
         {
-            uint serverName = ServerName("node4");
+            uint serverName = ServerName("node5");
             var reported = new ConcurrentDictionary<uint, DateTime>();
             using (StorageManagement storage = new StorageManagement())
             {
                 storage.Start((theServerName, theAddress, theStatus) => reported[theServerName] = DateTime.UtcNow, Interval);
                 StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
-                WaitFor(() => reported.ContainsKey(ServerName("node1")));
-                Assert.False(reported.ContainsKey(serverName));
-
-                var privateConfig = new NetworkConfiguration { TargetName = "eth0", IpAddress = Address("node4").Address, SubnetMask = IPAddress.Parse("255.0.0.0").Address };
-                Assert.Equal(ManagementErrorCode.None, myBootstrap.ConfigureNode(serverName, SoftwareComponent.ObjectStore, true, privateConfig, privateConfig, ClusterSettings.ToServerName(ourMulticastAddress), 200, 0).Code);
                 WaitFor(() => reported.ContainsKey(serverName));
+                var privateConfig = new NetworkConfiguration { TargetName = "eth0", IpAddress = Address("node5").Address, SubnetMask = IPAddress.Parse("255.0.0.0").Address };
                 Assert.Equal(ManagementErrorCode.AlreadyJoined, myBootstrap.ConfigureNode(serverName, SoftwareComponent.ObjectStore, true, privateConfig, privateConfig, ClusterSettings.ToServerName(ourMulticastAddress), 200, 0).Code);
 
                 Assert.Equal(ManagementErrorCode.None, myBootstrap.UnconfigureNode(serverName).Code);

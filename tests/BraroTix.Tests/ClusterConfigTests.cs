@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
 using Cluster.Simulation;
@@ -55,21 +56,24 @@ namespace BraroTix.Tests
                 storage.Start((theServerName, theAddress, theStatus) => versions[theServerName] = Tuple.Create(theStatus.ClusterConfigVersion, theStatus.ServerConfigVersion), Interval);
                 StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
 
-                // Before any Set the node holds its cluster's name and object-store members.
+                // Before any Set the node holds what was published once (version 1): its cluster's
+                // name and object-store members.
                 var clusterConfig = new ObjectStoreClusterConfig();
                 Assert.Equal(ManagementErrorCode.None, cluster.GetClusterConfig(serverName, clusterConfig));
+                Assert.Equal(1, clusterConfig.ClusterConfigVersion);
+                // The cluster's password logs in as ClusterNode.DoLogin checks it: salt, then hash.
+                byte[] password = clusterConfig.AdministratorPassword;
+                Assert.Equal(password.Skip(8), Rfc2898DeriveBytes.Pbkdf2(Encoding.ASCII.GetBytes("admin-pass"), password.Take(8).ToArray(), 10000, HashAlgorithmName.SHA1, 8));
                 Assert.Equal((string)ourSettings.Element("cluster").Attribute("name"), clusterConfig.Name);
                 Assert.Equal(new[] { "node1", "node2", "node3", "node5", "node6" }.Select(theNode => ServerName(theNode, "private")), clusterConfig.PrimaryServerNames.OrderBy(theName => theName));
 
-                clusterConfig.ClusterConfigVersion = 1;
+                clusterConfig.ClusterConfigVersion = 2;
                 clusterConfig.SmtpServer = "mail.cluster.test";
                 Assert.Equal(ManagementErrorCode.None, cluster.SetClusterConfig(serverName, clusterConfig));
-                var serverConfig = new ObjectStoreServerConfig();
-                Assert.Equal(ManagementErrorCode.None, cluster.GetServerConfig(serverName, serverConfig));
-                serverConfig.ConfigVersion = 2;
-                serverConfig.ServerLabel = "rack 7";
+                // As ObjectStoreNode.CreateServerConfig builds it: no server address, any management address.
+                var serverConfig = new ObjectStoreServerConfig { ConfigVersion = 2, ServerLabel = "rack 7", Location = new GeoLocation(), ManagementIp = IPAddress.Any };
                 Assert.Equal(ManagementErrorCode.None, cluster.SetServerConfig(serverName, serverConfig));
-                WaitFor(() => versions.ContainsKey(serverName) && versions[serverName].Equals(Tuple.Create((short)1, (short)2)));
+                WaitFor(() => versions.ContainsKey(serverName) && versions[serverName].Equals(Tuple.Create((short)2, (short)2)));
 
                 var readCluster = new ObjectStoreClusterConfig();
                 var readServer = new ObjectStoreServerConfig();
@@ -78,6 +82,7 @@ namespace BraroTix.Tests
                 Assert.Equal("mail.cluster.test", readCluster.SmtpServer);
                 Assert.Equal(clusterConfig.PrimaryServerNames, readCluster.PrimaryServerNames);
                 Assert.Equal("rack 7", readServer.ServerLabel);
+                Assert.Equal(new[] { ClusterSettings.ToAddress(ServerName("node1", "private")), ClusterSettings.ToAddress(serverName) }, new[] { readServer.ServerIp, readServer.ManagementIp });
                 storage.PrepareRemoveCluster(cluster);
                 storage.RemoveCluster(cluster);
             }
@@ -151,6 +156,26 @@ namespace BraroTix.Tests
                 Assert.Equal(ManagementErrorCode.None, cluster.GetDiskEnclosures(serverName, enclosures));
                 Assert.Equal((uint)disks.Count, enclosures.Single().NumberOfSlots);
                 Assert.Equal(initialized.EnclosureHost, enclosures.Single().Host);
+                storage.RemoveCluster(cluster);
+            }
+        }
+
+        [Fact]
+        public void StatusReportsTheNodesMemoryAndSlowDiskAndItsSlotsTheDiskInError()
+        {
+            uint serverName = ServerName("node3");
+            var reports = new ConcurrentDictionary<uint, Tuple<uint, uint, byte>>();
+            using (StorageManagement storage = new StorageManagement())
+            {
+                // StatusMonitor reads a long response from the storage slot's DiskStatus entry.
+                storage.Start((theServerName, theAddress, theStatus) => reports[theServerName] = Tuple.Create(theStatus.MemoryTotalKb, theStatus.MemoryFreeKb, theStatus.DiskStatus[2]), Interval);
+                StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
+                WaitFor(() => reports.ContainsKey(serverName));
+                Assert.Equal(Tuple.Create(64u * 1024 * 1024, 16u * 1024 * 1024, (byte)1), reports[serverName]);
+                var slots = new List<DiskInfo>();
+                Assert.Equal(ManagementErrorCode.None, cluster.GetDiskSlots(serverName, DiskSlotType.Storage, slots));
+                Assert.Equal(DiskSlotState.Error, slots.Single(theDisk => theDisk.Slot == 4).SlotState);
+                storage.PrepareRemoveCluster(cluster);
                 storage.RemoveCluster(cluster);
             }
         }

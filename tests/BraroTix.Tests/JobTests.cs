@@ -9,6 +9,7 @@ using Calbezo.Tools.BraroTix.Classes;
 using Cluster.Simulation;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap;
+using TALDERIX.TALDERIXApp.ManagementAPI.Gateway;
 using TALDERIX.TALDERIXApp.ManagementAPI.Storage;
 using Xunit;
 using static BraroTix.Tests.BootstrapNodeTests;
@@ -18,7 +19,7 @@ namespace BraroTix.Tests
 {
     /// <summary>
     /// The library calls of the windows' jobs that no other test makes, in the order the windows
-    /// make them, on the simulated cluster of tests/BraroTix.Tests/cluster.xml: a node's server configuration
+    /// make them, on the simulated cluster of tests/BraroTix.Tests/cluster.xml: configuring a node
     /// (ConfigServerWindow), the node clock and SSH console (ServerClusterGroupControl,
     /// ServerClusterMaintenanceControl), cluster logs (ServerClusterLogControl), deleting old logs
     /// (DeleteLogsWindow), retiring a disk (ConfirmRetireNodesWindow, DiskControl) and clearing one
@@ -89,10 +90,11 @@ namespace BraroTix.Tests
         }
 
         [Fact]
-        public void OfflineNodeGetsItsServerConfigThenComesOnline()
+        public void ConfiguredNodeGetsItsServerConfigThenComesOnline()
         {
-            // node5 is configured into the cluster and still offline, as ConfigServerWindow leaves a node.
-            uint serverName = ServerName("node5");
+            uint serverName = ServerName("node4");
+            var privateConfig = new NetworkConfiguration { TargetName = "eth0", IpAddress = Address("node4").Address, SubnetMask = IPAddress.Parse("255.0.0.0").Address };
+            Assert.Equal(ManagementErrorCode.None, myBootstrap.ConfigureNode(serverName, SoftwareComponent.ObjectStore | SoftwareComponent.Gateway, true, privateConfig, privateConfig, ClusterSettings.ToServerName(ourMulticastAddress), 200, 0).Code);
             WaitFor(() => myStates.ContainsKey(serverName));
             Assert.Equal(NodeState.Offline, myStates[serverName]);
 
@@ -109,6 +111,14 @@ namespace BraroTix.Tests
             }
             Assert.Equal(ManagementErrorCode.None, result);
             WaitFor(() => myStates[serverName] == NodeState.Online);
+            // The gateway part comes online after the storage part, on its own request.
+            using (GatewayManagement gateway = new GatewayManagement())
+            {
+                GatewayCluster gatewayCluster = gateway.AddCluster(ourMulticastAddress);
+                Assert.Equal(ManagementErrorCode.Pending, gatewayCluster.TakeNodeOnlineBegin(serverName, out cookie));
+                Assert.Equal(ManagementErrorCode.None, gatewayCluster.TakeNodeOnlineEnd(cookie, 5000));
+                gateway.RemoveCluster(gatewayCluster);
+            }
 
             var readConfig = new ObjectStoreServerConfig();
             Assert.Equal(ManagementErrorCode.None, myCluster.GetServerConfig(serverName, readConfig));
@@ -120,9 +130,13 @@ namespace BraroTix.Tests
         {
             uint serverName = ServerName("node3");
             WaitFor(() => myDiscovered.ContainsKey(serverName));
-            // The clock tab compares each node's time with the others'; the simulated nodes keep this machine's time.
+            // The clock tab compares each node's time with the others'; node3 keeps this machine's time,
+            // node2 runs a minute ahead and has lost its NTP server, as the settings file gives them.
             Assert.InRange(myDiscovered[serverName].Item2.ToUniversalTime(), DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow.AddSeconds(5));
             Assert.Equal(ServiceIssues.None, myDiscovered[serverName].Item1 & ServiceIssues.Ssh);
+            WaitFor(() => myDiscovered.ContainsKey(ServerName("node2")));
+            Assert.InRange(myDiscovered[ServerName("node2")].Item2.ToUniversalTime(), DateTime.UtcNow.AddSeconds(55), DateTime.UtcNow.AddSeconds(65));
+            Assert.Equal(ServiceIssues.NTP, myDiscovered[ServerName("node2")].Item1);
 
             Assert.Same(ManagementError.None, myBootstrap.SetConsoleStatus(serverName, true));
             WaitFor(() => (myDiscovered[serverName].Item1 & ServiceIssues.Ssh) == ServiceIssues.Ssh);

@@ -59,7 +59,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         byte updateStatus = node.UpdateStatus;
         try
         {
-          theCallback((int)node.ServerName, (int)node.PrivateServerName, (sbyte*)hostName, node.FirmwareVersion, node.ClusterAddress, node.Components, node.IsoVersion, node.ObjectStoreVersion, node.GatewayVersion, node.KernelVersion, node.ServiceIssues, updateStatus, ToMilliseconds(DateTime.UtcNow), ToMilliseconds(node.StartTime), node.OsType);
+          theCallback((int)node.ServerName, (int)node.PrivateServerName, (sbyte*)hostName, node.FirmwareVersion, node.ClusterAddress, node.Components, node.IsoVersion, node.ObjectStoreVersion, node.GatewayVersion, node.KernelVersion, node.ServiceIssues, updateStatus, ToMilliseconds(DateTime.UtcNow + node.ClockOffset), ToMilliseconds(node.StartTime), node.OsType);
         }
         finally
         {
@@ -71,7 +71,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// An update that a report has shown ends once its time is up: the node restarts.
+    /// An update that a report has shown ends once its time is up: the node installs its package
+    /// and restarts.
     /// </summary>
     static void EndUpdate(SimulatedNode theNode)
     {
@@ -80,6 +81,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         if (theNode.UpdateStatus == 0 || DateTime.UtcNow < theNode.UpdateEnd)
           return;
         theNode.UpdateStatus = 0;
+        theNode.InstallPackage();
         theNode.StartTime = DateTime.UtcNow;
         theNode.Write("Firmware update finished");
       }
@@ -94,8 +96,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// The update runs for a while (bit 7 of the update status set), then ends at the next
-    /// discovery, so discovery always shows it.
+    /// The update of the uploaded package runs for a while (bit 7 of the update status set), then
+    /// ends at the next discovery, so discovery always shows it; without a package there is none.
     /// </summary>
     internal static ErrorCode BootstrapUpdateFirmware(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer)
     {
@@ -103,6 +105,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.InitializationFailed;
       return NodeCommand(0, theTargetServer, "update firmware", theNode =>
       {
+        if (theNode.FirmwarePackage == null)
+          return ErrorCode.NotFound;
         theNode.UpdateStatus = 0x81;
         // Nobody waits for the end of the update: discovery shows it.
         theNode.UpdateEnd = DateTime.UtcNow.AddMilliseconds(SimulatedRequest.Duration);
@@ -145,8 +149,10 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
             theNode.StartTime = DateTime.UtcNow;
             return ErrorCode.None;
           case ResetType.KillObjectStore:
+            theNode.ObjectStoreState = TALDERIXApp_Common.NodeState.Offline;
+            return ErrorCode.None;
           case ResetType.KillGateway:
-            theNode.State = TALDERIXApp_Common.NodeState.Offline;
+            theNode.GatewayState = TALDERIXApp_Common.NodeState.Offline;
             return ErrorCode.None;
           case ResetType.KillBootstrap:
           case ResetType.RestartObjectStore:
@@ -167,7 +173,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.InitializationFailed;
       return NodeCommand(0, theTargetServer, "shutdown", theNode =>
       {
-        theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        theNode.ObjectStoreState = theNode.GatewayState = TALDERIXApp_Common.NodeState.Offline;
         theNode.PoweredOn = false;
         return ErrorCode.None;
       });
@@ -179,7 +185,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.InitializationFailed;
       return NodeCommand(0, theTargetServer, "kill", theNode =>
       {
-        theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        theNode.ObjectStoreState = theNode.GatewayState = TALDERIXApp_Common.NodeState.Offline;
         return ErrorCode.None;
       });
     }
@@ -193,7 +199,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.InitializationFailed;
       return NodeCommand(0, theTargetServer, "thread dump " + theComponent, theNode =>
       {
-        theNode.Write("Thread dump of {0}, node state {1}", theComponent, theNode.State);
+        theNode.Write("Thread dump of {0}, node state {1}", theComponent, theNode.State(theComponent));
         return ErrorCode.None;
       });
     }

@@ -339,7 +339,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         }
         theNode.Components = theComponents;
         theNode.ClusterAddress = theClusterAddress;
-        theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        theNode.ObjectStoreState = theNode.GatewayState = TALDERIXApp_Common.NodeState.Offline;
         return ErrorCode.None;
       });
     }
@@ -355,7 +355,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         if (theNode.ClusterAddress == 0)
           return ErrorCode.NotJoined;
         theNode.ClusterAddress = 0;
-        theNode.State = TALDERIXApp_Common.NodeState.Offline;
+        theNode.ObjectStoreState = theNode.GatewayState = TALDERIXApp_Common.NodeState.Offline;
         theNode.RestartEnd = theNode.StartTime = DateTime.UtcNow.AddMinutes(1);
         return ErrorCode.None;
       });
@@ -380,16 +380,17 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// The node receives the file; the next update installs it.
+    /// The node receives the file and keeps it; the next update installs it.
     /// </summary>
     internal static ErrorCode BootstrapUploadFirmwareFile(BootstrapManagementInternal* self, uint theTargetServer, string theFileName)
     {
       if (string.IsNullOrEmpty(theFileName) || !File.Exists(theFileName))
         return ErrorCode.InvalidArgument;
-      long length = new System.IO.FileInfo(theFileName).Length;
+      byte[] package = File.ReadAllBytes(theFileName);
       return NodeCommand(0, theTargetServer, "upload firmware file " + Path.GetFileName(theFileName), theNode =>
       {
-        theNode.Write("Firmware file {0} received, {1} bytes", Path.GetFileName(theFileName), length);
+        theNode.FirmwarePackage = package;
+        theNode.Write("Firmware file {0} received, {1} bytes", Path.GetFileName(theFileName), package.Length);
         return ErrorCode.None;
       });
     }

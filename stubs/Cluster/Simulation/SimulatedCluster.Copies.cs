@@ -78,7 +78,7 @@ namespace Cluster.Simulation
       foreach (uint serverName in Holders(theFileID))
       {
         SimulatedNode node = FindNode(serverName);
-        if (node != null && node.State == TALDERIXApp_Common.NodeState.Online)
+        if (node != null && node.ObjectStoreState == TALDERIXApp_Common.NodeState.Online)
         {
           Interlocked.Increment(ref node.StorageOperations[(int)theOperation]);
           Interlocked.Increment(ref node.DirectoryOperations);
@@ -116,7 +116,7 @@ namespace Cluster.Simulation
     internal int Drain(uint theServerName, int theCount)
     {
       List<Guid> held = HeldBy(theServerName);
-      List<SimulatedNode> online = StorageNodes.FindAll(theNode => theNode.ServerName != theServerName && theNode.State == TALDERIXApp_Common.NodeState.Online);
+      List<SimulatedNode> online = StorageNodes.FindAll(theNode => theNode.ServerName != theServerName && theNode.ObjectStoreState == TALDERIXApp_Common.NodeState.Online);
       foreach (Guid fileID in held.GetRange(0, Math.Min(theCount, held.Count)))
       {
         List<uint> holders = Holders(fileID);

@@ -34,7 +34,8 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// Writes the configuration's values into theConfig, field by field.
+    /// Writes the configuration's values into theConfig, field by field; a server configuration
+    /// gives the node's own private and management addresses, whatever the last one set carried.
     /// </summary>
     internal void GetConfig(object theConfig)
     {
@@ -42,6 +43,8 @@ namespace Cluster.Simulation
       if (!myConfigs.TryGetValue(theConfig.GetType().Name, out values))
         values = DefaultConfig(theConfig.GetType().Name);
       Fill(theConfig, values);
+      if (!theConfig.GetType().Name.EndsWith("ClusterConfig"))
+        Fill(theConfig, new Dictionary<string, object> { { "ServerIp", ClusterSettings.ToAddress(PrivateServerName) }, { "ManagementIp", ClusterSettings.ToAddress(ServerName) } });
     }
 
     /// <summary>
@@ -81,8 +84,9 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// What a node holds before any configuration is set: its cluster's name (from the settings
-    /// file), address and members (private server names), its own addresses and host name.
+    /// What a node holds before any configuration is set: the version it holds, its cluster's name
+    /// and administrator password (from the settings file), address and members (private server
+    /// names), and its host name.
     /// </summary>
     Dictionary<string, object> DefaultConfig(string theKind)
     {
@@ -100,7 +104,9 @@ namespace Cluster.Simulation
         string prefix = (component == TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway) ? "Gateway" : "Server";
         values["Primary" + prefix + "Names"] = members.ToArray();
         values["Secondary" + prefix + "Names"] = new uint[0];
+        values["ClusterConfigVersion"] = values["ConfigVersion"] = (component == TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway) ? GatewayClusterConfigVersion : ClusterConfigVersion;
         values["Name"] = (cluster == null) ? null : cluster.Name;
+        values["AdministratorPassword"] = (cluster == null) ? null : cluster.AdministratorPassword;
         values["ClusterAddress"] = ClusterSettings.ToAddress(ClusterAddress);
         // The gateway serves the object store of its own cluster, named in network byte order.
         values["StorageClusterNames"] = new uint[] { (uint)IPAddress.HostToNetworkOrder((int)ClusterAddress) };
@@ -108,8 +114,7 @@ namespace Cluster.Simulation
       }
       else
       {
-        values["ServerIp"] = ClusterSettings.ToAddress(PrivateServerName);
-        values["ManagementIp"] = ClusterSettings.ToAddress(ServerName);
+        values["ConfigVersion"] = (component == TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway) ? GatewayServerConfigVersion : ServerConfigVersion;
         values["ServerLabel"] = HostName;
         values["Location"] = new Dictionary<string, object> { { "Location", string.Empty } };
       }

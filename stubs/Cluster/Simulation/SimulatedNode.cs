@@ -2,6 +2,8 @@
 // part of the product.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
@@ -31,6 +33,12 @@ namespace Cluster.Simulation
     internal ulong GatewayVersion;
     internal uint ServiceIssues;
     /// <summary>
+    /// How far the node's clock runs ahead of this machine's.
+    /// </summary>
+    internal TimeSpan ClockOffset;
+    internal uint MemoryTotalKb;
+    internal uint MemoryFreeKb;
+    /// <summary>
     /// Bit 7: an update runs; bits 0-3: its step.
     /// </summary>
     internal byte UpdateStatus;
@@ -38,6 +46,10 @@ namespace Cluster.Simulation
     /// When a running update may end; it ends at the next discovery that reports it.
     /// </summary>
     internal DateTime UpdateEnd;
+    /// <summary>
+    /// The firmware package last uploaded, which an update installs; null before any.
+    /// </summary>
+    internal byte[] FirmwarePackage;
     internal DateTime StartTime;
     /// <summary>
     /// Until when the node restarts after leaving its cluster; discovery does not see it meanwhile.
@@ -47,7 +59,12 @@ namespace Cluster.Simulation
     /// False once the node is shut down: it answers nothing.
     /// </summary>
     internal bool PoweredOn = true;
-    internal TALDERIXApp_Common.NodeState State;
+    /// <summary>
+    /// The state of the node's object-store part and of its gateway part: each part goes online
+    /// and offline on its own.
+    /// </summary>
+    internal TALDERIXApp_Common.NodeState ObjectStoreState;
+    internal TALDERIXApp_Common.NodeState GatewayState;
     internal readonly List<SimulatedDisk> Disks = new List<SimulatedDisk>();
     internal readonly List<string> Log = new List<string>();
     internal short ClusterConfigVersion;
@@ -78,6 +95,9 @@ namespace Cluster.Simulation
       HostName = (string)theElement.Attribute("hostname");
       string cluster = (string)theElement.Attribute("cluster");
       ClusterAddress = (cluster == null) ? 0 : ClusterSettings.ToServerName(IPAddress.Parse(cluster));
+      // A node of a configured cluster has had its configurations published once.
+      if (ClusterAddress != 0)
+        ClusterConfigVersion = ServerConfigVersion = GatewayClusterConfigVersion = GatewayServerConfigVersion = 1;
       Components = (TALDERIXApp_BootstrapCommon.SoftwareComponent)Enum.Parse(typeof(TALDERIXApp_BootstrapCommon.SoftwareComponent), (string)theElement.Attribute("roles") ?? "0");
       OsType = (TALDERIXApp_BootstrapCommon.OsType)Enum.Parse(typeof(TALDERIXApp_BootstrapCommon.OsType), (string)theElement.Attribute("os") ?? "Linux");
       FirmwareVersion = ToVersion((string)theElement.Attribute("firmware"));
@@ -86,7 +106,7 @@ namespace Cluster.Simulation
       ObjectStoreVersion = ToVersion((string)theElement.Attribute("objectStore"));
       GatewayVersion = ToVersion((string)theElement.Attribute("gateway"));
       string state = (string)theElement.Attribute("state") ?? ((ClusterAddress == 0) ? "Offline" : "Online");
-      State = (TALDERIXApp_Common.NodeState)Enum.Parse(typeof(TALDERIXApp_Common.NodeState), state);
+      ObjectStoreState = GatewayState = (TALDERIXApp_Common.NodeState)Enum.Parse(typeof(TALDERIXApp_Common.NodeState), state);
       StartTime = DateTime.UtcNow;
       ulong diskSize = (ulong)((int?)theElement.Attribute("diskSizeGB") ?? 0) * 1000000000ul;
       for (int slot = 0; slot < ((int?)theElement.Attribute("storageDisks") ?? 0); slot++)
@@ -94,7 +114,27 @@ namespace Cluster.Simulation
       for (int slot = 0; slot < ((int?)theElement.Attribute("cacheDisks") ?? 0); slot++)
         Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Cache, (ushort)slot, diskSize));
       ReadSpares(theElement, diskSize);
-      Write("Node {0} started, state {1}", HostName, State);
+      ReadAlertInputs(theElement);
+      Write("Node {0} started, state {1}", HostName, ObjectStoreState);
+    }
+
+    /// <summary>
+    /// What the settings file gives the console's alerts to see: the clock offset in seconds, the
+    /// service issues, the memory (16 GB, 8 GB free unless given) and a storage slot whose disk is
+    /// in error or answers slowly.
+    /// </summary>
+    void ReadAlertInputs(XElement theElement)
+    {
+      ClockOffset = TimeSpan.FromSeconds((double?)theElement.Attribute("clockOffset") ?? 0);
+      ServiceIssues = (uint)Enum.Parse(typeof(TALDERIXApp_BootstrapCommon.ServiceIssues), (string)theElement.Attribute("serviceIssues") ?? "0");
+      MemoryTotalKb = (uint)(((double?)theElement.Attribute("memoryGB") ?? 16) * 1024 * 1024);
+      MemoryFreeKb = (uint)(((double?)theElement.Attribute("freeMemoryGB") ?? 8) * 1024 * 1024);
+      int? slot = (int?)theElement.Attribute("errorDisk");
+      if (slot != null)
+        FindDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot).SlotState = TALDERIXApp_Common.DiskSlotState.Error;
+      slot = (int?)theElement.Attribute("slowDisk");
+      if (slot != null)
+        FindDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot).LongResponse = true;
     }
 
     /// <summary>
@@ -109,9 +149,51 @@ namespace Cluster.Simulation
       return ((ulong)version.Major << 56) | ((ulong)version.Minor << 48) | ((ulong)version.Build << 32) | (uint)version.Revision;
     }
 
+    /// <summary>
+    /// Gives the node the versions in the package's ObjectStore, Gateway and Bootstrap
+    /// "Linux64/Version" entries (text as in the settings file); a part the package leaves out
+    /// keeps its version; a file that is no zip, or a version that does not read, ends the install
+    /// there, in the node's log.
+    /// </summary>
+    internal void InstallPackage()
+    {
+      try
+      {
+        using (ZipArchive package = new ZipArchive(new MemoryStream(FirmwarePackage)))
+        {
+          ObjectStoreVersion = PackageVersion(package, "ObjectStore", ObjectStoreVersion);
+          GatewayVersion = PackageVersion(package, "Gateway", GatewayVersion);
+          FirmwareVersion = PackageVersion(package, "Bootstrap", FirmwareVersion);
+        }
+      }
+      catch (Exception exception) when (exception is InvalidDataException || exception is FormatException)
+      {
+        Write("Firmware package unreadable: {0}", exception.Message);
+      }
+    }
+
+    static ulong PackageVersion(ZipArchive thePackage, string thePart, ulong theVersion)
+    {
+      ZipArchiveEntry entry = thePackage.GetEntry(thePart + "/Linux64/Version");
+      if (entry == null)
+        return theVersion;
+      using (StreamReader reader = new StreamReader(entry.Open(), System.Text.Encoding.ASCII))
+        return ToVersion(reader.ReadToEnd().Trim());
+    }
+
     internal bool Has(TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
     {
       return (Components & theComponent) != 0;
+    }
+
+    /// <summary>
+    /// The state of the part: the gateway part's for Gateway, the object-store part's otherwise.
+    /// </summary>
+    internal ref TALDERIXApp_Common.NodeState State(TALDERIXApp_BootstrapCommon.SoftwareComponent thePart)
+    {
+      if (thePart == TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway)
+        return ref GatewayState;
+      return ref ObjectStoreState;
     }
 
     /// <summary>
@@ -209,6 +291,10 @@ namespace Cluster.Simulation
     /// The identify LED.
     /// </summary>
     internal bool Identify;
+    /// <summary>
+    /// The disk answers slowly: the status reports a long response for its slot.
+    /// </summary>
+    internal bool LongResponse;
 
     internal SimulatedDisk(TALDERIXApp_Common.DiskSlotType theType, ushort theSlot, ulong theSize)
     {
