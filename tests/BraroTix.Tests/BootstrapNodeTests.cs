@@ -206,7 +206,7 @@ namespace BraroTix.Tests
         }
 
         [Fact]
-        public void DeletedLogIsGoneAndOnlyTheBootstrapSystemLogHasFiles()
+        public void DeletedLogIsGoneAndALogWithNothingWrittenHasNoFiles()
         {
             uint serverName = ServerName("node2");
             var files = new List<LogFile>();

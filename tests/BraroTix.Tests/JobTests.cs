@@ -60,14 +60,31 @@ namespace BraroTix.Tests
         }
 
         /// <summary>
-        /// The rows of the node's bootstrap log of today, read in packets by ReadLogBegin and
-        /// ReadLogEnd and parsed as ServerClusterLogControl.AddLogItem parses them.
+        /// The rows of the node's bootstrap log of today, parsed as ServerClusterLogControl.AddLogItem
+        /// parses them.
         /// </summary>
         List<BootLogItem> ReadTodaysLog(string theHostName)
         {
+            return ReadTodaysRows(theHostName, LogTarget.Bootstrap, LogType.System, "").Select(theRow => new BootLogItem(DateTime.UtcNow.Date, Address(theHostName), theRow)).ToList();
+        }
+
+        /// <summary>
+        /// The rows of today's file of the node's log of the target and type that hold theFilter
+        /// (none without such a file), read in packets by ReadLogBegin and ReadLogEnd and parsed
+        /// as ServerClusterLogControl.AddLogItem parses traffic rows.
+        /// </summary>
+        List<TrafficLogItem> ReadTodaysTraffic(string theHostName, LogTarget theTarget, string theFilter)
+        {
+            return ReadTodaysRows(theHostName, theTarget, LogType.Traffic, theFilter).Select(theRow => new TrafficLogItem(theTarget, DateTime.UtcNow.Date, Address(theHostName), theRow)).ToList();
+        }
+
+        List<string> ReadTodaysRows(string theHostName, LogTarget theTarget, LogType theType, string theFilter)
+        {
             var files = new List<LogFile>();
-            Assert.Equal(ManagementErrorCode.None, myBootstrap.GetLogInfo(ServerName(theHostName), LogTarget.Bootstrap, LogType.System, files));
-            LogFile file = files.Single(theFile => theFile.Date == DateTime.UtcNow.Date);
+            Assert.Equal(ManagementErrorCode.None, myBootstrap.GetLogInfo(ServerName(theHostName), theTarget, theType, files));
+            LogFile file = files.SingleOrDefault(theFile => theFile.Date == DateTime.UtcNow.Date);
+            if (file == null)
+                return new List<string>();
             var text = new StringBuilder();
             byte[] packet = new byte[4096];
             ulong offset = 0;
@@ -75,7 +92,7 @@ namespace BraroTix.Tests
             do
             {
                 ulong cookie;
-                ManagementErrorCode error = myBootstrap.ReadLogBegin(ServerName(theHostName), LogTarget.Bootstrap, LogType.System, file.Date, offset, "", (uint)packet.Length, out cookie);
+                ManagementErrorCode error = myBootstrap.ReadLogBegin(ServerName(theHostName), theTarget, theType, file.Date, offset, theFilter, (uint)packet.Length, out cookie);
                 while (error == ManagementErrorCode.Pending)
                 {
                     error = myBootstrap.ReadLogEnd(cookie, 500, packet, (uint)packet.Length, out bytesRead, out offset);
@@ -84,8 +101,7 @@ namespace BraroTix.Tests
                 text.Append(Encoding.UTF8.GetString(packet, 0, (int)bytesRead));
             }
             while (bytesRead > 0);
-            return text.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(theRow => new BootLogItem(file.Date, Address(theHostName), theRow)).ToList();
+            return text.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
         [Fact]
@@ -163,6 +179,31 @@ namespace BraroTix.Tests
             BootLogItem left = Assert.Single(ReadTodaysLog("node1"));
             Assert.EndsWith("log lines deleted", left.Description);
             Assert.NotEqual(ManagementErrorCode.None, myCluster.DeleteLogBegin(serverName, LogTarget.None, LogType.System, DateTime.Now, out cookie));
+        }
+
+        [Fact]
+        public void UploadIsATrafficRowOfTheNodesThatHoldACopy()
+        {
+            Guid fileID;
+            using (var storage = new TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoStorageCluster(IPAddress.Loopback, ourMulticastAddress))
+                fileID = TalderixAppApiTests.Upload(storage, new byte[100]);
+
+            // The storage log of every node, found by the file id, as ServerClusterLogControl reads it.
+            List<TrafficLogItem> rows = new[] { "node1", "node2", "node3" }.SelectMany(theHostName => ReadTodaysTraffic(theHostName, LogTarget.ObjectStore, fileID.ToString())).ToList();
+            Assert.Contains(rows, theRow => theRow.Level == LogLevel.Info && theRow.Method == "Write" && theRow.Description.Contains(fileID.ToString()));
+        }
+
+        [Fact]
+        public void DiskTakenOfflineIsAWarningRowOfTheStorageLog()
+        {
+            ulong cookie;
+            Assert.Equal(ManagementErrorCode.Pending, myCluster.TakeDiskOfflineBegin(ServerName("node2"), DiskSlotType.Storage, 1, out cookie));
+            Assert.Equal(ManagementErrorCode.None, myCluster.TakeDiskOfflineEnd(cookie, 5000));
+
+            // "Only warnings" keeps the traffic rows of level Warn.
+            TrafficLogItem warning = Assert.Single(ReadTodaysTraffic("node2", LogTarget.ObjectStore, ""), theRow => theRow.Level == LogLevel.Warn);
+            Assert.Equal("Disk", warning.Method);
+            Assert.Contains("disk Offline", warning.Description);
         }
 
         [Fact]

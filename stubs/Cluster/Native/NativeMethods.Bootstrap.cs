@@ -82,6 +82,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         theNode.UpdateStatus = 0;
         theNode.StartTime = DateTime.UtcNow;
         theNode.Write("Firmware update finished");
+        theNode.WriteOs("System", "Restarted after the firmware update");
       }
     }
 
@@ -143,6 +144,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
           case ResetType.Reset:
           case ResetType.HardReset:
             theNode.StartTime = DateTime.UtcNow;
+            theNode.WriteOs("System", "Restarted ({0})", theResetType);
             return ErrorCode.None;
           case ResetType.KillObjectStore:
           case ResetType.KillGateway:
@@ -169,6 +171,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       {
         theNode.State = TALDERIXApp_Common.NodeState.Offline;
         theNode.PoweredOn = false;
+        theNode.WriteOs("System", "Shut down");
         return ErrorCode.None;
       });
     }
@@ -185,7 +188,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// The dump goes to the node's log.
+    /// The dump goes to the node's log; the OS log gets a row for each dumped service the node runs.
     /// </summary>
     internal static ErrorCode BootstrapGenerateThreadDump(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer, TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
     {
@@ -194,6 +197,11 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       return NodeCommand(0, theTargetServer, "thread dump " + theComponent, theNode =>
       {
         theNode.Write("Thread dump of {0}, node state {1}", theComponent, theNode.State);
+        foreach (TALDERIXApp_BootstrapCommon.SoftwareComponent component in new[] { TALDERIXApp_BootstrapCommon.SoftwareComponent.ObjectStore, TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway })
+        {
+          if ((theComponent & component) != 0 && theNode.Has(component))
+            theNode.WriteOs("Dump", "{0} main thread running since {1:u}", component, theNode.StartTime);
+        }
         return ErrorCode.None;
       });
     }

@@ -31,6 +31,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         foreach (SimulatedNode node in Members(theClusterAddress, Software.ObjectStore))
         {
           TALDERIXApp_Common.ServerStatus status;
+          node.WriteStorageStatistics();
           status.myNode = GCHandle.ToIntPtr(GCHandle.Alloc(node));
           try
           {
@@ -58,6 +59,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         foreach (SimulatedNode node in Members(theClusterAddress, Software.Gateway))
         {
           TALDERIXApp_GatewayCommon.GatewayServerStatus status;
+          node.WriteGatewayStatistics();
           status.myNode = GCHandle.ToIntPtr(GCHandle.Alloc(node));
           try
           {
@@ -101,9 +103,12 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         SimulatedDisk disk = theNode.FindDisk(theType, theSlot);
         if (disk == null)
           return ErrorCode.InvalidArgument;
+        TALDERIXApp_Common.DiskState state = disk.State;
         ErrorCode error = theWork(disk);
         if (error == ErrorCode.None)
           theNode.Write("{0} disk {1}: slot {2}, disk {3}", theType, theSlot, disk.SlotState, disk.State);
+        if (error == ErrorCode.None && disk.State != state)
+          theNode.WriteDiskTraffic(theType, theSlot, disk);
         return error;
       });
     }

@@ -228,7 +228,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
     /// <summary>
     /// Drops the lines written before the given time (milliseconds since 1970, UTC) from the log
-    /// of the target and type; the node's lines are its bootstrap system log, it keeps no other.
+    /// of the target and type.
     /// </summary>
     static int DeleteLogBegin(uint theClusterAddress, uint theServerName, TALDERIXApp_Common.LogTarget theTarget, TALDERIXApp_Common.LogType theType, ulong theTime, ulong* theCookie)
     {
@@ -242,9 +242,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.None;
       }, () =>
       {
-        int count = 0;
-        if (theTarget == TALDERIXApp_Common.LogTarget.Bootstrap && theType == TALDERIXApp_Common.LogType.System)
-          count = node.Log.RemoveAll(theLine => string.CompareOrdinal(theLine, 0, before, 0, before.Length) < 0);
+        int count = node.DeleteLog((TALDERIXApp_BootstrapCommon.LogTarget)theTarget, (TALDERIXApp_BootstrapCommon.LogType)theType, before);
         node.Write("{0} log lines deleted", count);
         return (int)ErrorCode.None;
       }, theCookie);

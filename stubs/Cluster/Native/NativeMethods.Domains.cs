@@ -45,6 +45,19 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
+    /// The gateway node that answers the request (the first of the cluster's that answer) logs it
+    /// in its traffic log; theError is handed on.
+    /// </summary>
+    static ErrorCode GatewayTraffic(DomainManagementInternal* self, string theRequest, object theSubject, ErrorCode theError)
+    {
+      SimulatedCluster cluster = Target<SimulatedCluster>(self->myTarget);
+      List<SimulatedNode> gateways = (cluster == null) ? new List<SimulatedNode>() : Members(cluster.MulticastAddress, Software.Gateway);
+      if (gateways.Count > 0)
+        gateways[0].WriteGatewayTraffic(theRequest, theSubject, theError);
+      return theError;
+    }
+
+    /// <summary>
     /// theWork on a domain of the cluster, under the cluster's lock; NotFound for an unknown
     /// domain, InvalidArgument for an empty name.
     /// </summary>
@@ -111,6 +124,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.None;
       });
       *theDomainId = domainId;
+      GatewayTraffic(self, "CreateDomain", theName, error);
       return (int)error;
     }
 
@@ -191,6 +205,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.None;
       });
       *theExportedFolderId = folderId;
+      GatewayTraffic(self, "CreateExport", theName + " of " + folderId, error);
       return (int)error;
     }
 
@@ -210,6 +225,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.None;
       });
       *theId = id;
+      GatewayTraffic(self, theIsGroup ? "CreateGroup" : "CreateMember", theName, error);
       return (int)error;
     }
 
@@ -282,6 +298,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.None;
       });
       *theCount = count;
+      GatewayTraffic(self, "ListFilesystem", theParentId, error);
       return (int)error;
     }
 
@@ -291,7 +308,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// </summary>
     internal static int DomainManagementGetFileProperties(DomainManagementInternal* self, Guid theId, uint thePrivateServerName, List<FilesystemEntry> theEntry)
     {
-      return (int)DomainRequest(self, theCluster =>
+      return (int)GatewayTraffic(self, "GetFileProperties", theId, DomainRequest(self, theCluster =>
       {
         SimulatedNode node = SimulatedCluster.AllNodes.Find(theNode => theNode.PrivateServerName == thePrivateServerName);
         if (node == null)
@@ -309,7 +326,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
           }
         }
         return ErrorCode.NotFound;
-      });
+      }));
     }
 
     /// <summary>
@@ -339,6 +356,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         }
         return ErrorCode.NotFound;
       });
+      GatewayTraffic(self, "ReadObjectData", theObjectId, error);
       if (error != ErrorCode.None)
         return (int)error;
       if (theOffset > (ulong)data.Length)

@@ -82,6 +82,7 @@ namespace Cluster.Simulation
         {
           Interlocked.Increment(ref node.StorageOperations[(int)theOperation]);
           Interlocked.Increment(ref node.DirectoryOperations);
+          node.WriteStorageTraffic(theOperation, theFileID);
         }
       }
     }

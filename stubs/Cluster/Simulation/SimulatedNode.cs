@@ -80,6 +80,7 @@ namespace Cluster.Simulation
         Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Cache, (ushort)slot, diskSize));
       ReadSpares(theElement, diskSize);
       Write("Node {0} started, state {1}", HostName, State);
+      WriteOs("System", "{0} started", OsType);
     }
 
     /// <summary>
@@ -123,11 +124,13 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// Adds a line to the node's log, as the node's services do for each command and change.
+    /// Adds a line to the node's bootstrap system log, as the node's services do for each command
+    /// and change; a failed command is an Error line.
     /// </summary>
     internal void Write(string theFormat, params object[] theArguments)
     {
-      Log.Add(DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + HostName + " " + string.Format(theFormat, theArguments));
+      string text = string.Format(theFormat, theArguments);
+      Add(Log, (text.StartsWith("Command ") && text.Contains(" failed: ")) ? "Error" : "Info", "Bootstrap", text);
     }
   }
 
