@@ -127,8 +127,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// A configuration file as the node writes it, one name=value line each: the cluster or the
-    /// server part of the service; NotFound where the node does not run the service.
+    /// A configuration file as the node writes it from the configuration it holds, one name=value
+    /// line each: the cluster or the server part of the service; NotFound where the node does not
+    /// run the service.
     /// </summary>
     static byte[] ConfigFile(SimulatedNode theNode, TALDERIXApp_BootstrapCommon.ConfigFile theFile)
     {
@@ -136,17 +137,18 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       if (theFile == TALDERIXApp_BootstrapCommon.ConfigFile.None || !theNode.Has(isGateway ? Software.Gateway : Software.ObjectStore) || theNode.ClusterAddress == 0)
         return null;
       StringBuilder file = new StringBuilder();
+      string kind = isGateway ? "Gateway" : "ObjectStore";
       if (theFile == TALDERIXApp_BootstrapCommon.ConfigFile.ObjectStore_Cluster || theFile == TALDERIXApp_BootstrapCommon.ConfigFile.Gateway_Cluster)
       {
-        file.AppendFormat("Name={0}\n", SimulatedCluster.Find(theNode.ClusterAddress).Name);
-        file.AppendFormat("ClusterAddress={0}\n", ClusterSettings.ToAddress(theNode.ClusterAddress));
+        file.AppendFormat("Name={0}\n", theNode.ConfigValue(kind + "ClusterConfig", "Name"));
+        file.AppendFormat("ClusterAddress={0}\n", theNode.ConfigValue(kind + "ClusterConfig", "ClusterAddress"));
         file.AppendFormat("ConfigVersion={0}\n", isGateway ? theNode.GatewayClusterConfigVersion : theNode.ClusterConfigVersion);
       }
       else
       {
-        file.AppendFormat("ServerLabel={0}\n", theNode.HostName);
-        file.AppendFormat("ManagementIp={0}\n", ClusterSettings.ToAddress(theNode.ServerName));
-        file.AppendFormat("ServerIp={0}\n", ClusterSettings.ToAddress(theNode.PrivateServerName));
+        file.AppendFormat("ServerLabel={0}\n", theNode.ConfigValue(kind + "ServerConfig", "ServerLabel"));
+        file.AppendFormat("ManagementIp={0}\n", theNode.ConfigValue(kind + "ServerConfig", "ManagementIp"));
+        file.AppendFormat("ServerIp={0}\n", theNode.ConfigValue(kind + "ServerConfig", "ServerIp"));
         file.AppendFormat("ConfigVersion={0}\n", isGateway ? theNode.GatewayServerConfigVersion : theNode.ServerConfigVersion);
       }
       return Encoding.UTF8.GetBytes(file.ToString());

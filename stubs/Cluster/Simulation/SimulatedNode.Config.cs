@@ -69,14 +69,16 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// One value of a configuration the node holds, or null.
+    /// One value of a configuration the node holds (before one is set, what it knows from the
+    /// settings file), or null.
     /// </summary>
     internal object ConfigValue(string theKind, string theName)
     {
       Dictionary<string, object> values;
       object value = null;
-      if (myConfigs.TryGetValue(theKind, out values))
-        values.TryGetValue(theName, out value);
+      if (!myConfigs.TryGetValue(theKind, out values))
+        values = DefaultConfig(theKind);
+      values.TryGetValue(theName, out value);
       return value;
     }
 
