@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Xml.Linq;
+using Calbezo.Tools.BraroTix.Classes.EnvelopeParser;
 using Cluster.Simulation;
 using TALDERIX.TALDERIXApp.ManagementAPI;
 using TALDERIX.TALDERIXApp.ManagementAPI.Debug;
@@ -135,8 +136,8 @@ namespace BraroTix.Tests
             GatewayFilesystemNodeDetailed detailed;
             Assert.Equal(ManagementErrorCode.None, domains.GetFileProperties(root.Id, PrivateServerName("node1"), out detailed));
             Assert.Equal(1UL, detailed.FileCount);
-            // The folder's own envelope is the 4-byte header.
-            Assert.Equal(1004UL, detailed.UsedSize);
+            // The folder's own envelope, which records the file, counts too.
+            Assert.Equal(1000UL + detailed.Size, detailed.UsedSize);
 
             // The folder's envelope is an object of the store, as EnvelopeWindow reads it.
             byte[] buffer = new byte[16];
@@ -144,6 +145,27 @@ namespace BraroTix.Tests
             uint remaining;
             Assert.Equal(ManagementErrorCode.None, domains.ReadObjectData(root.Id, 0, buffer, out read, out remaining));
             Assert.Equal("ENV", System.Text.Encoding.ASCII.GetString(buffer, 0, 3));
+        }
+
+        [Fact]
+        public void FolderEnvelopeRecordsTheFolderCreatedUnderIt()
+        {
+            DomainManagement domains = myCluster.GetDomainManagement();
+            var roots = new List<GatewayFilesystemNode>();
+            uint count;
+            Assert.Equal(ManagementErrorCode.None, domains.ListDomainFilesystem(CreateFileSystem(domains, "fs1"), Guid.Empty, 1, roots, out count));
+            // A client of the share makes a folder in the root folder.
+            Guid folderId = Guid.NewGuid();
+            SimulatedCluster.Find(ourMulticastAddress).CreateObject(folderId, MeltaNex.ObjectAttributes.oaFile | MeltaNex.ObjectAttributes.oaInitialized, roots[0].Id);
+
+            // EnvelopeWindow downloads the root folder's envelope through the data path and parses it.
+            byte[] envelope;
+            using (CalbezoStorageCluster storage = new CalbezoStorageCluster(IPAddress.Loopback, ourMulticastAddress))
+                envelope = TalderixAppApiTests.Download(storage, roots[0].Id);
+            var contents = new List<EnvelopeContentSimple>();
+            Assert.Equal(EnvelopeParser.Result.Success, EnvelopeParser.GetEnvelopeContent(envelope, contents));
+            EnvelopeContentSimple content = Assert.Single(contents);
+            Assert.Equal(new object[] { folderId, folderId.ToString(), NodeType.NodeType_Directory }, new object[] { content.Id, content.Name, content.Type });
         }
 
         [Fact]

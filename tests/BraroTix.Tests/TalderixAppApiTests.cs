@@ -48,7 +48,7 @@ namespace BraroTix.Tests
         /// <summary>
         /// Reads the whole object in chunks until a read returns 0, as DownloadEnvelope does.
         /// </summary>
-        static byte[] Download(CalbezoStorageCluster theCluster, Guid theFileID)
+        internal static byte[] Download(CalbezoStorageCluster theCluster, Guid theFileID)
         {
             using (FileInfo fileInfo = theCluster.GetFileInfo(theFileID))
             using (MemoryStream memoryStream = new MemoryStream())

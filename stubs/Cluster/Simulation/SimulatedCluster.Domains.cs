@@ -3,6 +3,8 @@
 // their storage cluster. Not part of the product.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using MeltaNex;
 
 namespace Cluster.Simulation
@@ -48,9 +50,16 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// The envelope of a new folder: the header alone, so the folder holds no entry.
+    /// The envelope of a new folder: the header alone, so the folder holds no entry until an
+    /// object is created under it.
     /// </summary>
     static readonly byte[] ourEmptyEnvelope = { (byte)'E', (byte)'N', (byte)'V', 8 };
+
+    /// <summary>
+    /// The owner and group of what the gateway creates: S-1-5-32-544 (Administrators), in the
+    /// 68 bytes an envelope keeps for a SID.
+    /// </summary>
+    static readonly byte[] ourAdministrators = new byte[] { 1, 2, 0, 0, 0, 0, 0, 5, 32, 0, 0, 0, 32, 2, 0, 0 }.Concat(new byte[52]).ToArray();
 
     readonly List<Domain> myDomains = new List<Domain>();
 
@@ -95,6 +104,46 @@ namespace Cluster.Simulation
       CreateObject(folderId, ObjectAttributes.oaFile | ObjectAttributes.oaInitialized, theParentId);
       WriteObject(folderId, (byte[])ourEmptyEnvelope.Clone());
       return folderId;
+    }
+
+    /// <summary>
+    /// Adds a content sector for the object created under a folder to the folder's envelope (a
+    /// version 8 content record: its id, kind and, for a name, its id as the file system lists
+    /// it); nothing where the parent is no folder.
+    /// </summary>
+    void AddToEnvelope(Guid theParentID, Guid theFileID, ObjectAttributes theAttributes)
+    {
+      StoredObject folder = FindObject(theParentID);
+      if (folder == null || !IsFolder(folder))
+        return;
+      bool isFolder = (theAttributes & ObjectAttributes.oaFile) != 0;
+      byte[] name = System.Text.Encoding.UTF8.GetBytes(theFileID + "\0");
+      MemoryStream sector = new MemoryStream();
+      BinaryWriter writer = new BinaryWriter(sector);
+      writer.Write((byte)1);                                    // a content sector, its length below
+      writer.Write(0u);
+      writer.Write(theFileID.ToByteArray());
+      writer.Write(isFolder ? (byte)1 : (byte)2);               // directory or file
+      writer.Write(new byte[3 * 8]);                            // size, used size, disk size
+      for (int date = 0; date < 4; date++)                      // created, modified, metadata, accessed
+      {
+        writer.Write((ulong)(DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds);
+        writer.Write(0u);
+      }
+      writer.Write(new byte[4 * 4]);                            // scan dates, snapshot date, attributes
+      writer.Write(isFolder ? (ushort)0x41ed : (ushort)0x81a4); // mode 40755 or 100644
+      writer.Write((ushort)1);                                  // links
+      writer.Write(ourAdministrators);
+      writer.Write(ourAdministrators);
+      writer.Write(0u);                                         // ACL flags
+      writer.Write(MulticastAddress);
+      writer.Write((ushort)name.Length);
+      writer.Write(new byte[7 * 8 + 8 * 2]);                    // sequence, counts, operations, bytes, storage location
+      writer.Write(name);
+      byte[] bytes = sector.ToArray();
+      BitConverter.GetBytes((uint)bytes.Length).CopyTo(bytes, 1);
+      lock (Lock)
+        WriteObject(theParentID, folder.Data.Concat(bytes).ToArray());
     }
 
     internal static bool IsFolder(StoredObject theObject)

@@ -51,7 +51,8 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// Stores a new empty object under the id, in place of any object it had.
+    /// Stores a new empty object under the id, in place of any object it had; a parent folder's
+    /// envelope records it.
     /// </summary>
     public StoredObject CreateObject(Guid theFileID, ObjectAttributes theAttributes, Guid theParentID)
     {
@@ -61,6 +62,7 @@ namespace Cluster.Simulation
         myObjects[theFileID] = storedObject;
       }
       Count(theFileID, StorageOperation.Create);
+      AddToEnvelope(theParentID, theFileID, theAttributes);
       return storedObject;
     }
 
