@@ -207,6 +207,27 @@ namespace BraroTix.Tests
         }
 
         [Fact]
+        public void RemovedDiskIsNewAndIsInitializedAgain()
+        {
+            uint serverName = ServerName("node2");
+            ulong cookie;
+            Assert.Equal(ManagementErrorCode.Pending, myCluster.TakeDiskOfflineBegin(serverName, DiskSlotType.Storage, 2, out cookie));
+            Assert.Equal(ManagementErrorCode.None, myCluster.TakeDiskOfflineEnd(cookie, 5000));
+            Assert.Equal(ManagementErrorCode.Pending, myCluster.RemoveDiskBegin(serverName, DiskSlotType.Storage, 2, out cookie));
+            Assert.Equal(ManagementErrorCode.None, myCluster.RemoveDiskEnd(cookie, 5000));
+
+            var disks = new List<DiskInfo>();
+            Assert.Equal(ManagementErrorCode.None, myCluster.GetUnusedDisks(serverName, disks));
+            DiskInfo removed = disks.Single(theDisk => theDisk.SlotState == DiskSlotState.New);
+            Assert.Equal(ManagementErrorCode.Pending, myCluster.InitializeDiskBegin(serverName, DiskSlotType.Storage, 2, removed.DiskHost, removed.DiskBus, removed.DiskTarget, removed.DiskLun, 0, 255, out cookie));
+            Assert.Equal(ManagementErrorCode.None, myCluster.InitializeDiskEnd(cookie, 5000));
+
+            var slots = new List<DiskInfo>();
+            Assert.Equal(ManagementErrorCode.None, myCluster.GetDiskSlots(serverName, DiskSlotType.Storage, slots));
+            Assert.Equal(new object[] { DiskSlotState.Online, removed.DiskTarget }, new object[] { slots.Single(theDisk => theDisk.Slot == 2).SlotState, slots.Single(theDisk => theDisk.Slot == 2).DiskTarget });
+        }
+
+        [Fact]
         public void RetiredDiskStaysOutOfService()
         {
             uint serverName = ServerName("node1");

@@ -128,7 +128,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// Only a disk that is not online leaves its slot.
+    /// Only a disk that is not online leaves its slot; it stays in the node as a new disk in no
+    /// slot, to be initialised again.
     /// </summary>
     static int RemoveDisk(uint theClusterAddress, uint theServerName, SlotType theType, ushort theSlot)
     {
@@ -136,8 +137,10 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       {
         if (theDisk.SlotState == SlotState.Online || theDisk.SlotState == SlotState.Empty)
           return ErrorCode.InvalidDiskState;
-        theDisk.SlotState = SlotState.Empty;
-        theDisk.State = TALDERIXApp_Common.DiskState.Missing;
+        theDisk.Type = SlotType.None;
+        theDisk.Slot = ushort.MaxValue;
+        theDisk.SlotState = SlotState.New;
+        theDisk.State = TALDERIXApp_Common.DiskState.None;
         return ErrorCode.None;
       });
     }
