@@ -31,6 +31,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         foreach (SimulatedNode node in Members(theClusterAddress, Software.ObjectStore))
         {
           TALDERIXApp_Common.ServerStatus status;
+          node.WriteStorageStatistics();
           status.myNode = GCHandle.ToIntPtr(GCHandle.Alloc(node));
           try
           {
@@ -58,6 +59,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         foreach (SimulatedNode node in Members(theClusterAddress, Software.Gateway))
         {
           TALDERIXApp_GatewayCommon.GatewayServerStatus status;
+          node.WriteGatewayStatistics();
           status.myNode = GCHandle.ToIntPtr(GCHandle.Alloc(node));
           try
           {
@@ -101,9 +103,12 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         SimulatedDisk disk = theNode.FindDisk(theType, theSlot);
         if (disk == null)
           return ErrorCode.InvalidArgument;
+        TALDERIXApp_Common.DiskState state = disk.State;
         ErrorCode error = theWork(disk);
         if (error == ErrorCode.None)
           theNode.Write("{0} disk {1}: slot {2}, disk {3}", theType, theSlot, disk.SlotState, disk.State);
+        if (error == ErrorCode.None && disk.State != state)
+          theNode.WriteDiskTraffic(theType, theSlot, disk);
         return error;
       });
     }
@@ -123,7 +128,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// Only a disk that is not online leaves its slot.
+    /// Only a disk that is not online leaves its slot; it stays in the node as a new disk in no
+    /// slot, to be initialised again.
     /// </summary>
     static int RemoveDisk(uint theClusterAddress, uint theServerName, SlotType theType, ushort theSlot)
     {
@@ -131,8 +137,10 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       {
         if (theDisk.SlotState == SlotState.Online || theDisk.SlotState == SlotState.Empty)
           return ErrorCode.InvalidDiskState;
-        theDisk.SlotState = SlotState.Empty;
-        theDisk.State = TALDERIXApp_Common.DiskState.Missing;
+        theDisk.Type = SlotType.None;
+        theDisk.Slot = ushort.MaxValue;
+        theDisk.SlotState = SlotState.New;
+        theDisk.State = TALDERIXApp_Common.DiskState.None;
         return ErrorCode.None;
       });
     }
