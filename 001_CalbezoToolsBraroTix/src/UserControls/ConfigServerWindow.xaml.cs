@@ -1594,7 +1594,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 myServerNode = ser;
                 ser.ParentNode = cn;
 
-                // Add gateway and storage node config for this node
+                // Add gateway and storage node config for this node; a part the licence does not
+                // hold is dropped.
+                ser.ClearConfig();
                 if (cn.License.ContainsGateway)
                 {
                     // Local node objects for the licensed parts, named after the management

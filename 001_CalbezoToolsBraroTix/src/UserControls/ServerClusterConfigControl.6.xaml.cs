@@ -233,7 +233,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 																{
 																		publicIpSelectionIndex = i;
 																}
-																var network = Calbezo.Tools.BraroTix.Classes.ClusterNetworkConfig.FindClusterNetwork(myClusterNode.GatewayClusterNode, fsClusterconfig.IPs[i].NetworkId, TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Private);
+																var network = Calbezo.Tools.BraroTix.Classes.ClusterNetworkConfig.FindClusterNetwork(myClusterNode.GatewayClusterNode, fsClusterconfig.IPs[i].NetworkId, TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Public);
 																RadComboBoxItem item = new RadComboBoxItem();
 																item.Content = GetFilesystemIPItemName(network.Name, fsClusterconfig.IPs[i].PublicIP, fsClusterconfig.IPs[i].FilesystemNetmask);
 																item.Tag = i;
@@ -283,7 +283,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 														int siFs = 0;
 														foreach(TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetwork aGwNetwork in aGwClusterNode.Networks)
 														{
-																if(aGwNetwork.Type == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Private)
+																if(aGwNetwork.Type == TALDERIX.TALDERIXApp.ManagementAPI.Gateway.GatewayClusterNetworkType.Public)
 																{
 																		RadComboBoxItem aNetworkItem = new RadComboBoxItem();
 																		aNetworkItem.Content = aGwNetwork.Name;
@@ -292,7 +292,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 																		// nothing is preselected.
 																		if(clusterIp.NetworkId > -1 && clusterIp.NetworkId == aGwNetwork.NetworkId)
 																		{
-																				// siFs counts only Private networks, so it matches
+																				// siFs counts only Public networks, so it matches
 																				// the position of the item in the combo box, not in
 																				// Networks.
 																				filesystemNetworkselectionIndex = siFs;
