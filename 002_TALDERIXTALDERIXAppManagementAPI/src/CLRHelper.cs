@@ -1216,6 +1216,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.Version = node.ObjectStoreVersion;
                 theDestination.MemoryTotalKb = node.MemoryTotalKb;
                 theDestination.MemoryFreeKb = node.MemoryFreeKb;
+                theDestination.DiskLogPercentUsed = node.DiskLogPercentUsed;
+                theDestination.DiskBootPercentUsed = node.DiskBootPercentUsed;
                 theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
                 theDestination.StorageDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Storage);
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
@@ -1224,6 +1226,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 // The metadata of the objects the node holds; a drain empties it.
                 Cluster.Simulation.SimulatedCluster cluster = Cluster.Simulation.SimulatedCluster.Find(node.ClusterAddress);
                 theDestination.FileMetadataCached = (cluster == null) ? 0 : (ulong)cluster.HeldBy(node.ServerName).Count;
+                theDestination.NumberOfActiveServerNames = (cluster == null) ? (ushort)0 : cluster.Online(TALDERIXApp_BootstrapCommon.SoftwareComponent.ObjectStore);
                 // Bit 0 of a storage slot's entry: the disk answers slowly.
                 Array.Clear(theDestination.DiskStatus);
                 foreach (Cluster.Simulation.SimulatedDisk disk in node.Disks)
@@ -1251,10 +1254,14 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
                 theDestination.Version = node.GatewayVersion;
                 theDestination.MemoryTotalKb = node.MemoryTotalKb;
                 theDestination.MemoryFreeKb = node.MemoryFreeKb;
+                theDestination.DiskLogPercentUsed = node.DiskLogPercentUsed;
+                theDestination.DiskBootPercentUsed = node.DiskBootPercentUsed;
                 theDestination.UnusedDiskChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.None);
                 theDestination.CacheDiskSlotChecksum = node.DiskChecksum(TALDERIXApp_Common.DiskSlotType.Cache);
                 theDestination.IsCOSStorageInConflict = node.CosConflict;
                 Cluster.Simulation.SimulatedCluster cluster = Cluster.Simulation.SimulatedCluster.Find(node.ClusterAddress);
+                theDestination.NumberOfActiveGatewayNames = (cluster == null) ? (ushort)0 : cluster.Online(TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway);
+                theDestination.NumberOfActiveStorageNames = (cluster == null) ? (ushort)0 : cluster.Online(TALDERIXApp_BootstrapCommon.SoftwareComponent.ObjectStore);
                 theDestination.NumberOfActiveDomains = (cluster == null) ? (ushort)0 : (ushort)cluster.Domains.Count;
                 // The simulated gateway keeps no cache: each operation misses it and goes to the
                 // object store, a folder listing or a file's properties as a metadata read, an

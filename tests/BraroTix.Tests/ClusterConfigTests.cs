@@ -161,22 +161,48 @@ namespace BraroTix.Tests
         }
 
         [Fact]
-        public void StatusReportsTheNodesMemoryAndSlowDiskAndItsSlotsTheDiskInError()
+        public void StatusReportsWhatTheStorageAlertsRead()
         {
             uint serverName = ServerName("node3");
-            var reports = new ConcurrentDictionary<uint, Tuple<uint, uint, byte>>();
+            var reports = new ConcurrentDictionary<uint, Tuple<uint, uint, byte, ushort>>();
             using (StorageManagement storage = new StorageManagement())
             {
-                // StatusMonitor reads a long response from the storage slot's DiskStatus entry.
-                storage.Start((theServerName, theAddress, theStatus) => reports[theServerName] = Tuple.Create(theStatus.MemoryTotalKb, theStatus.MemoryFreeKb, theStatus.DiskStatus[2]), Interval);
+                // StatusMonitor reads a long response from the storage slot's DiskStatus entry, and
+                // raises a network alert where a node sees at most one online storage server.
+                storage.Start((theServerName, theAddress, theStatus) => reports[theServerName] = Tuple.Create(theStatus.MemoryTotalKb, theStatus.MemoryFreeKb, theStatus.DiskStatus[2], theStatus.NumberOfActiveServerNames), Interval);
                 StorageCluster cluster = storage.AddCluster(ourMulticastAddress);
                 WaitFor(() => reports.ContainsKey(serverName));
-                Assert.Equal(Tuple.Create(64u * 1024 * 1024, 16u * 1024 * 1024, (byte)1), reports[serverName]);
+                Assert.Equal(Tuple.Create(64u * 1024 * 1024, 16u * 1024 * 1024, (byte)1, (ushort)3), reports[serverName]);
                 var slots = new List<DiskInfo>();
                 Assert.Equal(ManagementErrorCode.None, cluster.GetDiskSlots(serverName, DiskSlotType.Storage, slots));
                 Assert.Equal(DiskSlotState.Error, slots.Single(theDisk => theDisk.Slot == 4).SlotState);
                 storage.PrepareRemoveCluster(cluster);
                 storage.RemoveCluster(cluster);
+            }
+        }
+
+        /// <summary>
+        /// StatusMonitor's gateway alerts: a network alert where a node sees at most one online
+        /// gateway or storage server, and a full log or system disk above 217.
+        /// </summary>
+        [Fact]
+        public void GatewayStatusReportsTheOnlinePartsAndTheDiskUseTheAlertsRead()
+        {
+            uint serverName = ServerName("node2");
+            var reports = new ConcurrentDictionary<uint, Tuple<ushort, ushort, byte, byte>>();
+            using (GatewayManagement gateway = new GatewayManagement())
+            {
+                gateway.Start((theServerName, theAddress, theStatus) => reports[theServerName] = Tuple.Create(theStatus.NumberOfActiveGatewayNames, theStatus.NumberOfActiveStorageNames, theStatus.DiskLogPercentUsed, theStatus.DiskBootPercentUsed), Interval);
+                GatewayCluster cluster = gateway.AddCluster(ourMulticastAddress);
+                WaitFor(() => reports.ContainsKey(serverName));
+                Assert.Equal(Tuple.Create((ushort)2, (ushort)3, (byte)230, (byte)40), reports[serverName]);
+
+                ulong cookie;
+                Assert.Equal(ManagementErrorCode.Pending, cluster.TakeNodeOfflineBegin(ServerName("node1"), true, true, out cookie));
+                Assert.Equal(ManagementErrorCode.None, cluster.TakeNodeOfflineEnd(cookie, 5000));
+                WaitFor(() => reports[serverName].Item1 == 1);
+                gateway.PrepareRemoveCluster(cluster);
+                gateway.RemoveCluster(cluster);
             }
         }
 

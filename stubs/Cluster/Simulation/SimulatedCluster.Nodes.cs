@@ -2,6 +2,7 @@
 // the product.
 using System.Collections.Generic;
 using System.Xml.Linq;
+using TALDERIX.TALDERIXApp.ManagementAPI;
 
 namespace Cluster.Simulation
 {
@@ -43,6 +44,15 @@ namespace Cluster.Simulation
     internal List<SimulatedNode> Nodes
     {
       get { return AllNodes.FindAll(theNode => theNode.ClusterAddress == MulticastAddress); }
+    }
+
+    /// <summary>
+    /// How many nodes of this cluster answer with the part online: what each node sees of the
+    /// others on the cluster's multicast network.
+    /// </summary>
+    internal ushort Online(TALDERIXApp_BootstrapCommon.SoftwareComponent thePart)
+    {
+      return (ushort)Nodes.FindAll(theNode => theNode.PoweredOn && theNode.Has(thePart) && theNode.State(thePart) == TALDERIXApp_Common.NodeState.Online).Count;
     }
   }
 }

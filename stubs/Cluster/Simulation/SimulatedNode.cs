@@ -39,6 +39,12 @@ namespace Cluster.Simulation
     internal uint MemoryTotalKb;
     internal uint MemoryFreeKb;
     /// <summary>
+    /// The use of the log disk and of the boot disk, as the status reports it (the console alerts
+    /// above 217).
+    /// </summary>
+    internal byte DiskLogPercentUsed;
+    internal byte DiskBootPercentUsed;
+    /// <summary>
     /// Bit 7: an update runs; bits 0-3: its step.
     /// </summary>
     internal byte UpdateStatus;
@@ -121,8 +127,8 @@ namespace Cluster.Simulation
 
     /// <summary>
     /// What the settings file gives the console's alerts to see: the clock offset in seconds, the
-    /// service issues, the memory (16 GB, 8 GB free unless given) and a storage slot whose disk is
-    /// in error or answers slowly.
+    /// service issues, the memory (16 GB, 8 GB free unless given), the log and boot disk use (none
+    /// unless given) and a storage slot whose disk is in error or answers slowly.
     /// </summary>
     void ReadAlertInputs(XElement theElement)
     {
@@ -130,6 +136,8 @@ namespace Cluster.Simulation
       ServiceIssues = (uint)Enum.Parse(typeof(TALDERIXApp_BootstrapCommon.ServiceIssues), (string)theElement.Attribute("serviceIssues") ?? "0");
       MemoryTotalKb = (uint)(((double?)theElement.Attribute("memoryGB") ?? 16) * 1024 * 1024);
       MemoryFreeKb = (uint)(((double?)theElement.Attribute("freeMemoryGB") ?? 8) * 1024 * 1024);
+      DiskLogPercentUsed = (byte)((int?)theElement.Attribute("logDiskUsed") ?? 0);
+      DiskBootPercentUsed = (byte)((int?)theElement.Attribute("bootDiskUsed") ?? 0);
       int? slot = (int?)theElement.Attribute("errorDisk");
       if (slot != null)
         FindDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot).SlotState = TALDERIXApp_Common.DiskSlotState.Error;
