@@ -161,7 +161,7 @@ namespace BraroTix.Tests
         }
 
         [Fact]
-        public void StatusReportsWhatTheStorageAlertsRead()
+        public void StatusReportsWhatTheStorageAlertsReadAndTheSlotsHoldEveryPrefix()
         {
             uint serverName = ServerName("node3");
             var reports = new ConcurrentDictionary<uint, Tuple<uint, uint, byte, ushort>>();
@@ -176,6 +176,8 @@ namespace BraroTix.Tests
                 var slots = new List<DiskInfo>();
                 Assert.Equal(ManagementErrorCode.None, cluster.GetDiskSlots(serverName, DiskSlotType.Storage, slots));
                 Assert.Equal(DiskSlotState.Error, slots.Single(theDisk => theDisk.Slot == 4).SlotState);
+                // ObjectStoreNode.CheckAllPrefixSet: the slots hold the prefixes 0-255 between them.
+                Assert.Equal(Enumerable.Range(0, 256), slots.SelectMany(theDisk => Enumerable.Range(theDisk.PrefixStart, theDisk.PrefixEnd - theDisk.PrefixStart + 1)).OrderBy(thePrefix => thePrefix));
                 storage.PrepareRemoveCluster(cluster);
                 storage.RemoveCluster(cluster);
             }

@@ -115,8 +115,16 @@ namespace Cluster.Simulation
       ObjectStoreState = GatewayState = (TALDERIXApp_Common.NodeState)Enum.Parse(typeof(TALDERIXApp_Common.NodeState), state);
       StartTime = DateTime.UtcNow;
       ulong diskSize = (ulong)((int?)theElement.Attribute("diskSizeGB") ?? 0) * 1000000000ul;
-      for (int slot = 0; slot < ((int?)theElement.Attribute("storageDisks") ?? 0); slot++)
-        Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot, diskSize));
+      int storageDisks = (int?)theElement.Attribute("storageDisks") ?? 0;
+      for (int slot = 0, prefix = 0; slot < storageDisks; slot++)
+      {
+        // The prefixes 0-255 split as AutoConfigDiskWindow splits them over disks of one size:
+        // each but the last takes one plus its share of what is left less one per disk left; the
+        // last takes the rest (4 disks: 64 each).
+        int count = (slot == storageDisks - 1) ? 256 - prefix : (256 - prefix - (storageDisks - slot)) / (storageDisks - slot) + 1;
+        Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot, diskSize) { PrefixStart = (byte)prefix, PrefixEnd = (byte)(prefix + count - 1) });
+        prefix += count;
+      }
       for (int slot = 0; slot < ((int?)theElement.Attribute("cacheDisks") ?? 0); slot++)
         Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Cache, (ushort)slot, diskSize));
       ReadSpares(theElement, diskSize);
