@@ -39,6 +39,10 @@ namespace BraroTix.Tests
         /// </summary>
         readonly ConcurrentDictionary<uint, NodeState> myStates = new ConcurrentDictionary<uint, NodeState>();
         /// <summary>
+        /// The latest storage slot checksum each server's status reported.
+        /// </summary>
+        readonly ConcurrentDictionary<uint, Guid> myChecksums = new ConcurrentDictionary<uint, Guid>();
+        /// <summary>
         /// The latest service issues and node time each server's discovery reported.
         /// </summary>
         readonly ConcurrentDictionary<uint, Tuple<ServiceIssues, DateTime>> myDiscovered = new ConcurrentDictionary<uint, Tuple<ServiceIssues, DateTime>>();
@@ -47,7 +51,11 @@ namespace BraroTix.Tests
         {
             myBootstrap.Start((theServerName, theIP, thePrivateIP, theHostName, theFirmware, theMulticastIP, theComponents, theISO, theKernel, theObjectStore, theGateway, theIssues, theUpdating, theProgress, theNodeTime, theStartTime, theOs) =>
                 myDiscovered[theServerName] = Tuple.Create(theIssues, theNodeTime), Interval);
-            myStorage.Start((theServerName, theAddress, theStatus) => myStates[theServerName] = theStatus.Node.State, Interval);
+            myStorage.Start((theServerName, theAddress, theStatus) =>
+            {
+                myStates[theServerName] = theStatus.Node.State;
+                myChecksums[theServerName] = theStatus.StorageDiskSlotChecksum;
+            }, Interval);
             myCluster = myStorage.AddCluster(ourMulticastAddress);
         }
 
@@ -244,21 +252,26 @@ namespace BraroTix.Tests
 
         /// <summary>
         /// The disk pages and the retire capacity check read each disk's used bytes: an object's
-        /// bytes on each node that holds a copy.
+        /// bytes on each node that holds a copy. StatusMonitor reads a node's slots again when its
+        /// slot checksum changes.
         /// </summary>
         [Fact]
         public void UploadedObjectUsesDiskSpaceOnTheNodesThatHoldItsCopies()
         {
-            Func<long> used = () => new[] { "node1", "node2", "node3", "node5", "node6" }.Sum(theHostName =>
+            string[] hostNames = { "node1", "node2", "node3", "node5", "node6" };
+            Func<long> used = () => hostNames.Sum(theHostName =>
             {
                 var slots = new List<DiskInfo>();
                 Assert.Equal(ManagementErrorCode.None, myCluster.GetDiskSlots(ServerName(theHostName), DiskSlotType.Storage, slots));
                 return slots.Sum(theDisk => theDisk.UsedSpace);
             });
+            WaitFor(() => hostNames.All(theHostName => myChecksums.ContainsKey(ServerName(theHostName))));
+            var checksums = new Dictionary<uint, Guid>(myChecksums);
             long before = used();
             using (var storage = new TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoStorageCluster(IPAddress.Loopback, ourMulticastAddress))
                 TalderixAppApiTests.Upload(storage, new byte[5000]);
             Assert.Equal(before + 3 * 5000, used());
+            WaitFor(() => hostNames.Count(theHostName => myChecksums[ServerName(theHostName)] != checksums[ServerName(theHostName)]) == 3);
         }
 
         [Fact]

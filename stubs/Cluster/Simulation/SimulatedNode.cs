@@ -222,8 +222,8 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// Changes whenever a slot of the given type (None: any disk) changes, so a caller knows to read
-    /// the slots again.
+    /// Changes whenever a slot of the given type (None: any disk) or the bytes the storage disks
+    /// hold change, so a caller knows to read the slots again.
     /// </summary>
     internal Guid DiskChecksum(TALDERIXApp_Common.DiskSlotType theType)
     {
@@ -233,6 +233,10 @@ namespace Cluster.Simulation
         if (theType == TALDERIXApp_Common.DiskSlotType.None || disk.Type == theType)
           bytes.AddRange(new byte[] { (byte)disk.Slot, (byte)disk.SlotState, (byte)disk.State, (byte)disk.Health, disk.Identify ? (byte)1 : (byte)0 });
       }
+      // The storage disks also hold the bytes of the node's copies, which their used space shows.
+      SimulatedCluster cluster = SimulatedCluster.Find(ClusterAddress);
+      if (theType == TALDERIXApp_Common.DiskSlotType.Storage && cluster != null)
+        bytes.AddRange(BitConverter.GetBytes(cluster.HeldBytes(ServerName)));
       return new Guid(MD5.HashData(bytes.ToArray()));
     }
 
