@@ -39,6 +39,12 @@ namespace Cluster.Simulation
     internal uint MemoryTotalKb;
     internal uint MemoryFreeKb;
     /// <summary>
+    /// The use of the log disk and of the boot disk, as the status reports it (the console alerts
+    /// above 217).
+    /// </summary>
+    internal byte DiskLogPercentUsed;
+    internal byte DiskBootPercentUsed;
+    /// <summary>
     /// Bit 7: an update runs; bits 0-3: its step.
     /// </summary>
     internal byte UpdateStatus;
@@ -109,8 +115,16 @@ namespace Cluster.Simulation
       ObjectStoreState = GatewayState = (TALDERIXApp_Common.NodeState)Enum.Parse(typeof(TALDERIXApp_Common.NodeState), state);
       StartTime = DateTime.UtcNow;
       ulong diskSize = (ulong)((int?)theElement.Attribute("diskSizeGB") ?? 0) * 1000000000ul;
-      for (int slot = 0; slot < ((int?)theElement.Attribute("storageDisks") ?? 0); slot++)
-        Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot, diskSize));
+      int storageDisks = (int?)theElement.Attribute("storageDisks") ?? 0;
+      for (int slot = 0, prefix = 0; slot < storageDisks; slot++)
+      {
+        // The prefixes 0-255 split as AutoConfigDiskWindow splits them over disks of one size:
+        // each but the last takes one plus its share of what is left less one per disk left; the
+        // last takes the rest (4 disks: 64 each).
+        int count = (slot == storageDisks - 1) ? 256 - prefix : (256 - prefix - (storageDisks - slot)) / (storageDisks - slot) + 1;
+        Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot, diskSize) { PrefixStart = (byte)prefix, PrefixEnd = (byte)(prefix + count - 1) });
+        prefix += count;
+      }
       for (int slot = 0; slot < ((int?)theElement.Attribute("cacheDisks") ?? 0); slot++)
         Disks.Add(new SimulatedDisk(TALDERIXApp_Common.DiskSlotType.Cache, (ushort)slot, diskSize));
       ReadSpares(theElement, diskSize);
@@ -121,8 +135,8 @@ namespace Cluster.Simulation
 
     /// <summary>
     /// What the settings file gives the console's alerts to see: the clock offset in seconds, the
-    /// service issues, the memory (16 GB, 8 GB free unless given) and a storage slot whose disk is
-    /// in error or answers slowly.
+    /// service issues, the memory (16 GB, 8 GB free unless given), the log and boot disk use (none
+    /// unless given) and a storage slot whose disk is in error or answers slowly.
     /// </summary>
     void ReadAlertInputs(XElement theElement)
     {
@@ -130,6 +144,8 @@ namespace Cluster.Simulation
       ServiceIssues = (uint)Enum.Parse(typeof(TALDERIXApp_BootstrapCommon.ServiceIssues), (string)theElement.Attribute("serviceIssues") ?? "0");
       MemoryTotalKb = (uint)(((double?)theElement.Attribute("memoryGB") ?? 16) * 1024 * 1024);
       MemoryFreeKb = (uint)(((double?)theElement.Attribute("freeMemoryGB") ?? 8) * 1024 * 1024);
+      DiskLogPercentUsed = (byte)((int?)theElement.Attribute("logDiskUsed") ?? 0);
+      DiskBootPercentUsed = (byte)((int?)theElement.Attribute("bootDiskUsed") ?? 0);
       int? slot = (int?)theElement.Attribute("errorDisk");
       if (slot != null)
         FindDisk(TALDERIXApp_Common.DiskSlotType.Storage, (ushort)slot).SlotState = TALDERIXApp_Common.DiskSlotState.Error;
@@ -206,8 +222,8 @@ namespace Cluster.Simulation
     }
 
     /// <summary>
-    /// Changes whenever a slot of the given type (None: any disk) changes, so a caller knows to read
-    /// the slots again.
+    /// Changes whenever a slot of the given type (None: any disk) or the bytes the storage disks
+    /// hold change, so a caller knows to read the slots again.
     /// </summary>
     internal Guid DiskChecksum(TALDERIXApp_Common.DiskSlotType theType)
     {
@@ -217,6 +233,10 @@ namespace Cluster.Simulation
         if (theType == TALDERIXApp_Common.DiskSlotType.None || disk.Type == theType)
           bytes.AddRange(new byte[] { (byte)disk.Slot, (byte)disk.SlotState, (byte)disk.State, (byte)disk.Health, disk.Identify ? (byte)1 : (byte)0 });
       }
+      // The storage disks also hold the bytes of the node's copies, which their used space shows.
+      SimulatedCluster cluster = SimulatedCluster.Find(ClusterAddress);
+      if (theType == TALDERIXApp_Common.DiskSlotType.Storage && cluster != null)
+        bytes.AddRange(BitConverter.GetBytes(cluster.HeldBytes(ServerName)));
       return new Guid(MD5.HashData(bytes.ToArray()));
     }
 
