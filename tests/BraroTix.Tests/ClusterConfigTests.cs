@@ -66,6 +66,9 @@ namespace BraroTix.Tests
                 Assert.Equal(password.Skip(8), Rfc2898DeriveBytes.Pbkdf2(Encoding.ASCII.GetBytes("admin-pass"), password.Take(8).ToArray(), 10000, HashAlgorithmName.SHA1, 8));
                 Assert.Equal((string)ourSettings.Element("cluster").Attribute("name"), clusterConfig.Name);
                 Assert.Equal(new[] { "node1", "node2", "node3", "node5", "node6" }.Select(theNode => ServerName(theNode, "private")), clusterConfig.PrimaryServerNames.OrderBy(theName => theName));
+                // Unset, as ClusterNode.IsRootPasswordSet and IsConfigChanged read them.
+                Assert.Equal(string.Empty, clusterConfig.SmtpServer);
+                Assert.Equal(0, clusterConfig.ConsolePassword[0]);
 
                 clusterConfig.ClusterConfigVersion = 2;
                 clusterConfig.SmtpServer = "mail.cluster.test";

@@ -36,6 +36,9 @@ namespace Cluster.Simulation
     /// <summary>
     /// Writes the configuration's values into theConfig, field by field; a server configuration
     /// gives the node's own private and management addresses, whatever the last one set carried.
+    /// As the node's own fields hold them, a text the configuration was not given is empty and an
+    /// unset console password is zero bytes (its field has room for the SHA-512 crypt string the
+    /// console sets).
     /// </summary>
     internal void GetConfig(object theConfig)
     {
@@ -45,6 +48,13 @@ namespace Cluster.Simulation
       Fill(theConfig, values);
       if (!theConfig.GetType().Name.EndsWith("ClusterConfig"))
         Fill(theConfig, new Dictionary<string, object> { { "ServerIp", ClusterSettings.ToAddress(PrivateServerName) }, { "ManagementIp", ClusterSettings.ToAddress(ServerName) } });
+      foreach (FieldInfo field in theConfig.GetType().GetFields())
+      {
+        if (field.GetValue(theConfig) == null && field.FieldType == typeof(string))
+          field.SetValue(theConfig, string.Empty);
+        else if (field.GetValue(theConfig) == null && field.Name == "ConsolePassword")
+          field.SetValue(theConfig, new byte[128]);
+      }
     }
 
     /// <summary>
