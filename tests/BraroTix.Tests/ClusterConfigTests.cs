@@ -105,6 +105,9 @@ namespace BraroTix.Tests
                 Assert.Equal(ManagementErrorCode.None, cluster.GetClusterConfig(serverName, clusterConfig));
                 Assert.Equal(new[] { ServerName("node1", "private"), ServerName("node2", "private") }, clusterConfig.PrimaryGatewayNames.OrderBy(theName => theName));
                 Assert.Empty(clusterConfig.Networks);
+                // Its object-store cluster as GatewayClusterNode.ParseConfigMessage finds it: by the
+                // licence's cluster address.
+                Assert.Equal(ourMulticastAddress.Address, (uint)IPAddress.NetworkToHostOrder((int)clusterConfig.StorageClusterNames.Single()));
                 // A test alert needs the SMTP server of the configuration.
                 Assert.Equal(ManagementErrorCode.InvalidArgument, cluster.TestAlertMessage(serverName).Code);
                 clusterConfig.ConfigVersion = 3;

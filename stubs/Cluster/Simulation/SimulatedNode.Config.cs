@@ -2,7 +2,6 @@
 // of its disks and enclosure and the networks its gateway reports. Not part of the product.
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.Reflection;
 using System.Xml.Linq;
 using TALDERIX.TALDERIXApp.ManagementAPI;
@@ -120,8 +119,9 @@ namespace Cluster.Simulation
         values["Name"] = (cluster == null) ? null : cluster.Name;
         values["AdministratorPassword"] = (cluster == null) ? null : cluster.AdministratorPassword;
         values["ClusterAddress"] = ClusterSettings.ToAddress(ClusterAddress);
-        // The gateway serves the object store of its own cluster, named in network byte order.
-        values["StorageClusterNames"] = new uint[] { (uint)IPAddress.HostToNetworkOrder((int)ClusterAddress) };
+        // The gateway serves the object store of its own cluster, named as the console names it
+        // (Common.GetServerName of the cluster address: the first octet in the most significant byte).
+        values["StorageClusterNames"] = new uint[] { ClusterAddress };
         values["Networks"] = new object[0];
       }
       else
