@@ -221,7 +221,10 @@ namespace BraroTix.Tests
             uint written;
             ulong position;
             Assert.Equal(ManagementErrorCode.None, myBootstrap.ReadConfigFile(ServerName("node1"), ConfigFile.ObjectStore_Server, 0, area, (uint)area.Length, out written, out position));
-            Assert.True(written > 0);
+            // Before any configuration is set the file names the node's own addresses.
+            string file = Encoding.UTF8.GetString(area, 0, (int)written);
+            Assert.Contains("ManagementIp=" + Address("node1") + "\n", file);
+            Assert.Contains("ServerIp=" + (string)ourSettings.Elements("node").Single(theNode => (string)theNode.Attribute("hostname") == "node1").Attribute("private") + "\n", file);
         }
 
         [Fact]

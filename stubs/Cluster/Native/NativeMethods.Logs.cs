@@ -128,8 +128,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
 
     /// <summary>
     /// A configuration file as the node writes it from the configuration it holds, one name=value
-    /// line each: the cluster or the server part of the service; NotFound where the node does not
-    /// run the service.
+    /// line each: the cluster or the server part of the service, the server part with the node's
+    /// own addresses as GetConfig gives them; NotFound where the node does not run the service.
     /// </summary>
     static byte[] ConfigFile(SimulatedNode theNode, TALDERIXApp_BootstrapCommon.ConfigFile theFile)
     {
@@ -147,8 +147,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       else
       {
         file.AppendFormat("ServerLabel={0}\n", theNode.ConfigValue(kind + "ServerConfig", "ServerLabel"));
-        file.AppendFormat("ManagementIp={0}\n", theNode.ConfigValue(kind + "ServerConfig", "ManagementIp"));
-        file.AppendFormat("ServerIp={0}\n", theNode.ConfigValue(kind + "ServerConfig", "ServerIp"));
+        file.AppendFormat("ManagementIp={0}\n", ClusterSettings.ToAddress(theNode.ServerName));
+        file.AppendFormat("ServerIp={0}\n", ClusterSettings.ToAddress(theNode.PrivateServerName));
         file.AppendFormat("ConfigVersion={0}\n", isGateway ? theNode.GatewayServerConfigVersion : theNode.ServerConfigVersion);
       }
       return Encoding.UTF8.GetBytes(file.ToString());
