@@ -169,7 +169,9 @@ namespace BraroTix.Tests
         public void LogIsListedByDayAndReadInPieces()
         {
             uint serverName = ServerName("node1");
-            Assert.Equal(ManagementErrorCode.None, myBootstrap.GenerateThreadDump(serverName, SoftwareComponent.ObjectStore));
+            // SupportWindow dumps both parts; the gateway part is down.
+            Assert.Equal(ManagementErrorCode.None, myBootstrap.ResetNode(serverName, BootstrapResetType.KillGateway));
+            Assert.Equal(ManagementErrorCode.None, myBootstrap.GenerateThreadDump(serverName, SoftwareComponent.Integrated));
             Assert.Equal(ManagementErrorCode.InvalidHostname, myBootstrap.SetHostname(Address("node1"), "bad_name").Code);
             var files = new List<LogFile>();
             Assert.Equal(ManagementErrorCode.None, myBootstrap.GetLogInfo(serverName, LogTarget.Bootstrap, LogType.System, files));
@@ -189,7 +191,7 @@ namespace BraroTix.Tests
             while (written > 0);
             Assert.Equal(file.Length, pieces.Count);
             string log = Encoding.UTF8.GetString(pieces.ToArray());
-            Assert.Contains("|Info|node1|Bootstrap|Thread dump of ObjectStore", log);
+            Assert.Contains("|Info|node1|Bootstrap|Thread dump of ObjectStore (node state Online), Gateway (node state Offline)\n", log);
             Assert.Contains("|Error|node1|Bootstrap|Command set host name bad_name failed: InvalidHostname", log);
 
             ulong cookie;

@@ -194,7 +194,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// The dump goes to the node's log; the OS log gets a row for each dumped service the node runs.
+    /// The dump goes to the node's log, one row naming the state of each dumped part; the OS log
+    /// gets a row for each dumped service the node runs.
     /// </summary>
     internal static ErrorCode BootstrapGenerateThreadDump(TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, uint theTargetServer, TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
     {
@@ -202,10 +203,11 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         return ErrorCode.InitializationFailed;
       return NodeCommand(0, theTargetServer, "thread dump " + theComponent, theNode =>
       {
-        theNode.Write("Thread dump of {0}, node state {1}", theComponent, theNode.State(theComponent));
-        foreach (TALDERIXApp_BootstrapCommon.SoftwareComponent component in new[] { TALDERIXApp_BootstrapCommon.SoftwareComponent.ObjectStore, TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway })
+        TALDERIXApp_BootstrapCommon.SoftwareComponent[] parts = Array.FindAll(new[] { TALDERIXApp_BootstrapCommon.SoftwareComponent.ObjectStore, TALDERIXApp_BootstrapCommon.SoftwareComponent.Gateway }, thePart => (theComponent & thePart) != 0);
+        theNode.Write("Thread dump of {0}", string.Join(", ", Array.ConvertAll(parts, thePart => thePart + " (node state " + theNode.State(thePart) + ")")));
+        foreach (TALDERIXApp_BootstrapCommon.SoftwareComponent component in parts)
         {
-          if ((theComponent & component) != 0 && theNode.Has(component))
+          if (theNode.Has(component))
             theNode.WriteOs("Dump", "{0} main thread running since {1:u}", component, theNode.StartTime);
         }
         return ErrorCode.None;
