@@ -2,7 +2,6 @@
 // of its disks and enclosure and the networks its gateway reports. Not part of the product.
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.Reflection;
 using System.Xml.Linq;
 using TALDERIX.TALDERIXApp.ManagementAPI;
@@ -36,6 +35,9 @@ namespace Cluster.Simulation
     /// <summary>
     /// Writes the configuration's values into theConfig, field by field; a server configuration
     /// gives the node's own private and management addresses, whatever the last one set carried.
+    /// As the node's own fields hold them, a text the configuration was not given is empty and an
+    /// unset console password is zero bytes (its field has room for the SHA-512 crypt string the
+    /// console sets).
     /// </summary>
     internal void GetConfig(object theConfig)
     {
@@ -45,6 +47,13 @@ namespace Cluster.Simulation
       Fill(theConfig, values);
       if (!theConfig.GetType().Name.EndsWith("ClusterConfig"))
         Fill(theConfig, new Dictionary<string, object> { { "ServerIp", ClusterSettings.ToAddress(PrivateServerName) }, { "ManagementIp", ClusterSettings.ToAddress(ServerName) } });
+      foreach (FieldInfo field in theConfig.GetType().GetFields())
+      {
+        if (field.GetValue(theConfig) == null && field.FieldType == typeof(string))
+          field.SetValue(theConfig, string.Empty);
+        else if (field.GetValue(theConfig) == null && field.Name == "ConsolePassword")
+          field.SetValue(theConfig, new byte[128]);
+      }
     }
 
     /// <summary>
@@ -110,8 +119,9 @@ namespace Cluster.Simulation
         values["Name"] = (cluster == null) ? null : cluster.Name;
         values["AdministratorPassword"] = (cluster == null) ? null : cluster.AdministratorPassword;
         values["ClusterAddress"] = ClusterSettings.ToAddress(ClusterAddress);
-        // The gateway serves the object store of its own cluster, named in network byte order.
-        values["StorageClusterNames"] = new uint[] { (uint)IPAddress.HostToNetworkOrder((int)ClusterAddress) };
+        // The gateway serves the object store of its own cluster, named as the console names it
+        // (Common.GetServerName of the cluster address: the first octet in the most significant byte).
+        values["StorageClusterNames"] = new uint[] { ClusterAddress };
         values["Networks"] = new object[0];
       }
       else
