@@ -128,7 +128,9 @@ namespace BraroTix.Tests
 
         /// <summary>
         /// The wizard sets a gateway's public IP of a file system; the configuration page,
-        /// NetworkCommon and the support bundle read it back as a server name.
+        /// NetworkCommon and the support bundle read it back as a server name. NetworkCommon takes
+        /// the netmask of the node's management and private addresses from the interface holding
+        /// each: subnets of their own, apart from the file system's; ports give bit/s.
         /// </summary>
         [Fact]
         public void PublicIPSetForAGatewayIsReadInItsNetworkConfig()
@@ -142,6 +144,8 @@ namespace BraroTix.Tests
             Assert.Same(ManagementError.None, myCluster.GetServerNetworkConfig(BootstrapNodeTests.ServerName("node1"), config));
             GatewayPublicIP publicIP = Assert.Single(config.PublicIPs);
             Assert.Equal(new object[] { domainId, "fs1", 2, 0x7F001E01L, 0xFFFFFF00L }, new object[] { publicIP.DomainId, publicIP.HostName, publicIP.IPs[0].NetworkId, publicIP.IPs[0].PublicIP, publicIP.IPs[0].PublicNetmask });
+            Assert.Equal(new[] { "127.0.10.0", "127.0.20.0" }, config.Interfaces.Take(2).Select(theInterface => new IPAddress(theInterface.Address.Single() & theInterface.Netmask.Single()).ToString()));
+            Assert.All(config.Interfaces, theInterface => Assert.Equal(10000000000UL, theInterface.LinkSpeed));
             config = new GatewayNetworkConfig();
             Assert.Same(ManagementError.None, myCluster.GetServerNetworkConfig(BootstrapNodeTests.ServerName("node2"), config));
             Assert.Empty(config.PublicIPs);

@@ -10,7 +10,7 @@ namespace Cluster.Simulation
   {
     /// <summary>
     /// How many ports a node has: the first holds the management address, the second the
-    /// private one.
+    /// private one, each in a subnet of its own (/24).
     /// </summary>
     const int Ports = 4;
 
@@ -38,7 +38,7 @@ namespace Cluster.Simulation
             if (address != 0)
             {
               port.Address.Add(ToAddress(address));
-              port.Netmask.Add(ToAddress(0xFF000000u));
+              port.Netmask.Add(ToAddress(0xFFFFFF00u));
             }
             myInterfaces.Add(port);
           }
@@ -91,8 +91,8 @@ namespace Cluster.Simulation
   }
 
   /// <summary>
-  /// One interface; addresses are held as System.Net.IPAddress.Address gives them. A VLAN id of
-  /// -1 and a parent index of -1 mean none.
+  /// One interface; addresses are held as System.Net.IPAddress.Address gives them, the link speed
+  /// in bit/s (10 Gbit ports). A VLAN id of -1 and a parent index of -1 mean none.
   /// </summary>
   internal sealed class SimulatedInterface
   {
@@ -100,7 +100,7 @@ namespace Cluster.Simulation
     internal int ParentIndex = -1;
     internal Flag Flags;
     internal ulong MacAddress;
-    internal ulong LinkSpeed = 10000;
+    internal ulong LinkSpeed = 10000000000;
     internal ushort MTU = 1500;
     internal byte BondMode;
     internal byte BondXmitHashPolicy;
