@@ -276,7 +276,8 @@ namespace BraroTix.Tests
         public void AntivirusSettingsAreVerifiedByTheCluster()
         {
             PolicyManagement policies = myCluster.GetPolicyManagement();
-            Assert.Equal(ManagementErrorCode.None, policies.VerifyAntivirusConfiguration(1, "av1.local:1344, av2.local:1344", 30, 300).Code);
+            // The servers as AntivirusServer.GetConnectionString builds them, the last ';' trimmed.
+            Assert.Equal(ManagementErrorCode.None, policies.VerifyAntivirusConfiguration(1, "Server:127.0.40.1:1344;Server:127.0.40.2:1344", 30, 300).Code);
         }
 
         [Fact]

@@ -28,7 +28,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
     }
 
     /// <summary>
-    /// Checks the antivirus settings: the connection string's host:port entries and the timeouts.
+    /// Checks the antivirus settings: the connection string's Server:host:port entries and the
+    /// timeouts.
     /// </summary>
     unsafe public ManagementError VerifyAntivirusConfiguration(UInt16 theProvider, String theConnectionString, UInt16 theTimeout, UInt16 theBackgroundScanTimeout)
     {

@@ -386,9 +386,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// Checks the form of the antivirus settings: one or more host:port entries (separated by
-    /// commas or semicolons) and timeouts above zero. No antivirus server is called: the
-    /// simulated cluster has none.
+    /// Checks the form of the antivirus settings: one or more Server:host:port entries, as
+    /// AntivirusServer.GetConnectionString builds them (separated by semicolons), and timeouts
+    /// above zero. No antivirus server is called: the simulated cluster has none.
     /// </summary>
     internal static void PolicyManagementVerifyAntivirusConfiguration(PolicyManagementInternal* self, TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError, ushort theProvider, string theConnectionString, ushort theTimeout, ushort theBackgroundScanTimeout)
     {
@@ -400,11 +400,11 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       }
       if (theProvider == 0 || theTimeout == 0 || theBackgroundScanTimeout == 0 || string.IsNullOrWhiteSpace(theConnectionString))
         return;
-      foreach (string server in theConnectionString.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+      foreach (string server in theConnectionString.Split(';', StringSplitOptions.RemoveEmptyEntries))
       {
         string[] parts = server.Trim().Split(':');
         ushort port;
-        if (parts.Length != 2 || parts[0].Length == 0 || Uri.CheckHostName(parts[0]) == UriHostNameType.Unknown || !ushort.TryParse(parts[1], out port) || port == 0)
+        if (parts.Length != 3 || parts[0] != "Server" || Uri.CheckHostName(parts[1]) == UriHostNameType.Unknown || !ushort.TryParse(parts[2], out port) || port == 0)
           return;
       }
       theError->myCode = (int)ErrorCode.None;
