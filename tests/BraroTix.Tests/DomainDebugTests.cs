@@ -154,6 +154,7 @@ namespace BraroTix.Tests
         [Fact]
         public void FileSystemListsTheRootFolderThenWhatLiesUnderIt()
         {
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
             DomainManagement domains = myCluster.GetDomainManagement();
             Guid domainId = CreateFileSystem(domains, "fs1");
             var roots = new List<GatewayFilesystemNode>();
@@ -179,6 +180,12 @@ namespace BraroTix.Tests
             Assert.Equal(1UL, detailed.FileCount);
             // The folder's own envelope, which records the file, counts too.
             Assert.Equal(1000UL + detailed.Size, detailed.UsedSize);
+            // EnvelopeWindow finds the holders of the copies among the cluster's private server
+            // names and shows the folder's times, mode, tier (its file system's) and coding.
+            uint[] members = new[] { "node1", "node2", "node3", "node5", "node6" }.Select(PrivateServerName).ToArray();
+            Assert.Equal((int)ourSettings.Element("cluster").Attribute("copies"), detailed.Object_ServerNames.Count(theName => members.Contains((uint)theName)));
+            Assert.All(new[] { detailed.CreateDate, detailed.ModifyDate, detailed.MetadataDate, detailed.AccessDate }, theDate => Assert.InRange(theDate, start, DateTime.UtcNow));
+            Assert.Equal(new object[] { 0x1ED, ObjectTier.Tier0, ObjectEncoding.Copies_3 }, new object[] { detailed.Mode & 0x1FF, detailed.Object_Tier, detailed.Object_FileCoding });
 
             // The folder's envelope is an object of the store, as EnvelopeWindow reads it.
             byte[] buffer = new byte[16];

@@ -248,7 +248,14 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
         theNode.DiskSize = entry.UsedSize;
         theNode.DirCount = entry.DirCount;
         theNode.FileCount = entry.FileCount;
+        theNode.CreateDate = CLRHelper.ToDateTime(entry.CreateTime);
+        theNode.ModifyDate = CLRHelper.ToDateTime(entry.ModifyTime);
+        theNode.MetadataDate = CLRHelper.ToDateTime(entry.MetadataTime);
+        theNode.AccessDate = CLRHelper.ToDateTime(entry.AccessTime);
+        theNode.Mode = entry.Mode;
         theNode.Object_ParentID = entry.ParentId;
+        theNode.Object_FileCoding = CLRHelper.ToObjectEncoding(entry.Coding);
+        theNode.Object_Tier = CLRHelper.ToObjectTier(entry.Tier);
         theNode.Object_NumServerNames = entry.ServerNames.Count;
         theNode.Object_ServerNames = entry.ServerNames.ConvertAll(theServerName => (UInt64)theServerName).ToArray();
       }

@@ -29,6 +29,16 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       internal ulong FileCount;
       internal TALDERIXApp_Common.ObjectAttributes Attributes;
       internal List<uint> ServerNames;
+      /// <summary>
+      /// Milliseconds since 1 January 1970 UTC, as are the other times.
+      /// </summary>
+      internal ulong CreateTime;
+      internal ulong ModifyTime;
+      internal ulong MetadataTime;
+      internal ulong AccessTime;
+      internal ushort Mode;
+      internal TALDERIXApp_Common.ObjectTier Tier;
+      internal TALDERIXApp_Common.ObjectEncoding Coding;
     }
 
     /// <summary>
@@ -274,7 +284,24 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
           entry.FileCount++;
       }
       entry.Attributes = (((theObject.Attributes & MeltaNex.ObjectAttributes.oaBlock) != 0) ? TALDERIXApp_Common.ObjectAttributes.Extent : 0) | (entry.IsFolder ? TALDERIXApp_Common.ObjectAttributes.Envelope : 0);
-      entry.ServerNames = theStorage.Holders(theId);
+      // The holders of the copies by private server name, as the cluster's members are named in
+      // its configuration; a holder whose management address has changed since is not found.
+      entry.ServerNames = new List<uint>();
+      foreach (uint serverName in theStorage.Holders(theId))
+      {
+        SimulatedNode holder = SimulatedCluster.FindNode(serverName);
+        if (holder != null)
+          entry.ServerNames.Add(holder.PrivateServerName);
+      }
+      entry.CreateTime = ToMilliseconds(theObject.Created);
+      entry.ModifyTime = entry.MetadataTime = ToMilliseconds(theObject.Modified);
+      entry.AccessTime = ToMilliseconds(theObject.Accessed);
+      // The mode a folder's envelope records for it (40755 or 100644), the file system's default
+      // tier, and the coding of the copies the store keeps (Default, the cluster's setting, where
+      // no coding keeps that many copies).
+      entry.Mode = entry.IsFolder ? (ushort)0x41ed : (ushort)0x81a4;
+      entry.Tier = (TALDERIXApp_Common.ObjectTier)Enum.Parse(typeof(TALDERIXApp_Common.ObjectTier), theDomain.Metadata.GetType().GetField("DefaultTier").GetValue(theDomain.Metadata).ToString());
+      Enum.TryParse("Copies_" + theStorage.DefaultFileCopies, out entry.Coding);
       return entry;
     }
 

@@ -72,9 +72,13 @@ namespace Cluster.Simulation
     /// <summary>
     /// Counts the operation on each online node that holds the object, for the nodes' status; a
     /// holder whose management address has changed since is no longer found under its old name.
+    /// A read is the object's last access.
     /// </summary>
     internal void Count(Guid theFileID, StorageOperation theOperation)
     {
+      StoredObject storedObject = FindObject(theFileID);
+      if (storedObject != null && (theOperation == StorageOperation.ReadBlock || theOperation == StorageOperation.OpenReadClose))
+        storedObject.Accessed = DateTime.UtcNow;
       foreach (uint serverName in Holders(theFileID))
       {
         SimulatedNode node = FindNode(serverName);

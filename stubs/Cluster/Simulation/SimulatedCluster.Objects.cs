@@ -19,6 +19,12 @@ namespace Cluster.Simulation
       public byte[] Data { get; internal set; }
       public ObjectAttributes Attributes { get; internal set; }
       public Guid ParentID { get; internal set; }
+      /// <summary>
+      /// When the object was created, last written and last read (UTC).
+      /// </summary>
+      public DateTime Created { get; internal set; }
+      public DateTime Modified { get; internal set; }
+      public DateTime Accessed { get; internal set; }
     }
 
     readonly Dictionary<Guid, StoredObject> myObjects = new Dictionary<Guid, StoredObject>();
@@ -56,7 +62,8 @@ namespace Cluster.Simulation
     /// </summary>
     public StoredObject CreateObject(Guid theFileID, ObjectAttributes theAttributes, Guid theParentID)
     {
-      StoredObject storedObject = new StoredObject { Data = new byte[0], Attributes = theAttributes, ParentID = theParentID };
+      StoredObject storedObject = new StoredObject { Data = new byte[0], Attributes = theAttributes, ParentID = theParentID, Created = DateTime.UtcNow };
+      storedObject.Modified = storedObject.Accessed = storedObject.Created;
       lock (Lock)
       {
         myObjects[theFileID] = storedObject;
@@ -79,6 +86,7 @@ namespace Cluster.Simulation
           return false;
         }
         storedObject.Data = theData;
+        storedObject.Modified = DateTime.UtcNow;
       }
       Count(theFileID, StorageOperation.Write);
       return true;
