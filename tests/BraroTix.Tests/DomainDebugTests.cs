@@ -128,7 +128,9 @@ namespace BraroTix.Tests
 
         /// <summary>
         /// The wizard sets a gateway's public IP of a file system; the configuration page,
-        /// NetworkCommon and the support bundle read it back as a server name.
+        /// NetworkCommon and the support bundle read it back as a server name. NetworkCommon takes
+        /// the netmask of the node's management and private addresses from the interface holding
+        /// each: subnets of their own, apart from the file system's; ports give bit/s.
         /// </summary>
         [Fact]
         public void PublicIPSetForAGatewayIsReadInItsNetworkConfig()
@@ -142,6 +144,8 @@ namespace BraroTix.Tests
             Assert.Same(ManagementError.None, myCluster.GetServerNetworkConfig(BootstrapNodeTests.ServerName("node1"), config));
             GatewayPublicIP publicIP = Assert.Single(config.PublicIPs);
             Assert.Equal(new object[] { domainId, "fs1", 2, 0x7F001E01L, 0xFFFFFF00L }, new object[] { publicIP.DomainId, publicIP.HostName, publicIP.IPs[0].NetworkId, publicIP.IPs[0].PublicIP, publicIP.IPs[0].PublicNetmask });
+            Assert.Equal(new[] { "127.0.10.0", "127.0.20.0" }, config.Interfaces.Take(2).Select(theInterface => new IPAddress(theInterface.Address.Single() & theInterface.Netmask.Single()).ToString()));
+            Assert.All(config.Interfaces, theInterface => Assert.Equal(10000000000UL, theInterface.LinkSpeed));
             config = new GatewayNetworkConfig();
             Assert.Same(ManagementError.None, myCluster.GetServerNetworkConfig(BootstrapNodeTests.ServerName("node2"), config));
             Assert.Empty(config.PublicIPs);
@@ -150,6 +154,7 @@ namespace BraroTix.Tests
         [Fact]
         public void FileSystemListsTheRootFolderThenWhatLiesUnderIt()
         {
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
             DomainManagement domains = myCluster.GetDomainManagement();
             Guid domainId = CreateFileSystem(domains, "fs1");
             var roots = new List<GatewayFilesystemNode>();
@@ -175,6 +180,12 @@ namespace BraroTix.Tests
             Assert.Equal(1UL, detailed.FileCount);
             // The folder's own envelope, which records the file, counts too.
             Assert.Equal(1000UL + detailed.Size, detailed.UsedSize);
+            // EnvelopeWindow finds the holders of the copies among the cluster's private server
+            // names and shows the folder's times, mode, tier (its file system's) and coding.
+            uint[] members = new[] { "node1", "node2", "node3", "node5", "node6" }.Select(PrivateServerName).ToArray();
+            Assert.Equal((int)ourSettings.Element("cluster").Attribute("copies"), detailed.Object_ServerNames.Count(theName => members.Contains((uint)theName)));
+            Assert.All(new[] { detailed.CreateDate, detailed.ModifyDate, detailed.MetadataDate, detailed.AccessDate }, theDate => Assert.InRange(theDate, start, DateTime.UtcNow));
+            Assert.Equal(new object[] { 0x1ED, ObjectTier.Tier0, ObjectEncoding.Copies_3 }, new object[] { detailed.Mode & 0x1FF, detailed.Object_Tier, detailed.Object_FileCoding });
 
             // The folder's envelope is an object of the store, as EnvelopeWindow reads it.
             byte[] buffer = new byte[16];
@@ -272,7 +283,8 @@ namespace BraroTix.Tests
         public void AntivirusSettingsAreVerifiedByTheCluster()
         {
             PolicyManagement policies = myCluster.GetPolicyManagement();
-            Assert.Equal(ManagementErrorCode.None, policies.VerifyAntivirusConfiguration(1, "av1.local:1344, av2.local:1344", 30, 300).Code);
+            // The servers as AntivirusServer.GetConnectionString builds them, the last ';' trimmed.
+            Assert.Equal(ManagementErrorCode.None, policies.VerifyAntivirusConfiguration(1, "Server:127.0.40.1:1344;Server:127.0.40.2:1344", 30, 300).Code);
         }
 
         [Fact]

@@ -29,6 +29,16 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       internal ulong FileCount;
       internal TALDERIXApp_Common.ObjectAttributes Attributes;
       internal List<uint> ServerNames;
+      /// <summary>
+      /// Milliseconds since 1 January 1970 UTC, as are the other times.
+      /// </summary>
+      internal ulong CreateTime;
+      internal ulong ModifyTime;
+      internal ulong MetadataTime;
+      internal ulong AccessTime;
+      internal ushort Mode;
+      internal TALDERIXApp_Common.ObjectTier Tier;
+      internal TALDERIXApp_Common.ObjectEncoding Coding;
     }
 
     /// <summary>
@@ -274,7 +284,24 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
           entry.FileCount++;
       }
       entry.Attributes = (((theObject.Attributes & MeltaNex.ObjectAttributes.oaBlock) != 0) ? TALDERIXApp_Common.ObjectAttributes.Extent : 0) | (entry.IsFolder ? TALDERIXApp_Common.ObjectAttributes.Envelope : 0);
-      entry.ServerNames = theStorage.Holders(theId);
+      // The holders of the copies by private server name, as the cluster's members are named in
+      // its configuration; a holder whose management address has changed since is not found.
+      entry.ServerNames = new List<uint>();
+      foreach (uint serverName in theStorage.Holders(theId))
+      {
+        SimulatedNode holder = SimulatedCluster.FindNode(serverName);
+        if (holder != null)
+          entry.ServerNames.Add(holder.PrivateServerName);
+      }
+      entry.CreateTime = ToMilliseconds(theObject.Created);
+      entry.ModifyTime = entry.MetadataTime = ToMilliseconds(theObject.Modified);
+      entry.AccessTime = ToMilliseconds(theObject.Accessed);
+      // The mode a folder's envelope records for it (40755 or 100644), the file system's default
+      // tier, and the coding of the copies the store keeps (Default, the cluster's setting, where
+      // no coding keeps that many copies).
+      entry.Mode = entry.IsFolder ? (ushort)0x41ed : (ushort)0x81a4;
+      entry.Tier = (TALDERIXApp_Common.ObjectTier)Enum.Parse(typeof(TALDERIXApp_Common.ObjectTier), theDomain.Metadata.GetType().GetField("DefaultTier").GetValue(theDomain.Metadata).ToString());
+      Enum.TryParse("Copies_" + theStorage.DefaultFileCopies, out entry.Coding);
       return entry;
     }
 
@@ -386,9 +413,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     /// <summary>
-    /// Checks the form of the antivirus settings: one or more host:port entries (separated by
-    /// commas or semicolons) and timeouts above zero. No antivirus server is called: the
-    /// simulated cluster has none.
+    /// Checks the form of the antivirus settings: one or more Server:host:port entries, as
+    /// AntivirusServer.GetConnectionString builds them (separated by semicolons), and timeouts
+    /// above zero. No antivirus server is called: the simulated cluster has none.
     /// </summary>
     internal static void PolicyManagementVerifyAntivirusConfiguration(PolicyManagementInternal* self, TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError, ushort theProvider, string theConnectionString, ushort theTimeout, ushort theBackgroundScanTimeout)
     {
@@ -400,11 +427,11 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
       }
       if (theProvider == 0 || theTimeout == 0 || theBackgroundScanTimeout == 0 || string.IsNullOrWhiteSpace(theConnectionString))
         return;
-      foreach (string server in theConnectionString.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+      foreach (string server in theConnectionString.Split(';', StringSplitOptions.RemoveEmptyEntries))
       {
         string[] parts = server.Trim().Split(':');
         ushort port;
-        if (parts.Length != 2 || parts[0].Length == 0 || Uri.CheckHostName(parts[0]) == UriHostNameType.Unknown || !ushort.TryParse(parts[1], out port) || port == 0)
+        if (parts.Length != 3 || parts[0] != "Server" || Uri.CheckHostName(parts[1]) == UriHostNameType.Unknown || !ushort.TryParse(parts[2], out port) || port == 0)
           return;
       }
       theError->myCode = (int)ErrorCode.None;
