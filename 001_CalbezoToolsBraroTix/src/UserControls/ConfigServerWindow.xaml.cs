@@ -1594,9 +1594,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 myServerNode = ser;
                 ser.ParentNode = cn;
 
-                // Add gateway and storage node config for this node; a part the licence does not
-                // hold is dropped.
-                ser.ClearConfig();
+                // Add gateway and storage node config for this node
                 if (cn.License.ContainsGateway)
                 {
                     // Local node objects for the licensed parts, named after the management
@@ -2011,8 +2009,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 }
 
                 Common.DoEvents();
-                // Loads the unused disks. This needs the node objects created in ConfigureCluster.
-                UpdateUnconfiguredDisks(myServerNode.GatewayNode, myServerNode.ObjectStoreNode);
+                // Loads the unused disks through the parts the licence holds. This needs the node
+                // objects created in ConfigureCluster.
+                UpdateUnconfiguredDisks(mySelectedClusterNode.License.ContainsGateway ? myServerNode.GatewayNode : null,
+                                        mySelectedClusterNode.License.ContainsStorage ? myServerNode.ObjectStoreNode : null);
             }
             catch (Exception exception)
             {
