@@ -302,7 +302,7 @@ namespace Calbezo.Tools.BraroTix.Classes {
                 {
                     if (Object.Equals(publicIp.DomainId, theDomainId))
                     {
-                        for (int i = 0; i < publicIp.IPs.Length; ++i)
+                        for (int i = 0; i < publicIp.IPs.Length && i < MaxPublicIPs; ++i)
                         {
                             if (publicIp.IPs[i].PublicIP != 0) ++counters[i];
                         }
