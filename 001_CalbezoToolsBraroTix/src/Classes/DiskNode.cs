@@ -192,7 +192,7 @@ namespace Calbezo.Tools.BraroTix.Classes
 		}
 
 		/// <summary>
-		/// Null disks sort after all others. Non-null disks sort by Size, larger first.
+		/// Null disks sort after all others. Non-null disks sort by Total, larger first.
 		/// </summary>
 		public static int DiskNodeInvertSizeComparison(DiskNode theDisk1, DiskNode theDisk2)
 		{
@@ -210,9 +210,9 @@ namespace Calbezo.Tools.BraroTix.Classes
 			}
 			else
 			{
-				//	Comparing the 'Size' instead of 'Total' because Size are rounded to MB 
-				//	when displayed on the manager
-				int compareResult = theDisk1.Size.CompareTo(theDisk2.Size);
+				//	Comparing the numeric 'Total' behind 'Size', since the formatted 
+				//	'Size' text does not order by magnitude
+				int compareResult = theDisk1.Total.CompareTo(theDisk2.Total);
 				// Inverts the comparison so the larger value comes first.
 				if (compareResult == 1)
 				{
