@@ -285,15 +285,15 @@ namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser
 
                 if (byteIndex > s.end)
                 {
-                    myBytes.RemoveRange(s.end + 1, byteIndex + 1 - (s.end + 1));
+                    myBytes.RemoveRange(Math.Max(s.end + 1, (int)theStart), byteIndex + 1 - Math.Max(s.end + 1, (int)theStart));
                 }
 
-                byteIndex = s.start - 1;
+                byteIndex = Math.Min(byteIndex, s.start - 1);
             }
 
-            if (byteIndex >= 0)
+            if (byteIndex >= theStart)
             {
-                myBytes.RemoveRange(0, byteIndex + 1);
+                myBytes.RemoveRange((int)theStart, byteIndex + 1 - (int)theStart);
             }
         }
 
@@ -335,9 +335,9 @@ namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser
             {
                 myIsEditingByte = false;
                 var point = theE.GetPosition(myByteSection);
-                // Adding the offset turns Y into a position in the full data, so the row can be
-                // found.
-                point.Y += myScroller.VerticalOffset;
+                // Adding the offset of the first rendered row turns Y into a position in the full
+                // data, so the row can be found.
+                point.Y += myLineHeight * (uint)(myScroller.VerticalOffset / myLineHeight + 0.5);
 
                 // Rejects clicks in the left margin, in the gap between columns 7 and 8, and right
                 // of column 15. These bounds are in character widths and follow the layout built
@@ -388,7 +388,7 @@ namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser
             {
                 myIsEditingByte = false;
                 var point = theE.GetPosition(myCharacterSection);
-                point.Y += myScroller.VerticalOffset;
+                point.Y += myLineHeight * (uint)(myScroller.VerticalOffset / myLineHeight + 0.5);
 
                 if (point.X < 1.0 * myCharWidth || (point.X > 9 * myCharWidth && point.X < 13 * myCharWidth))
                 {
