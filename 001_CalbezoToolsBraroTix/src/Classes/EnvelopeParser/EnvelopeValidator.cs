@@ -329,16 +329,19 @@ namespace Calbezo.Tools.BraroTix.Classes.EnvelopeParser
             switch (theSector.Header.Type)
             {
                 case SectorType.EnvelopeSectorType_Content:
-                    foreach (EnvelopeContent entry in theSector.Content.Contents)
-                        Validate(entry);
+                    if (theSector.Content != null)
+                        foreach (EnvelopeContent entry in theSector.Content.Contents)
+                            Validate(entry);
                     break;
                 case SectorType.EnvelopeSectorType_Snapshot:
-                    foreach (EnvelopeSnapshot snapshot in theSector.Snapshot.Snapshots)
-                        Validate(snapshot);
+                    if (theSector.Snapshot != null)
+                        foreach (EnvelopeSnapshot snapshot in theSector.Snapshot.Snapshots)
+                            Validate(snapshot);
                     break;
                 case SectorType.EnvelopeSectorType_Symlink:
-                    foreach (EnvelopeSectorSymlink symlink in theSector.Symlinks)
-                        Validate(symlink);
+                    if (theSector.Symlinks != null)
+                        foreach (EnvelopeSectorSymlink symlink in theSector.Symlinks)
+                            Validate(symlink);
                     break;
                 case SectorType.EnvelopeSectorType_FileExtent:
                     if (theSector.FileExtents != null)
