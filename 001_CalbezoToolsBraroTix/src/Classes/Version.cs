@@ -104,7 +104,7 @@ namespace Calbezo.Tools.BraroTix.Classes
 
         public override bool Equals(Object theObject)
         {
-            return CompareTo(theObject) == 0;
+            return theObject is Version && CompareTo(theObject) == 0;
         }
 
         /// <summary>
