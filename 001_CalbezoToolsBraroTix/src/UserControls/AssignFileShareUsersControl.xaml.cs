@@ -43,6 +43,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
         private void OnDomainUserMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var member = myAllUsersListBox.SelectedItem as GatewayDomainMember;
+            if (member == null)
+            {
+                return;
+            }
             var shareUser = new FileShareUserPermissionsViewModel(member);
 
             myShareUsers.Add(shareUser);
