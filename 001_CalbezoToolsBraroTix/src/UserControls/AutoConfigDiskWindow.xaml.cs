@@ -341,6 +341,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                             throw new Exception(string.Format("Initialization failed. disk: {0} error: {1}", diskNode.DiskHbtlString, errorCode));
                         }
+
+                        initializingDisks.Add(diskNode);
                     }
 
                     /** Wait at most 3 seconds before polling the disk states. */
