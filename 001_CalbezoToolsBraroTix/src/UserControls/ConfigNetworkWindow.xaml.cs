@@ -277,7 +277,17 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 aCancelTokenSource.Cancel();
             }
 
-            return aTask.Result;
+            try
+            {
+                return aTask.Result;
+            }
+            catch (AggregateException aException)
+            {
+                NetworkTaskResult aErrorResult = new NetworkTaskResult();
+                aErrorResult.Status = NetworkTaskStatus.ERROR;
+                aErrorResult.ErrorMsg = aException.InnerException != null ? aException.InnerException.Message : aException.Message;
+                return aErrorResult;
+            }
         }
 
         private void OnLoaded(object theSender, RoutedEventArgs theE)
@@ -445,6 +455,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 foreach (Tuple<NetworkTaskViewModel, ServerNode> aServerTuple in myTakeOfflineTasks)
                 {
                     GatewayNode aGatewayNode = aServerTuple.Item2.GatewayNode;
+                    if (myFailedNodeList.Contains(aGatewayNode) || aGatewayNode == null)
+                        continue;
+
                     aTotalBlocksDirty += aGatewayNode.Status.CacheDirtyBlocks;
                     aTotalFileDirty += aGatewayNode.Status.FilesDirty;
                 }
@@ -517,6 +530,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         Trace.WriteLine("Error while bringing node online: " + aGatewayNode.Name + " error: " + result);
                         aTuple.Item1.SetErrorStatus("Failed to bring online");
+                        myFailedNodeList.Add(aGatewayNode);
                     }
                 }
 
@@ -541,6 +555,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     Trace.WriteLine("Error while bringing node online: " + aGatewayNodeParam.Name + " error: " + myResult);
                     aDictItem.Value.Item1.SetErrorStatus("Failed to bring online");
+                    myFailedNodeList.Add(aGatewayNodeParam);
                 }
                 else
                 {
