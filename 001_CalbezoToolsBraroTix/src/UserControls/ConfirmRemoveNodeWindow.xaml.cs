@@ -181,8 +181,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
           // Wait untill all servers has left the cluster
           bool aDone = false;
-          // There is no timeout. The loop ends only when no unconfigured server is found by
-          // StatusMonitor, polling every 50 ms. With an empty list it still runs once.
+          // The loop ends when no unconfigured server is found by StatusMonitor, or when the wait
+          // time limit is reached, polling every 50 ms. With an empty list it still runs once.
+          Stopwatch aWaitStopwatch = Stopwatch.StartNew();
           while( aDone == false )
           {
             aDone = true;
@@ -195,6 +196,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
               }
             }
             Common.Sleep( 50 );
+            if( ( aDone == false ) && ( aWaitStopwatch.ElapsedMilliseconds > 60000 ) )
+            {
+              Trace.WriteLine( "Timed out waiting for removed nodes to leave the cluster" );
+              break;
+            }
           }
           myProgressText.Text = "Removing...";
 
