@@ -629,7 +629,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 					ServerNode serverNode = item.Value;
 					var clusterNode = serverNode.ParentNode as ClusterNode;
 
-					ManagementErrorCode error = clusterNode.ObjectStoreClusterNode.Cluster.TakeNodeOfflineEnd(item.Key, Settings.Default.DiskTimeoutTime);
+					ManagementErrorCode error = clusterNode.GatewayClusterNode.Cluster.TakeNodeOfflineEnd(item.Key, Settings.Default.DiskTimeoutTime);
 					if (error == ManagementErrorCode.None)
 					{
 						offlineGatewaysToWaitFor.Add(serverNode.GatewayNode);
@@ -784,6 +784,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 			do
 			{
+				offlineGatewaysReverted.Clear();
 				foreach (GatewayNode gatewayNode in new List<GatewayNode>(offlineGatewaysRevertedToWaitFor))
 				{
 					if (gatewayNode == null)
@@ -1351,6 +1352,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 			do
 			{
+				offlineStorages.Clear();
 				foreach (ObjectStoreNode storageNode in new List<ObjectStoreNode>(offlineStoragesToWaitFor))
 				{
 					if (storageNode == null)
@@ -1464,6 +1466,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			// Wait for all nodes to come online.
 			do
 			{
+				offlineStoragesReverted.Clear();
 				foreach (ObjectStoreNode storageNode in new List<ObjectStoreNode>(offlineStoragesRevertedToWaitFor))
 				{
 					if (storageNode == null)
@@ -1581,7 +1584,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
 		{
 			// The timer is disposed so no further DrainThread calls reach a closed window. Setting
 			// the cancel flag stops any drain loop still running.
-			myDrainTimer.Dispose();
+			if (myDrainTimer != null)
+			{
+				myDrainTimer.Dispose();
+			}
 			myIsCanceling = true;
 			Close();
 		}
