@@ -244,9 +244,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
 				}
 
 				TakeOffline();
+				nodesOffline = mySelectedServerNodes.Count;
 
 				myBusyIndicator.Visibility = Visibility.Hidden;
-				myProgressText.Text        = nodesOffline == 1 ? "Node is offline" : "Nodes are offline";
+				myProgressText.Text        = myFailedNodeList.Count > 0 ? "Some nodes failed to go offline" : nodesOffline == 1 ? "Node is offline" : "Nodes are offline";
 
 				return;
 			}
@@ -371,6 +372,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 				foreach (ServerNode serverNode in mySelectedServerNodes)
 				{
+					if (!mySelectedGatewayNodes.Contains(serverNode.GatewayNode) || myFailedNodeList.Contains(serverNode.GatewayNode))
+						continue;
+
 					fd += serverNode.GatewayNode.Status.FilesDirty;
 					bd += serverNode.GatewayNode.Status.CacheDirtyBlocks;
 					os += serverNode.GatewayNode.Status.Ownerships + serverNode.GatewayNode.Status.CacheOwnerships;
