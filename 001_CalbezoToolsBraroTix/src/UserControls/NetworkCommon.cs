@@ -714,7 +714,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         {
                             break;
                         }
-                        vIPConfig.NewIP.InterfaceName = vPublicIP.Config.Interfaces[vInterfaceIndex].Name;
+                        SetInterfaceInfo(vPublicIP.Config, vPublicIP.Config.Interfaces[vInterfaceIndex], ref vIPConfig.NewIP);
                         break;
                     }
                 }
