@@ -158,7 +158,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 // half-restored list.
                 lock (gatewayClusterNode.Networks)
                 {
-                    if (backupIndex >= 0 && backupIndex < gatewayClusterNode.Networks.Count)
+                    if (backupIndex >= 0 && (backupIndex < gatewayClusterNode.Networks.Count ||
+                        (data.DeleteNetwork && backupIndex == gatewayClusterNode.Networks.Count)))
                     {
                         if (data.CreateNetwork)
                         {
@@ -493,14 +494,15 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 }
             }
 
-            // The MTU is only sent when not deleting and a positive MTU is given. The target name
-            // is the parent and VLAN joined by a dot, for example eth0 and 10 give "eth0.10".
+            // The MTU is only sent when not deleting and a positive MTU is given. With a VLAN the
+            // target name is the parent and VLAN joined by a dot, for example eth0 and 10 give
+            // "eth0.10"; without a VLAN it is the interface name alone.
             if (!data.DeleteNetwork && data.Mtu > 0)
             {
                 if (vlanCreated || data.Mtu != currentMtu)
                 {
                     NetworkConfiguration config = new NetworkConfiguration();
-                    config.TargetName = newInterfaceName + "." + data.VlanId.ToString();
+                    config.TargetName = data.VlanId > -1 ? newInterfaceName + "." + data.VlanId.ToString() : newInterfaceName;
                     config.MTU = data.Mtu;
 
                     ManagementError modifyInterfaceResult = BootstrapManagement.ModifyNetworkInterface(
