@@ -143,7 +143,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         {
             try
             {
-                Regex stlip = new Regex(@"^([a-z0-9](?:[a-z0-9-]*[a-z0-9]))");
+                Regex stlip = new Regex(@"^([a-z0-9](?:[a-z0-9-]*[a-z0-9])?)");
                 Match m = stlip.Match(mySyslogServer.Text);
                 // Empty text fails the pattern but is still accepted. Parse is skipped and an
                 // empty server is written to the pending configuration.
@@ -305,8 +305,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 			if(myLogCacheDisk.IsChecked.Value)
 				aLogLevel |= GatewayLogLevel.Cache_Disk;
 
-			// Only the gateway part receives the log level, and no colour is set. This needs
-			// myClusterNode and its gateway part to be present.
+			// Only the gateway part receives the log level, and no colour is set. Nothing is
+			// stored when no node or gateway part is loaded.
+			if (myClusterNode == null || myClusterNode.GatewayClusterNode == null)
+			{
+				return;
+			}
 			myClusterNode.GatewayClusterNode.CurrentConfig.LogLevel = aLogLevel;
 		}
 
