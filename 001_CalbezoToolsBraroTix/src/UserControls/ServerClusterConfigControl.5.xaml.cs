@@ -678,8 +678,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     GatewayNetworkConfig serverNetworkConfig = serverNetworkConfigTuple.Item2;
 
                     
-                    // The first node that is not responding stops collection. Only rows for the
-                    // nodes before it are added.
+                    // The first node that is not responding stops the operation, and the panel
+                    // is not opened.
                     if (!serverNode.GatewayNode.Management.IsResponding)
                     {
                         new WarningWindow(myClusterNode.Name, "Add public IPs", "All nodes must be available before the IPs can be removed.")
@@ -688,7 +688,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             Owner = Application.Current.MainWindow
                         }.ShowDialog();
 
-                        break;
+                        return;
                     }
 
                     // Each row targets slot nextPublicIPIndex of this node's public IPs for the
