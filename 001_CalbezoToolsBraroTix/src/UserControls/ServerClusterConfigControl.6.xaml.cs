@@ -666,7 +666,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 						{
 								string aNewData = theE.NewData as string;
 								IPAddress anIP;
-								if(!IPAddress.TryParse(aNewData, out anIP))
+								if(!IPAddress.TryParse(aNewData, out anIP) || anIP.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
 								{
 										return;
 								}
