@@ -299,10 +299,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         // Update the current config object with new value
                         var newHeartbeatInt = TimeSpan.Parse(this.myStorageHeartbeatInt.Text);
-                        // The heartbeat may equal the published declare-dead interval but must not
+                        // The heartbeat may equal the current declare-dead interval but must not
                         // exceed it. The check runs on every text change, so an intermediate value
                         // typed along the way can raise the dialog.
-                        if (newHeartbeatInt > currentConfig.PublishedConfig.DeclareDeadInterval)
+                        if (newHeartbeatInt > currentConfig.CurrentConfig.DeclareDeadInterval)
                         {
                             var warningWindow = new WarningWindow(
                                 currentConfig.Name,
