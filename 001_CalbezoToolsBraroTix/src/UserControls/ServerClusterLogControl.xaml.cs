@@ -432,6 +432,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                                     Owner = Application.Current.MainWindow
                                 }.ShowDialog();
+                                IsEndOfLog = true;
+                                break;
                             }
                             else
                             {
@@ -484,8 +486,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         }
                         while(!myCancel);
 
-                        // The do-while ends by break at end of file or by cancel. Without end of
-                        // file the read was cancelled.
+                        // The do-while ends by break at end of file or read error, or by cancel.
+                        // Without either break the read was cancelled.
                         if (!IsEndOfLog)
                         { return; }
 
@@ -577,7 +579,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 BootLogItem Bli = new BootLogItem(theLogDate, new IPAddress(theIpAddress), theLogRow);
                 if (Bli.Level == LogLevel.Debug && !theIsDebug)
                 { }
-                else if (theOnlyWarnings && Bli.Level == LogLevel.Error)
+                else if (theOnlyWarnings && Bli.Level == LogLevel.Warn)
                 {
                     myBootLogItemList.Add(Bli);
                 }
