@@ -166,12 +166,29 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 myGatewayReadChart.Visibility = System.Windows.Visibility.Collapsed;
                 myGatewayReadChartRow.Height = new System.Windows.GridLength(0, System.Windows.GridUnitType.Star);
+                myGatewayReadChartRow.MinHeight = 0;
 
                 myGatewayWriteChart.Visibility = System.Windows.Visibility.Collapsed;
                 myGatewayWriteChartRow.Height = new System.Windows.GridLength(0, System.Windows.GridUnitType.Star);
+                myGatewayWriteChartRow.MinHeight = 0;
 
                 myGatewayIopsChart.Visibility = System.Windows.Visibility.Collapsed;
                 myGatewayIopsChartRow.Height = new System.Windows.GridLength(0, System.Windows.GridUnitType.Star);
+                myGatewayIopsChartRow.MinHeight = 0;
+
+                myAsyncOpsChart.Visibility = System.Windows.Visibility.Collapsed;
+                myAsyncOpsChartRow.Height = new System.Windows.GridLength(0, System.Windows.GridUnitType.Star);
+                myAsyncOpsChartRow.MinHeight = 0;
+                myAsyncThroughputChart.Visibility = System.Windows.Visibility.Collapsed;
+                myAsyncThroughputChartRow.Height = new System.Windows.GridLength(0, System.Windows.GridUnitType.Star);
+                myAsyncThroughputChartRow.MinHeight = 0;
+
+                myCosReadChart.Visibility = System.Windows.Visibility.Collapsed;
+                myCosReadChartRow.Height = new System.Windows.GridLength(0, System.Windows.GridUnitType.Star);
+                myCosReadChartRow.MinHeight = 0;
+                myCosWriteChart.Visibility = System.Windows.Visibility.Collapsed;
+                myCosWriteChartRow.Height = new System.Windows.GridLength(0, System.Windows.GridUnitType.Star);
+                myCosWriteChartRow.MinHeight = 0;
 
                 myStorageIopsChart.Visibility = System.Windows.Visibility.Visible;
                 myStorageIopsChartRow.Height = new System.Windows.GridLength(20, System.Windows.GridUnitType.Star);
