@@ -262,7 +262,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         return;
                     }
 
-                    if (nBytesInBuffer == 0)
+                    if (nBytesInBuffer == 0 && cLeftover.Length == 0)
                     {
                         break;
                     }
@@ -283,11 +283,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         {
                             // A full buffer may have cut the last line in two, so that piece is
                             // carried and put in front of the next chunk instead of being parsed.
-                            // If the cut fell exactly on a line break, the line is still carried,
-                            // and the break at the start of the next chunk keeps it separate. A
-                            // shorter chunk is treated as complete, so its last line is parsed and
-                            // the carry is emptied.
-                            if (nBytesInBuffer == cLogArray.Length)
+                            // If the cut fell exactly on a line break, the line is complete and is
+                            // parsed. A shorter chunk is treated as complete, so its last line is
+                            // parsed and the carry is emptied.
+                            if (nBytesInBuffer == cLogArray.Length &&
+                                !cLeftover.EndsWith("\n", StringComparison.Ordinal) &&
+                                !cLeftover.EndsWith("\r", StringComparison.Ordinal))
                             {
                                 cLeftover = cLines[nIndex];
                                 break;
@@ -383,7 +384,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     {
                         GC.Collect();
                     }
-                } while (true);
+                } while (nBytesInBuffer != 0);
                 // The list shown follows the log kind selected when the read ends. Storage and
                 // gateway traffic share one list.
                 System.Collections.IEnumerable cLogItems = null;
