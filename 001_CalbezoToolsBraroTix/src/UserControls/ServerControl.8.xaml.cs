@@ -739,7 +739,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 }
             }
 
-            await ServerConfigurationHandler.PublishAllChangesAsync(_current_configuration);
+            success_publish = await ServerConfigurationHandler.PublishAllChangesAsync(_current_configuration);
+            if (!success_publish)
+            {
+                fail_reason = Strings.Failed_Publish;
+            }
 
             if (restart_required)
             {
