@@ -50,6 +50,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             myCancelButton.Visibility = System.Windows.Visibility.Visible;
 
             TALDERIX.TALDERIXApp.TALDERIXAppAPI.CalbezoStorageCluster theCalbezoStorageCluster = null;
+            bool theIsFailed = false;
 
             try
             {
@@ -154,6 +155,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             catch (Exception theException)
             {
                 Trace.WriteLine("[UpdateFirmwareWindow::OnUpload] " + theException);
+                theIsFailed = true;
             }
             finally
             {
@@ -165,6 +167,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
             if (myIsCancling)
                 myFileUploadProgressText.Text = "Upload aborted.";
+            else if (theIsFailed)
+                myFileUploadProgressText.Text = "Upload failed.";
             else
                 myFileUploadProgressText.Text = "Upload OK";
 
