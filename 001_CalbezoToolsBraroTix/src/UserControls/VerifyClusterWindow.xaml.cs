@@ -738,10 +738,14 @@ namespace Calbezo.Tools.BraroTix.UserControls
         myIsCanceling = false;
         Stopwatch aStopWatch = new Stopwatch();
 
-        lock (myFailedFilesList)
-        {
-          myFailedFilesList.Clear();
-        }
+        this.Dispatcher.BeginInvoke(new Action(() =>
+          {
+            lock (myFailedFilesList)
+            {
+              myFailedFilesList.Clear();
+            }
+          })
+        );
         lock (myResults)
         {
           myResults[0].ScannedFiles = aNumFilesValidated;
@@ -759,8 +763,23 @@ namespace Calbezo.Tools.BraroTix.UserControls
           aStopWatch.Reset();
           aStopWatch.Start();
           List<TALDERIX.TALDERIXApp.ManagementAPI.FileInfo> aFileList = GetFileInfoList(aFailedItem.FileID);
-          // An object that no started node reports gives an empty list. ValidateFiles then throws
-          // on the first entry, and the whole run ends as failed.
+          // An object that no started node reports gives an empty list. Its logged entry is kept
+          // as it is, and it counts as failed.
+          if (aFileList.Count == 0)
+          {
+            aStopWatch.Stop();
+            aNumFilesValidatedError += 1;
+            aNumFilesValidated += 1;
+            this.Dispatcher.BeginInvoke(new Action(() =>
+              {
+                lock (myFailedFilesList)
+                {
+                  myFailedFilesList.Add(aFailedItem);
+                }
+              })
+            );
+            continue;
+          }
           ValidateStatus aStatus = ValidateFiles(aFileList, theTopologySummary);
           aStopWatch.Stop();
           if (aStatus != ValidateStatus.OK)
@@ -769,11 +788,16 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
             aNumFilesValidatedError += 1;
 
-            lock (myFailedFilesList)
-            {
-              myFailedFilesList.Add(new FailedLogItem(aFileList[0].FileID, aFileList[0].ParentID, anHasValidParent, aFileList[0].Coding,
-                                    GetAllServerNames(aFileList), GetAllServerIPs(aFileList), aStatus));
-            }
+            FailedLogItem aNewItem = new FailedLogItem(aFileList[0].FileID, aFileList[0].ParentID, anHasValidParent, aFileList[0].Coding,
+                                    GetAllServerNames(aFileList), GetAllServerIPs(aFileList), aStatus);
+            this.Dispatcher.BeginInvoke(new Action(() =>
+              {
+                lock (myFailedFilesList)
+                {
+                  myFailedFilesList.Add(aNewItem);
+                }
+              })
+            );
           }
           aNumFilesValidated += 1;
           // The lambda captures the counters, not their values, so a queued update shows the
@@ -956,6 +980,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         if (aNodeResult.Error != ManagementErrorCode.None)
         {
           myNumFailedRequests++;
+          aFilesDictionary = null;
           break;
         }
 
@@ -988,7 +1013,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         }
       }
 
-      // Null when no node is started or the first node in the list failed. OnVerifyCluster treats
+      // Null when no node is started or any node failed. OnVerifyCluster treats
       // null as a failed batch.
       return aFilesDictionary;
     }
@@ -1262,7 +1287,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             
             foreach (ulong aServerName in anInfo.ServerNames)
             {
-              ServerNode aServerNode = StatusMonitor.FindGlobalPrivateServerNode((long)aServerName);
+              ServerNode aServerNode = StatusMonitor.FindGlobalPrivateServerNode((long)(aServerName & 0xFFFFFFFF));
               if ((aServerNode != null) && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online))
               {
                 aCountedServerNames.Add(aServerName);
@@ -1282,6 +1307,26 @@ namespace Calbezo.Tools.BraroTix.UserControls
           for (int i = 1; i < aNumSlices; i++)
           {
             anInfo = theFileList[i];
+
+            if (anInfo.ServerNames.Length > theFileList[0].ServerNames.Length)
+            {
+              // Dead slices are removed from this entry as well, so it matches the first entry.
+              List<ulong> aLiveServerNames = new List<ulong>();
+              foreach (ulong aServerName in anInfo.ServerNames)
+              {
+                ServerNode aServerNode = StatusMonitor.FindGlobalPrivateServerNode((long)(aServerName & 0xFFFFFFFF));
+                if ((aServerNode != null) && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online))
+                {
+                  aLiveServerNames.Add(aServerName);
+                }
+              }
+              anInfo.ServerNames = aLiveServerNames.ToArray();
+            }
+
+            if (anInfo.ServerNames.Length > theFileList[0].ServerNames.Length)
+            {
+              return ValidateStatus.NumCopiesMismatch;
+            }
 
             if (anInfo.VersionNumber != theFileList[0].VersionNumber)
             {
@@ -1318,7 +1363,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
               return ValidateStatus.MaxCopiesMismatch;
             }
 
-            uint anAllSlicesMask = 0;
+            ulong anAllSlicesMask = 0;
 
             for (int j = 0; j < anInfo.ServerNames.Length; j++)
             {
@@ -1330,10 +1375,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
               int aSlice = (int)(anInfo.ServerNames[j] >> 32);
               // Each slice number sets one bit, and all slices 1..n must be present. For example,
               // 4 slices need the mask 0b1111 = 15.
-              anAllSlicesMask |= (uint)(1 << (aSlice - 1));
+              anAllSlicesMask |= 1UL << (aSlice - 1);
             }
 
-            if ((int)anAllSlicesMask != ((1 << aNumSlices) - 1))
+            if (anAllSlicesMask != (aNumSlices >= 64 ? ulong.MaxValue : (1UL << aNumSlices) - 1))
             {
               return ValidateStatus.SliceMissing;
             }
@@ -1899,6 +1944,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
         if (!myIsCanceling)
         {
           Trace.WriteLine("[VerifyClusterWindow::LoadAllObjects] " + aException);
+          throw;
         }
       }
       finally
@@ -2081,6 +2127,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
     {
       try
       {
+        myTreeObjects.Clear();
         foreach (KeyValuePair<Guid, Guid> anItem in myGlobalObjects)
         {
           myTreeObjects.Add(anItem.Value, anItem.Key);
