@@ -46,9 +46,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Debug
 
     unsafe public void ForgetRequest(AsyncResult theAsyncResult)
     {
-      // Requires myInternal to be set, since it is read as a long; the native side drops the
-      // request before the result object is disposed.
-      if (theAsyncResult.myRequestData != (void*)0)
+      // myInternal is read as a long, so a stopped manager forgets nothing on the native side;
+      // otherwise the native side drops the request before the result object is disposed.
+      if (theAsyncResult.myRequestData != (void*)0 && myInternal != (void*)0)
         NativeMethods.ForgetRequest(*(long*)myInternal, (Common.RequestData*)theAsyncResult.myRequestData);
 
       if (theAsyncResult is System.IDisposable)
