@@ -157,9 +157,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
 		{
 			try {
 				// Only the start of the text is tested and there is no IgnoreCase. The text needs
-				// two leading lowercase letters or digits, so "smtp.local" passes on "smtp", while
-				// "x" or "Mail" turns pink.
-				var aRegex = new Regex(@"^([a-z0-9](?:[a-z0-9-]*[a-z0-9]))");
+				// a leading lowercase letter or digit, so "smtp.local" passes on "smtp" and
+				// "1.2.3.4" on "1", while "Mail" turns pink.
+				var aRegex = new Regex(@"^([a-z0-9](?:[a-z0-9-]*[a-z0-9])?)");
 				if (aRegex.Match(mySmtpServer.Text).Success || string.IsNullOrEmpty(mySmtpServer.Text)) {
 					// Text events can fire before a node is assigned, and then nothing is stored.
 					if (myClusterNode == null)
@@ -349,9 +349,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
 		private void OnSnmpServerChanged(object theSender, TextChangedEventArgs theE)
 		{
 			try {
-				// Same prefix rule as the SMTP server, which needs two leading lowercase letters
-				// or digits.
-				var aRegex = new Regex(@"^([a-z0-9](?:[a-z0-9-]*[a-z0-9]))");
+				// Same prefix rule as the SMTP server, which needs a leading lowercase letter or
+				// digit.
+				var aRegex = new Regex(@"^([a-z0-9](?:[a-z0-9-]*[a-z0-9])?)");
 				var aMatch = aRegex.Match(mySnmpServer.Text);
 				if (aMatch.Success || string.IsNullOrEmpty(mySnmpServer.Text)) {
 					if (myClusterNode == null)
