@@ -437,9 +437,10 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             }
                             else
                             {
-                                // Zero bytes marks the end of the file. IsEndOfLog lets the code
-                                // after the loop tell this apart from a cancel.
-                                if (BytesRead == 0)
+                                // Zero bytes marks the end of the file, once a carried row is
+                                // parsed. IsEndOfLog lets the code after the loop tell this apart
+                                // from a cancel.
+                                if (BytesRead == 0 && LastRow.Length == 0)
                                 {
                                     IsEndOfLog = true;
                                     break;
@@ -459,11 +460,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 {
                                     // After a full packet the last piece may be cut mid-row, so it
                                     // is held back and joined to the next packet. "row B par" plus
-                                    // "tial\n" becomes "row B partial". Otherwise it is processed
-                                    // and LastRow is reset.
+                                    // "tial\n" becomes "row B partial". A packet that ends on a line
+                                    // break, or a shorter one, is processed and LastRow is reset.
                                     if (j == RowSplit.Length - 1)
                                     {
-                                        if (BytesRead == MaxLogPacketSize)
+                                        if (BytesRead == MaxLogPacketSize && !LastRow.EndsWith("\n", StringComparison.Ordinal) && !LastRow.EndsWith("\r", StringComparison.Ordinal))
                                         {
                                             LastRow = RowSplit[j];
                                             break;
