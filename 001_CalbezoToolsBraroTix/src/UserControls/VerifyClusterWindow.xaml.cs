@@ -1565,7 +1565,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
                 foreach (ulong aServerName in anInfo.ServerNames)
                 {
-                  ServerNode aServerNode = StatusMonitor.FindGlobalPrivateServerNode((long)aServerName);
+                  ServerNode aServerNode = StatusMonitor.FindGlobalPrivateServerNode((long)(aServerName & 0xFFFFFFFF));
                   if ((aServerNode != null) && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online))
                   {
                     aCountedServerNames.Add(aServerName);
@@ -1583,6 +1583,26 @@ namespace Calbezo.Tools.BraroTix.UserControls
               for (int i = 1; i < aNumSlices; i++)
               {
                 anInfo = theFileList[i];
+
+                if (anInfo.ServerNames.Length > theFileList[0].ServerNames.Length)
+                {
+                  // Dead slices are removed from this entry as well, so it matches the first entry.
+                  List<ulong> aLiveServerNames = new List<ulong>();
+                  foreach (ulong aServerName in anInfo.ServerNames)
+                  {
+                    ServerNode aServerNode = StatusMonitor.FindGlobalPrivateServerNode((long)(aServerName & 0xFFFFFFFF));
+                    if ((aServerNode != null) && (aServerNode.ObjectStoreNode.Management.NodeState == NodeState.Online))
+                    {
+                      aLiveServerNames.Add(aServerName);
+                    }
+                  }
+                  anInfo.ServerNames = aLiveServerNames.ToArray();
+                }
+
+                if (anInfo.ServerNames.Length > theFileList[0].ServerNames.Length)
+                {
+                  return ValidateStatus.NumCopiesMismatch;
+                }
 
                 if (anInfo.VersionNumber != theFileList[0].VersionNumber)
                 {
