@@ -467,6 +467,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
 				foreach (ServerNode serverNode in mySelectedServerNodes)
 				{
+					if (myFailedNodeList.Contains(serverNode))
+						continue;
+
 					newGatewayDirtyFiles  += serverNode.GatewayNode.Status.FilesDirty;
 					newGatewayDirtyBlocks += serverNode.GatewayNode.Status.CacheDirtyBlocks;
 					newGatewayOwnerships  += serverNode.GatewayNode.Status.Ownerships + serverNode.GatewayNode.Status.CacheOwnerships;
