@@ -323,6 +323,12 @@ namespace BraroTix.Tests
 
                 Assert.Equal(ManagementErrorCode.NotFound, debug.Synchronize(Guid.NewGuid(), servers));
                 Assert.Equal(ManagementErrorCode.NotFound, debug.GetFileInfo(Guid.NewGuid(), servers, servers, infos, true));
+
+                // A request still held when the manager stops is forgotten without the native side.
+                result = null;
+                Assert.Equal(ManagementErrorCode.None, debug.BeginGetFileList((uint)copy.ServerName, 0, 0, 0, 0, 0xFF, 0xFF, 0xF, false, ref result));
+                debug.Stop();
+                debug.ForgetRequest(result);
             }
         }
     }

@@ -123,6 +123,8 @@ namespace BraroTix.Tests
         {
             var stream = new MemoryStream();
             BinaryWriter writer = Begin(stream);
+            // A content sector with no records in front does not end the validation.
+            Sector(writer, SectorType.EnvelopeSectorType_Content, new byte[0]);
             Sector(writer, SectorType.EnvelopeSectorType_FileExtent, Body(w =>
             {
                 w.Write(0u); w.Write(2u);                               // Index, Count
@@ -135,7 +137,7 @@ namespace BraroTix.Tests
             Assert.True(parser.IsSuccessful());
 
             List<EnvelopeValidator.Entry> entries = EnvelopeValidator.Validate(parser.GetParseTree(), parser.GetEnvelope()).GetEntries();
-            EnvelopeFileExtent[] extents = parser.GetEnvelope().Sectors[0].FileExtents[0].FileExtents.ToArray();
+            EnvelopeFileExtent[] extents = parser.GetEnvelope().Sectors[1].FileExtents[0].FileExtents.ToArray();
             EnvelopeValidator.Entry entry = Assert.Single(entries, e => e.MemberName == "Size");
             Assert.Same(extents[1], entry.Object);
         }
