@@ -432,12 +432,15 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                                     Owner = Application.Current.MainWindow
                                 }.ShowDialog();
+                                IsEndOfLog = true;
+                                break;
                             }
                             else
                             {
-                                // Zero bytes marks the end of the file. IsEndOfLog lets the code
-                                // after the loop tell this apart from a cancel.
-                                if (BytesRead == 0)
+                                // Zero bytes marks the end of the file, once a carried row is
+                                // parsed. IsEndOfLog lets the code after the loop tell this apart
+                                // from a cancel.
+                                if (BytesRead == 0 && LastRow.Length == 0)
                                 {
                                     IsEndOfLog = true;
                                     break;
@@ -457,11 +460,11 @@ namespace Calbezo.Tools.BraroTix.UserControls
                                 {
                                     // After a full packet the last piece may be cut mid-row, so it
                                     // is held back and joined to the next packet. "row B par" plus
-                                    // "tial\n" becomes "row B partial". Otherwise it is processed
-                                    // and LastRow is reset.
+                                    // "tial\n" becomes "row B partial". A packet that ends on a line
+                                    // break, or a shorter one, is processed and LastRow is reset.
                                     if (j == RowSplit.Length - 1)
                                     {
-                                        if (BytesRead == MaxLogPacketSize)
+                                        if (BytesRead == MaxLogPacketSize && !LastRow.EndsWith("\n", StringComparison.Ordinal) && !LastRow.EndsWith("\r", StringComparison.Ordinal))
                                         {
                                             LastRow = RowSplit[j];
                                             break;
@@ -484,8 +487,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         }
                         while(!myCancel);
 
-                        // The do-while ends by break at end of file or by cancel. Without end of
-                        // file the read was cancelled.
+                        // The do-while ends by break at end of file or read error, or by cancel.
+                        // Without either break the read was cancelled.
                         if (!IsEndOfLog)
                         { return; }
 
@@ -577,7 +580,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 BootLogItem Bli = new BootLogItem(theLogDate, new IPAddress(theIpAddress), theLogRow);
                 if (Bli.Level == LogLevel.Debug && !theIsDebug)
                 { }
-                else if (theOnlyWarnings && Bli.Level == LogLevel.Error)
+                else if (theOnlyWarnings && Bli.Level == LogLevel.Warn)
                 {
                     myBootLogItemList.Add(Bli);
                 }
