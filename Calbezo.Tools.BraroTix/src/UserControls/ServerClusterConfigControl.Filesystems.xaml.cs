@@ -53,12 +53,12 @@ namespace Calbezo.Tools.BraroTix.UserControls
 								string warningMessage = "";
 								// Only sets 0 to 7 can be removed. A filesystem-level item (index
 								// -1) is refused here.
-								if(thePublicIPIndex < 0 || thePublicIPIndex >= 8)
+								if(thePublicIPIndex < 0 || thePublicIPIndex >= Calbezo.Tools.BraroTix.Classes.ClusterNetworkConfig.MaxPublicIPs)
 								{
 										showWarning = true;
 										warningMessage = "IPs cannot be removed. Refresh and try again.";
 								}
-								else if(lastnotNullIpConfig >= 8)
+								else if(lastnotNullIpConfig >= Calbezo.Tools.BraroTix.Classes.ClusterNetworkConfig.MaxPublicIPs)
 								{
 										showWarning = true;
 										warningMessage = "File system must have at least one set of IPs.";

@@ -654,7 +654,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 {
                     errorString = "IPs cannot be added. Refresh and try again.";                    
                 }                
-                else if (nextPublicIPIndex >= 8) 
+                else if (nextPublicIPIndex >= ClusterNetworkConfig.MaxPublicIPs)
                 {
                     errorString = "File system can have max 8 sets of IPs.";
                 }
