@@ -63,67 +63,67 @@ internal unsafe partial class Module1
 	/// Constructs the bootstrap service client in place; discovery reports go to
 	/// theManagement.OnDiscovery.
 	/// </summary>
-	internal static BootstrapManagementInternal* bsm(BootstrapManagementInternal* self, TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap.BootstrapManagement theManagement, int theDiscoveryInterval)
+	internal static BootstrapManagementInternal* BootstrapManagementConstruct(BootstrapManagementInternal* self, TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap.BootstrapManagement theManagement, int theDiscoveryInterval)
 	{
 		return NativeMethods.BootstrapCreate(self, theManagement.OnDiscovery, theDiscoveryInterval);
 	}
 
-	internal static TALDERIXAppManagementErrorCode bsn(BootstrapManagementInternal* self)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementStart(BootstrapManagementInternal* self)
 	{
 		return NativeMethods.BootstrapStart(self);
 	}
 
-	internal static void bso(BootstrapManagementInternal* self)
+	internal static void BootstrapManagementDestroy(BootstrapManagementInternal* self)
 	{
 		NativeMethods.BootstrapStop(self);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btk(BootstrapManagementInternal* self, uint theTargetServer)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementUpdateFirmware(BootstrapManagementInternal* self, uint theTargetServer)
 	{
 		return NativeMethods.BootstrapUpdateFirmware(self, theTargetServer);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btn(BootstrapManagementInternal* self, uint theTargetServer)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementUpdateFirmwareMulticast(BootstrapManagementInternal* self, uint theTargetServer)
 	{
 		return NativeMethods.BootstrapUpdateFirmwareMulticast(self, theTargetServer);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btm(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementUpdateFirmwareEnd(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
 	{
 		return NativeMethods.BootstrapEndRequest(self, theCookie, theTimeoutMilliseconds);
 	}
 
-	internal static TALDERIXAppManagementErrorCode bto(BootstrapManagementInternal* self, uint theTargetServer, global::TALDERIXApp_BootstrapCommon.BootstrapResetType theResetType)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementResetNode(BootstrapManagementInternal* self, uint theTargetServer, global::TALDERIXApp_BootstrapCommon.BootstrapResetType theResetType)
 	{
 		return NativeMethods.BootstrapResetNode(self, theTargetServer, theResetType);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btq(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementResetNodeEnd(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
 	{
 		return NativeMethods.BootstrapEndRequest(self, theCookie, theTimeoutMilliseconds);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btr(BootstrapManagementInternal* self, uint theTargetServer)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementShutdownNode(BootstrapManagementInternal* self, uint theTargetServer)
 	{
 		return NativeMethods.BootstrapShutdownNode(self, theTargetServer);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btt(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementShutdownNodeEnd(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
 	{
 		return NativeMethods.BootstrapEndRequest(self, theCookie, theTimeoutMilliseconds);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btu(BootstrapManagementInternal* self, uint theTargetServer)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementKillNode(BootstrapManagementInternal* self, uint theTargetServer)
 	{
 		return NativeMethods.BootstrapKillNode(self, theTargetServer);
 	}
 
-	internal static TALDERIXAppManagementErrorCode bub(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementDeleteLogEnd(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
 	{
 		return NativeMethods.BootstrapEndRequest(self, theCookie, theTimeoutMilliseconds);
 	}
 
-	internal static TALDERIXAppManagementErrorCode bud(BootstrapManagementInternal* self, uint theTargetServer, global::TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementGenerateThreadDump(BootstrapManagementInternal* self, uint theTargetServer, global::TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
 	{
 		return NativeMethods.BootstrapGenerateThreadDump(self, theTargetServer, theComponent);
 	}

@@ -27,8 +27,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
             BootstrapManagementInternal* num;
             this.myDiscoveryCallback = theDiscoveryCallback;
             this.myDiscoveryInterval = theDiscoveryIntervallInMilliseconds;
-            // The 184-byte native block is constructed in place by bsm, which also receives this
-            // instance so that it can call back into OnDiscovery.
+            // The 184-byte native block is constructed in place by BootstrapManagementConstruct,
+            // which also receives this instance so that it can call back into OnDiscovery.
             BootstrapManagementInternal* num1 = (BootstrapManagementInternal*)Module1.@new(184ul);
             bool flag = false;
             try
@@ -40,23 +40,25 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
                 }
                 else
                 {
-                    num = Module1.bsm(num1, this, theDiscoveryIntervallInMilliseconds);
+                    num = Module1.BootstrapManagementConstruct(num1, this, theDiscoveryIntervallInMilliseconds);
                     flag = true;
                 }
             }
             finally
             {
-                // The flag is set only after bsm returns. If bsm throws, the raw block is freed
-                // here, so nothing leaks before myInternal is assigned.
+                // The flag is set only after BootstrapManagementConstruct returns. If
+                // BootstrapManagementConstruct throws, the raw block is freed here, so nothing
+                // leaks before myInternal is assigned.
                 if (!flag)
                 {
                     Module1.delete((void*)num1);
                 }
             }
-            // The pointer is stored before bsn runs. If bsn reports an error, the native object
-            // stays attached, and Stop or Dispose must still be called to release it.
+            // The pointer is stored before BootstrapManagementStart runs. If
+            // BootstrapManagementStart reports an error, the native object stays attached, and
+            // Stop or Dispose must still be called to release it.
             this.myInternal = (void*)num;
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.bsn(num);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementStart(num);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
@@ -71,9 +73,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
             void* myInternal = this.myInternal;
             if (myInternal != null)
             {
-                // bso runs before delete so the native object is torn down while its memory is
-                // still valid.
-                Module1.bso((BootstrapManagementInternal*)myInternal);
+                // BootstrapManagementDestroy runs before delete so the native object is torn down
+                // while its memory is still valid.
+                Module1.BootstrapManagementDestroy((BootstrapManagementInternal*)myInternal);
                 Module1.delete(this.myInternal);
                 this.myInternal = null;
             }
@@ -83,7 +85,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
         {
             // This and the other node commands use the object created by Start. Before Start, or
             // after Stop, the pointer passed here is null.
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.btk((BootstrapManagementInternal*)this.myInternal, theTargetServer);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementUpdateFirmware((BootstrapManagementInternal*)this.myInternal, theTargetServer);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
@@ -93,7 +95,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
 
         public unsafe ManagementErrorCode UpdateFirmwareMulticast(uint theTargetServer)
         {
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.btn((BootstrapManagementInternal*)this.myInternal, theTargetServer);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementUpdateFirmwareMulticast((BootstrapManagementInternal*)this.myInternal, theTargetServer);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
@@ -103,7 +105,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
 
         public unsafe ManagementErrorCode UpdateFirmwareEnd(ulong theCookie, uint theTimeoutMilliseconds)
         {
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.btm((BootstrapManagementInternal*)this.myInternal, theCookie, theTimeoutMilliseconds);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementUpdateFirmwareEnd((BootstrapManagementInternal*)this.myInternal, theCookie, theTimeoutMilliseconds);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
@@ -116,7 +118,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
             // The managed enum is translated to the native one. The two are separate types, and a
             // direct cast is not used.
             TALDERIXApp_BootstrapCommon.BootstrapResetType bootstrapResetType = CLRHelper.ToBootstrapResetType(theResetType);
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.bto((BootstrapManagementInternal*)this.myInternal, theTargetServer, bootstrapResetType);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementResetNode((BootstrapManagementInternal*)this.myInternal, theTargetServer, bootstrapResetType);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
@@ -126,7 +128,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
 
         public unsafe ManagementErrorCode ResetNodeEnd(ulong theCookie, uint theTimeoutMilliseconds)
         {
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.btq((BootstrapManagementInternal*)this.myInternal, theCookie, theTimeoutMilliseconds);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementResetNodeEnd((BootstrapManagementInternal*)this.myInternal, theCookie, theTimeoutMilliseconds);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
@@ -136,7 +138,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
 
         public unsafe ManagementErrorCode ShutdownNode(uint theTargetServer)
         {
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.btr((BootstrapManagementInternal*)this.myInternal, theTargetServer);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementShutdownNode((BootstrapManagementInternal*)this.myInternal, theTargetServer);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
@@ -146,7 +148,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
 
         public unsafe ManagementErrorCode ShutdownNodeEnd(ulong theCookie, uint theTimeoutMilliseconds)
         {
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.btt((BootstrapManagementInternal*)this.myInternal, theCookie, theTimeoutMilliseconds);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementShutdownNodeEnd((BootstrapManagementInternal*)this.myInternal, theCookie, theTimeoutMilliseconds);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
@@ -156,7 +158,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
 
         public unsafe ManagementErrorCode KillNode(uint theTargetServer)
         {
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.btu((BootstrapManagementInternal*)this.myInternal, theTargetServer);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementKillNode((BootstrapManagementInternal*)this.myInternal, theTargetServer);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
@@ -166,7 +168,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
 
         public unsafe ManagementErrorCode DeleteLogEnd(ulong theCookie, uint theTimeoutMilliseconds)
         {
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.bub((BootstrapManagementInternal*)this.myInternal, theCookie, theTimeoutMilliseconds);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementDeleteLogEnd((BootstrapManagementInternal*)this.myInternal, theCookie, theTimeoutMilliseconds);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
@@ -177,7 +179,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap
         public unsafe ManagementErrorCode GenerateThreadDump(uint theTargetServer, SoftwareComponent theTargetProcess)
         {
             TALDERIXApp_BootstrapCommon.SoftwareComponent softwareComponent = CLRHelper.ToSoftwareComponent(theTargetProcess);
-            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.bud((BootstrapManagementInternal*)this.myInternal, theTargetServer, softwareComponent);
+            TALDERIXAppManagementErrorCode taldeRixAppManagementErrorCode = Module1.BootstrapManagementGenerateThreadDump((BootstrapManagementInternal*)this.myInternal, theTargetServer, softwareComponent);
             if (taldeRixAppManagementErrorCode != TALDERIXAppManagementErrorCode.BCCS_None)
             {
                 return CLRHelper.ToError(taldeRixAppManagementErrorCode);
