@@ -131,7 +131,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// The local address checks: an address of this machine.
 	/// </summary>
-	internal static bool csi(global::TALDERIXApp_Common.IPAddress* theAddress)
+	internal static bool IsLocalAddress(global::TALDERIXApp_Common.IPAddress* theAddress)
 	{
 		return NativeMethods.IsLocalAddress(theAddress->myAddress);
 	}
@@ -139,12 +139,12 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Management.Start's check; the address it accepts is the local address from then on.
 	/// </summary>
-	internal static bool ctd(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
+	internal static bool ManagementStart(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
 	{
 		return NativeMethods.ManagementStart(theAddress->myAddress);
 	}
 
-	internal static bool ctb(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
+	internal static bool IsInterfaceAddress(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
 	{
 		return NativeMethods.IsLocalAddress(theAddress->myAddress);
 	}
@@ -153,19 +153,19 @@ internal unsafe partial class Module1
 	/// No interface list is kept natively (Management.GetNetworkInterfaces reads this machine's
 	/// interfaces), so the list is left empty.
 	/// </summary>
-	internal static bool ctc(global::TALDERIXApp_BootstrapCommon.BootBlob24A* theInterfaces, bool theRefresh)
+	internal static bool GetNetworkInterfaces(global::TALDERIXApp_BootstrapCommon.BootBlob24A* theInterfaces, bool theRefresh)
 	{
 		*theInterfaces = default;
 		return true;
 	}
 
-	internal static void cww(global::TALDERIXApp_Common.BackgroundWorker* theWorker)
+	internal static void BackgroundWorkerDestroy(global::TALDERIXApp_Common.BackgroundWorker* theWorker)
 	{
 		NativeMethods.BackgroundWorkerStop(theWorker);
 		NativeMethods.Delete(theWorker);
 	}
 
-	internal static void csk(global::TALDERIXApp_Common.BackgroundWorker* theWorker)
+	internal static void BackgroundWorkerStop(global::TALDERIXApp_Common.BackgroundWorker* theWorker)
 	{
 		NativeMethods.BackgroundWorkerStop(theWorker);
 	}
@@ -175,27 +175,27 @@ internal unsafe partial class Module1
 	/// and networks the caller reads, and in thePublicIPs its public addresses of each domain;
 	/// NotFound for a server name that no node has.
 	/// </summary>
-	internal static void bwn(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
+	internal static void GatewayClusterGetNetworkConfig(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
 	{
 		NativeMethods.GatewayClusterGetNetworkConfig(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, thePublicIPs);
 	}
 
 	internal static void bwm(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
 	{
-		bwn(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, theNetworks, thePublicIPs);
+		GatewayClusterGetNetworkConfig(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, theNetworks, thePublicIPs);
 	}
 
-	internal static void cqh(global::TALDERIXApp_Common.Guid* theGuid)
+	internal static void GuidInit(global::TALDERIXApp_Common.Guid* theGuid)
 	{
 		*theGuid = default;
 	}
 
-	internal static void cqo(void* theBlock)
+	internal static void FreeMemory(void* theBlock)
 	{
 		NativeMemory.Free(theBlock);
 	}
 
-	internal static void* cri(ulong theSize)
+	internal static void* AllocateMemory(ulong theSize)
 	{
 		return NativeMemory.Alloc((nuint)theSize);
 	}
@@ -203,12 +203,12 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// The debug client needs no start-up of its own.
 	/// </summary>
-	internal static bool css()
+	internal static bool InitializeDebugClient()
 	{
 		return true;
 	}
 
-	internal static long djo(global::TALDERIXApp_Common.IPAddress* theClusterAddress)
+	internal static long ConnectCluster(global::TALDERIXApp_Common.IPAddress* theClusterAddress)
 	{
 		return NativeMethods.ConnectCluster(theClusterAddress->myAddress);
 	}
@@ -216,7 +216,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Groups the servers by their geolocation.
 	/// </summary>
-	internal static void djh(global::TALDERIXApp_Common.CommonBlob8E* theServerGeoLocation, uint theNumberOfGroups, global::TALDERIXApp_Common.ClusterConfigFlags theFlags, global::TALDERIXApp_Common.CommonBlob8T* theGroups)
+	internal static void GroupServers(global::TALDERIXApp_Common.CommonBlob8E* theServerGeoLocation, uint theNumberOfGroups, global::TALDERIXApp_Common.ClusterConfigFlags theFlags, global::TALDERIXApp_Common.CommonBlob8T* theGroups)
 	{
 		NativeMethods.GroupServers(theServerGeoLocation, theNumberOfGroups, theFlags, theGroups);
 	}
@@ -224,7 +224,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// A debug request is carried out when it is made, so sending it again does nothing.
 	/// </summary>
-	internal static void cwu(long theConnection, global::TALDERIXApp_Common.RequestData* theRequestData)
+	internal static void SendRequest(long theConnection, global::TALDERIXApp_Common.RequestData* theRequestData)
 	{
 	}
 

@@ -2,9 +2,9 @@ internal partial class Module1
 {
 	internal unsafe static global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode BootstrapCheckLocalAddress(global::TALDERIXApp_ManagementAPI.BootstrapManagementInternal* self, global::TALDERIXApp_Common.IPAddress* theLocalIP)
 	{
-		// The local address is accepted only when csi reports it usable; otherwise the caller gets
-		// InvalidLocalAddress rather than a generic failure.
-		if (csi(theLocalIP))
+		// The local address is accepted only when IsLocalAddress reports it usable; otherwise the
+		// caller gets InvalidLocalAddress rather than a generic failure.
+		if (IsLocalAddress(theLocalIP))
 		{
 			return global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.None;
 		}
@@ -62,7 +62,7 @@ internal partial class Module1
 	{
 		// A rejected address is reported as InitializationFailed, not as an address error, so
 		// callers cannot tell the two apart by code.
-		if (ctd(theAddress))
+		if (ManagementStart(theAddress))
 		{
 			return global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.None;
 		}
@@ -75,16 +75,17 @@ internal partial class Module1
 
 	internal unsafe static global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode LoadInterfaces(global::TALDERIXApp_BootstrapCommon.BootBlob24A* theInterfaces)
 	{
-		// The result of ctc is ignored and None is always returned, whatever the interfaces hold.
-		ctc(theInterfaces, false);
+		// The result of GetNetworkInterfaces is ignored and None is always returned, whatever the
+		// interfaces hold.
+		GetNetworkInterfaces(theInterfaces, false);
 		return global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.None;
 	}
 
 	internal unsafe static global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode CheckInterfaceAddress(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
 	{
-		// AddressNotAssigned is returned when ctb rejects the address, which callers can use to
-		// tell it apart from other failures.
-		if (!ctb(theAddress))
+		// AddressNotAssigned is returned when IsInterfaceAddress rejects the address, which callers
+		// can use to tell it apart from other failures.
+		if (!IsInterfaceAddress(theAddress))
 		{
 			return global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.AddressNotAssigned;
 		}
@@ -95,19 +96,19 @@ internal partial class Module1
 	{
 		// The cluster object is treated as a BackgroundWorker, so destroy and stop act on its
 		// worker part.
-		cww((global::TALDERIXApp_Common.BackgroundWorker*)self);
+		BackgroundWorkerDestroy((global::TALDERIXApp_Common.BackgroundWorker*)self);
 	}
 
 	internal unsafe static void GatewayClusterStop(global::TALDERIXApp_ManagementAPI.GatewayClusterInternal* self)
 	{
-		csk((global::TALDERIXApp_Common.BackgroundWorker*)self);
+		BackgroundWorkerStop((global::TALDERIXApp_Common.BackgroundWorker*)self);
 	}
 
 	internal unsafe static void GatewayClusterGetStatus(global::TALDERIXApp_ManagementAPI.GatewayClusterInternal* self, global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
 	{
 		// Error code 15 from the first call triggers exactly one call to bwm with the same
 		// buffers; any other code, including a second 15, is left as the result.
-		bwn(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, theNetworks, thePublicIPs);
+		GatewayClusterGetNetworkConfig(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, theNetworks, thePublicIPs);
 		// The code is read as the first int of the error structure.
 		if (*(int*)theError == 15)
 		{
@@ -152,8 +153,8 @@ internal partial class Module1
 
 	internal unsafe static global::TALDERIXApp_GatewayCommon.GatewayFilesystemNode* GatewayFilesystemNodeInit(global::TALDERIXApp_GatewayCommon.GatewayFilesystemNode* self)
 	{
-		// The node starts with a Guid, which cqh initializes in place.
-		cqh((global::TALDERIXApp_Common.Guid*)self);
+		// The node starts with a Guid, which GuidInit initializes in place.
+		GuidInit((global::TALDERIXApp_Common.Guid*)self);
 		return self;
 	}
 
@@ -185,7 +186,7 @@ internal partial class Module1
 	internal unsafe static global::TALDERIXApp_GatewayCommon.FileExtent* FileExtentInit(global::TALDERIXApp_GatewayCommon.FileExtent* self)
 	{
 		// Like GatewayFilesystemNodeInit, only the leading Guid is initialized here.
-		cqh((global::TALDERIXApp_Common.Guid*)self);
+		GuidInit((global::TALDERIXApp_Common.Guid*)self);
 		return self;
 	}
 
@@ -266,23 +267,23 @@ internal partial class Module1
 	{
 		// Frees the pointer held in the slot without clearing it, so the handle must not be freed
 		// again.
-		cqo(*(void**)self);
+		FreeMemory(*(void**)self);
 	}
 
 	internal unsafe static global::msclr.interop.details.ManagedBufferHandle* BufferAllocate(global::msclr.interop.details.ManagedBufferHandle* self, ulong _size)
 	{
-		*(void**)self = cri(_size);
+		*(void**)self = AllocateMemory(_size);
 		return self;
 	}
 
 	internal unsafe static void StorageClusterDestroy(global::TALDERIXApp_ManagementAPI.StorageClusterInternal* self)
 	{
-		cww((global::TALDERIXApp_Common.BackgroundWorker*)self);
+		BackgroundWorkerDestroy((global::TALDERIXApp_Common.BackgroundWorker*)self);
 	}
 
 	internal unsafe static void StorageClusterStop(global::TALDERIXApp_ManagementAPI.StorageClusterInternal* self)
 	{
-		csk((global::TALDERIXApp_Common.BackgroundWorker*)self);
+		BackgroundWorkerStop((global::TALDERIXApp_Common.BackgroundWorker*)self);
 	}
 
 	[global::System.Security.SecuritySafeCritical]
@@ -318,13 +319,13 @@ internal partial class Module1
 
 	internal unsafe static global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode DebugManagementInitialize(global::TALDERIXApp_ManagementAPI.DebugManagementInternal* self, global::TALDERIXApp_Common.IPAddress* theClusterAddress)
 	{
-		// Fails before touching the slot when css reports false; on success the slot holds the
-		// value djo returns for the cluster address.
-		if (!css())
+		// Fails before touching the slot when InitializeDebugClient reports false; on success the
+		// slot holds the value ConnectCluster returns for the cluster address.
+		if (!InitializeDebugClient())
 		{
 			return global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.InitializationFailed;
 		}
-		*(long*)self = djo(theClusterAddress);
+		*(long*)self = ConnectCluster(theClusterAddress);
 		return global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.None;
 	}
 
@@ -335,8 +336,8 @@ internal partial class Module1
 	internal unsafe static global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode DebugManagementConfigure(global::TALDERIXApp_ManagementAPI.DebugManagementInternal* self, global::TALDERIXApp_Common.CommonBlob8E* theServerGeoLocation, int theNumberOfGroups, global::TALDERIXApp_Common.ClusterConfigFlags theFlags, global::TALDERIXApp_Common.CommonBlob14936A* theGroups)
 	{
 		// The group count is cast to uint, so a negative count turns into a very large one; the
-		// result of djh is not checked.
-		djh(theServerGeoLocation, (uint)theNumberOfGroups, theFlags, (global::TALDERIXApp_Common.CommonBlob8T*)theGroups);
+		// result of GroupServers is not checked.
+		GroupServers(theServerGeoLocation, (uint)theNumberOfGroups, theFlags, (global::TALDERIXApp_Common.CommonBlob8T*)theGroups);
 		return global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode.None;
 	}
 
@@ -346,7 +347,7 @@ internal partial class Module1
 		// DebugManagementInitialize.
 		if (theRequestData != null)
 		{
-			cwu(*(long*)self, (global::TALDERIXApp_Common.RequestData*)theRequestData);
+			SendRequest(*(long*)self, (global::TALDERIXApp_Common.RequestData*)theRequestData);
 		}
 	}
 
