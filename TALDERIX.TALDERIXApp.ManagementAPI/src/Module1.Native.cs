@@ -31,17 +31,17 @@ internal abstract class TALDERIXApp_ManagementAPI : TALDERIX.TALDERIXApp.Managem
 internal unsafe partial class Module1
 {
 	internal static bool bol;
-	internal static bool bos;
-	internal static bool bop;
+	internal static bool myNativeInitialized;
+	internal static bool myNativeStartedHere;
 	internal static bool boj;
-	internal static int bon;
-	internal static int boh;
-	internal static int bom;
-	internal static long bqu;
-	internal static int bqv;
-	internal static delegate*<void>* bqs;
-	internal static delegate*<void>* bqw;
-	internal static ulong bqt;
+	internal static int myDomainInitialized;
+	internal static int myDomainUnloaded;
+	internal static int myInitializedDomainCount;
+	internal static long myLockHandle;
+	internal static int myLockReferenceCount;
+	internal static delegate*<void>* __onexitbegin_m;
+	internal static delegate*<void>* __onexitend_m;
+	internal static ulong __exit_list_size_m;
 	internal static delegate*<void>* __onexitbegin_app_domain;
 	internal static delegate*<void>* __onexitend_app_domain;
 	internal static ulong __exit_list_size_app_domain;
@@ -246,16 +246,16 @@ internal unsafe partial class Module1
 		return false;
 	}
 
-	internal static bool cny()
+	internal static bool HasNativeStartup()
 	{
 		return false;
 	}
 
-	internal static void cob()
+	internal static void InitializeDefaultDomain()
 	{
 	}
 
-	internal static void coi(global::b.LanguageSupport* self)
+	internal static void LanguageSupportInitializeStages(global::NativeLanguage.LanguageSupport* self)
 	{
 	}
 
@@ -264,17 +264,17 @@ internal unsafe partial class Module1
 		myLockObject = null;
 	}
 
-	internal static void coy(object theValue)
+	internal static void StoreLockObject(object theValue)
 	{
 		myLockObject = theValue;
 	}
 
-	internal static object coz()
+	internal static object GetLockObject()
 	{
 		return myLockObject;
 	}
 
-	internal static void cpa()
+	internal static void DestroyLockObject()
 	{
 		myLockObject = null;
 	}
@@ -301,7 +301,7 @@ internal unsafe partial class Module1
 
 	internal static void _exit_callback()
 	{
-		RunExitList(bqs, bqw);
+		RunExitList(__onexitbegin_m, __onexitend_m);
 	}
 
 	internal static void _app_exit_callback()
@@ -351,7 +351,7 @@ internal struct MutexHandle { internal nint myHandle; }
 internal struct StreamHandle { internal nint myHandle; }
 internal struct PipeHandle { internal nint myHandle; }
 
-namespace b
+namespace NativeLanguage
 {
 	/// <summary>
 	/// The C++/CLI runtime's module support: the load message handle.

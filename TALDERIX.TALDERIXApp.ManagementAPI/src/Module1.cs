@@ -384,17 +384,17 @@ internal partial class Module1
 
 	internal static void ThrowNestedModuleLoadException(global::System.Exception innerException, global::System.Exception nestedException)
 	{
-		throw new global::b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+		throw new global::NativeLanguage.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
 	}
 
 	internal static void ThrowModuleLoadException(string errorMessage)
 	{
-		throw new global::b.ModuleLoadException(errorMessage);
+		throw new global::NativeLanguage.ModuleLoadException(errorMessage);
 	}
 
 	internal static void ThrowModuleLoadException(string errorMessage, global::System.Exception innerException)
 	{
-		throw new global::b.ModuleLoadException(errorMessage, innerException);
+		throw new global::NativeLanguage.ModuleLoadException(errorMessage, innerException);
 	}
 
 	internal static void RegisterModuleUninitializer(global::System.EventHandler handler)
@@ -421,10 +421,10 @@ internal partial class Module1
 	[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool NeedsNativeInitialization()
 	{
-		// Native init is needed when either startup mode is reported by cnx or cny and its
-		// matching flag is still unset, the second case also requiring the startup state to be
+		// Native init is needed when either startup mode is reported by cnx or HasNativeStartup and
+		// its matching flag is still unset, the second case also requiring the startup state to be
 		// not_initialized.
-		return cnx() && !bol || cny() && !bos && __scrt_current_native_startup_state == global::__scrt_native_startup_state.not_initialized;
+		return cnx() && !bol || HasNativeStartup() && !myNativeInitialized && __scrt_current_native_startup_state == global::__scrt_native_startup_state.not_initialized;
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -434,16 +434,17 @@ internal partial class Module1
 	}
 
 	[global::System.Security.SecuritySafeCritical]
-	internal unsafe static void LanguageSupportInitializeDefaultDomain(global::b.LanguageSupport* self)
+	internal unsafe static void LanguageSupportInitializeDefaultDomain(global::NativeLanguage.LanguageSupport* self)
 	{
-		// The message is stored first so that, if cob throws, the load error names this stage.
+		// The message is stored first so that, if InitializeDefaultDomain throws, the load error
+		// names this stage.
 		MessageHandleAssign((global::PipeHandle*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		cob();
+		InitializeDefaultDomain();
 	}
 
 	[global::System.Diagnostics.DebuggerStepThrough]
 	[global::System.Security.SecurityCritical]
-	internal unsafe static void LanguageSupportInitializeUninitializer(global::b.LanguageSupport* self)
+	internal unsafe static void LanguageSupportInitializeUninitializer(global::NativeLanguage.LanguageSupport* self)
 	{
 		// Same pattern: set the message before the step it describes.
 		MessageHandleAssign((global::PipeHandle*)self, "The C++ module failed to load during registration for the unload events.\n");
@@ -460,17 +461,17 @@ internal partial class Module1
 	internal unsafe static int UninitializeDefaultDomain(void* cookie)
 	{
 		// Runs the exit callbacks before clearing state; native teardown through _cexit only
-		// happens if bop says it was started here, and then the state returns to not_initialized
-		// so a later load can start again.
+		// happens if myNativeStartedHere says it was started here, and then the state returns to
+		// not_initialized so a later load can start again.
 		_exit_callback();
 		bol = false;
-		if (bop)
+		if (myNativeStartedHere)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = global::__scrt_native_startup_state.not_initialized;
-			bop = false;
+			myNativeStartedHere = false;
 		}
-		bos = false;
+		myNativeInitialized = false;
 		return 0;
 	}
 
@@ -479,13 +480,13 @@ internal partial class Module1
 	[global::System.Security.SecurityCritical]
 	internal static void DomainUnload(object sender, global::System.EventArgs e)
 	{
-		// bon must be set, and the exchange on boh makes the body run at most once even if unload
-		// is raised more than once.
-		if (bon != 0 && global::System.Threading.Interlocked.Exchange(ref boh, 1) == 0)
+		// myDomainInitialized must be set, and the exchange on myDomainUnloaded makes the body run
+		// at most once even if unload is raised more than once.
+		if (myDomainInitialized != 0 && global::System.Threading.Interlocked.Exchange(ref myDomainUnloaded, 1) == 0)
 		{
 			// The count is decremented before the callbacks run; only the caller that takes it to
 			// zero calls col.
-			bool flag = global::System.Threading.Interlocked.Decrement(ref bom) == 0;
+			bool flag = global::System.Threading.Interlocked.Decrement(ref myInitializedDomainCount) == 0;
 			RunAppExitCallback();
 			if (flag)
 			{
@@ -497,13 +498,13 @@ internal partial class Module1
 	[global::System.Diagnostics.DebuggerStepThrough]
 	[global::System.Runtime.ConstrainedExecution.ReliabilityContract(global::System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, global::System.Runtime.ConstrainedExecution.Cer.Success)]
 	[global::System.Security.SecurityCritical]
-	internal unsafe static void LanguageSupportCleanup(global::b.LanguageSupport* self, global::System.Exception innerException)
+	internal unsafe static void LanguageSupportCleanup(global::NativeLanguage.LanguageSupport* self, global::System.Exception innerException)
 	{
 		try
 		{
 			// Undoes the increment made in LanguageSupportInitialize, following the same order as
 			// DomainUnload.
-			bool flag = global::System.Threading.Interlocked.Decrement(ref bom) == 0;
+			bool flag = global::System.Threading.Interlocked.Decrement(ref myInitializedDomainCount) == 0;
 			RunAppExitCallback();
 			if (flag)
 			{
@@ -519,14 +520,14 @@ internal partial class Module1
 	}
 
 	[global::System.Security.SecurityCritical]
-	internal unsafe static global::b.LanguageSupport* LanguageSupportConstruct(global::b.LanguageSupport* self)
+	internal unsafe static global::NativeLanguage.LanguageSupport* LanguageSupportConstruct(global::NativeLanguage.LanguageSupport* self)
 	{
 		MessageHandleAlloc((global::PipeHandle*)self);
 		return self;
 	}
 
 	[global::System.Security.SecurityCritical]
-	internal unsafe static void LanguageSupportDestroy(global::b.LanguageSupport* self)
+	internal unsafe static void LanguageSupportDestroy(global::NativeLanguage.LanguageSupport* self)
 	{
 		MessageHandleFree((global::PipeHandle*)self);
 	}
@@ -534,7 +535,7 @@ internal partial class Module1
 	[global::System.Runtime.ConstrainedExecution.ReliabilityContract(global::System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, global::System.Runtime.ConstrainedExecution.Cer.Success)]
 	[global::System.Diagnostics.DebuggerStepThrough]
 	[global::System.Security.SecurityCritical]
-	internal unsafe static void LanguageSupportInitialize(global::b.LanguageSupport* self)
+	internal unsafe static void LanguageSupportInitialize(global::NativeLanguage.LanguageSupport* self)
 	{
 		bool flag = false;
 		global::System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
@@ -551,10 +552,10 @@ internal partial class Module1
 			{
 				// The increment sits in a finally so that, once made, flag is always set and the
 				// catch knows to undo it.
-				global::System.Threading.Interlocked.Increment(ref bom);
+				global::System.Threading.Interlocked.Increment(ref myInitializedDomainCount);
 				flag = true;
 			}
-			coi(self);
+			LanguageSupportInitializeStages(self);
 		}
 		catch (global::System.Exception val)
 		{
@@ -627,9 +628,9 @@ internal partial class Module1
 	internal unsafe static global::System.ValueType GetLockHandle()
 	{
 		// Zero means no handle; otherwise the stored value is boxed back into a GCHandle.
-		if (bqu != 0L)
+		if (myLockHandle != 0L)
 		{
-			return global::System.Runtime.InteropServices.GCHandle.FromIntPtr(new global::System.IntPtr(bqu));
+			return global::System.Runtime.InteropServices.GCHandle.FromIntPtr(new global::System.IntPtr(myLockHandle));
 		}
 		return null;
 	}
@@ -638,9 +639,9 @@ internal partial class Module1
 	[global::System.Security.SecurityCritical]
 	internal unsafe static void SetLockObject(object value)
 	{
-		// The old value is cleared before coy stores the new object.
-		bqu = 0L;
-		coy(value);
+		// The old value is cleared before StoreLockObject stores the new object.
+		myLockHandle = 0L;
+		StoreLockObject(value);
 	}
 
 	[global::System.Security.SecurityCritical]
@@ -648,7 +649,7 @@ internal partial class Module1
 	[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool IsLockCreated()
 	{
-		return coz() != null;
+		return GetLockObject() != null;
 	}
 
 	[global::System.Diagnostics.DebuggerStepThrough]
@@ -660,21 +661,21 @@ internal partial class Module1
 		if (!IsLockCreated())
 		{
 			SetLockObject(new object());
-			bqv = 0;
+			myLockReferenceCount = 0;
 		}
-		bqv = bqv + 1;
+		myLockReferenceCount = myLockReferenceCount + 1;
 	}
 
 	[global::System.Security.SecurityCritical]
 	[global::System.Diagnostics.DebuggerStepThrough]
 	internal static void ReleaseLockReference()
 	{
-		// The lock is torn down by cpa only when the count reaches exactly zero; a release without
-		// a matching add takes it below zero and never tears down.
-		bqv = bqv - 1;
-		if (bqv == 0)
+		// The lock is torn down by DestroyLockObject only when the count reaches exactly zero; a
+		// release without a matching add takes it below zero and never tears down.
+		myLockReferenceCount = myLockReferenceCount - 1;
+		if (myLockReferenceCount == 0)
 		{
-			cpa();
+			DestroyLockObject();
 		}
 	}
 
@@ -682,14 +683,14 @@ internal partial class Module1
 	[global::System.Security.SecurityCritical]
 	internal static void EnterLock()
 	{
-		global::System.Threading.Monitor.Enter(coz());
+		global::System.Threading.Monitor.Enter(GetLockObject());
 	}
 
 	[global::System.Diagnostics.DebuggerStepThrough]
 	[global::System.Security.SecurityCritical]
 	internal static void ExitLock()
 	{
-		global::System.Threading.Monitor.Exit(coz());
+		global::System.Threading.Monitor.Exit(GetLockObject());
 	}
 
 	[global::System.Security.SecurityCritical]
@@ -751,9 +752,9 @@ internal partial class Module1
 			global::System.IntPtr intPtr = global::System.Runtime.InteropServices.Marshal.AllocHGlobal(256);
 			// The table pointer is kept encoded; begin and end both start at it, so the list
 			// starts empty.
-			bqs = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
-			bqw = bqs;
-			bqt = 32uL;
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32uL;
 			result = 1;
 		}
 		return result;
@@ -778,7 +779,7 @@ internal partial class Module1
 	[global::System.Diagnostics.DebuggerStepThrough]
 	internal static global::System.ModuleHandle GetThisModuleHandle()
 	{
-		return typeof(b.ThisModule).Module.ModuleHandle;
+		return typeof(NativeLanguage.ThisModule).Module.ModuleHandle;
 	}
 
 	[global::System.Diagnostics.DebuggerStepThrough]
