@@ -10,7 +10,7 @@ internal partial class Module1
 	/// <summary>
 	/// Copies the 16 bytes of A_1 into A_0.
 	/// </summary>
-	internal unsafe static void ms(global::MeltaNex.Guid* A_0, global::MeltaNex.Guid* A_1)
+	internal unsafe static void GuidCopy(global::MeltaNex.Guid* A_0, global::MeltaNex.Guid* A_1)
 	{
 		Buffer.MemoryCopy(A_1, A_0, sizeof(global::MeltaNex.Guid), sizeof(global::MeltaNex.Guid));
 	}
@@ -18,7 +18,7 @@ internal partial class Module1
 	/// <summary>
 	/// Frees a buffer of the C runtime's heap; a null pointer is ignored.
 	/// </summary>
-	internal unsafe static void mr(sbyte* A_0)
+	internal unsafe static void FreeNativeBuffer(sbyte* A_0)
 	{
 		Marshal.FreeHGlobal((IntPtr)A_0);
 	}

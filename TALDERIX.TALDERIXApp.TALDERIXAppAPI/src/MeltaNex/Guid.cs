@@ -10,7 +10,7 @@ namespace MeltaNex {
         
         [System.Runtime.CompilerServices.SpecialName()]
         public static unsafe void CopyFrom(Guid* A_0, Guid* A_1) {
-            Module1.ms(A_0, A_1);
+            Module1.GuidCopy(A_0, A_1);
         }
     }
 }

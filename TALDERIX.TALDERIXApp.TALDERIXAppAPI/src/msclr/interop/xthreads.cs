@@ -61,13 +61,13 @@ namespace msclr.interop {
         private unsafe sbyte* _ptr;
         
         private unsafe void ReleaseBuffer() {
-            Module1.mr(this._ptr);
+            Module1.FreeNativeBuffer(this._ptr);
         }
         
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions()]
         protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
             if (disposing) {
-                Module1.mr(this._ptr);
+                Module1.FreeNativeBuffer(this._ptr);
             }
             else {
                 this.ReleaseBuffer();
