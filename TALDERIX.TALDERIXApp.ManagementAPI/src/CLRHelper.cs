@@ -1331,8 +1331,8 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
         /// </summary>
         internal unsafe static void
         ToGatewayNetworkConfig(
-            TALDERIXApp_Common.CommonBlob10304A* theInfo,
-            TALDERIXApp_Common.CommonBlob1008A* thePublicIPs,
+            TALDERIXApp_Common.GatewayNodeInfo* theInfo,
+            TALDERIXApp_Common.GatewayNodePublicIPs* thePublicIPs,
             Gateway.GatewayNetworkConfig theDestination
         )
         {

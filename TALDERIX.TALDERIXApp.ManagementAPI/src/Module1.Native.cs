@@ -153,7 +153,7 @@ internal unsafe partial class Module1
 	/// No interface list is kept natively (Management.GetNetworkInterfaces reads this machine's
 	/// interfaces), so the list is left empty.
 	/// </summary>
-	internal static bool GetNetworkInterfaces(global::TALDERIXApp_BootstrapCommon.BootBlob24A* theInterfaces, bool theRefresh)
+	internal static bool GetNetworkInterfaces(global::TALDERIXApp_BootstrapCommon.NetworkInterfaceList* theInterfaces, bool theRefresh)
 	{
 		*theInterfaces = default;
 		return true;
@@ -175,12 +175,12 @@ internal unsafe partial class Module1
 	/// and networks the caller reads, and in thePublicIPs its public addresses of each domain;
 	/// NotFound for a server name that no node has.
 	/// </summary>
-	internal static void GatewayClusterGetNetworkConfig(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
+	internal static void GatewayClusterGetNetworkConfig(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.GatewayNodeInfo* theInfo, global::TALDERIXApp_Common.GatewayNodeNetworks* theNetworks, global::TALDERIXApp_Common.GatewayNodePublicIPs* thePublicIPs)
 	{
 		NativeMethods.GatewayClusterGetNetworkConfig(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, thePublicIPs);
 	}
 
-	internal static void bwm(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
+	internal static void bwm(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.GatewayNodeInfo* theInfo, global::TALDERIXApp_Common.GatewayNodeNetworks* theNetworks, global::TALDERIXApp_Common.GatewayNodePublicIPs* thePublicIPs)
 	{
 		GatewayClusterGetNetworkConfig(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, theNetworks, thePublicIPs);
 	}
@@ -216,7 +216,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Groups the servers by their geolocation.
 	/// </summary>
-	internal static void GroupServers(global::TALDERIXApp_Common.CommonBlob8E* theServerGeoLocation, uint theNumberOfGroups, global::TALDERIXApp_Common.ClusterConfigFlags theFlags, global::TALDERIXApp_Common.CommonBlob8T* theGroups)
+	internal static void GroupServers(global::TALDERIXApp_Common.ServerGeoLocation* theServerGeoLocation, uint theNumberOfGroups, global::TALDERIXApp_Common.ClusterConfigFlags theFlags, global::TALDERIXApp_Common.CommonBlob8T* theGroups)
 	{
 		NativeMethods.GroupServers(theServerGeoLocation, theNumberOfGroups, theFlags, theGroups);
 	}

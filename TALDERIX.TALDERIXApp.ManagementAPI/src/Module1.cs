@@ -73,7 +73,7 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode LoadInterfaces(global::TALDERIXApp_BootstrapCommon.BootBlob24A* theInterfaces)
+	internal unsafe static global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode LoadInterfaces(global::TALDERIXApp_BootstrapCommon.NetworkInterfaceList* theInterfaces)
 	{
 		// The result of GetNetworkInterfaces is ignored and None is always returned, whatever the
 		// interfaces hold.
@@ -104,7 +104,7 @@ internal partial class Module1
 		BackgroundWorkerStop((global::TALDERIXApp_Common.BackgroundWorker*)self);
 	}
 
-	internal unsafe static void GatewayClusterGetStatus(global::TALDERIXApp_ManagementAPI.GatewayClusterInternal* self, global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
+	internal unsafe static void GatewayClusterGetStatus(global::TALDERIXApp_ManagementAPI.GatewayClusterInternal* self, global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.GatewayNodeInfo* theInfo, global::TALDERIXApp_Common.GatewayNodeNetworks* theNetworks, global::TALDERIXApp_Common.GatewayNodePublicIPs* thePublicIPs)
 	{
 		// Error code 15 from the first call triggers exactly one call to bwm with the same
 		// buffers; any other code, including a second 15, is left as the result.
@@ -333,7 +333,7 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode DebugManagementConfigure(global::TALDERIXApp_ManagementAPI.DebugManagementInternal* self, global::TALDERIXApp_Common.CommonBlob8E* theServerGeoLocation, int theNumberOfGroups, global::TALDERIXApp_Common.ClusterConfigFlags theFlags, global::TALDERIXApp_Common.CommonBlob14936A* theGroups)
+	internal unsafe static global::TALDERIXApp_ManagementAPI.TALDERIXAppManagementErrorCode DebugManagementConfigure(global::TALDERIXApp_ManagementAPI.DebugManagementInternal* self, global::TALDERIXApp_Common.ServerGeoLocation* theServerGeoLocation, int theNumberOfGroups, global::TALDERIXApp_Common.ClusterConfigFlags theFlags, global::TALDERIXApp_Common.CommonBlob14936A* theGroups)
 	{
 		// The group count is cast to uint, so a negative count turns into a very large one; the
 		// result of GroupServers is not checked.
@@ -376,7 +376,7 @@ internal partial class Module1
 		return self;
 	}
 
-	internal unsafe static global::TALDERIXApp_Common.CommonBlob8E* GeoLocationCopy(global::TALDERIXApp_Common.CommonBlob8E* self, global::TALDERIXApp_Common.CommonBlob8E* other)
+	internal unsafe static global::TALDERIXApp_Common.ServerGeoLocation* GeoLocationCopy(global::TALDERIXApp_Common.ServerGeoLocation* self, global::TALDERIXApp_Common.ServerGeoLocation* other)
 	{
 		// Returns self unchanged; nothing is copied from other.
 		return self;

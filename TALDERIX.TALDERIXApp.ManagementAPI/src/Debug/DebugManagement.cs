@@ -145,7 +145,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Debug
       List<NativeMethods.ServerLocation> locations = new List<NativeMethods.ServerLocation>();
       foreach (KeyValuePair<int, GeoLocation> server in theServers)
         locations.Add(new NativeMethods.ServerLocation { ServerName = server.Key, Latitude = server.Value.Latitude, Longitude = server.Value.Longitude, Location = server.Value.Location });
-      Common.CommonBlob8E geoLocation;
+      Common.ServerGeoLocation geoLocation;
       Common.CommonBlob14936A groups;
       GCHandle locationHandle = GCHandle.Alloc(locations);
       *(nint*)&geoLocation = GCHandle.ToIntPtr(locationHandle);

@@ -607,9 +607,9 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI.Gateway
     {
       TALDERIXAppManagementError error;
       sbyte* ntpServer = stackalloc sbyte[256];
-      Common.CommonBlob10304A info;
-      Common.CommonBlob184A networks;
-      Common.CommonBlob1008A publicIPs;
+      Common.GatewayNodeInfo info;
+      Common.GatewayNodeNetworks networks;
+      Common.GatewayNodePublicIPs publicIPs;
       Module1.GatewayClusterGetStatus((GatewayClusterInternal*)myInternal, &error, theServerName, ntpServer, 256, &info, &networks, &publicIPs);
       if (error.myCode == 0)
       {

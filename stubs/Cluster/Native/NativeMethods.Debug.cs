@@ -176,7 +176,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// name with UseLocation, the same latitude and longitude without) stay together; while there
     /// are more sites than groups, the two nearest are joined.
     /// </summary>
-    internal static void GroupServers(TALDERIXApp_Common.CommonBlob8E* theServerLocations, uint theNumberOfGroups, TALDERIXApp_Common.ClusterConfigFlags theFlags, TALDERIXApp_Common.CommonBlob8T* theGroups)
+    internal static void GroupServers(TALDERIXApp_Common.ServerGeoLocation* theServerLocations, uint theNumberOfGroups, TALDERIXApp_Common.ClusterConfigFlags theFlags, TALDERIXApp_Common.CommonBlob8T* theGroups)
     {
       List<ServerLocation> servers = Target<List<ServerLocation>>(*(nint*)theServerLocations);
       bool useLocation = (theFlags & TALDERIXApp_Common.ClusterConfigFlags.UseLocation) != 0;

@@ -28,7 +28,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// interfaces and networks the caller reads and then releases, and thePublicIPs what the
     /// domains of the cluster were told the node serves of them (SetDomainInformation).
     /// </summary>
-    internal static void GatewayClusterGetNetworkConfig(GatewayClusterInternal* self, TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theCapacity, TALDERIXApp_Common.CommonBlob10304A* theInfo, TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
+    internal static void GatewayClusterGetNetworkConfig(GatewayClusterInternal* self, TALDERIXApp_ManagementAPI.TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theCapacity, TALDERIXApp_Common.GatewayNodeInfo* theInfo, TALDERIXApp_Common.GatewayNodePublicIPs* thePublicIPs)
     {
       theInfo->myNode = 0;
       thePublicIPs->myPublicIPs = 0;

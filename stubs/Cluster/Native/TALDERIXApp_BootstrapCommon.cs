@@ -125,7 +125,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// A list of network interfaces (begin, end and capacity).
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 24)]
-    public struct BootBlob24A
+    public struct NetworkInterfaceList
     {
     }
   }

@@ -307,7 +307,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    public struct CommonBlob8E
+    public struct ServerGeoLocation
     {
     }
 
@@ -317,7 +317,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 184)]
-    public struct CommonBlob184A
+    public struct GatewayNodeNetworks
     {
     }
 
@@ -326,7 +326,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// for the node (domain id and the metadata its caller set), which the reader frees.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 1008)]
-    public struct CommonBlob1008A
+    public struct GatewayNodePublicIPs
     {
       public nint myPublicIPs;
     }
@@ -336,7 +336,7 @@ namespace TALDERIX.TALDERIXApp.ManagementAPI
     /// frees.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 10304)]
-    public struct CommonBlob10304A
+    public struct GatewayNodeInfo
     {
       public nint myNode;
     }
