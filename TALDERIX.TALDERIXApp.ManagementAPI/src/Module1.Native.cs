@@ -31,17 +31,17 @@ internal abstract class TALDERIXApp_ManagementAPI : TALDERIX.TALDERIXApp.Managem
 internal unsafe partial class Module1
 {
 	internal static bool bol;
-	internal static bool bos;
-	internal static bool bop;
+	internal static bool myNativeInitialized;
+	internal static bool myNativeStartedHere;
 	internal static bool boj;
-	internal static int bon;
-	internal static int boh;
-	internal static int bom;
-	internal static long bqu;
-	internal static int bqv;
-	internal static delegate*<void>* bqs;
-	internal static delegate*<void>* bqw;
-	internal static ulong bqt;
+	internal static int myDomainInitialized;
+	internal static int myDomainUnloaded;
+	internal static int myInitializedDomainCount;
+	internal static long myLockHandle;
+	internal static int myLockReferenceCount;
+	internal static delegate*<void>* __onexitbegin_m;
+	internal static delegate*<void>* __onexitend_m;
+	internal static ulong __exit_list_size_m;
 	internal static delegate*<void>* __onexitbegin_app_domain;
 	internal static delegate*<void>* __onexitend_app_domain;
 	internal static ulong __exit_list_size_app_domain;
@@ -63,67 +63,67 @@ internal unsafe partial class Module1
 	/// Constructs the bootstrap service client in place; discovery reports go to
 	/// theManagement.OnDiscovery.
 	/// </summary>
-	internal static BootstrapManagementInternal* bsm(BootstrapManagementInternal* self, TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap.BootstrapManagement theManagement, int theDiscoveryInterval)
+	internal static BootstrapManagementInternal* BootstrapManagementConstruct(BootstrapManagementInternal* self, TALDERIX.TALDERIXApp.ManagementAPI.Bootstrap.BootstrapManagement theManagement, int theDiscoveryInterval)
 	{
 		return NativeMethods.BootstrapCreate(self, theManagement.OnDiscovery, theDiscoveryInterval);
 	}
 
-	internal static TALDERIXAppManagementErrorCode bsn(BootstrapManagementInternal* self)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementStart(BootstrapManagementInternal* self)
 	{
 		return NativeMethods.BootstrapStart(self);
 	}
 
-	internal static void bso(BootstrapManagementInternal* self)
+	internal static void BootstrapManagementDestroy(BootstrapManagementInternal* self)
 	{
 		NativeMethods.BootstrapStop(self);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btk(BootstrapManagementInternal* self, uint theTargetServer)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementUpdateFirmware(BootstrapManagementInternal* self, uint theTargetServer)
 	{
 		return NativeMethods.BootstrapUpdateFirmware(self, theTargetServer);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btn(BootstrapManagementInternal* self, uint theTargetServer)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementUpdateFirmwareMulticast(BootstrapManagementInternal* self, uint theTargetServer)
 	{
 		return NativeMethods.BootstrapUpdateFirmwareMulticast(self, theTargetServer);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btm(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementUpdateFirmwareEnd(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
 	{
 		return NativeMethods.BootstrapEndRequest(self, theCookie, theTimeoutMilliseconds);
 	}
 
-	internal static TALDERIXAppManagementErrorCode bto(BootstrapManagementInternal* self, uint theTargetServer, global::TALDERIXApp_BootstrapCommon.BootstrapResetType theResetType)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementResetNode(BootstrapManagementInternal* self, uint theTargetServer, global::TALDERIXApp_BootstrapCommon.BootstrapResetType theResetType)
 	{
 		return NativeMethods.BootstrapResetNode(self, theTargetServer, theResetType);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btq(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementResetNodeEnd(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
 	{
 		return NativeMethods.BootstrapEndRequest(self, theCookie, theTimeoutMilliseconds);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btr(BootstrapManagementInternal* self, uint theTargetServer)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementShutdownNode(BootstrapManagementInternal* self, uint theTargetServer)
 	{
 		return NativeMethods.BootstrapShutdownNode(self, theTargetServer);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btt(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementShutdownNodeEnd(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
 	{
 		return NativeMethods.BootstrapEndRequest(self, theCookie, theTimeoutMilliseconds);
 	}
 
-	internal static TALDERIXAppManagementErrorCode btu(BootstrapManagementInternal* self, uint theTargetServer)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementKillNode(BootstrapManagementInternal* self, uint theTargetServer)
 	{
 		return NativeMethods.BootstrapKillNode(self, theTargetServer);
 	}
 
-	internal static TALDERIXAppManagementErrorCode bub(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementDeleteLogEnd(BootstrapManagementInternal* self, ulong theCookie, uint theTimeoutMilliseconds)
 	{
 		return NativeMethods.BootstrapEndRequest(self, theCookie, theTimeoutMilliseconds);
 	}
 
-	internal static TALDERIXAppManagementErrorCode bud(BootstrapManagementInternal* self, uint theTargetServer, global::TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
+	internal static TALDERIXAppManagementErrorCode BootstrapManagementGenerateThreadDump(BootstrapManagementInternal* self, uint theTargetServer, global::TALDERIXApp_BootstrapCommon.SoftwareComponent theComponent)
 	{
 		return NativeMethods.BootstrapGenerateThreadDump(self, theTargetServer, theComponent);
 	}
@@ -131,7 +131,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// The local address checks: an address of this machine.
 	/// </summary>
-	internal static bool csi(global::TALDERIXApp_Common.IPAddress* theAddress)
+	internal static bool IsLocalAddress(global::TALDERIXApp_Common.IPAddress* theAddress)
 	{
 		return NativeMethods.IsLocalAddress(theAddress->myAddress);
 	}
@@ -139,12 +139,12 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Management.Start's check; the address it accepts is the local address from then on.
 	/// </summary>
-	internal static bool ctd(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
+	internal static bool ManagementStart(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
 	{
 		return NativeMethods.ManagementStart(theAddress->myAddress);
 	}
 
-	internal static bool ctb(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
+	internal static bool IsInterfaceAddress(global::TALDERIXApp_BootstrapCommon.IPAddress* theAddress)
 	{
 		return NativeMethods.IsLocalAddress(theAddress->myAddress);
 	}
@@ -153,19 +153,19 @@ internal unsafe partial class Module1
 	/// No interface list is kept natively (Management.GetNetworkInterfaces reads this machine's
 	/// interfaces), so the list is left empty.
 	/// </summary>
-	internal static bool ctc(global::TALDERIXApp_BootstrapCommon.BootBlob24A* theInterfaces, bool theRefresh)
+	internal static bool GetNetworkInterfaces(global::TALDERIXApp_BootstrapCommon.NetworkInterfaceList* theInterfaces, bool theRefresh)
 	{
 		*theInterfaces = default;
 		return true;
 	}
 
-	internal static void cww(global::TALDERIXApp_Common.BackgroundWorker* theWorker)
+	internal static void BackgroundWorkerDestroy(global::TALDERIXApp_Common.BackgroundWorker* theWorker)
 	{
 		NativeMethods.BackgroundWorkerStop(theWorker);
 		NativeMethods.Delete(theWorker);
 	}
 
-	internal static void csk(global::TALDERIXApp_Common.BackgroundWorker* theWorker)
+	internal static void BackgroundWorkerStop(global::TALDERIXApp_Common.BackgroundWorker* theWorker)
 	{
 		NativeMethods.BackgroundWorkerStop(theWorker);
 	}
@@ -175,27 +175,27 @@ internal unsafe partial class Module1
 	/// and networks the caller reads, and in thePublicIPs its public addresses of each domain;
 	/// NotFound for a server name that no node has.
 	/// </summary>
-	internal static void bwn(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
+	internal static void GatewayClusterGetNetworkConfig(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.GatewayNodeInfo* theInfo, global::TALDERIXApp_Common.GatewayNodeNetworks* theNetworks, global::TALDERIXApp_Common.GatewayNodePublicIPs* thePublicIPs)
 	{
 		NativeMethods.GatewayClusterGetNetworkConfig(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, thePublicIPs);
 	}
 
-	internal static void bwm(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.CommonBlob10304A* theInfo, global::TALDERIXApp_Common.CommonBlob184A* theNetworks, global::TALDERIXApp_Common.CommonBlob1008A* thePublicIPs)
+	internal static void bwm(GatewayClusterInternal* self, TALDERIXAppManagementError* theError, uint theServerName, sbyte* theNtpServer, uint theNtpServerCapacity, global::TALDERIXApp_Common.GatewayNodeInfo* theInfo, global::TALDERIXApp_Common.GatewayNodeNetworks* theNetworks, global::TALDERIXApp_Common.GatewayNodePublicIPs* thePublicIPs)
 	{
-		bwn(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, theNetworks, thePublicIPs);
+		GatewayClusterGetNetworkConfig(self, theError, theServerName, theNtpServer, theNtpServerCapacity, theInfo, theNetworks, thePublicIPs);
 	}
 
-	internal static void cqh(global::TALDERIXApp_Common.Guid* theGuid)
+	internal static void GuidInit(global::TALDERIXApp_Common.Guid* theGuid)
 	{
 		*theGuid = default;
 	}
 
-	internal static void cqo(void* theBlock)
+	internal static void FreeMemory(void* theBlock)
 	{
 		NativeMemory.Free(theBlock);
 	}
 
-	internal static void* cri(ulong theSize)
+	internal static void* AllocateMemory(ulong theSize)
 	{
 		return NativeMemory.Alloc((nuint)theSize);
 	}
@@ -203,12 +203,12 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// The debug client needs no start-up of its own.
 	/// </summary>
-	internal static bool css()
+	internal static bool InitializeDebugClient()
 	{
 		return true;
 	}
 
-	internal static long djo(global::TALDERIXApp_Common.IPAddress* theClusterAddress)
+	internal static long ConnectCluster(global::TALDERIXApp_Common.IPAddress* theClusterAddress)
 	{
 		return NativeMethods.ConnectCluster(theClusterAddress->myAddress);
 	}
@@ -216,7 +216,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Groups the servers by their geolocation.
 	/// </summary>
-	internal static void djh(global::TALDERIXApp_Common.CommonBlob8E* theServerGeoLocation, uint theNumberOfGroups, global::TALDERIXApp_Common.ClusterConfigFlags theFlags, global::TALDERIXApp_Common.CommonBlob8T* theGroups)
+	internal static void GroupServers(global::TALDERIXApp_Common.ServerGeoLocation* theServerGeoLocation, uint theNumberOfGroups, global::TALDERIXApp_Common.ClusterConfigFlags theFlags, global::TALDERIXApp_Common.CommonBlob8T* theGroups)
 	{
 		NativeMethods.GroupServers(theServerGeoLocation, theNumberOfGroups, theFlags, theGroups);
 	}
@@ -224,7 +224,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// A debug request is carried out when it is made, so sending it again does nothing.
 	/// </summary>
-	internal static void cwu(long theConnection, global::TALDERIXApp_Common.RequestData* theRequestData)
+	internal static void SendRequest(long theConnection, global::TALDERIXApp_Common.RequestData* theRequestData)
 	{
 	}
 
@@ -246,16 +246,16 @@ internal unsafe partial class Module1
 		return false;
 	}
 
-	internal static bool cny()
+	internal static bool HasNativeStartup()
 	{
 		return false;
 	}
 
-	internal static void cob()
+	internal static void InitializeDefaultDomain()
 	{
 	}
 
-	internal static void coi(global::b.LanguageSupport* self)
+	internal static void LanguageSupportInitializeStages(global::NativeLanguage.LanguageSupport* self)
 	{
 	}
 
@@ -264,17 +264,17 @@ internal unsafe partial class Module1
 		myLockObject = null;
 	}
 
-	internal static void coy(object theValue)
+	internal static void StoreLockObject(object theValue)
 	{
 		myLockObject = theValue;
 	}
 
-	internal static object coz()
+	internal static object GetLockObject()
 	{
 		return myLockObject;
 	}
 
-	internal static void cpa()
+	internal static void DestroyLockObject()
 	{
 		myLockObject = null;
 	}
@@ -301,7 +301,7 @@ internal unsafe partial class Module1
 
 	internal static void _exit_callback()
 	{
-		RunExitList(bqs, bqw);
+		RunExitList(__onexitbegin_m, __onexitend_m);
 	}
 
 	internal static void _app_exit_callback()
@@ -351,7 +351,7 @@ internal struct MutexHandle { internal nint myHandle; }
 internal struct StreamHandle { internal nint myHandle; }
 internal struct PipeHandle { internal nint myHandle; }
 
-namespace b
+namespace NativeLanguage
 {
 	/// <summary>
 	/// The C++/CLI runtime's module support: the load message handle.
