@@ -469,7 +469,7 @@ namespace Calbezo.Tools.BraroTix.Classes
         {
             get
             {
-                return (myServiceIssues & ServiceIssues.QuerierMaster) == ServiceIssues.QuerierMaster;
+                return (myServiceIssues & ServiceIssues.QuerierMaster) != ServiceIssues.QuerierMaster;
             }
         }
 
