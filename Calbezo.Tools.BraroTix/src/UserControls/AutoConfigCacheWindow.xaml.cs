@@ -151,9 +151,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
             }
             else
             {
-                // Rounds the share up to a multiple of 16: 256 free over 3 disks gives 85, then
-                // 96. With 100 free over 6 disks it gives 16, which leaves extra = 100 - 96 = 4.
-                var numberOfKeysPerDisk = ((freePrefixList.Count/myDiskList.Count)+15) & (~15);
+                // Each disk gets an even share: 256 free over 3 disks gives 85, which leaves
+                // extra = 256 - 255 = 1. With 100 free over 6 disks it gives 16 and extra = 4.
+                var numberOfKeysPerDisk = freePrefixList.Count/myDiskList.Count;
 
                 var offset = 0;
                 var extra = freePrefixList.Count - (myDiskList.Count*numberOfKeysPerDisk);

@@ -2494,10 +2494,9 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         slotFullList.Add(i);
                     }
 
-                    // + binds tighter than &, so this is (256 / disks + 15) & ~15. That is the
-                    // quotient rounded up to a multiple of 16: 2 disks get 128 prefixes each and 4
-                    // disks get 64.
-                    var prefixCount = diskPrefixes.Count / myGatewayCacheDisks.Items.Count + 15 & ~15;
+                    // An even share: 2 disks get 128 prefixes each and 3 disks get 85, with the
+                    // one left over going to one of them.
+                    var prefixCount = diskPrefixes.Count / myGatewayCacheDisks.Items.Count;
                     int prefixCurrent = 0;
                     int prefixLeft = diskPrefixes.Count - myGatewayCacheDisks.Items.Count * prefixCount;
 
