@@ -68,6 +68,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 IPAddress theLocalBootstrapIPAddress;
                 if (StatusMonitor.BootstrapManagement.GetLocalIPAddress(out theLocalBootstrapIPAddress) != ManagementErrorCode.None)
                 {
+                    this.myFileDeleteProgressText.Text = "Failed to get local IP address";
                     return;
                 }
 
@@ -104,6 +105,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
             catch (System.Exception exc)
             {
                 Trace.WriteLine("[DeleteFileWindow::OnDelete] " + exc);
+                new WarningWindow(theClusterNode.Name, "Delete", exc.Message) { Owner = this }.ShowDialog();
+                this.myFileDeleteProgressText.Text = "Failed";
             }
             finally
             {

@@ -204,8 +204,8 @@ namespace Calbezo.Tools.BraroTix.UserControls
 
         /// <summary>
         /// Shows whether the typed object exists, its attributes and parent, the entries of an
-        /// envelope, and with Resolve path set the path from the outermost envelope. Exceptions are
-        /// only traced.
+        /// envelope, and with Resolve path set the path from the outermost envelope. An exception is
+        /// traced and shown as the failure.
         /// </summary>
         private void OnInfo(object theSender, RoutedEventArgs theE)
         {
@@ -275,6 +275,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
             catch (System.Exception exc)
             {
                 Trace.WriteLine("[ObjectInfoWindow::OnInfo] " + exc);
+                this.myObjectInfoText.Text = "Failed: " + exc.Message;
             }
             finally
             {
