@@ -287,7 +287,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             while (result == ManagementErrorCode.Pending)
                             {
                                 Common.DoEvents();
-                                result = clusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOfflineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
+                                result = clusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOnlineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
                             }
 
                             if (result != ManagementErrorCode.None)
@@ -304,7 +304,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                             while (result == ManagementErrorCode.Pending)
                             {
                                 Common.DoEvents();
-                                result = clusterNode.GatewayClusterNode.Cluster.TakeDiskOfflineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
+                                result = clusterNode.GatewayClusterNode.Cluster.TakeDiskOnlineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
                             }
 
                             if (result != ManagementErrorCode.None)
@@ -364,7 +364,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         while (result == ManagementErrorCode.Pending)
                         {
                             Common.DoEvents();
-                            result = clusterNode.ObjectStoreClusterNode.Cluster.TakeDiskOfflineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
+                            result = clusterNode.ObjectStoreClusterNode.Cluster.InitializeDiskEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
                         }
 
                         if (result != ManagementErrorCode.None) {
@@ -390,7 +390,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                         while (result == ManagementErrorCode.Pending)
                         {
                             Common.DoEvents();
-                            result = clusterNode.GatewayClusterNode.Cluster.TakeDiskOfflineEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
+                            result = clusterNode.GatewayClusterNode.Cluster.InitializeDiskEnd(aCommandId, Properties.Settings.Default.DiskTimeoutTime);
                         }
 
                         if (result != ManagementErrorCode.None)
