@@ -266,12 +266,24 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 GatewayNode gatewayNode = origServerNode.GatewayNode;
 	            GatewayClusterNode gatewayClusterNode = clusterNode.GatewayClusterNode;
 
+                // Ask for confirmation
+                ConfirmWindow window = new ConfirmWindow(origServerNode.Name, "Publish configuration", "Are you sure you want to publish new configuration to the server?")
+                                           {
+                                               WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                                               Owner = MainWindow
+                                           };
+                window.ShowDialog();
+                if (!window.IsConfirm)
+                {
+                    return;
+                }
+                
 	            // If the node label has changed
                 // Change hostname on the node if it has been set and changed
                 TALDERIX.TALDERIXApp.ManagementAPI.ManagementError managementError = null;
                 // The OS hostname is changed only when the label differs from the computer name.
-                // An invalid label or a failed SetHostname ends the publish before the
-                // confirmation dialog, so no cluster config is sent.
+                // An invalid label or a failed SetHostname ends the publish, so no cluster config
+                // is sent.
                 if (objectStoreNode != null && !objectStoreNode.CurrentConfig.ServerLabel.Equals(origServerNode.ComputerName))
                 {
                     if (!IsValidHostname(objectStoreNode.CurrentConfig.ServerLabel))
@@ -295,18 +307,6 @@ namespace Calbezo.Tools.BraroTix.UserControls
                     }
                 }
 
-                // Ask for confirmation
-                ConfirmWindow window = new ConfirmWindow(origServerNode.Name, "Publish configuration", "Are you sure you want to publish new configuration to the server?")
-                                           {
-                                               WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                                               Owner = MainWindow
-                                           };
-                window.ShowDialog();
-                if (!window.IsConfirm)
-                {
-                    return;
-                }
-                
                 // Proceed
                 TALDERIX.TALDERIXApp.ManagementAPI.ManagementErrorCode errorCode;
                 // Storage is published before gateway. A storage failure returns before the
