@@ -487,42 +487,45 @@ namespace Calbezo.Tools.BraroTix.Classes
             clusterConfig.StorageBlockSize = CurrentConfig.StorageBlockSize;
 
             // Create lists with gateways and sort into primary/secondary groups
-
-            int pNodesCount = 0;
-            int sNodesCount = 0;
-
-            // The arrays are sized before nodes with PrivateServerName 0 are skipped. Each skipped
-            // node leaves a trailing 0 entry; for example, three primaries with one unnamed give
-            // [a, b, 0].
-            foreach (ServerNode node in myServerNodeList.Values)
+            // Both passes run under the lock ParseConfigMessage takes, so they see the same servers.
+            lock (myServerNodeList)
             {
-                if (node.IsPrimary)
-                    pNodesCount++;
-                else
-                    sNodesCount++;
-            }
+                int pNodesCount = 0;
+                int sNodesCount = 0;
 
-            clusterConfig.PrimaryGatewayNames = new uint[pNodesCount];
-            clusterConfig.SecondaryGatewayNames = new uint[sNodesCount];
-
-            int gatewayNamesIndex = 0;
-            int secondaryNamesIndex = 0;
-
-
-            for (int i = 0; i < myServerNodeList.Count; i++)
-            {
-                ServerNode node = myServerNodeList.Values.ElementAt(i);
-
-                if (node.PrivateServerName == 0) 
+                // The arrays are sized before nodes with PrivateServerName 0 are skipped. Each skipped
+                // node leaves a trailing 0 entry; for example, three primaries with one unnamed give
+                // [a, b, 0].
+                foreach (ServerNode node in myServerNodeList.Values)
                 {
-                    // Clusters connected to a java cluster will not get the PrivateServerName updated (will re-name the gateway and make the next config push fail) unless this is removed
-                    // the Config will be updated the next time the cluster gateway are connected
-                    Trace.WriteLine("Node " + node.Address + " in gateway cluster has PrivateServerName 0");
+                    if (node.IsPrimary)
+                        pNodesCount++;
+                    else
+                        sNodesCount++;
                 }
-                else if (node.IsPrimary)
-                    clusterConfig.PrimaryGatewayNames[gatewayNamesIndex++] = node.PrivateServerName;
-                else
-                    clusterConfig.SecondaryGatewayNames[secondaryNamesIndex++] = node.PrivateServerName;                
+
+                clusterConfig.PrimaryGatewayNames = new uint[pNodesCount];
+                clusterConfig.SecondaryGatewayNames = new uint[sNodesCount];
+
+                int gatewayNamesIndex = 0;
+                int secondaryNamesIndex = 0;
+
+
+                for (int i = 0; i < myServerNodeList.Count; i++)
+                {
+                    ServerNode node = myServerNodeList.Values.ElementAt(i);
+
+                    if (node.PrivateServerName == 0) 
+                    {
+                        // Clusters connected to a java cluster will not get the PrivateServerName updated (will re-name the gateway and make the next config push fail) unless this is removed
+                        // the Config will be updated the next time the cluster gateway are connected
+                        Trace.WriteLine("Node " + node.Address + " in gateway cluster has PrivateServerName 0");
+                    }
+                    else if (node.IsPrimary)
+                        clusterConfig.PrimaryGatewayNames[gatewayNamesIndex++] = node.PrivateServerName;
+                    else
+                        clusterConfig.SecondaryGatewayNames[secondaryNamesIndex++] = node.PrivateServerName;                
+                }
             }
 
             clusterConfig.StorageClusterNames = new uint[ObjectStoreClusterNodeList.Count];
@@ -764,10 +767,10 @@ namespace Calbezo.Tools.BraroTix.Classes
                 {
                     // in this case, it has probably crashed, so we should retry a couple of times
                     Common.Sleep(2000);
-                    // If this is the last attempt, the method returns this Begin result, not the
-                    // Timeout from the End call.
-                    error = Cluster.TakeNodeOnlineBegin(theServerName, out theCookie);
-                    Trace.WriteLine("[BringNodeOnlineEnd] - Gateway " + Name + " | Retry: " + error + " (retry " + n + ")");
+                    // This Begin result is only logged; after the last attempt the method returns
+                    // the Timeout from the End call.
+                    ManagementErrorCode beginError = Cluster.TakeNodeOnlineBegin(theServerName, out theCookie);
+                    Trace.WriteLine("[BringNodeOnlineEnd] - Gateway " + Name + " | Retry: " + beginError + " (retry " + n + ")");
                     // no "break" or "return" - let for-loop  spin once more, even if the BringNodeOnlineBegin failed
                 }
                 else

@@ -528,42 +528,46 @@ namespace Calbezo.Tools.BraroTix.Classes
                 theClusterConfig.ClusterExpireDate = theParentNode.License.ExpiresOn;
 
                 // The first pass sizes the two arrays and the second fills them.
-                int thePrimaryCount = 0;
-                int theSecondaryCount = 0;
-                foreach (var theServerNode in myServerNodeList.Values)
+                // Both passes run under the lock ParseConfigMessage takes, so they see the same servers.
+                lock (myServerNodeList)
                 {
-                    if (theServerNode.IsPrimary)
+                    int thePrimaryCount = 0;
+                    int theSecondaryCount = 0;
+                    foreach (var theServerNode in myServerNodeList.Values)
                     {
-                        ++thePrimaryCount;
-                    }
-                    else
-                    {
-                        ++theSecondaryCount;
-                    }
-                }
-
-                theClusterConfig.PrimaryServerNames = new uint[thePrimaryCount];
-                theClusterConfig.SecondaryServerNames = new uint[theSecondaryCount];
-
-                int thePrimaryIndex = 0;
-                int theSecondaryIndex = 0;
-                for (int serverNodeIndex = 0; serverNodeIndex < myServerNodeList.Count; ++serverNodeIndex)
-                {
-                    ServerNode serverNode = myServerNodeList.Values.ElementAt(serverNodeIndex);
-                    // Nodes with server name 0 are traced and left out of both lists.
-                    if (serverNode.PrivateServerName == 0)
-                    {
-                        Trace.WriteLine("Node " + serverNode.Address + " in objectstore cluster has PrivateServerName 0");
-                        continue;
+                        if (theServerNode.IsPrimary)
+                        {
+                            ++thePrimaryCount;
+                        }
+                        else
+                        {
+                            ++theSecondaryCount;
+                        }
                     }
 
-                    if (serverNode.IsPrimary)
+                    theClusterConfig.PrimaryServerNames = new uint[thePrimaryCount];
+                    theClusterConfig.SecondaryServerNames = new uint[theSecondaryCount];
+
+                    int thePrimaryIndex = 0;
+                    int theSecondaryIndex = 0;
+                    for (int serverNodeIndex = 0; serverNodeIndex < myServerNodeList.Count; ++serverNodeIndex)
                     {
-                        theClusterConfig.PrimaryServerNames[thePrimaryIndex++] = serverNode.PrivateServerName;
-                    }
-                    else
-                    {
-                        theClusterConfig.SecondaryServerNames[theSecondaryIndex++] = serverNode.PrivateServerName;
+                        ServerNode serverNode = myServerNodeList.Values.ElementAt(serverNodeIndex);
+                        // Nodes with server name 0 are traced and left out of both lists.
+                        if (serverNode.PrivateServerName == 0)
+                        {
+                            Trace.WriteLine("Node " + serverNode.Address + " in objectstore cluster has PrivateServerName 0");
+                            continue;
+                        }
+
+                        if (serverNode.IsPrimary)
+                        {
+                            theClusterConfig.PrimaryServerNames[thePrimaryIndex++] = serverNode.PrivateServerName;
+                        }
+                        else
+                        {
+                            theClusterConfig.SecondaryServerNames[theSecondaryIndex++] = serverNode.PrivateServerName;
+                        }
                     }
                 }
 
@@ -816,10 +820,10 @@ namespace Calbezo.Tools.BraroTix.Classes
                 {
                     Common.Sleep(2000); // Wait and retry. The OSA isn't listening yet on port 9006.
                     // The new cookie replaces only the local copy; the caller's value is
-                    // unchanged. This call's result is only logged, and the next End call sets the
-                    // returned code.
-                    theErrorCode = Cluster.TakeNodeOnlineBegin(theServerName, out theCookie);
-                    Trace.WriteLine("[BringNodeOnlineEnd] - ObjectStore " + this.Name + " | Retry: " + theErrorCode + " (retry " + retryCount + ")");
+                    // unchanged. This call's result is only logged, so after the last try the
+                    // Timeout of the End call is returned.
+                    ManagementErrorCode theBeginErrorCode = Cluster.TakeNodeOnlineBegin(theServerName, out theCookie);
+                    Trace.WriteLine("[BringNodeOnlineEnd] - ObjectStore " + this.Name + " | Retry: " + theBeginErrorCode + " (retry " + retryCount + ")");
                 }
                 else
                 {
