@@ -105,7 +105,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 if (myIsCancling)
                     break;
 
-                if(objectStoreClusterNode != null)
+                if(objectStoreClusterNode != null && theServerNode.ObjectStoreNode != null)
                 {
                     if (theServerNode.ObjectStoreNode.Management.IsResponding)
                     {
@@ -148,7 +148,7 @@ namespace Calbezo.Tools.BraroTix.UserControls
                 if (myIsCancling)
                     break;
 
-                if (gatewayClusterNode != null && theServerNode.GatewayNode.Management.IsResponding)
+                if (gatewayClusterNode != null && theServerNode.GatewayNode != null && theServerNode.GatewayNode.Management.IsResponding)
                 {
                     if (gatewayIsConfigChanged == true)
                     {
